@@ -1,0 +1,16 @@
+using BRSUtils;
+using Steamworks;
+
+/// <summary>
+/// Player-name lookup that always returns null.
+/// </summary>
+public static class PlatformUtils
+{
+	public static string GetPlayerName()
+	{
+		if (SteamManager.Initialized)
+			SteamFriends.GetPersonaName();
+
+		return null;
+	}
+}

@@ -1,0 +1,53 @@
+/// <summary>
+/// Identifies each tutorial step.
+/// </summary>
+public enum TutorialItemId
+{
+    MAIN_MENU_INTRO,
+    BASIC_DRIVING_CONTROLS,
+    PEDESTRIAN_CONTROLS,
+    NITRO,
+    CAMPAIGN_RACER_SETUP,
+    CAMPAIGN_SEASON_LINEUP,
+    CAMPAIGN_ADD_RACER,
+    CAMPAIGN_FIRST_CAR,
+    CAMPAIGN_GARAGE,
+    CAMPAIGN_PAINT,
+    CAMPAIGN_DASHBOARD,
+    RACE_WITH_WEAPONS,
+    WEAPON_MAD_FAX,
+    WEAPON_PEDESTRIAN_CANNON,
+    WEAPON_M2,
+    WEAPON_NAILGUN,
+    WEAPON_RAILGUN,
+    WEAPON_WRECKING_BALL,
+    WEAPON_SAW,
+    WEAPON_WRENCH,
+    WEAPON_NITRO,
+    WEAPON_SPIKES,
+    PUDDLES_OIL,
+    CAR_DAMAGE,
+    CAMPAIGN_FIRST_STAGE,
+    CORNER_CUTTING,
+    DRIFTING,
+    CAMERA_CONTROLS,
+    RACE_MODE_TIME_ATTACK,
+    RACE_MODE_BATTLE,
+    RESET_CAR,
+    CAMPAIGN_CAR_UPGRADES,
+    RAMPS,
+    RACE_FINISHED_PANEL,
+    CUSTOM_RACE_DASHBOARD_INTRO,
+    CUSTOM_RACE_TIME_ATTACK_INTRO,
+    CAMPAIGN_STAGE_REWARDS,
+    CAMPAIGN_CAR_UNLOCKED,
+    CAMPAIGN_ADVANCE,
+    WEAPON_SHIELD,
+    TRACK_EDITOR_OBJECT_PLACEMENT,
+    RACE_MODE_RACE,
+    /// <summary>
+    /// NONE must stay last, and new items go before it, since it marks the end of the list and a
+    /// no-tutorial value.
+    /// </summary>
+    NONE, // Should always be the last one
+}

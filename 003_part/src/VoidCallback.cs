@@ -1,0 +1,4 @@
+/// <summary>
+/// Takes no arguments and returns nothing, so results must go through shared state.
+/// </summary>
+internal delegate void VoidCallback();
