@@ -1,9 +1,7 @@
-using BRGame;
 using UnityEngine;
 
 using Rewired;
 using SelteNia;
-using FENDABEX.RaceTrafficManagement;
 
 public interface IWeapon
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using SelteNia;
-using BRSUtils;
 using JetBrains.Annotations;
 using Rewired;
 using UnityEngine;

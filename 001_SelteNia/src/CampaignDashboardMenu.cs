@@ -3,9 +3,7 @@ using System.Collections;
 using System.Linq;
 
 using SelteNia;
-using BRSPlugins.Extensions;
 
-using DoozyUI;
 
 using TMPro;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SelteNia;
-using BRSUtils.Reactive;
 using Random = UnityEngine.Random;
 using UnityEngine;
 

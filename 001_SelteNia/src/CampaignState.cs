@@ -1,5 +1,3 @@
-using BRSUtils;
-using BRSUtils.Reactive;
 using System;
 using System.Collections.Generic;
 using System.Linq;

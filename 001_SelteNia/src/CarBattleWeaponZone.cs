@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FENDABEX.RaceTrafficManagement;
 using SelteNia;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using SelteNia;
-using BRSPlugins;
 using Rewired;
 using System;
 using System.Collections;

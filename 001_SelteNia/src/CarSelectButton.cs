@@ -1,4 +1,3 @@
-using BRS;
 using SelteNia;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using BRS;
 using UnityEngine;
 
 public class GenerateSubrenderers : MonoBehaviour {

@@ -8,8 +8,6 @@ using UnityEngine;
 
 using Rewired;
 
-using BansheeGz.BGSpline.Curve;
-using BansheeGz.BGSpline.Components;
 
 public class GenerateTrack : MonoBehaviour {
     #region Param-related members
@@ -104,7 +102,7 @@ public class GenerateTrack : MonoBehaviour {
         get {
             // True while any loading or generation flag is raised, whichever of the road-only,
             // object-only or full paths set it.
-            return GameRuntime.GetBool(Const.FixedParam.IsLoadingTrack) || GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsAndRoad) || GameRuntime.GetBool(Const.FixedParam.IsGenerating) || GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly) || GameRuntime.GetBool(Const.FixedParam.IsGeneratingRoadOnly);
+            return GameRuntime.GetBool(Const.IsLoadingTrack) || GameRuntime.GetBool(Const.IsGeneratingObjectsAndRoad) || GameRuntime.GetBool(Const.IsGenerating) || GameRuntime.GetBool(Const.IsGeneratingObjectsOnly) || GameRuntime.GetBool(Const.IsGeneratingRoadOnly);
         }
     }
 
@@ -131,12 +129,12 @@ public class GenerateTrack : MonoBehaviour {
         string action = ((EditorAction) obj).ActionName;
         switch (action) {
             case "GenerateRoadAction":
-                if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled)) {
+                if (GameRuntime.GetBool(Const.GridEditorEnabled)) {
                     Msg.Trigger("msg.on_ed_validate_clear");
                 }
                 // A second road request while one is running is dropped, so two coroutines never
                 // rebuild the same path.
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingRoadOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingRoadOnly)) {
                     return;
                 }
                 Params = GameResources.Instance.RandomGenParams();
@@ -146,10 +144,10 @@ public class GenerateTrack : MonoBehaviour {
                 StartCoroutine(this.OnGenerateRoad());
                 break;
             case "GenerateRoadOpenAction":
-                if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled)) {
+                if (GameRuntime.GetBool(Const.GridEditorEnabled)) {
                     Msg.Trigger("msg.on_ed_validate_clear");
                 }
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingRoadOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingRoadOnly)) {
                     return;
                 }
                 Params = GameResources.Instance.RandomGenParams(isOpen: true);
@@ -159,163 +157,163 @@ public class GenerateTrack : MonoBehaviour {
             case "GenerateObjectsAction":
                 // Object-only actions share one flag, so only one object regeneration or deletion
                 // runs at a time.
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateObjects());
                 break;
             case "GenerateForestsAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateForests());
                 break;
             case "DeleteForestsAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<Forest>(nameof(Forest)));
                 break;
             case "GenerateFlowersAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateFlowers());
                 break;
             case "DeleteFlowersAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<Flowers>(nameof(Flowers)));
                 break;
             case "GenerateBushesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateBushes());
                 break;
             case "DeleteBushesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<BushObject>("Bush"));
                 break;
             case "GenerateTiresAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateTires());
                 break;
             case "DeleteTiresAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<Tire>(nameof(Tire)));
                 break;
             case "GenerateConesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateCones());
                 break;
             case "DeleteConesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<TrafficCone>(nameof(TrafficCone)));
                 break;
             case "GenerateWallsAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateWalls());
                 break;
             case "DeleteWallsAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<Wall>(nameof(Wall)));
                 break;
             case "GenerateCrowdAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateCrowd());
                 break;
             case "DeleteCrowdAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<CrowdCircle>(nameof(CrowdCircle)));
                 break;
             case "GenerateStreetLampsAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateStreetLamps());
                 break;
             case "DeleteStreetLampsAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<StreetLamp>(nameof(StreetLamp)));
                 break;
             case "GenerateHousesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateHouses());
                 break;
             case "DeleteHousesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<Building>(nameof(Building), "CityBuilding", "Silo", "Vault", "SolarPanels"));
                 break;
             case "GenerateTemplatesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateTemplates());
                 break;
             case "DeleteTemplatesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<ObjectGroupTemplate>(nameof(ObjectGroupTemplate)));
                 break;
             case "GenerateRocksAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateRocks());
                 break;
             case "DeleteRocksAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<Rock>(nameof(Rock), nameof(DesertRock)));
                 break;
             case "GeneratePuddlesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGeneratePuddles());
                 break;
             case "DeletePuddlesAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<Puddle>(nameof(Puddle)));
                 break;
             case "GenerateRampsAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnGenerateRamps());
                 break;
             case "DeleteRampsAction":
-                if (GameRuntime.GetBool(Const.FixedParam.IsGeneratingObjectsOnly)) {
+                if (GameRuntime.GetBool(Const.IsGeneratingObjectsOnly)) {
                     return;
                 }
                 StartCoroutine(this.OnDeleteObjectsOfType<Ramp>(nameof(Ramp)));
@@ -327,7 +325,7 @@ public class GenerateTrack : MonoBehaviour {
 
     public IEnumerator OnGenerateCrowd() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -348,16 +346,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     public IEnumerator OnGenerateStreetLamps() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -379,16 +377,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     public IEnumerator OnGenerateTires() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -410,16 +408,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     public IEnumerator OnGenerateWalls() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -440,16 +438,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     public IEnumerator OnGenerateCones() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -471,11 +469,11 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     /// <summary>
@@ -485,7 +483,7 @@ public class GenerateTrack : MonoBehaviour {
     private IEnumerator OnDeleteObjectsOfType<T>(params string[] names) {
         IsGenerating = true;
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         foreach (string name in names) {
             this.track.Data.ClearObjects(name);
@@ -500,16 +498,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     private IEnumerator OnGenerateForests() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -539,16 +537,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     public IEnumerator OnGenerateTemplates() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -568,16 +566,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     public IEnumerator OnGenerateRocks() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -596,16 +594,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     public IEnumerator OnGeneratePuddles() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -623,16 +621,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     public IEnumerator OnGenerateRamps() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -650,11 +648,11 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
 
@@ -668,7 +666,7 @@ public class GenerateTrack : MonoBehaviour {
         }
 
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -687,11 +685,11 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
 
@@ -704,7 +702,7 @@ public class GenerateTrack : MonoBehaviour {
         }
 
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -722,16 +720,16 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     public IEnumerator OnGenerateHouses() {
         this.genTime = Time.realtimeSinceStartup;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         IsGenerating = true;
 
@@ -753,11 +751,11 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     /// <summary>
@@ -773,7 +771,7 @@ public class GenerateTrack : MonoBehaviour {
     #region Road path generation
 
     public IEnumerator OnGenerateRoad() {
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingRoadOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingRoadOnly, true);
         Msg.Trigger("msg.on_campaign_gen_detail", "Paving The Road");
         IsGenerating = true;
         // Road-only generation can be called without parameters, for example from DoGenerateTrack,
@@ -864,18 +862,18 @@ public class GenerateTrack : MonoBehaviour {
 
         yield return this.roadCr.UpdateRoadAsync(this.gameObject);
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_track_generated");
             Msg.Trigger("msg.on_ed_save_state");
         }
         IsGenerating = false;
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingRoadOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingRoadOnly, false);
     }
 
     #endregion Road path generation
 
     public IEnumerator DoGenerateTrack(int forceSeed = 0) {
-        GameRuntime.SetParam(Const.FixedParam.IsGenerating, true);
+        GameRuntime.SetParam(Const.IsGenerating, true);
         Msg.Trigger("msg.on_campaign_gen_detail", "Looking For Location");
 
         IsGenerating = true;
@@ -945,16 +943,16 @@ public class GenerateTrack : MonoBehaviour {
         // same sequence it would have without the track seed.
         UnityEngine.Random.state = prevRnd;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_track_generated");
             LogGenStage("Editor after gen sync processing");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGenerating, false);
+        GameRuntime.SetParam(Const.IsGenerating, false);
     }
 
     private IEnumerator DoGenerateObjects() {
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, true);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, true);
 
         Msg.Trigger("msg.on_campaign_gen_detail", "Planting Grass");
 
@@ -1055,11 +1053,11 @@ public class GenerateTrack : MonoBehaviour {
 
         IsGenerating = false;
 
-        if (GameRuntime.GetBool(Const.FixedParam.GridEditorEnabled, false)) {
+        if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
 
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     private void LogGenStage(string msg) {
@@ -2386,10 +2384,10 @@ public class GenerateTrack : MonoBehaviour {
         // would leave IsGeneratingOrLoading true and block later requests.
         base.CancelInvoke();
         base.StopAllCoroutines();
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingRoadOnly, false);
-        GameRuntime.SetParam(Const.FixedParam.IsGenerating, false);
-        GameRuntime.SetParam(Const.FixedParam.IsGeneratingObjectsOnly, false);
-        GameRuntime.SetParam(Const.FixedParam.IsPreLoadingTrack, false);
+        GameRuntime.SetParam(Const.IsGeneratingRoadOnly, false);
+        GameRuntime.SetParam(Const.IsGenerating, false);
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
+        GameRuntime.SetParam(Const.IsPreLoadingTrack, false);
         Msg.Unsubscribe<MsgObject>("msg.on_ed_action", this.OnEditorAction);
     }
 }

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Threading;
-using BRSUtils;
 using UnityEngine;
 
 public class KickstartScene : MonoBehaviour

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
 using UnityEngine;
-using PathologicalGames;
 using SelteNia;
 
 using Random = UnityEngine.Random;

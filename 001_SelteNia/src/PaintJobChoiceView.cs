@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using BRS;
 using System.Collections;
 /// <summary>
 /// Popup list of paint jobs; closes itself when selection leaves it and hands the chosen name to

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using TMPro;
 using SelteNia;
-using BRS;
 
 /// <summary>
 /// Race stats for an on-foot racer, refreshed every 0.05 s of physics time rather than every tick.

@@ -1,4 +1,3 @@
-using BRSUtils;
 using Steamworks;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using SelteNia;
-using UI;
 using UnityEngine;
 
 /// <summary>

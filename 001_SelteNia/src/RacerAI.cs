@@ -47,7 +47,7 @@ public class RacerAI
 
         if (racer.IsHuman)
         {
-            if (!GameRuntime.GetBool(Const.BoolOption.ExperimentalAutoBuy))
+            if (!GameRuntime.GetBool(Const.ExperimentalAutoBuy))
             {
                 return false;
             }
@@ -161,7 +161,7 @@ public class RacerAI
     {
         if (racer.IsHuman)
         {
-            if (!GameRuntime.GetBool(Const.BoolOption.ExperimentalAutoBuy))
+            if (!GameRuntime.GetBool(Const.ExperimentalAutoBuy))
             {
                 return false;
             }

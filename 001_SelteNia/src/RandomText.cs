@@ -88,9 +88,9 @@ public static class RandomText
   /// <summary>
   /// Each buffer holds the last five picks so the same word does not come up again too soon.
   /// </summary>
-  static RingBuffer<string> lastCurseWord = new RingBuffer<string>(5);
-  static RingBuffer<string> lastCurseAdjective = new RingBuffer<string>(5);
-  static RingBuffer<string> lastCurseAdverb = new RingBuffer<string>(5);
+  static RingBuffer<string> lastCurseWord = new RingBuffer<string>(5, null);
+  static RingBuffer<string> lastCurseAdjective = new RingBuffer<string>(5, null);
+  static RingBuffer<string> lastCurseAdverb = new RingBuffer<string>(5, null);
 
   public static string RandomCurseWord()
   {

@@ -76,7 +76,7 @@ public class RoadCreator : MonoBehaviour
 
     private void CreateWeaponZones()
     {
-        if (!GameRuntime.GetBool(Const.SETTING_ID.WEAPONS)
+        if (!GameRuntime.GetBool(Const.WEAPONS)
             || MenuDemoLogic.IsRunning) return;
         if (ConfigurationState.RaceModeType != RaceModeType.Normal) return;
 
@@ -294,7 +294,7 @@ public class RoadCreator : MonoBehaviour
 
     private IEnumerator UpdateCheckpointsAsync(float checkpointDensity, int[] overlapContainer)
     {
-        if (GameRuntime.GetBool(Const.SETTING_ID.TESTBUILD))
+        if (GameRuntime.GetBool(Const.TESTBUILD))
         {
             yield break;
         }
@@ -572,7 +572,7 @@ public class RoadCreator : MonoBehaviour
 
     private IEnumerator UpdateColliderPiecesAsync()
     {
-        if (GameRuntime.GetBool(Const.SETTING_ID.TESTBUILD))
+        if (GameRuntime.GetBool(Const.TESTBUILD))
         {
             yield break;
         }
@@ -866,7 +866,7 @@ public class RoadCreator : MonoBehaviour
         UpdateStartFinish(points);
         // While dragging with quick drag on, the collider rebuild is skipped to keep edits
         // responsive.
-        if (GameRuntime.GetBool(Const.SETTING_ID.EDITOR_QUICK_DRAG, false) && ControlHandle.IsDragging)
+        if (GameRuntime.GetBool(Const.EDITOR_QUICK_DRAG, false) && ControlHandle.IsDragging)
         {
             return 0;
         }
@@ -1034,7 +1034,7 @@ public class RoadCreator : MonoBehaviour
 
     private void OnPlayMode(bool isPlayMode)
     {
-        if (!GameRuntime.GetBool(Const.SETTING_ID.EDITOR_SKIP_PLAY_REBUILD, false))
+        if (!GameRuntime.GetBool(Const.EDITOR_SKIP_PLAY_REBUILD, false))
         {
             // Entering or leaving play mode rebuilds checkpoints and colliders, unless the setting
             // says to skip it.

@@ -1,4 +1,3 @@
-using BRS;
 using SelteNia;
 using System;
 using System.IO;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Const = GameRuntime.Const;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using BRSUtils.LUA;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Steamworks;
-using BRS;
 using SelteNia;
 using System.Linq;
 using UnityEngine;

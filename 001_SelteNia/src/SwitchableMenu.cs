@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using BRSThirdParty.LeanTween;
-using BRSUtils.LUA;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

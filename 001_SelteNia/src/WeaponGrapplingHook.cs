@@ -1,5 +1,3 @@
-using BRGame;
-using FENDABEX.AudioManagement;
 using UnityEngine;
 
 public class WeaponGrapplingHook : BaseWeapon

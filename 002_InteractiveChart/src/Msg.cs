@@ -577,4 +577,44 @@ public static class Msg {
         }
     }
 
+    // Event names that the game uses as constants; each equals the string literal used elsewhere for the same event.
+    public const string ON_ED_TEST_DRIVE = "msg.on_ed_test_drive";
+    public const string ED_UNDO_STATE = "msg.on_ed_undo_state";
+    public const string ED_REDO_STATE = "msg.on_ed_redo_state";
+    public const string ED_UNTOGGLE_OTHERS = "msg.on_ed_untoggle_others";
+    public const string ED_NO_ACTION = "msg.on_ed_no_action";
+    public const string ON_WEATHER_DISABLED = "msg.on_weather_disabled";
+    public const string ON_UNPAUSE = "msg.on_unpause";
+    public const string ON_TRACK_LENGTH = "msg.on_track_length";
+    public const string ON_PLAY_MODE = "msg.on_play_mode";
+    public const string ON_PAUSE = "msg.on_pause";
+    public const string ON_MINIMAP_ZOOM = "msg.on_minimap_zoom";
+    public const string ON_MENU_BACK = "msg.on_menu_back";
+    public const string ED_TRACK_UPDATE = "msg.on_ed_track_update";
+    public const string ED_TRACK_LAP_TIME = "msg.on_ed_track_lap_time";
+    public const string ED_TRACK_EDITOR_HELP = "msg.on_ed_track_editor_help";
+    public const string ED_SAVE_STATE = "msg.on_ed_save_state";
+    public const string ED_RELOAD_TRACK_NO_ZOOM = "msg.on_ed_reload_track_no_zoom";
+    public const string ED_INIT_STATE = "msg.on_ed_init_state";
+    public const string ED_COLLIDER_SWITCH = "msg.on_ed_collider_switch";
+    public const string ED_ACTION = "msg.on_ed_action";
+
+    // Generic forms: they reach the same typed dictionaries as the plain overloads above
+    // (a float or bool payload reaches the float or bool events).
+    public static void Subscribe<T>(string ev, UnityAction<T> listener) { Route("Subscribe", ev, listener); }
+    public static void Subscribe<T0, T1>(string ev, UnityAction<T0, T1> listener) { Route("Subscribe", ev, listener); }
+    public static void Unsubscribe<T>(string ev, UnityAction<T> listener) { Route("Unsubscribe", ev, listener); }
+    public static void Unsubscribe<T0, T1>(string ev, UnityAction<T0, T1> listener) { Route("Unsubscribe", ev, listener); }
+
+    static void Route(string verb, string ev, System.Delegate listener) {
+        foreach (var m in typeof(Msg).GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)) {
+            var ps = m.GetParameters();
+            if (!m.IsGenericMethod && m.Name.StartsWith(verb) && ps.Length == 2 && ps[1].ParameterType == listener.GetType()) {
+                m.Invoke(null, new object[] { ev, listener });
+                return;
+            }
+        }
+        throw new System.ArgumentException("No event for payload " + listener.GetType().Name + ": " + ev);
+    }
+
 }

@@ -86,7 +86,7 @@ public static class TextUtils {
     /// Whitespace-only input gives an empty array. Empty lines are dropped, but lines holding only
     /// spaces are kept.
     /// </summary>
-    public static string[] SplitIntoLines(string text) {
+    public static string[] SplitIntoLines(this string text) {
         if (string.IsNullOrWhiteSpace(text)) {
             return new string[0];
         }

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using BRS;
-using BRSUtils;
 using Rewired;
 using Rewired.Integration.UnityUI;
 using Steamworks;

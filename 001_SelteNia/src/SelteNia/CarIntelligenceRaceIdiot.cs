@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Text;
-using TelteNor.UIDataTypes;
-using FENDABEXPlugins.GameEvents;
-using FENDABEXUtils;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,5 +1,4 @@
 using Rewired.Demos;
-using RWF;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using FENDABEX;
 using System;
 using TMPro;
 using UnityEngine;

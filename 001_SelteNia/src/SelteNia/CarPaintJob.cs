@@ -1,4 +1,3 @@
-using FENDABEX;
 using TMPro;
 using UnityEngine;
 

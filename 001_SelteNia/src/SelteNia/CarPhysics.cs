@@ -1,5 +1,4 @@
 using System.Collections;
-using BRS;
 using SelteNia;
 using UnityEngine;
 using static UnityEngine.Mathf;

@@ -1,5 +1,4 @@
 using System;
-using FENDABEXPlugins;
 using UnityEngine;
 
 namespace SelteNia

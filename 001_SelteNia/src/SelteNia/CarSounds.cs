@@ -1,4 +1,3 @@
-using FENDABEXThirdParty.ASP;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityRandom = UnityEngine.Random;

@@ -1,5 +1,4 @@
 using System.Collections;
-using BRSUtils;
 using UnityEngine;
 
 namespace SelteNia

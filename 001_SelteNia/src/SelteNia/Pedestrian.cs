@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BRS;
-using BRSUtils;
 using GameInput;
 using Steamworks;
 using TMPro;

@@ -1,0 +1,11 @@
+/// <summary>
+/// Named <see cref="Const"/> keys of runtime flags read with <c>GameRuntime.GetBool</c>.
+/// </summary>
+public static class const_bool
+{
+	/// <summary>
+	/// Time is stopped for photo mode. PedestrianInput waits on it exactly where CarInput waits on
+	/// <c>(Const)50</c>, which is <see cref="Const.R_PHOTO_MODE"/>.
+	/// </summary>
+	public const Const ON_PAUSE = Const.R_PHOTO_MODE;
+}

@@ -1,0 +1,69 @@
+// The host's handle on the engine stand-in: the only members that Unity's API lacks and the host (the Player, the tests) needs.
+// Nothing in the game uses it.
+using System;
+using UnityEngine;
+using ControllerType = Rewired.ControllerType;
+using ReInput = Rewired.ReInput;
+
+public static class Host
+{
+    public const float DefaultStep = 1f / 60f;
+
+    public static void Frame(float dt = DefaultStep) => Engine.Frame(dt);
+
+    public static void RunFrames(int count, float dt = DefaultStep)
+    {
+        for (int i = 0; i < count; i++) Engine.Frame(dt);
+    }
+
+    /// Runs frames until the condition holds; false when it still doesn't after maxFrames.
+    public static bool RunUntil(Func<bool> condition, int maxFrames = 3000, float dt = DefaultStep)
+    {
+        for (int i = 0; i < maxFrames; i++)
+        {
+            if (condition()) return true;
+            Engine.Frame(dt);
+        }
+        return condition();
+    }
+
+    public static void PressKey(KeyCode key) => Input.Press(key);
+    public static void ReleaseKey(KeyCode key) => Input.Release(key);
+    public static void PressMouse(int button) => Input.PressMouse(button);
+    public static void ReleaseMouse(int button) => Input.ReleaseMouse(button);
+    public static void SetMousePosition(Vector3 position) => Input.mousePosition = position;
+
+    /// Sets a Rewired action's value for a player (buttons: 1 pressed, 0 released; axes -1..1), as if it came from the
+    /// player's controller of that type (a joystick must be connected first); a name that no action has yet becomes one.
+    public static void SetAction(int playerId, int actionId, float value, ControllerType source = ControllerType.Keyboard) =>
+        ReInput.SetAction(playerId, actionId, value, source);
+    public static void SetAction(int playerId, string actionName, float value, ControllerType source = ControllerType.Keyboard) =>
+        ReInput.SetAction(playerId, ReInput.mapping.Action(actionName).id, value, source);
+
+    /// What the game's Rewired editor data would hold: an action's name and category, a map category's name, and a
+    /// player's default binding of an action to a controller element (it sits in the maps of the action's category).
+    public static void DefineAction(int actionId, string name, int categoryId = 0) => ReInput.mapping.DefineAction(actionId, name, categoryId);
+    public static void DefineMapCategory(int categoryId, string name) => ReInput.mapping.DefineCategory(categoryId, name);
+    public static void MapElement(int playerId, int actionId, string elementName, ControllerType type = ControllerType.Keyboard) =>
+        ReInput.MapElement(playerId, actionId, elementName, type);
+
+    /// Plugs a joystick into a player, or unplugs the player's last one; Rewired's connected/disconnected events fire.
+    public static void ConnectJoystick(int playerId, string name = "Gamepad") => ReInput.ConnectJoystick(playerId, name);
+    public static void DisconnectJoystick(int playerId) => ReInput.DisconnectJoystick(playerId);
+
+    public static bool QuitRequested => Application.quitRequested;
+    public static string LastOpenedUrl => Application.lastOpenedUrl;
+
+    /// Hooks that other stand-ins (Rewired, Steam ...) add to be reset with the engine.
+    public static event Action OnReset;
+
+    public static void Reset()
+    {
+        Engine.Reset();
+        UnityEngine.SceneManagement.SceneManager.Reset();
+        Input.Reset();
+        PlayerPrefs.Reset();
+        Application.Reset();
+        OnReset?.Invoke();
+    }
+}

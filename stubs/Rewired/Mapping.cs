@@ -1,0 +1,81 @@
+// Stand-in for Rewired's input data (the Rewired input library is not available here): actions, map categories and
+// layouts, which in the game come from an editor asset that is not here. Each exists once its id or name is used (or
+// the Host defines it); a name keeps its id for the run. A player's controller maps (one per controller and category)
+// hold the element maps that the Host binds.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Rewired
+{
+    public sealed class InputAction
+    {
+        internal string name;
+
+        internal InputAction(int id, string name)
+        {
+            this.id = id;
+            this.name = name;
+        }
+
+        public int id { get; }
+        public int categoryId { get; internal set; }
+        public string descriptiveName => name;
+    }
+
+    public sealed class InputMapCategory
+    {
+        internal readonly int id;
+        internal string name;
+
+        internal InputMapCategory(int id, string name)
+        {
+            this.id = id;
+            this.name = name;
+        }
+
+        public string descriptiveName => name;
+    }
+
+    public sealed class InputLayout
+    {
+        internal InputLayout(string name) { descriptiveName = name; }
+
+        public string descriptiveName { get; }
+    }
+
+    public sealed class ActionElementMap
+    {
+        internal readonly ControllerType controllerType;
+
+        internal ActionElementMap(ControllerType controllerType, int actionId, string elementIdentifierName)
+        {
+            this.controllerType = controllerType;
+            this.actionId = actionId;
+            this.elementIdentifierName = elementIdentifierName;
+        }
+
+        public int actionId { get; }
+        public string elementIdentifierName { get; }
+        public string actionDescriptiveName => ReInput.mapping.Action(actionId).descriptiveName;
+    }
+
+    public sealed class ControllerMap
+    {
+        readonly List<ActionElementMap> bindings;
+        internal readonly Controller controller;
+
+        internal ControllerMap(Controller controller, int categoryId, List<ActionElementMap> bindings)
+        {
+            this.controller = controller;
+            this.categoryId = categoryId;
+            this.bindings = bindings;
+        }
+
+        public bool enabled { get; set; } = true;
+        public int categoryId { get; }
+        public int layoutId => 0;
+
+        internal IEnumerable<ActionElementMap> ElementMaps =>
+            bindings.Where(b => b.controllerType == controller.type && ReInput.mapping.Action(b.actionId).categoryId == categoryId);
+    }
+}

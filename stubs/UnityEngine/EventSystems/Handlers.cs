@@ -1,0 +1,10 @@
+// Stand-in for the UnityEngine.EventSystems handler interfaces (the Unity engine is not available here): components that
+// implement them receive the EventSystem's selection events and the pointer events that a caller sends.
+namespace UnityEngine.EventSystems
+{
+    public interface ISelectHandler { void OnSelect(BaseEventData eventData); }
+    public interface IDeselectHandler { void OnDeselect(BaseEventData eventData); }
+    public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+}

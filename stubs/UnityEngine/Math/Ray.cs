@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine's Ray (the Unity engine is not available here).
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            this.origin = origin;
+            this.direction = direction.normalized;
+        }
+
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
+    }
+}

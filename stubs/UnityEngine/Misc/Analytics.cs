@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.Analytics (the Unity engine is not available here): events are accepted and sent nowhere.
+using System.Collections.Generic;
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult { Ok }
+
+    public static class Analytics
+    {
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData) => AnalyticsResult.Ok;
+        public static void FlushEvents() { }
+    }
+}

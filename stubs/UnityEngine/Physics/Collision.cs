@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine's Collision and ContactPoint (the Unity engine is not available here): nothing collides, so the
+// engine makes none; the types are there for the game's collision handlers.
+namespace UnityEngine
+{
+    public struct ContactPoint
+    {
+        public Vector3 point { get; }
+    }
+
+    public class Collision
+    {
+        readonly ContactPoint[] contacts = new ContactPoint[0];
+
+        public Collider collider { get; }
+        public Rigidbody rigidbody { get; }
+        public Vector3 relativeVelocity { get; }
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+
+        public ContactPoint GetContact(int index) => contacts[index];
+    }
+}
