@@ -51,6 +51,26 @@ public static class Host
     public static void ConnectJoystick(int playerId, string name = "Gamepad") => ReInput.ConnectJoystick(playerId, name);
     public static void DisconnectJoystick(int playerId) => ReInput.DisconnectJoystick(playerId);
 
+    /// Delivers a contact as the physics engine would (the stand-in has no collision world): the receiver's behaviours get
+    /// the message (OnCollisionEnter, OnCollisionStay or OnCollisionExit) with a Collision holding the other collider, its
+    /// rigidbody, the relative velocity and one contact point (by default the receiver's position).
+    public static void Collide(GameObject receiver, Collider other, Vector3 relativeVelocity = default, string message = "OnCollisionEnter",
+        Vector3? contactPoint = null) =>
+        receiver.SendMessage(message, new Collision(other, relativeVelocity, contactPoint ?? receiver.transform.position), SendMessageOptions.DontRequireReceiver);
+
+    /// Delivers a trigger contact: the trigger's behaviours get OnTriggerEnter (or the given message) with the other collider.
+    public static void Trigger(Collider trigger, Collider other, string message = "OnTriggerEnter") =>
+        trigger.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+
+    /// Another player's score on a Steam leaderboard, as Steam's servers would hold it (lower is better on lap-time boards).
+    public static void AddLeaderboardScore(string leaderboard, string player, int score, bool lowerIsBetter = true) =>
+        Steamworks.SteamUserStats.AddOtherScore(leaderboard, lowerIsBetter ? Steamworks.ELeaderboardSortMethod.k_ELeaderboardSortMethodAscending
+            : Steamworks.ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, Steamworks.SteamFriends.OtherPlayer(player), score);
+
+    /// A prefab that the game loads by its Resources path (prefabs are engine data): Resources.Load gives it. Keep it under
+    /// an inactive root so that it stays out of the frame loop while its copies run.
+    public static void AddPrefab(string resourcesPath, GameObject prefab) => Resources.AddPrefab(resourcesPath, prefab);
+
     public static bool QuitRequested => Application.quitRequested;
     public static string LastOpenedUrl => Application.lastOpenedUrl;
 
@@ -63,6 +83,7 @@ public static class Host
         UnityEngine.SceneManagement.SceneManager.Reset();
         Input.Reset();
         PlayerPrefs.Reset();
+        Resources.ClearPrefabs();
         Application.Reset();
         OnReset?.Invoke();
     }

@@ -3,26 +3,6 @@ using UnityEngine;
 using Rewired;
 using SelteNia;
 
-public interface IWeapon
-{
-  WeaponPosition Position { get; }
-  bool CanFire { get; }
-  float ShotsLeft { get; }
-  int ShotsMax { get; }
-  string Title { get; }
-  string Hint { get; }
-
-  bool OnCarCollision(Collision col);
-}
-
-public enum WeaponPosition
-{
-  BASE,
-  FRONT_TOP,
-  REAR_TOP
-}
-
-
 public abstract class BaseWeapon : MonoBehaviour, IWeapon
 {
   public AudioClip FireSound;

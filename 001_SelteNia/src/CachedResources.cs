@@ -540,15 +540,15 @@ public class CachedResources : MonoBehaviour
     }
 
     /// <summary>
-    /// Seeding from the day's hash makes the pick the same for everyone on the same day, as long as
-    /// string hashing is stable across runs. The global Random state is saved and restored so other
+    /// Seeding from the day's stable hash makes the pick the same for everyone on the same day, in
+    /// every run. The global Random state is saved and restored so other
     /// random users are left undisturbed. The Tuning is written onto the shared factory asset
     /// itself.
     /// </summary>
     public static CarSO GetDailyChallengeCar(string day)
     {
         UnityEngine.Random.State storedState = UnityEngine.Random.state;
-        UnityEngine.Random.InitState(day.GetHashCode());
+        UnityEngine.Random.InitState(day.StableHashCode());
         var car = Instance.FactoryCars.OrderBy(c => UnityEngine.Random.value).FirstOrDefault();
         car.Tuning = CarTuning.Random;
         UnityEngine.Random.state = storedState;
@@ -562,7 +562,7 @@ public class CachedResources : MonoBehaviour
     public static TrackData GetDailyChallengeTrack(string day)
     {
         UnityEngine.Random.State storedState = UnityEngine.Random.state;
-        UnityEngine.Random.InitState(day.GetHashCode());
+        UnityEngine.Random.InitState(day.StableHashCode());
         var ts = FactoryTracks.DailyChallengeNamesBefore(day).OrderBy(t => UnityEngine.Random.value).FirstOrDefault();
         var rc = 0;
         while (FactoryTracks.ChallengeExclusionList.Contains(ts) && rc++ < 5/*no infinities*/)
@@ -1187,7 +1187,7 @@ public class CachedResources : MonoBehaviour
     /// An unknown name returns null, because a failed TryGetValue overwrites the preallocated
     /// TrackData.
     /// </summary>
-    public static TrackData LoadTrackData(string trackName, bool isCustom)
+    public static TrackData LoadTrackData(string trackName, bool isCustom = false)
     {
         var data = new TrackData();
         if (isCustom)
@@ -1208,7 +1208,7 @@ public class CachedResources : MonoBehaviour
         return data;
     }
 
-    public static Sprite LoadTrackImage(string trackName, bool isCustom)
+    public static Sprite LoadTrackImage(string trackName, bool isCustom = false)
     {
         Sprite tex = null;
         if (isCustom)

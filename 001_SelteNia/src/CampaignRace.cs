@@ -165,6 +165,57 @@ public class CampaignRace : BaseRace
         }
     }
 
+    /// <summary>
+    /// Every car has finished: the results are settled and the campaign menu will show the
+    /// rewards.
+    /// </summary>
+    void OnRaceEndAllFinish()
+    {
+        FinishCampaignRace(false);
+    }
+
+    /// <summary>
+    /// Leaving the race once somebody has finished still counts it: the rest get a simulated
+    /// finish. Leaving before that abandons the stage.
+    /// </summary>
+    void OnExitCampaignRace()
+    {
+        if (RaceTracker.Instance.CurrentRankings.Any(c => c.IsFinished))
+        {
+            FinishCampaignRace(true);
+        }
+    }
+
+    bool isSettled;
+
+    void FinishCampaignRace(bool forceFinish)
+    {
+        if (isSettled)
+        {
+            return;
+        }
+        isSettled = true;
+        var rankings = FindObjectOfType<RaceRankingsView>();
+        if (forceFinish)
+        {
+            rankings.UpdateRankings(true);
+        }
+        rankings.SetFinalResults(forceFinish);
+        GameRuntime.SetParam(Const.RuntimeCampaignRaceFinished, true);
+    }
+
+    void OnEnable()
+    {
+        Msg.Subscribe("msg.on_race_end_all_finish", OnRaceEndAllFinish);
+        Msg.Subscribe("msg.on_exit_campaign_race", OnExitCampaignRace);
+    }
+
+    void OnDestroy()
+    {
+        Msg.Unsubscribe("msg.on_race_end_all_finish", OnRaceEndAllFinish);
+        Msg.Unsubscribe("msg.on_exit_campaign_race", OnExitCampaignRace);
+    }
+
     protected override OwnedCar CarFor(Racer racer)
     {
         return racer.CurrentCar;

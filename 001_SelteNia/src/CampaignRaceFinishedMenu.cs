@@ -54,7 +54,7 @@
           
           // If the first toggle returns 0 it toggles again with hints shown.
           if (Toggle(false) == 0) {
-              Toggle(shouldShowHints: true);
+              Toggle(all: true);
           }
           
           if (!Progression.IsTutorialSeen(TutorialItemId.CAMPAIGN_STAGE_REWARDS)) {
@@ -67,7 +67,7 @@
           
       void ApplyInitialRewards (StageResult res, Racer racer) {
           var rewards = StageReward.GetInitialRewardsForStage(res, racer);
-          ApplyRewards(rewards, racer, isCampaign: false);
+          ApplyRewards(rewards, racer, showRacerTotalPoints: false);
           SortEntries();
       }
       

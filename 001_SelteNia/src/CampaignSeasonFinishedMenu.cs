@@ -66,7 +66,7 @@
               }
               
               if (Toggle(false) == 0) {
-                  Toggle(shouldShowHints: false);
+                  Toggle(all: false);
               }
               
               HandleEndButtons(hasNextSeason);
@@ -98,7 +98,7 @@
       
       void ApplyInitialRewards (Racer racer, int position) {
           var rewards = StageReward.GetInitialRewardsForCampaign(racer, position);
-          ApplyRewards(rewards, racer, isCampaign: true);
+          ApplyRewards(rewards, racer, showRacerTotalPoints: true);
           SortEntries();
       }
       

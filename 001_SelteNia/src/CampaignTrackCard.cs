@@ -245,7 +245,7 @@ public class CampaignTrackCard : ZoomableCard {
             // Show race results
             var result = Racer.Player.GetResult(stage);
             PositionContainer.SetActive(true);
-            this.PlayerPosText.SetText(result.Position.Position());
+            this.PlayerPosText.SetText(TextUtils.Position(result.Position));
             // PosSprites is indexed by position, so it needs entries up to index 3; positions 4
             // and up keep the existing sprite and colour.
             if (result.Position < 4) {

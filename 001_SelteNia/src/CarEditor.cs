@@ -466,7 +466,7 @@ public class CarEditor : MonoBehaviour
     /// </summary>
     void OnNewCarName(string newName)
     {
-        if (SerializableCar.IsNameAvailable(newName))
+        if (SerializableCar.IsNameAvailable(newName, null))
         {
             CurrentCar = new SerializableCar(newName);
             CurrentCar.CarId = Guid.NewGuid().ToString();

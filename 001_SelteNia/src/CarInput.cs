@@ -93,9 +93,9 @@ public class CarInput : MonoBehaviour
       return;
     this.rewiredPlayerNumber = this.car.PlayerNumber - 1;
     this.hasPlayer = true;
-    Msg.Trigger("msg.on_input_activate_cat", (object) "Race");
-    Msg.Trigger("msg.on_input_deactivate_cat", (object) "Menu");
-    Msg.Trigger("msg.on_input_deactivate_cat", (object) "Pedestrian");
+    Msg.Trigger("msg.on_input_activate_cat", "Race");
+    Msg.Trigger("msg.on_input_deactivate_cat", "Menu");
+    Msg.Trigger("msg.on_input_deactivate_cat", "Pedestrian");
     // Recorded so OnDisable unsubscribes only when subscribed.
     this.isSubscribedInputChange = true;
     Msg.Subscribe("msg.on_input_mapper_hidden", new UnityEngine.Events.UnityAction(this.OnInputChanged));
@@ -123,7 +123,7 @@ public class CarInput : MonoBehaviour
     yield return new WaitForSeconds(1f);
     while (LoadingScreen.Instance.IsVisible || DialogInput.Instance.IsVisible || TutorialPanel.IsVisible || GameRuntime.GetBool((Const) 50))
       yield return new WaitForSeconds(0.1f);
-    Msg.Trigger("msg.on_show_pause_panel", (object) "Incomplete Bindings");
+    Msg.Trigger("msg.on_show_pause_panel", "Incomplete Bindings");
     // Realtime wait, since the pause panel can stop scaled time.
     yield return new WaitForSecondsRealtime(0.2f);
     DialogInput.Instance.ShowInformationDialog(string.Format("Hey, looks like Player {0} ({1}) is missing some controller bindings! Go to Settings > Input and review Race controls to fix this!", (object) this.car.Racer.PlayerNumber, (object) this.car.Racer.Name), null);
@@ -154,23 +154,23 @@ public class CarInput : MonoBehaviour
     this.Player.SetVibration(1, amount, duration);
   }
 
-  private void OnResetCar() => Msg.Trigger("msg.on_reset_car", (object) this.gameObject);
+  private void OnResetCar() => Msg.Trigger("msg.on_reset_car", this.gameObject);
 
   private void OnShowCar(InputActionEventData data)
   {
-    Msg.Trigger("msg.on_show_car_in_race", (object) this.gameObject);
+    Msg.Trigger("msg.on_show_car_in_race", this.gameObject);
   }
 
   private void OnChangeCamera()
   {
     if (GameRuntime.GetBool((Const) 5))
       return;
-    Msg.Trigger("msg.on_switch_camera", (object) this.gameObject);
+    Msg.Trigger("msg.on_switch_camera", this.gameObject);
   }
 
   private void OnChangeCameraZoom()
   {
-    Msg.Trigger("msg.on_switch_zoom", (object) this.gameObject);
+    Msg.Trigger("msg.on_switch_zoom", this.gameObject);
   }
 
   public float GetAccelerationAxis()
@@ -310,11 +310,11 @@ public class CarInput : MonoBehaviour
     if (this.Player.GetButtonDown(27))
     {
       if (!this.SideEffectAllows)
-        Msg.Trigger("msg.on_hud_message", (object) this.gameObject, (object) "Cannot fire weapon when windshield is covered with flyers!");
+        Msg.Trigger("msg.on_hud_message", this.gameObject, "Cannot fire weapon when windshield is covered with flyers!");
       else if (this.car.Weapon.IsEquipped)
         this.car.Weapon.FirePressed();
       else
-        Msg.Trigger("msg.on_hud_message", (object) this.gameObject, (object) "Cannot fire weapon, not equipped!");
+        Msg.Trigger("msg.on_hud_message", this.gameObject, "Cannot fire weapon, not equipped!");
     }
     if (this.Player.GetButtonUp(27))
       this.car.Weapon.FireReleased();
@@ -323,7 +323,7 @@ public class CarInput : MonoBehaviour
     if (this.car.Weapon.IsEquipped)
       this.car.Weapon.Weapon.Drop();
     else
-      Msg.Trigger("msg.on_hud_message", (object) this.gameObject, (object) "Cannot drop weapon, not equipped!");
+      Msg.Trigger("msg.on_hud_message", this.gameObject, "Cannot drop weapon, not equipped!");
   }
 
   private void OnInputChanged()

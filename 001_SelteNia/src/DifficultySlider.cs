@@ -25,6 +25,7 @@ public class DifficultySlider : MonoBehaviour {
     private void SliderChanged(float val) {
         ConfigurationState.Difficulty = val;
         SetPercentText(val);
+        Msg.Trigger(Msgs.ON_DIFFICULTY_CHANGED);
     }
 
     private void SetPercentText(float val) {

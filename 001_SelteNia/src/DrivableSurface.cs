@@ -39,27 +39,24 @@ public class DrivableSurface : MonoBehaviour
 	public bool HasPermanentTrail;
 
 	readonly Dictionary<int, float> SurfacePenalties = new Dictionary<int, float>() {
-		{(int) TrackData.Surface.Asphalt, 0.0f },
-		{(int) TrackData.Surface.Wet, 0.05f },
+		{(int) TrackData.Surface.Tarmac, 0.0f },
 		{(int) TrackData.Surface.Dirt, 0.12f },
 		{(int) TrackData.Surface.Gravel, 0.2f },
 		{(int) TrackData.Surface.Snow, 0.1f },
 	};
 
 	readonly Dictionary<int, float> SurfaceSlippynessDry = new Dictionary<int, float>() {
-		{(int) TrackData.Surface.Wet, 0.2f },
 		{(int) TrackData.Surface.Dirt, 0.5f },
 		{(int) TrackData.Surface.Gravel, 0.6f },
 		{(int) TrackData.Surface.Snow, 0.6f },
-		{(int) TrackData.Surface.Asphalt, 0f },
+		{(int) TrackData.Surface.Tarmac, 0f },
 	};
 
 	readonly Dictionary<int, float> SurfaceSlippynessRainy = new Dictionary<int, float>() {
-		{(int) TrackData.Surface.Wet, 0.27f },
 		{(int) TrackData.Surface.Dirt, 0.6f },
 		{(int) TrackData.Surface.Gravel, 0.7f },
 		{(int) TrackData.Surface.Snow, 0.6f },
-		{(int) TrackData.Surface.Asphalt, 0.07f },
+		{(int) TrackData.Surface.Tarmac, 0.07f },
 	};
 
 	Dictionary<int, float> SurfaceSlippyness;

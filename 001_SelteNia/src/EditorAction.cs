@@ -88,7 +88,7 @@ public class EditorAction : MonoBehaviour, MsgObject {
 
   void ToggleVirtualCursor() {
     if(IsVirtualCursorRequired(ActionName)) {
-      VirtualCursor.SetVisibleIfControllerInUse();
+      VirtualCursor.SetVisibleIfControllerInUse(true);
     }
   }
 

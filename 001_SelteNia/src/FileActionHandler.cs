@@ -201,7 +201,7 @@ public class FileActionHandler : MonoBehaviour {
 
   void ConfirmOverwriteFile() {
     var filename = fileToOverwrite;
-    DialogInput.Instance.OneTimeAvatar = CachedResources.LoadTrackImage(filename);
+    DialogInput.Instance.OneTimeAvatar = CachedResources.LoadTrackImage(filename, true);
     DialogInput.Instance.ShowConfirmationDialog($"Track {filename} already exists. Do you want to overwrite it?", _ => {
       LoadingScreen.Instance.ShowNow();
       StartCoroutine(OnDoSaveAsync(filename, false));

@@ -73,7 +73,7 @@ public class GenerateQuick : MonoBehaviour
         doGenerateOne = false;
 
         GameRuntime.SetParam(Const.IsGeneratingQuickRace, true);
-        // The stop message is sent only once until generation finishes and clears the flag.
+        // The stop message is sent only once until StartMenuDemo starts the demo again.
         if (!isDemoStopped)
         {
             isDemoStopped = true;
@@ -87,7 +87,8 @@ public class GenerateQuick : MonoBehaviour
     {
         yield return new WaitForSeconds(0.5f);
 
-        this.Track.Data = CachedResources.LoadTrackData("Demo");
+        // A copy, so that the cached factory track is not cleared and overwritten.
+        this.Track.Data = JsonUtility.FromJson<TrackData>(JsonUtility.ToJson(CachedResources.LoadTrackData("Demo")));
         yield return ObjEd.ClearAsync();
         this.Track.Data.ClearAll();
         this.Track.Load();
@@ -141,7 +142,6 @@ public class GenerateQuick : MonoBehaviour
         Msg.Trigger("msg.on_quick_race_updated", "GenTracks");
 
         GameRuntime.SetParam(Const.IsGeneratingQuickRace, false);
-        isDemoStopped = false;
         isGeneratingNow = false;
         // Clears the cache because the random track file under this name may just have been
         // overwritten.
@@ -158,6 +158,7 @@ public class GenerateQuick : MonoBehaviour
     {
         if (isDemoStopped && !isGeneratingNow)
         {
+            isDemoStopped = false;
             Msg.Trigger("msg.on_menu_demo_start");
         }
         else

@@ -382,9 +382,8 @@ public class GenerateStage : MonoBehaviour
         // Regenerate the default track
         Track.Data.ClearAll();
         Track.Load(forceLoad: true);
-        // The stage is new here, so this is its default seed. The planned seed is only set later,
-        // by RandomizeStage.
-        Gen.TrackSeed = stage.Seed;
+        // The track is built from the planned seed, which RandomizeStage then records in the stage.
+        Gen.TrackSeed = Campaign.Current.Plan.StageSeeds[stage.Index];
         // The parameters are copied so that the width and length changes do not alter the shared
         // plan asset.
         Gen.Params = Instantiate(Campaign.Current.Plan.GenParamsFor(week, stageNum));
@@ -406,7 +405,7 @@ public class GenerateStage : MonoBehaviour
                 Mathf.Max(2500, stage.Distance * 2);
         }
 
-        yield return Gen.DoGenerateTrack(seed: 0);
+        yield return Gen.DoGenerateTrack(forceSeed: 0);
         // Runs after generation because laps and distance depend on the length of the finished
         // track.
         RandomizeStage(stage, Track.Data);

@@ -19,6 +19,14 @@ public class GenerateTrack : MonoBehaviour {
     /// </summary>
     private static int yieldSize = 10_000;
 
+    /// <summary>
+    /// Params name their path provider; the providers are registered once, before any generation.
+    /// </summary>
+    static GenerateTrack() {
+        DefaultTrackPathProvider.Register();
+        OpenTrackPathProvider.Register();
+    }
+
     public static int Yield {
         get {
             return GenerateTrack.yieldSize;

@@ -947,7 +947,7 @@ public class Mission
 		if (MissionType != Type.STAY_ON_TRACK) return;
 		// car is not null-checked here, unlike in OnCarEnteredTrack.
 		if (car.IsDestroyed) return;
-		if (carGO.IsDestroyed()) return;
+		if (MiscUtils.IsDestroyed(carGO)) return;
 		if (!car.gameObject.activeInHierarchy) return;
 		if (car.gameObject != carGO) return;
 		if (car.Checkpoints.IsFinished) return;
@@ -959,7 +959,7 @@ public class Mission
 	{
 		if (MissionType != Type.STAY_ON_TRACK) return;
 		if (car == null) return;
-		if (carGO.IsDestroyed() || car.IsDestroyed) return;
+		if (MiscUtils.IsDestroyed(carGO) || car.IsDestroyed) return;
 		if (!car.gameObject.activeInHierarchy) return;
 		if (car.gameObject != carGO) return;
 		if (car.Checkpoints.IsFinished) return;

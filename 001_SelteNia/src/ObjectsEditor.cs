@@ -403,7 +403,11 @@ public class ObjectsEditor : MonoBehaviour
 		return gameObject;
 	}
 
-	public void Remove(GameObject obj, bool disableInsteadOfDestroy = false)
+	/// <summary>
+	/// removeSpecialMarkers is passed false by the track generator; the editor keeps no special
+	/// markers, so it changes nothing. withSave records an undo state once the object is gone.
+	/// </summary>
+	public void Remove(GameObject obj, bool disableInsteadOfDestroy = false, bool removeSpecialMarkers = true, bool withSave = false)
 	{
 		if (isBeingCleared)
 		{
@@ -434,6 +438,10 @@ public class ObjectsEditor : MonoBehaviour
 		if (!disableInsteadOfDestroy)
 		{
 			Destroy(obj, 1);
+		}
+		if (withSave)
+		{
+			Msg.Trigger("msg.on_ed_save_state");
 		}
 	}
 

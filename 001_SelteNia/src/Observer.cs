@@ -306,7 +306,7 @@ public class Observer : MonoBehaviour
 
         if (!IsBullet && Random.value > 0.9f)
         {
-            SpeechBubble.ShowTo(car, name: "Dead");
+            SpeechBubble.ShowTo(car, "Dead");
         }
 
         Msg.Trigger("msg.on_ped_frag", gameObject, other != null ? other.gameObject : null);
@@ -396,7 +396,7 @@ public class Observer : MonoBehaviour
             }
             else
             {
-                SpeechBubble.ShowAngry(other: shittyCar);
+                SpeechBubble.ShowAngry(shittyCar);
             }
 
             AliveAnimator.SetInteger("HitDirection", Random.Range(-1, 1));

@@ -22,7 +22,7 @@ public class OldHut : MonoBehaviour, ITrackObject {
 
     void Consume() {
         if (!Hittable.IsConsumed) {
-            Hittable.Consume();
+            Hittable.Consume(null);
         }
     }
 

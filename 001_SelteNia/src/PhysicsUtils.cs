@@ -12,7 +12,7 @@ public static class PhysicsUtils
 	/// <summary>
 	/// Create an explosion of a given radius and power with damage attributed to a given car.
 	/// </summary>
-	public static void CreateExplosion(Car sourceCar, Vector3 position, float radius, float power)
+	public static void CreateExplosion(Car sourceCar, Vector3 position, float radius = 10f, float power = 50f)
 	{
 		GraphicsResources.AddExplosionAt(position);
 		AudioResources.PlayExplosion(position);

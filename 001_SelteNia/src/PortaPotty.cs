@@ -86,7 +86,7 @@ public class PortaPotty : MonoBehaviour, ITrackObject {
     }
     void Consume() {
         if (!Hittable.IsConsumed) {
-            Hittable.Consume();
+            Hittable.Consume(null);
         }
     }
 

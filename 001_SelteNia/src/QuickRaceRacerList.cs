@@ -90,7 +90,7 @@ public class QuickRaceRacerList : MonoBehaviour
         {
             AddRandomRacer();
             // Stops early once the racer limit is reached instead of trying all ten.
-            if (!QuickRace.Current.CanAddAnotherRacer())
+            if (!QuickRace.Current.CanAddAnotherRacer(false))
             {
                 break;
             }

@@ -50,7 +50,7 @@ public class QuickRaceSetupTopBar : MonoBehaviour
     private void AddNewPlayer()
     {
         // The pedestrian slot counts toward the limit, so a full race opens no Add Racer menu.
-        if (!QuickRace.Current.CanAddAnotherRacer(includePedestrian: true))
+        if (!QuickRace.Current.CanAddAnotherRacer(showDialogue: true))
             return;
 
         // Clearing the selection makes the Add Racer menu create a new racer instead of editing

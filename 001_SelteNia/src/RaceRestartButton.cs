@@ -29,7 +29,7 @@ public class RaceRestartButton : MonoBehaviour
         {
             if (Campaign.Current.IsHardcore)
             {
-                DialogInput.Instance.ShowInformationDialog("Why did you choose Hardcore Mode, "+ Characters.VPofDiversity.RandomShortInsult() + "? No restarting for you!");
+                DialogInput.Instance.ShowInformationDialog("Why did you choose Hardcore Mode, "+ Characters.VPofDiversity.RandomShortInsult(1) + "? No restarting for you!");
                 DialogInput.Instance.Shake();
                 return;
             }

@@ -263,7 +263,7 @@ public class Racer : IPerson
     {
         get
         {
-            return StageResults.Where(r => r.IsFinished).Sum(r => r.Points);
+            return StageResults.Where(r => r != null && r.IsFinished).Sum(r => r.Points);
         }
     }
 
@@ -304,7 +304,7 @@ public class Racer : IPerson
     {
         get
         {
-            return StageResults.Where(r => r.IsFinished).Sum(r => r.Kills);
+            return StageResults.Where(r => r != null && r.IsFinished).Sum(r => r.Kills);
         }
     }
 
@@ -312,7 +312,7 @@ public class Racer : IPerson
     {
         get
         {
-            return StageResults.Where(r => r.IsFinished).Sum(r => r.Drifts);
+            return StageResults.Where(r => r != null && r.IsFinished).Sum(r => r.Drifts);
         }
     }
 
@@ -362,7 +362,7 @@ public class Racer : IPerson
     {
         get
         {
-            return StageResults.Where(r => r.IsFinished).Sum(r => r.Attempts);
+            return StageResults.Where(r => r != null && r.IsFinished).Sum(r => r.Attempts);
         }
     }
 

@@ -86,6 +86,15 @@ public static class RandomText
   }
 
   /// <summary>
+  /// With swearWord the harsh list is picked with distributionMagnifier as its chance; otherwise
+  /// the light list is used.
+  /// </summary>
+  public static string RandomShortInsult(bool swearWord = false, float distributionMagnifier = 1f)
+  {
+    return RandomShortInsult(true, 1f, swearWord ? distributionMagnifier : 0f);
+  }
+
+  /// <summary>
   /// Each buffer holds the last five picks so the same word does not come up again too soon.
   /// </summary>
   static RingBuffer<string> lastCurseWord = new RingBuffer<string>(5, null);

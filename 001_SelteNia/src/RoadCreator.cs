@@ -78,7 +78,7 @@ public class RoadCreator : MonoBehaviour
     {
         if (!GameRuntime.GetBool(Const.WEAPONS)
             || MenuDemoLogic.IsRunning) return;
-        if (ConfigurationState.RaceModeType != RaceModeType.Normal) return;
+        if (ConfigurationState.RaceModeType != RaceMode.RaceModeType.Race) return;
 
         foreach (var z in this.gameObject.GetComponentsInChildren<WeaponZone>())
         {

@@ -242,7 +242,7 @@ public class SerializableCar
         var highClip = soundPreset.highOnClip;
         AudioResources.PlayPreview(highClip);
         // The rpm clip starts after the high clip or after 0.5 s, whichever is shorter.
-        AudioResources.PlayPreview(rpmClip, Mathf.Min(highClip.length, .5f));
+        AudioResources.PlayPreview(rpmClip, Mathf.Min(highClip.length, .5f), rpmClip.length);
     }
 
     public void SetTurboSound(string type)
@@ -262,7 +262,7 @@ public class SerializableCar
         var loopClip = soundPreset.turboLoopClip;
         var shotClip = soundPreset.longShotClips[UnityEngine.Random.Range(0, soundPreset.longShotClips.Length)];
         AudioResources.PlayPreview(loopClip);
-        AudioResources.PlayPreview(shotClip, loopClip.length);
+        AudioResources.PlayPreview(shotClip, loopClip.length, shotClip.length);
     }
 
 
@@ -280,7 +280,7 @@ public class SerializableCar
         var soundPreset = GameResources.Instance.SuperChargerSoundByName(type);
         var clip = soundPreset.chargerOnLoopClip;
         AudioResources.PlayPreview(clip);
-        AudioResources.PlayPreview(soundPreset.chargerOffLoopClip, clip.length);
+        AudioResources.PlayPreview(soundPreset.chargerOffLoopClip, clip.length, soundPreset.chargerOffLoopClip.length);
     }
 
     public void SetMufflerSound(string type)

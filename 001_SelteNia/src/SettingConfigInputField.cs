@@ -25,6 +25,7 @@ public class SettingConfigInputField : MonoBehaviour
 	private void OnTextChanged(string newText)
 	{
 		ConfigurationState.SetStringValueByName(SettingName, newText);
+		ConfigurationState.SaveState();
 	}
 
 	private void OnEnable()

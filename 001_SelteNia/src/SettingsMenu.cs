@@ -19,15 +19,15 @@ public class SettingsMenu : MenuWithSidePanel
         switch (settingName)
         {
             case "CameraType":
-                // The single camera setting is copied into all three per-player slots, overwriting
+                // The single camera setting is copied into all four per-player slots, overwriting
                 // any per-player value.
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < 4; i++)
                 {
                     ConfigurationState.PlayerCamera[i] = ConfigurationState.CameraType;
                 }
                 break;
             case "CameraZoom":
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < 4; i++)
                 {
                     ConfigurationState.PlayerCameraZoom[i] = ConfigurationState.CameraZoom;
                 }

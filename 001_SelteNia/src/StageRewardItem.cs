@@ -64,8 +64,8 @@ public class StageRewardItem : MonoBehaviour
     switch (r.RewardType)
     {
       case StageReward.Type.POSITION:
-      case StageReward.Type.RANKING_POSITION:
-      case StageReward.Type.RANKING_JUMP:
+      case StageReward.Type.POSITION_1:
+      case StageReward.Type.POSITION_TOP3:
         num = r.Position;
         break;
       default:

@@ -337,9 +337,8 @@ public class SteamStats : MonoBehaviour
         // avoid resets for users that already played
         SteamUserStats.GetStat("STAT_NUM_PEOPLE_HIT", out int numhit);
         // A zero hit count is taken to mean the account has no old progress. Only the version stat
-        // is written, so the reset does not run again on the next launch. canLoadAndFlush is left
-        // false on this path, which keeps flushing, leaderboards and achievements blocked for this
-        // session.
+        // is written, so the reset does not run again on the next launch, and stats are requested
+        // again so that they load with the new version.
         if (numhit == 0)
         {
             Debug.LogWarning("Hit 0 people, meaning no old stats, not resetting, saving version");
@@ -350,6 +349,8 @@ public class SteamStats : MonoBehaviour
                  Debug.LogErrorFormat("Player has 0 people hit, but failed setting stats version to {0}", VERSION);
                  SteamIsBroken = true;
              }
+            else
+                isStatsRequested = isStatsReceived = false;
             yield break;
         }
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static SelteNia;
+using SelteNia;
 
 public class TrackCheckpoint : MonoBehaviour
 {

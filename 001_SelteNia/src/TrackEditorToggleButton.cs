@@ -38,13 +38,14 @@ public class TrackEditorToggleButton : MonoBehaviour
 
 	/// <summary>
 	/// Must be called once Message and Shortcut are set. The first button per Message stays
-	/// registered; later ones with the same name are ignored.
+	/// registered while it exists (a button of an earlier editor visit is replaced); later ones with
+	/// the same name are ignored.
 	/// </summary>
 	public void Initialize()
 	{
-		if (AllByName.ContainsKey(Message) == false)
+		if (AllByName.ContainsKey(Message) == false || AllByName[Message] == null)
 		{
-			AllByName.Add(Message, this);
+			AllByName[Message] = this;
 		}
 		
 		if (string.IsNullOrWhiteSpace(this.Shortcut) == false)

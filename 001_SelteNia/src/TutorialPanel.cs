@@ -50,7 +50,7 @@ public class TutorialPanel : MonoBehaviour
 	/// Coroutine that waits for loading, the delay, the cooldown in the editor, briefings and
 	/// pause, then raises the show message. Only episodes 0 and 1 get tutorials.
 	/// </summary>
-	public static IEnumerator ShowTutorial(TutorialItemId id, float delay,
+	public static IEnumerator ShowTutorial(TutorialItemId id, float delay = 0f,
 		bool realtimeDelay = true)
 	{
 		if (GameRuntime.GetInt(Const.Episode) > 1)
@@ -158,7 +158,7 @@ public class TutorialPanel : MonoBehaviour
 			    !AllowedButtons.Contains(currentlySelected))
 			{
 				GameInput.UINavigationCrutch.SelectIfNotSelected(
-					this.GotItButton, wrapModal: true);
+					this.GotItButton, isDialogue: true);
 			}
 		}
 	}
@@ -200,7 +200,7 @@ public class TutorialPanel : MonoBehaviour
 		SkipTutorialsButton.navigation = skipNav;
 
 		GameInput.UINavigationCrutch.SelectIfNotSelected(
-					this.GotItButton, wrapModal: true);
+					this.GotItButton, isDialogue: true);
 	}
 
 	void OnTutorialShowOnDemand(int tutorialItemId)
@@ -368,7 +368,7 @@ public class TutorialPanel : MonoBehaviour
 		}
 
 		GameInput.UINavigationCrutch.SelectIfNotSelected(
-			this.GotItButton, wrapModal: true);
+			this.GotItButton, isDialogue: true);
 	}
 
 	void OnEnable()

@@ -104,7 +104,7 @@ public static class ResourceUtils {
     }
 
     // https://answers.unity.com/questions/1218726/create-sprite-and-rect-from-texture2d-by-code.html
-    public static Sprite TextureToSprite(Texture2D tex, int dpi) {
+    public static Sprite TextureToSprite(Texture2D tex, int dpi = 100) {
         return Sprite.Create(
             tex, 
             new Rect(0, 0, tex.width, tex.height), 

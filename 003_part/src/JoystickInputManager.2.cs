@@ -170,7 +170,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 if(cached == null) continue;
                 // A cached device whose Rewired id is already held by a device in the new list is
                 // skipped, so one Rewired id is never copied to two devices.
-                if(ContainsRewiredId(deviceList, cached.rewiredId) || device.GetMatchScore(cached) < minScore) continue;
+                if(ContainsRewiredId(deviceList, cached.rewiredId) || device.GetMatchLevel(cached) < minScore) continue;
                 device.CopyFrom(cached);
                 controllerRegistry.AddOrUpdate(device);
             }

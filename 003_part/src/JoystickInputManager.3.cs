@@ -107,7 +107,7 @@ using Rewired.Data.Mapping;
 				owner.PollButtons();
 				// Axes and buttons read the same snapshot of button and hat data taken by
 				// PollButtons.
-				bool[] buttonStates = owner.ButtonStates;int[] hatValues = owner.CurrentData.HatValues;ReadAxes(buttonStates, hatValues);
+				bool[] buttonStates = owner.ButtonStates;int[] hatValues = owner.CurrentData.povs;ReadAxes(buttonStates, hatValues);
 				ReadButtons(buttonStates, hatValues);
 				// Pressed flags are cleared only after both axes and buttons have consumed this
 				// poll.

@@ -14,69 +14,69 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
         private float GetDirectAxisValue( Rewired.Platforms.DirectInputAxis axis ) {
             switch ( axis ) {
                 case Rewired.Platforms.DirectInputAxis.X:
-                return NormalizeRawAxis( owner.CurrentData.iexrLvZbTxruEKaryvgpFCcmjKd );
+                return NormalizeRawAxis( owner.CurrentData.axisX );
                 case Rewired.Platforms.DirectInputAxis.Y:
-                return NormalizeRawAxis( owner.CurrentData.IfpYgukrrZkcrBGLyQRyOtzsPZM );
+                return NormalizeRawAxis( owner.CurrentData.axisY );
                 case Rewired.Platforms.DirectInputAxis.Z:
-                return NormalizeRawAxis( owner.CurrentData.ARpcKaojCLFdBIkeBnHMajShROs );
+                return NormalizeRawAxis( owner.CurrentData.axisZ );
                 case Rewired.Platforms.DirectInputAxis.ROTATION_X:
-                return NormalizeRawAxis( owner.CurrentData.LyeULacardoAKTrpMFntjKxchYmC );
+                return NormalizeRawAxis( owner.CurrentData.rotationX );
                 case Rewired.Platforms.DirectInputAxis.ROTATION_Y:
-                return NormalizeRawAxis( owner.CurrentData.OcnyGbXzZcgLjYGPXhTfJCYVGnTB );
+                return NormalizeRawAxis( owner.CurrentData.rotationY );
                 case Rewired.Platforms.DirectInputAxis.ROTATION_Z:
-                return NormalizeRawAxis( owner.CurrentData.RPeaCkAMypgFNMjsnQVUMKlwewc );
+                return NormalizeRawAxis( owner.CurrentData.rotationZ );
                 case Rewired.Platforms.DirectInputAxis.SLIDER_1:
-                return NormalizeRawAxis( owner.CurrentData.veuOmIOJkuCMPWgNupfPDqmefnU[ 0 ] );
+                return NormalizeRawAxis( owner.CurrentData.sliders[ 0 ] );
                 case Rewired.Platforms.DirectInputAxis.SLIDER_2:
-                return NormalizeRawAxis( owner.CurrentData.veuOmIOJkuCMPWgNupfPDqmefnU[ 1 ] );
+                return NormalizeRawAxis( owner.CurrentData.sliders[ 1 ] );
                 case Rewired.Platforms.DirectInputAxis.VELOCITY_X:
-                return NormalizeRawAxis( owner.CurrentData.pfBVAcqqICasPIhHFgXCmPxqOtl );
+                return NormalizeRawAxis( owner.CurrentData.velocityX );
                 case Rewired.Platforms.DirectInputAxis.VELOCITY_Y:
-                return NormalizeRawAxis( owner.CurrentData.eyLqlUqAjPfvDtVXfuAZlqOUQVR );
+                return NormalizeRawAxis( owner.CurrentData.velocityY );
                 case Rewired.Platforms.DirectInputAxis.VELOCITY_Z:
-                return NormalizeRawAxis( owner.CurrentData.JeCHslfvsROPoqfPecbVMLTpjEyu );
+                return NormalizeRawAxis( owner.CurrentData.velocityZ );
                 case Rewired.Platforms.DirectInputAxis.ANGULAR_VELOCITY_X:
-                return NormalizeRawAxis( owner.CurrentData.nJImMYTHfgMrFnRNRRZRtiPDysR );
+                return NormalizeRawAxis( owner.CurrentData.angularVelocityX );
                 case Rewired.Platforms.DirectInputAxis.ANGULAR_VELOCITY_Y:
-                return NormalizeRawAxis( owner.CurrentData.LNcDxmFvZUmulhGrdaAJiHAHAUiP );
+                return NormalizeRawAxis( owner.CurrentData.angularVelocityY );
                 case Rewired.Platforms.DirectInputAxis.ANGULAR_VELOCITY_Z:
-                return NormalizeRawAxis( owner.CurrentData.kcYettQhGVwojWXLBIGFImhBNEd );
+                return NormalizeRawAxis( owner.CurrentData.angularVelocityZ );
                 case Rewired.Platforms.DirectInputAxis.VELOCITY_SLIDER_1:
-                return NormalizeRawAxis( owner.CurrentData.YtuacAZsyBlSRnnnESgYgwcmqjV[ 0 ] );
+                return NormalizeRawAxis( owner.CurrentData.velocitySliders[ 0 ] );
                 case Rewired.Platforms.DirectInputAxis.VELOCITY_SLIDER_2:
-                return NormalizeRawAxis( owner.CurrentData.YtuacAZsyBlSRnnnESgYgwcmqjV[ 1 ] );
+                return NormalizeRawAxis( owner.CurrentData.velocitySliders[ 1 ] );
                 case Rewired.Platforms.DirectInputAxis.ACCEL_X:
-                return NormalizeRawAxis( owner.CurrentData.PiBRCOctoWHKclBIPyImvZvcgdw );
+                return NormalizeRawAxis( owner.CurrentData.accelerationX );
                 case Rewired.Platforms.DirectInputAxis.ACCEL_Y:
-                return NormalizeRawAxis( owner.CurrentData.xuCDJhoLsFFgrQUGypZJDPqFgDN );
+                return NormalizeRawAxis( owner.CurrentData.accelerationY );
                 case Rewired.Platforms.DirectInputAxis.ACCEL_Z:
-                return NormalizeRawAxis( owner.CurrentData.EPGLXKXiOMhakfeSbzGjQcnvSVu );
+                return NormalizeRawAxis( owner.CurrentData.accelerationZ );
                 case Rewired.Platforms.DirectInputAxis.ANGULAR_ACCEL_X:
-                return NormalizeRawAxis( owner.CurrentData.DYMKllMzxdHfblKZoGDpdQxRFAMA );
+                return NormalizeRawAxis( owner.CurrentData.angularAccelerationX );
                 case Rewired.Platforms.DirectInputAxis.ANGULAR_ACCEL_Y:
-                return NormalizeRawAxis( owner.CurrentData.dBlltehZPkHfwOrcVqpkaESkvpd );
+                return NormalizeRawAxis( owner.CurrentData.angularAccelerationY );
                 case Rewired.Platforms.DirectInputAxis.ANGULAR_ACCEL_Z:
-                return NormalizeRawAxis( owner.CurrentData.GachQHVROoRRNIiTSzDiGEziFyU );
+                return NormalizeRawAxis( owner.CurrentData.angularAccelerationZ );
                 case Rewired.Platforms.DirectInputAxis.ACCEL_SLIDER_1:
-                return NormalizeRawAxis( owner.CurrentData.UEDccsjpmiPVIMXurKVMWKbgsAG[ 0 ] );
+                return NormalizeRawAxis( owner.CurrentData.accelerationSliders[ 0 ] );
                 case Rewired.Platforms.DirectInputAxis.ACCEL_SLIDER_2:
-                return NormalizeRawAxis( owner.CurrentData.UEDccsjpmiPVIMXurKVMWKbgsAG[ 1 ] );
+                return NormalizeRawAxis( owner.CurrentData.accelerationSliders[ 1 ] );
                 case Rewired.Platforms.DirectInputAxis.FORCE_X:
-                return NormalizeRawAxis( owner.CurrentData.MWNgyeAbBzlnSDAWtKiOXFMgjBBA );
+                return NormalizeRawAxis( owner.CurrentData.forceX );
                 case Rewired.Platforms.DirectInputAxis.FORCE_Y:
-                return NormalizeRawAxis( owner.CurrentData.YTcmOgZsdmzgVEHdlnvjafsjCOU );
+                return NormalizeRawAxis( owner.CurrentData.forceY );
                 case Rewired.Platforms.DirectInputAxis.FORCE_Z:
-                return NormalizeRawAxis( owner.CurrentData.VnHGcuqKOvkpRcCtXqIjffrvFDo );
+                return NormalizeRawAxis( owner.CurrentData.forceZ );
                 case Rewired.Platforms.DirectInputAxis.TORQUE_X:
-                return NormalizeRawAxis( owner.CurrentData.YGeOUKawIVweDAzMgaXxXvzXeBy );
+                return NormalizeRawAxis( owner.CurrentData.torqueX );
                 case Rewired.Platforms.DirectInputAxis.TORQUE_Y:
-                return NormalizeRawAxis( owner.CurrentData.QILfxkaWgCYRzULafolvEQIGOomO );
+                return NormalizeRawAxis( owner.CurrentData.torqueY );
                 case Rewired.Platforms.DirectInputAxis.TORQUE_Z:
-                return NormalizeRawAxis( owner.CurrentData.tsVKTvmWfCLBQescpHxoIhALCIz );
+                return NormalizeRawAxis( owner.CurrentData.torqueZ );
                 case Rewired.Platforms.DirectInputAxis.FORCE_SLIDER_1:
-                return NormalizeRawAxis( owner.CurrentData.KPWHJUvLwyEYLQQfbByYhCYeFDkA[ 0 ] );
+                return NormalizeRawAxis( owner.CurrentData.forceSliders[ 0 ] );
                 case Rewired.Platforms.DirectInputAxis.FORCE_SLIDER_2:
-                return NormalizeRawAxis( owner.CurrentData.KPWHJUvLwyEYLQQfbByYhCYeFDkA[ 1 ] );
+                return NormalizeRawAxis( owner.CurrentData.forceSliders[ 1 ] );
             }
 
             // Axis ids with no case here read as 0.

@@ -390,11 +390,11 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
             fixed (byte* bufferPtr = &buffer[0])
             {
                 int* ptr = (int*)bufferPtr;
-                int[] block2 = data.pairBlock2;
-                int[] block0 = data.pairBlock0;
-                int[] block1 = data.pairBlock1;
-                int[] block3 = data.pairBlock3;
-                int[] block4 = data.pairBlock4;
+                int[] block2 = data.povs;
+                int[] block0 = data.sliders;
+                int[] block1 = data.velocitySliders;
+                int[] block3 = data.accelerationSliders;
+                int[] block4 = data.forceSliders;
                 fixed (bool* ptr2 = &data.buttons[0])
                 {
                     Marshal.Copy(buffer, 0, (IntPtr)ptr2, 128);
@@ -405,73 +405,73 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                     block0[i] = *ptr;
                     ptr++;
                 }
-                data.word0 = *ptr;
+                data.axisX = *ptr;
                 ptr++;
-                data.word1 = *ptr;
+                data.axisY = *ptr;
                 ptr++;
-                data.word2 = *ptr;
+                data.axisZ = *ptr;
                 ptr++;
-                data.word3 = *ptr;
+                data.rotationX = *ptr;
                 ptr++;
-                data.word4 = *ptr;
+                data.rotationY = *ptr;
                 ptr++;
-                data.word5 = *ptr;
+                data.rotationZ = *ptr;
                 ptr++;
-                data.word6 = *ptr;
+                data.velocityX = *ptr;
                 ptr++;
-                data.word7 = *ptr;
+                data.velocityY = *ptr;
                 ptr++;
-                data.word8 = *ptr;
+                data.velocityZ = *ptr;
                 ptr++;
                 for (int i = 0; i < 2; i++)
                 {
                     block1[i] = *ptr;
                     ptr++;
                 }
-                data.word9 = *ptr;
+                data.angularVelocityX = *ptr;
                 ptr++;
-                data.word10 = *ptr;
+                data.angularVelocityY = *ptr;
                 ptr++;
-                data.word11 = *ptr;
+                data.angularVelocityZ = *ptr;
                 ptr++;
                 for (int i = 0; i < 2; i++)
                 {
                     block2[i] = *ptr;
                     ptr++;
                 }
-                data.word12 = *ptr;
+                data.accelerationX = *ptr;
                 ptr++;
-                data.word13 = *ptr;
+                data.accelerationY = *ptr;
                 ptr++;
-                data.word14 = *ptr;
+                data.accelerationZ = *ptr;
                 ptr++;
                 for (int i = 0; i < 2; i++)
                 {
                     block3[i] = *ptr;
                     ptr++;
                 }
-                data.word15 = *ptr;
+                data.angularAccelerationX = *ptr;
                 ptr++;
-                data.word16 = *ptr;
+                data.angularAccelerationY = *ptr;
                 ptr++;
-                data.word17 = *ptr;
+                data.angularAccelerationZ = *ptr;
                 ptr++;
                 for (int i = 0; i < 2; i++)
                 {
                     block4[i] = *ptr;
                     ptr++;
                 }
-                data.word18 = *ptr;
+                data.forceX = *ptr;
                 ptr++;
-                data.word19 = *ptr;
+                data.forceY = *ptr;
                 ptr++;
-                data.word20 = *ptr;
+                data.forceZ = *ptr;
                 ptr++;
-                data.word21 = *ptr;
+                data.torqueX = *ptr;
                 ptr++;
-                data.word22 = *ptr;
+                data.torqueY = *ptr;
                 ptr++;
-                data.word23 = *ptr;
+                data.torqueZ = *ptr;
                 ptr++;
             }
         }
@@ -486,11 +486,11 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
             fixed (byte* ptr = &buffer[0])
             {
                 int* ptr2 = (int*)ptr;
-                int[] block2 = data.pairBlock2;
-                int[] block0 = data.pairBlock0;
-                int[] block1 = data.pairBlock1;
-                int[] block3 = data.pairBlock3;
-                int[] block4 = data.pairBlock4;
+                int[] block2 = data.povs;
+                int[] block0 = data.sliders;
+                int[] block1 = data.velocitySliders;
+                int[] block3 = data.accelerationSliders;
+                int[] block4 = data.forceSliders;
                 fixed (bool* ptr3 = &data.buttons[0])
                 {
                     // Copies exactly 128 bytes, so data.buttons must hold at least 128 entries,
@@ -503,73 +503,73 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                     *ptr2 = block0[i];
                     ptr2++;
                 }
-                *ptr2 = data.word0;
+                *ptr2 = data.axisX;
                 ptr2++;
-                *ptr2 = data.word1;
+                *ptr2 = data.axisY;
                 ptr2++;
-                *ptr2 = data.word2;
+                *ptr2 = data.axisZ;
                 ptr2++;
-                *ptr2 = data.word3;
+                *ptr2 = data.rotationX;
                 ptr2++;
-                *ptr2 = data.word4;
+                *ptr2 = data.rotationY;
                 ptr2++;
-                *ptr2 = data.word5;
+                *ptr2 = data.rotationZ;
                 ptr2++;
-                *ptr2 = data.word6;
+                *ptr2 = data.velocityX;
                 ptr2++;
-                *ptr2 = data.word7;
+                *ptr2 = data.velocityY;
                 ptr2++;
-                *ptr2 = data.word8;
+                *ptr2 = data.velocityZ;
                 ptr2++;
                 for (int i = 0; i < 2; i++)
                 {
                     *ptr2 = block1[i];
                     ptr2++;
                 }
-                *ptr2 = data.word9;
+                *ptr2 = data.angularVelocityX;
                 ptr2++;
-                *ptr2 = data.word10;
+                *ptr2 = data.angularVelocityY;
                 ptr2++;
-                *ptr2 = data.word11;
+                *ptr2 = data.angularVelocityZ;
                 ptr2++;
                 for (int i = 0; i < 2; i++)
                 {
                     *ptr2 = block2[i];
                     ptr2++;
                 }
-                *ptr2 = data.word12;
+                *ptr2 = data.accelerationX;
                 ptr2++;
-                *ptr2 = data.word13;
+                *ptr2 = data.accelerationY;
                 ptr2++;
-                *ptr2 = data.word14;
+                *ptr2 = data.accelerationZ;
                 ptr2++;
                 for (int i = 0; i < 2; i++)
                 {
                     *ptr2 = block3[i];
                     ptr2++;
                 }
-                *ptr2 = data.word15;
+                *ptr2 = data.angularAccelerationX;
                 ptr2++;
-                *ptr2 = data.word16;
+                *ptr2 = data.angularAccelerationY;
                 ptr2++;
-                *ptr2 = data.word17;
+                *ptr2 = data.angularAccelerationZ;
                 ptr2++;
                 for (int i = 0; i < 2; i++)
                 {
                     *ptr2 = block4[i];
                     ptr2++;
                 }
-                *ptr2 = data.word18;
+                *ptr2 = data.forceX;
                 ptr2++;
-                *ptr2 = data.word19;
+                *ptr2 = data.forceY;
                 ptr2++;
-                *ptr2 = data.word20;
+                *ptr2 = data.forceZ;
                 ptr2++;
-                *ptr2 = data.word21;
+                *ptr2 = data.torqueX;
                 ptr2++;
-                *ptr2 = data.word22;
+                *ptr2 = data.torqueY;
                 ptr2++;
-                *ptr2 = data.word23;
+                *ptr2 = data.torqueZ;
                 ptr2++;
                 *(float*)ptr2 = time;
                 ptr2++;

@@ -8,52 +8,52 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
 		/// </summary>
 		public void CalculateDelta(float time) {
 			ElapsedTime = time;
-			Delta.value0 = Current.value0 - Previous.value0;
-			Delta.value1 = Current.value1 - Previous.value1;
-			Delta.value2 = Current.value2 - Previous.value2;
-			Delta.value3 = Current.value3 - Previous.value3;
-			Delta.value4 = Current.value4 - Previous.value4;
-			Delta.value22 = Current.value22 - Previous.value22;
-			Delta.value23 = Current.value23 - Previous.value23;
-			Delta.value5 = Current.value5 - Previous.value5;
+			Delta.axisX = Current.axisX - Previous.axisX;
+			Delta.axisY = Current.axisY - Previous.axisY;
+			Delta.axisZ = Current.axisZ - Previous.axisZ;
+			Delta.rotationX = Current.rotationX - Previous.rotationX;
+			Delta.rotationY = Current.rotationY - Previous.rotationY;
+			Delta.torqueY = Current.torqueY - Previous.torqueY;
+			Delta.torqueZ = Current.torqueZ - Previous.torqueZ;
+			Delta.rotationZ = Current.rotationZ - Previous.rotationZ;
 			// Every loop is bounded by the length of the Current array, so the matching Previous
 			// and Delta arrays must be at least that long or the index throws.
-			for (int i = 0; i < Current.values0.Length; i++) {
-				Delta.values0[i] = Current.values0[i] - Previous.values0[i];
+			for (int i = 0; i < Current.sliders.Length; i++) {
+				Delta.sliders[i] = Current.sliders[i] - Previous.sliders[i];
 			}
-			for (int j = 0; j < Current.values1.Length; j++) {
-				Delta.values1[j] = Current.values1[j] - Previous.values1[j];
+			for (int j = 0; j < Current.velocitySliders.Length; j++) {
+				Delta.velocitySliders[j] = Current.velocitySliders[j] - Previous.velocitySliders[j];
 			}
-			for (int k = 0; k < Current.values3.Length; k++) {
-				Delta.values3[k] = Current.values3[k] - Previous.values3[k];
+			for (int k = 0; k < Current.accelerationSliders.Length; k++) {
+				Delta.accelerationSliders[k] = Current.accelerationSliders[k] - Previous.accelerationSliders[k];
 			}
-			for (int l = 0; l < Current.values4.Length; l++) {
-				Delta.values4[l] = Current.values4[l] - Previous.values4[l];
+			for (int l = 0; l < Current.forceSliders.Length; l++) {
+				Delta.forceSliders[l] = Current.forceSliders[l] - Previous.forceSliders[l];
 			}
-			for (int m = 0; m < Current.flags.Length; m++) {
+			for (int m = 0; m < Current.buttons.Length; m++) {
 				// Flags have no numeric difference, so their delta is true whenever the flag
 				// differs from the recorded one.
-				Delta.flags[m] = (Current.flags[m] != Previous.flags[m]);
+				Delta.buttons[m] = (Current.buttons[m] != Previous.buttons[m]);
 			}
-			Delta.value6 = Current.value6 - Previous.value6;
-			Delta.value7 = Current.value7 - Previous.value7;
-			Delta.value8 = Current.value8 - Previous.value8;
-			for (int n = 0; n < Current.values2.Length; n++) {
-				Delta.values2[n] = Current.values2[n] - Previous.values2[n];
+			Delta.velocityX = Current.velocityX - Previous.velocityX;
+			Delta.velocityY = Current.velocityY - Previous.velocityY;
+			Delta.velocityZ = Current.velocityZ - Previous.velocityZ;
+			for (int n = 0; n < Current.povs.Length; n++) {
+				Delta.povs[n] = Current.povs[n] - Previous.povs[n];
 			}
-			Delta.value12 = Current.value12 - Previous.value12;
-			Delta.value13 = Current.value13 - Previous.value13;
-			Delta.value14 = Current.value14 - Previous.value14;
-			Delta.value15 = Current.value15 - Previous.value15;
-			Delta.value16 = Current.value16 - Previous.value16;
-			Delta.value17 = Current.value17 - Previous.value17;
-			Delta.value9 = Current.value9 - Previous.value9;
-			Delta.value10 = Current.value10 - Previous.value10;
-			Delta.value11 = Current.value11 - Previous.value11;
-			Delta.value18 = Current.value18 - Previous.value18;
-			Delta.value19 = Current.value19 - Previous.value19;
-			Delta.value20 = Current.value20 - Previous.value20;
-			Delta.value21 = Current.value21 - Previous.value21;
+			Delta.accelerationX = Current.accelerationX - Previous.accelerationX;
+			Delta.accelerationY = Current.accelerationY - Previous.accelerationY;
+			Delta.accelerationZ = Current.accelerationZ - Previous.accelerationZ;
+			Delta.angularAccelerationX = Current.angularAccelerationX - Previous.angularAccelerationX;
+			Delta.angularAccelerationY = Current.angularAccelerationY - Previous.angularAccelerationY;
+			Delta.angularAccelerationZ = Current.angularAccelerationZ - Previous.angularAccelerationZ;
+			Delta.angularVelocityX = Current.angularVelocityX - Previous.angularVelocityX;
+			Delta.angularVelocityY = Current.angularVelocityY - Previous.angularVelocityY;
+			Delta.angularVelocityZ = Current.angularVelocityZ - Previous.angularVelocityZ;
+			Delta.forceX = Current.forceX - Previous.forceX;
+			Delta.forceY = Current.forceY - Previous.forceY;
+			Delta.forceZ = Current.forceZ - Previous.forceZ;
+			Delta.torqueX = Current.torqueX - Previous.torqueX;
 			// Previous is overwritten only when something changed, so each delta is measured
 			// against the last recorded change rather than the last frame. Small drifts that never
 			// count as a change can therefore build up over several frames until they do.
@@ -80,103 +80,103 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
 		/// change. The scan stops at the first one found.
 		/// </summary>
 		private bool HasAnyChange() {
-			if (Delta.value1 != 0) {
+			if (Delta.axisY != 0) {
 				return true;
 			}
-			if (Delta.value2 != 0) {
+			if (Delta.axisZ != 0) {
 				return true;
 			}
-			if (Delta.value3 != 0) {
+			if (Delta.rotationX != 0) {
 				return true;
 			}
-			if (Delta.value4 != 0) {
+			if (Delta.rotationY != 0) {
 				return true;
 			}
-			if (Delta.value5 != 0) {
+			if (Delta.rotationZ != 0) {
 				return true;
 			}
-			for (int i = 0; i < Current.values0.Length; i++) {
-				if (Delta.values0[i] != 0) {
+			for (int i = 0; i < Current.sliders.Length; i++) {
+				if (Delta.sliders[i] != 0) {
 					return true;
 				}
 			}
-			for (int j = 0; j < Current.values1.Length; j++) {
-				if (Delta.values1[j] != 0) {
+			for (int j = 0; j < Current.velocitySliders.Length; j++) {
+				if (Delta.velocitySliders[j] != 0) {
 					return true;
 				}
 			}
-			for (int k = 0; k < Current.values3.Length; k++) {
-				if (Delta.values3[k] != 0) {
+			for (int k = 0; k < Current.accelerationSliders.Length; k++) {
+				if (Delta.accelerationSliders[k] != 0) {
 					return true;
 				}
 			}
-			for (int l = 0; l < Current.values4.Length; l++) {
-				if (Delta.values4[l] != 0) {
+			for (int l = 0; l < Current.forceSliders.Length; l++) {
+				if (Delta.forceSliders[l] != 0) {
 					return true;
 				}
 			}
-			for (int m = 0; m < Current.flags.Length; m++) {
-				if (Delta.flags[m]) {
+			for (int m = 0; m < Current.buttons.Length; m++) {
+				if (Delta.buttons[m]) {
 					return true;
 				}
 			}
-			if (Delta.value6 != 0) {
+			if (Delta.velocityX != 0) {
 				return true;
 			}
-			if (Delta.value7 != 0) {
+			if (Delta.velocityY != 0) {
 				return true;
 			}
-			if (Delta.value8 != 0) {
+			if (Delta.velocityZ != 0) {
 				return true;
 			}
-			for (int n = 0; n < Current.values2.Length; n++) {
-				if (Delta.values2[n] != 0) {
+			for (int n = 0; n < Current.povs.Length; n++) {
+				if (Delta.povs[n] != 0) {
 					return true;
 				}
 			}
-			if (Delta.value12 != 0) {
+			if (Delta.accelerationX != 0) {
 				return true;
 			}
-			if (Delta.value13 != 0) {
+			if (Delta.accelerationY != 0) {
 				return true;
 			}
-			if (Delta.value14 != 0) {
+			if (Delta.accelerationZ != 0) {
 				return true;
 			}
-			if (Delta.value15 != 0) {
+			if (Delta.angularAccelerationX != 0) {
 				return true;
 			}
-			if (Delta.value16 != 0) {
+			if (Delta.angularAccelerationY != 0) {
 				return true;
 			}
-			if (Delta.value17 != 0) {
+			if (Delta.angularAccelerationZ != 0) {
 				return true;
 			}
-			if (Delta.value9 != 0) {
+			if (Delta.angularVelocityX != 0) {
 				return true;
 			}
-			if (Delta.value10 != 0) {
+			if (Delta.angularVelocityY != 0) {
 				return true;
 			}
-			if (Delta.value11 != 0) {
+			if (Delta.angularVelocityZ != 0) {
 				return true;
 			}
-			if (Delta.value18 != 0) {
+			if (Delta.forceX != 0) {
 				return true;
 			}
-			if (Delta.value19 != 0) {
+			if (Delta.forceY != 0) {
 				return true;
 			}
-			if (Delta.value20 != 0) {
+			if (Delta.forceZ != 0) {
 				return true;
 			}
-			if (Delta.value21 != 0) {
+			if (Delta.torqueX != 0) {
 				return true;
 			}
-			if (Delta.value22 != 0) {
+			if (Delta.torqueY != 0) {
 				return true;
 			}
-			if (Delta.value23 != 0) {
+			if (Delta.torqueZ != 0) {
 				return true;
 			}
 			return false;

@@ -93,6 +93,7 @@ internal class NativeConstants {
     public static int Value77 = 73;
     public static int Value78 = 88;
     public static int Value79 = 23;
+    public static int SM_SWAPBUTTON = Value79;
     public static int Value80 = 8196;
     public static int Value81 = 86;
     public static int Value82 = 76;

@@ -20,11 +20,13 @@ internal static class NativeWindowMethods {
             return _activeWindow = GetActiveWindowOriginal();
         }
     }
+    private static IntPtr GetActiveWindowOriginal() { return OnWindows ? GetActiveWindowNative() : IntPtr.Zero; }
     [DllImport("user32.dll", EntryPoint="GetActiveWindow", CallingConvention = CallingConvention.StdCall)]
-    private static extern IntPtr GetActiveWindowOriginal();
+    private static extern IntPtr GetActiveWindowNative();
 
-    [DllImport("user32.dll", ExactSpelling = false, CallingConvention = CallingConvention.StdCall)]
-    public static extern IntPtr GetForegroundWindow();
+    public static IntPtr GetForegroundWindow() { return OnWindows ? GetForegroundWindowNative() : IntPtr.Zero; }
+    [DllImport("user32.dll", EntryPoint = "GetForegroundWindow", ExactSpelling = false, CallingConvention = CallingConvention.StdCall)]
+    private static extern IntPtr GetForegroundWindowNative();
 
     /// <summary>
     /// The 32 bit and 64 bit entry points differ in name, so the choice follows IntPtr.Size at run
@@ -71,13 +73,15 @@ internal static class NativeWindowMethods {
         ref int pvParam,
         uint fWinIni);
 
-    [DllImport("User32.dll")]
-    public static extern int GetSystemMetrics(int nIndex);
+    public static int GetSystemMetrics(int nIndex) { return OnWindows ? GetSystemMetricsNative(nIndex) : 0; }
+    [DllImport("User32.dll", EntryPoint = "GetSystemMetrics")]
+    private static extern int GetSystemMetricsNative(int nIndex);
     [DllImport("user32.dll", ExactSpelling = false, CallingConvention = CallingConvention.StdCall)]
     public static extern bool GetCursorPos(out ClientPoint point);
 
-    [DllImport("user32.dll", ExactSpelling = false, CallingConvention = CallingConvention.StdCall)]
-    public static extern IntPtr OpenInputDesktop(
+    public static IntPtr OpenInputDesktop(uint dwFlags, bool fInherit, uint dwDesiredAccess) { return OnWindows ? OpenInputDesktopNative(dwFlags, fInherit, dwDesiredAccess) : IntPtr.Zero; }
+    [DllImport("user32.dll", EntryPoint = "OpenInputDesktop", ExactSpelling = false, CallingConvention = CallingConvention.StdCall)]
+    private static extern IntPtr OpenInputDesktopNative(
         uint dwFlags,
         bool fInherit,
         uint dwDesiredAccess);
@@ -91,8 +95,9 @@ internal static class NativeWindowMethods {
     [DllImport("user32.dll", ExactSpelling = false, CallingConvention = CallingConvention.StdCall)]
     public static extern bool GetWindowRect(IntPtr hWnd, out RectType rect);
 
+    public static uint MapVirtualKeyW(uint uCode, uint uMapType) { return OnWindows ? MapVirtualKeyNative(uCode, uMapType) : 0u; }
     [DllImport("user32.dll", EntryPoint = "MapVirtualKeyW", CallingConvention = CallingConvention.StdCall)]
-    public static extern uint MapVirtualKeyW(
+    private static extern uint MapVirtualKeyNative(
         uint uCode,
         uint uMapType);
 
@@ -100,5 +105,11 @@ internal static class NativeWindowMethods {
     /// Cache for GetActiveWindowHandle; IntPtr.Zero means nothing cached yet.
     /// </summary>
     private static IntPtr _activeWindow = IntPtr.Zero;
+
+    /// <summary>
+    /// Off Windows there is no user32: the calls above that the sources make answer as Windows
+    /// does with no window and nothing swapped (no handle, 0, no character).
+    /// </summary>
+    private static readonly bool OnWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
 
 }

@@ -7,7 +7,6 @@ internal partial class JoystickInputManager:Rewired.PlatformInputManager,IInputD
 {
 partial class JoystickButtonState: System.IDisposable
 {
-bool disposed;
 void ResetState(ButtonReportData data)
 {
 if(data==null)

@@ -1,7 +1,7 @@
 // Stand-in for Rewired's input data (the Rewired input library is not available here): actions, map categories and
 // layouts, which in the game come from an editor asset that is not here. Each exists once its id or name is used (or
-// the Host defines it); a name keeps its id for the run. A player's controller maps (one per controller and category)
-// hold the element maps that the Host binds.
+// the Host defines it); a name keeps its id for the run (a new name gets a new id from 1000 up). A player's controller
+// maps (one per controller and category) hold the element maps that the Host binds.
 using System.Collections.Generic;
 using System.Linq;
 

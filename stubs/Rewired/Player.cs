@@ -25,14 +25,12 @@ namespace Rewired
             public int actionId;
         }
 
-        internal readonly int id;
         readonly Dictionary<int, ActionState> actions = new Dictionary<int, ActionState>();
         readonly List<EventEntry> events = new List<EventEntry>();
         readonly float[] vibration = new float[2], vibrationUntil = new float[2];
 
-        internal Player(int id, string descriptiveName)
+        internal Player(string descriptiveName)
         {
-            this.id = id;
             this.descriptiveName = descriptiveName;
             controllers = new ControllerHelper();
         }

@@ -1,6 +1,7 @@
 // Stand-in for Rewired.ReInput (the Rewired input library is not available here): four players and the system player,
-// the action/category/layout lists, the controllers and the user data store, all in memory. Rewired's update runs at
-// the engine's frame end: input-event delegates fire, then the button edges roll over. Host.Reset starts it afresh.
+// the action/category/layout lists and the controllers in memory, and the user data store (bindings in PlayerPrefs,
+// loaded at start). Rewired's update runs at the engine's frame end: input-event delegates fire, then the button edges
+// roll over. Host.Reset starts it afresh.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -73,6 +74,7 @@ namespace Rewired
             controllers = new ControllerHelper();
             players = new PlayerHelper();
             userDataStore = new UserDataStore();
+            userDataStore.LoadAll();
             ControllerConnectedEvent = ControllerDisconnectedEvent = null;
             ResetPlatform();
         }
@@ -80,11 +82,11 @@ namespace Rewired
         public sealed class PlayerHelper
         {
             const int SystemPlayerId = 9999999;
-            readonly List<Player> players = Enumerable.Range(0, 4).Select(i => new Player(i, "Player " + (i + 1))).ToList();
+            readonly List<Player> players = Enumerable.Range(0, 4).Select(i => new Player("Player " + (i + 1))).ToList();
 
             public int playerCount => players.Count;
             public IList<Player> Players => players.AsReadOnly();
-            public Player SystemPlayer { get; } = new Player(SystemPlayerId, "System");
+            public Player SystemPlayer { get; } = new Player("System");
 
             public Player GetPlayer(int playerId) =>
                 playerId >= 0 && playerId < players.Count ? players[playerId] : playerId == SystemPlayerId ? SystemPlayer : null;
@@ -114,7 +116,8 @@ namespace Rewired
             internal InputAction Action(int id) => actions.Find(a => a.id == id) ?? Add(actions, new InputAction(id, "Action" + id));
             internal InputAction Action(string name) => actions.Find(a => a.name == name) ?? Add(actions, new InputAction(NextId(actions.Select(a => a.id)), name));
             internal InputMapCategory Category(int id) => categories.Find(c => c.id == id) ?? Add(categories, new InputMapCategory(id, "Category" + id));
-            internal InputMapCategory Category(string name) => categories.Find(c => c.name == name) ?? Add(categories, new InputMapCategory(NextId(categories.Select(c => c.id)), name));
+            internal InputMapCategory Category(string name) =>
+                categories.Find(c => c.name == name) ?? Add(categories, new InputMapCategory(NextId(categories.Select(c => c.id)), name));
 
             internal void DefineAction(int id, string name, int categoryId)
             {
@@ -136,7 +139,8 @@ namespace Rewired
                 return item;
             }
 
-            static int NextId(IEnumerable<int> ids) => ids.DefaultIfEmpty(-1).Max() + 1;
+            // Ids for names start at 1000, clear of the small ids the game uses by number.
+            static int NextId(IEnumerable<int> ids) => Math.Max(1000, ids.DefaultIfEmpty(0).Max() + 1);
         }
 
         public sealed class ControllerHelper

@@ -1,19 +1,39 @@
-// Stand-in for Rewired.Data.UserDataStore (the Rewired input library is not available here): saving a player's data
-// keeps a copy of its map states and bindings in memory for the run.
+// Stand-in for Rewired.Data.UserDataStore (the Rewired input library is not available here): as Rewired's PlayerPrefs
+// store, saving a player's data writes its bindings to PlayerPrefs, and Rewired loads them back for each player when it
+// starts (ReInput on Host.Reset), in place of the player's bindings.
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
+using UnityEngine;
 
 namespace Rewired.Data
 {
     public sealed class UserDataStore
     {
-        readonly Dictionary<int, (List<(Controller, int, bool)> maps, List<ActionElementMap> bindings)> saved =
-            new Dictionary<int, (List<(Controller, int, bool)>, List<ActionElementMap>)>();
-
         public void SavePlayerData(int playerId)
         {
-            Player.ControllerHelper.MapHelper maps = ReInput.PlayerOrThrow(playerId).controllers.maps;
-            saved[playerId] = (maps.GetAllMaps().Select(m => (m.controller, m.categoryId, m.enabled)).ToList(), maps.bindings.ToList());
+            List<ActionElementMap> bindings = ReInput.PlayerOrThrow(playerId).controllers.maps.bindings;
+            string[][] saved = bindings.Select(b => new[] { b.controllerType.ToString(), b.actionId.ToString(), b.elementIdentifierName }).ToArray();
+            PlayerPrefs.SetString(Key(playerId), JsonSerializer.Serialize(saved));
         }
+
+        internal void LoadAll()
+        {
+            for (int playerId = 0; playerId < ReInput.players.playerCount; playerId++)
+            {
+                string json = PlayerPrefs.GetString(Key(playerId), null);
+                if (string.IsNullOrEmpty(json)) continue;
+                List<ActionElementMap> bindings = ReInput.PlayerOrThrow(playerId).controllers.maps.bindings;
+                bindings.Clear();
+                foreach (string[] b in JsonSerializer.Deserialize<string[][]>(json))
+                {
+                    int actionId = int.Parse(b[1]);
+                    ReInput.mapping.Action(actionId);
+                    bindings.Add(new ActionElementMap(System.Enum.Parse<ControllerType>(b[0]), actionId, b[2]));
+                }
+            }
+        }
+
+        static string Key(int playerId) => "Rewired.UserData.Player" + playerId + ".Bindings";
     }
 }

@@ -1,7 +1,9 @@
 // Stand-in for Steamworks.NET's SteamUser, SteamFriends, SteamUtils and SteamScreenshots (the Steam client is not
-// available here): one local user named by GAME_USER (else "Player") with no friends and a plain 32x32 avatar;
-// server time is the clock's Unix time; the overlay counts as on, and screenshots have no effect.
+// available here): one local user named by GAME_USER (else "Player") with no friends and a plain 32x32 avatar, and the
+// other players that the host names; server time is the clock's Unix time; the overlay counts as on, and screenshots
+// have no effect.
 using System;
+using System.Collections.Generic;
 
 namespace Steamworks
 {
@@ -13,6 +15,9 @@ namespace Steamworks
     public static class SteamFriends
     {
         const int AvatarImage = 1;
+        static readonly Dictionary<ulong, string> others = new Dictionary<ulong, string>();
+
+        static SteamFriends() { Host.OnReset += others.Clear; }
 
         public static string GetPersonaName()
         {
@@ -21,7 +26,17 @@ namespace Steamworks
         }
 
         public static string GetFriendPersonaName(CSteamID steamIDFriend) =>
-            steamIDFriend == SteamUser.GetSteamID() ? GetPersonaName() : "[unknown]";
+            steamIDFriend == SteamUser.GetSteamID() ? GetPersonaName()
+                : others.TryGetValue(steamIDFriend.m_SteamID, out string name) ? name : "[unknown]";
+
+        // Another player (not a friend) whose scores the host sets up: an id of its own, known by name.
+        internal static CSteamID OtherPlayer(string name)
+        {
+            foreach (var pair in others) if (pair.Value == name) return new CSteamID(pair.Key);
+            ulong id = SteamUser.GetSteamID().m_SteamID + 1 + (ulong)others.Count;
+            others[id] = name;
+            return new CSteamID(id);
+        }
 
         public static bool RequestUserInformation(CSteamID steamIDUser, bool bRequireNameOnly) => false;
 

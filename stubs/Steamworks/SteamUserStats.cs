@@ -1,6 +1,7 @@
 // Stand-in for Steamworks.NET's SteamUserStats (the Steam client is not available here): stats and achievements are
 // kept in memory for the run and read back; leaderboards keep the uploaded scores and return them ranked. Only the
-// local user posts, so the friends list holds the user alone.
+// local user posts (other players' scores are set up by the host), and the user has no friends, so the friends list
+// holds the user alone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -198,6 +199,17 @@ namespace Steamworks
                 result.m_eResult = EResult.k_EResultOK;
             }
             return SteamDispatch.Call(result);
+        }
+
+        // Another player's score on a board, as Steam's servers would hold it (for the host to set up); the board is
+        // created when no one has asked for it yet.
+        internal static void AddOtherScore(string name, ELeaderboardSortMethod sort, CSteamID user, int score)
+        {
+            Board board = boards.Find(b => b.name == name);
+            if (board == null) boards.Add(board = new Board { name = name, sort = sort });
+            board.entries.RemoveAll(e => e.m_steamIDUser == user);
+            board.entries.Add(new LeaderboardEntry_t { m_steamIDUser = user, m_nScore = score, m_hUGC = UGCHandle_t.Invalid });
+            Rank(board);
         }
 
         static Board Find(SteamLeaderboard_t handle)

@@ -1,4 +1,3 @@
-using Rewired.Demos;
 using System;
 using System.Collections;
 using System.Collections.Generic;

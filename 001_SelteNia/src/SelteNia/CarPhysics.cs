@@ -1068,7 +1068,7 @@ namespace SelteNia {
                 return;
             }
 
-            var newCarEnginePower = CarSO.EnginePowerTuned;
+            float newCarEnginePower = CarSO.EnginePowerTuned;
 
             var nitroModifier = HandleNitro(nitroWanted, dt);
             newCarEnginePower *= nitroModifier;

@@ -135,7 +135,7 @@ namespace SelteNia
         private int optLevel;
         private float pedFraggedTrailTime;
 
-        public void SetSlippery(float factor, float duration, bool isOil)
+        public void SetSlippery(float factor, float duration, bool isOil = true)
         {
             // Slippery patches are ignored while the car is airborne or a ghost.
             if (CarPhysics.IsInAir || CarPhysics.IsGhost) return;

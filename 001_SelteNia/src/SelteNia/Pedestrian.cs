@@ -220,7 +220,7 @@ namespace SelteNia
 			if (reward > 50f)
 			{
 				GoodPhotosTaken++;
-				Observer.SpeechBubble.ShowHappy();
+				Observer.SpeechBubble.ShowHappy(null);
 
 				SteamStats.UnlockAchievement("ACH_PHOTOGRAPHER");
 				if (Racer.Mission != null && Racer.Mission.HitObjectType == "Photo" &&

@@ -1,5 +1,5 @@
 // Stand-in for Rewired.Consts and ThreadSafeUnityInput (the Rewired input library is not available here): the keyboard
-// element list (the engine's keyboard key codes, in code order; of the 132 keyboard elements the rest stay unnamed) and
+// element list (the engine's keyboard key codes from None up, in code order; of the 132 keyboard elements the rest stay unnamed) and
 // the unified mouse's elements (3 axes, then 5 buttons), and the mouse position as the engine reports it.
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ namespace Rewired
         const int KeyboardElementCount = 132;
 
         public static readonly int[] _keyboardKeyValues = Enum.GetValues(typeof(KeyCode)).Cast<KeyCode>()
-            .Where(k => k != KeyCode.None && k < KeyCode.Mouse0).Select(k => (int)k).Distinct().OrderBy(v => v).ToArray();
+            .Where(k => k < KeyCode.Mouse0).Select(k => (int)k).Distinct().OrderBy(v => v).ToArray();
 
         public static readonly string[] keyboardKeyNames = _keyboardKeyValues.Select(v => ((KeyCode)v).ToString())
             .Concat(Enumerable.Repeat(string.Empty, Math.Max(0, KeyboardElementCount - _keyboardKeyValues.Length))).ToArray();

@@ -33,7 +33,8 @@ namespace Rewired
         internal readonly ControllerElementType elementType;
         internal readonly bool isMappableInControllerMapper;
 
-        public ControllerElementIdentifier(int id, string name, string positiveName, string negativeName, ControllerElementType elementType, bool isMappableInControllerMapper)
+        public ControllerElementIdentifier(int id, string name, string positiveName, string negativeName, ControllerElementType elementType,
+            bool isMappableInControllerMapper)
         {
             this.id = id;
             this.name = name;

@@ -1,6 +1,6 @@
 // Stand-in for Rewired's platform input manager base and the data it hands to Rewired (the Rewired input library is not
 // available here): a platform back-end (003_part's JoystickInputManager) derives from PlatformInputManager and raises
-// its device events; nothing in this stand-in creates or drives one.
+// its device events; on Windows, WindowsPlatform creates and drives one.
 using System;
 using Rewired.Data;
 using Rewired.Interfaces;
@@ -10,7 +10,11 @@ public interface IInputDeviceManager { }
 namespace Rewired.Interfaces
 {
     public interface IInputSource { }
-    public interface IInputManagerJoystickPublic { }
+    public interface IInputManagerJoystickPublic
+    {
+        int rewiredId { get; }
+        string name { get; }
+    }
     public interface IUnifiedKeyboardSource { }
     public interface IUnifiedMouseSource { }
 }
@@ -43,6 +47,13 @@ namespace Rewired
         public abstract void SetUnityJoystickId(int joystickId, int unityJoystickId);
         public abstract IUnifiedMouseSource GetUnifiedMouseSource();
         public abstract IUnifiedKeyboardSource GetUnifiedKeyboardSource();
+
+        // Rewired's own subscription to the back-end's device events.
+        internal void HandDeviceEventsTo(Action<BridgedController> connected, Action<ControllerDisconnectedEventArgs> disconnected)
+        {
+            _DeviceConnectedEvent += connected;
+            _DeviceDisconnectedEvent += disconnected;
+        }
     }
 
     public sealed class InputSourceWrapper<T> : IInputSource

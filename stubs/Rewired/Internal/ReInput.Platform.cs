@@ -1,6 +1,6 @@
 // Stand-in for the parts of Rewired.ReInput that its platform input managers use (the Rewired input library is not
 // available here): the clock and frame, the configuration, and the update events (Rewired's update is once a frame, in
-// the Update loop; focus and editor-pause changes never happen here).
+// the Update loop; focus and editor-pause changes never happen here), and the start of the Windows platform.
 using System;
 using System.Runtime.InteropServices;
 using Rewired.Data;
@@ -32,6 +32,7 @@ namespace Rewired
         {
             UserData = new UserData();
             UpdateStartedEvent = UpdateEndedEvent = null;
+            WindowsPlatform.Reset();
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop (the engine is not available here): object registry,
-// Awake/OnEnable/Start/FixedUpdate/Update/LateUpdate/OnDisable/OnDestroy by reflection, coroutines, Invoke, deferred Destroy, Instantiate.
+// Awake/OnEnable/Start/FixedUpdate/Update/LateUpdate/OnPostRender/OnDisable/OnDestroy by reflection, coroutines, Invoke, deferred Destroy, Instantiate.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -203,6 +203,8 @@ namespace UnityEngine
             }
             foreach (Coroutine co in coroutines.ToArray()) if (coroutines.Contains(co)) co.Tick();
             foreach (Component c in ActiveBehaviours()) if (c.started) Call(c, "LateUpdate");
+            // Each enabled camera renders (nothing is drawn); the behaviours on its object then get OnPostRender.
+            foreach (Component c in ActiveBehaviours()) if (c.started && c.gameObject.GetComponent<Camera>() is Camera cam && cam.enabled) Call(c, "OnPostRender");
             foreach (Action a in frameEndHooks.ToArray()) a();
             foreach (var d in destroyQueue.ToArray())
                 if (Time.time >= d.time) { destroyQueue.Remove(d); if (!d.obj.destroyed) DestroyNow(d.obj); }

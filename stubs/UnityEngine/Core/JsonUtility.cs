@@ -104,7 +104,9 @@ namespace UnityEngine
             WriteObject(w, v ?? NewOf(t));
         }
 
-        static object NewOf(Type t) => t == typeof(string) ? "" : Activator.CreateInstance(t, true);
+        // A class without a parameterless constructor is made without running one, as Unity does.
+        static object NewOf(Type t) => t == typeof(string) ? "" : t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+            ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
         static void WriteFloat(Utf8JsonWriter w, float f)
         {
@@ -130,6 +132,7 @@ namespace UnityEngine
                 if (t == typeof(string)) return v.ValueKind == JsonValueKind.String ? v.GetString() : v.ValueKind == JsonValueKind.Null ? null : v.GetRawText();
                 if (t == typeof(bool)) return v.ValueKind == JsonValueKind.True || (v.ValueKind == JsonValueKind.Number && v.GetDouble() != 0);
                 if (t.IsEnum) return Enum.ToObject(t, v.ValueKind == JsonValueKind.Number ? v.GetInt64() : 0);
+                if (t == typeof(long) && v.ValueKind == JsonValueKind.Number && v.TryGetInt64(out long l)) return l;
                 if (t.IsPrimitive || t == typeof(decimal))
                     return v.ValueKind == JsonValueKind.Number ? Convert.ChangeType(v.GetDouble(), t, CultureInfo.InvariantCulture) : Activator.CreateInstance(t);
                 if (typeof(Object).IsAssignableFrom(t)) return existing;
@@ -144,7 +147,7 @@ namespace UnityEngine
                     list.CopyTo(arr, 0);
                     return arr;
                 }
-                object target = existing ?? Activator.CreateInstance(t, true);
+                object target = existing ?? NewOf(t);
                 return ReadInto(v, target);
             }
             catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is InvalidOperationException) { return existing; }

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources and the asset types it hands out (the Unity engine is not available here).
 // Data comes from the folder Resources/ beside the built assemblies (a copy of 001_SelteNia/Resources): text files as TextAsset,
 // JSON of a ScriptableObject's fields as that ScriptableObject. Art and sound are blank placeholders (1x1 texture, silent clip)
-// where a file of that name stands; prefabs and scenes are engine data and are not written, so they load as null.
+// where a file of that name stands; prefabs and scenes are engine data and are not written, so they load as null unless
+// the host has given a prefab for that path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,6 +55,10 @@ namespace UnityEngine
 
         internal static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
+        static readonly Dictionary<string, Object> prefabs = new Dictionary<string, Object>();
+        internal static void AddPrefab(string path, Object prefab) => prefabs[path.Replace('\\', '/')] = prefab;
+        internal static void ClearPrefabs() => prefabs.Clear();
+
         static IEnumerable<string> FilesFor(string path)
         {
             string full = Path.Combine(Root, path.Replace('\\', '/'));
@@ -86,6 +91,7 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance)
         {
+            if (path != null && prefabs.TryGetValue(path.Replace('\\', '/'), out Object prefab) && systemTypeInstance.IsInstanceOfType(prefab)) return prefab;
             foreach (string f in FilesFor(path))
             {
                 Object o = LoadFile(f, systemTypeInstance);

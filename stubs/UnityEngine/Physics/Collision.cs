@@ -4,12 +4,25 @@ namespace UnityEngine
 {
     public struct ContactPoint
     {
+        internal ContactPoint(Vector3 point) { this.point = point; }
+
         public Vector3 point { get; }
     }
 
     public class Collision
     {
         readonly ContactPoint[] contacts = new ContactPoint[0];
+
+        public Collision() { }
+
+        // What the host hands to a collision handler when it delivers a contact (Host.Collide), touching at one point.
+        internal Collision(Collider collider, Vector3 relativeVelocity, Vector3 contactPoint)
+        {
+            contacts = new[] { new ContactPoint(contactPoint) };
+            this.collider = collider;
+            rigidbody = collider != null ? collider.attachedRigidbody : null;
+            this.relativeVelocity = relativeVelocity;
+        }
 
         public Collider collider { get; }
         public Rigidbody rigidbody { get; }

@@ -19,7 +19,7 @@ namespace UnityEngine
             name = shader != null ? shader.name : "Default-Material";
         }
 
-        internal Material(Material source)
+        public Material(Material source)
         {
             properties = new Dictionary<string, object>(source.properties);
             name = source.name + " (Instance)";

@@ -32,6 +32,7 @@ namespace UnityEngine
         public void Play() { foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true)) ps.playing = true; }
         public void Stop() { foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true)) ps.playing = false; }
         public void Clear(bool withChildren) { }
+        public void Clear() => Clear(true);
         public void Emit(int count) { }
         public int GetCollisionEvents(GameObject go, List<ParticleCollisionEvent> collisionEvents)
         {

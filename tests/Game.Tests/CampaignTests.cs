@@ -1,0 +1,511 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using SelteNia;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// The campaign: new campaigns and their saves, stages, race rewards, weeks and seasons, the endings, car upgrades.
+public class CampaignTests : GameTest
+{
+    public CampaignTests()
+    {
+        Campaign.Unload();
+        Racer.Player = Racer.Selected = null;
+        Progression.State = null;
+        MenuSwitch.MenuStack.Clear();
+        GameRuntime.SetParam(Const.RuntimeCampaignRaceFinished, false);
+        GameRuntime.SetParam(Const.CampaignDifficulty, 1);
+        ConfigurationState.ShowCutscenes = 0;
+        Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception || t == LogType.Error) System.IO.File.AppendAllText("/tmp/campaign/log.txt", m + "\n" + st + "\n"); }; // TEMP
+    }
+
+    public override void Dispose()
+    {
+        ConfigurationState.ShowCutscenes = 1;
+        Campaign.Unload();
+        base.Dispose();
+    }
+
+    [Fact]
+    public void ANewCampaignIsSavedWithItsPlanListedLoadsBackEqualAndIsDeleted()
+    {
+        Boot();
+        GameObject menu = Root("Main Menu");
+        GenParams(menu);
+        var panel = Add<NewCampaignMenuPanel>("New Campaign", menu);
+        panel.RandNameButton = Btn<RandomizeTextFieldButton>("Random Name", menu);
+        panel.RandNameButton.Target = panel.CampaignNameText;
+        panel.DifficultyToggler = Btn<CampaignDifficultyToggler>("Difficulty", menu);
+        panel.DifficultyToggler.LevelRequirements = new[] { 1, 1, 1, 5 };
+        menu.SetActive(true);
+        Host.Frame();
+
+        // The toggler starts at NORMAL; one click makes it HARD.
+        panel.DifficultyToggler.GetComponent<Button>().onClick.Invoke();
+        panel.CampaignNameText.text = "Alpha";
+        Msg.Trigger("msg.on_campaign_create_new");
+
+        CampaignState c = Campaign.Current;
+        Assert.Equal(("Alpha", 2, true), (c.Name, c.DifficultyLevel, c.IsValid));
+        Assert.Equal((1, 1, 1), (c.CurrentSeason, c.CurrentWeek, c.CurrentStage));
+        Assert.NotNull(c.Story);
+        Assert.All(c.Plan.StageTemplates, t => Assert.Contains(t, GameResources.Instance.GenParams.Select(p => p.name)));
+        Assert.Equal(35, c.Plan.StageSeeds.Distinct().Count());
+        Assert.All(c.Plan.StageLengthMeters, l => Assert.InRange(l, 1000, 6400));
+        // The fifth day of each week is the boss stage, always with a mission.
+        Assert.All(Enumerable.Range(1, 7), w => Assert.NotEqual(Mission.Type.NONE, c.Plan.StageMissions[CampaignStage.StageIndex(w, 5)]));
+        Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "Campaign", 30));
+
+        CampaignState saved = Campaign.AvailableSaves.Single();
+        Assert.NotSame(c, saved);
+        Assert.Equal(JsonUtility.ToJson(c), JsonUtility.ToJson(saved));
+        Campaign.LoadState(saved);
+        Assert.Same(saved, Campaign.Current);
+
+        Campaign.DeleteState(saved);
+        Assert.Empty(Campaign.AvailableSaves);
+        Assert.Null(Campaign.Current);
+        Assert.False(Directory.Exists(Campaign.SaveDir(saved)));
+    }
+
+    [Fact]
+    public void TheNewCampaignPanelRefusesABlankOrTakenNameAndSavesAreListedByTheirFolders()
+    {
+        Boot();
+        GameObject menu = Root("Main Menu");
+        GenParams(menu);
+        var panel = Add<NewCampaignMenuPanel>("New Campaign", menu);
+        panel.RandNameButton = Btn<RandomizeTextFieldButton>("Random Name", menu);
+        panel.DifficultyToggler = Btn<CampaignDifficultyToggler>("Difficulty", menu);
+        panel.DifficultyToggler.LevelRequirements = new[] { 1, 1, 3, 5 };
+        menu.SetActive(true);
+        Host.Frame();
+        Campaign.CreateNew("Alpha");
+
+        foreach (string name in new[] { " ", "Alpha " })
+        {
+            panel.CampaignNameText.text = name;
+            Msg.Trigger("msg.on_campaign_create_new");
+            Assert.True(DialogInput.Instance.IsVisible);
+            DialogInput.Instance.HideDialog();
+        }
+        // HARD needs level 3, which no racer has reached yet.
+        panel.DifficultyToggler.GetComponent<Button>().onClick.Invoke();
+        panel.CampaignNameText.text = "Beta";
+        Msg.Trigger("msg.on_campaign_create_new");
+        Assert.True(DialogInput.Instance.IsVisible);
+        Assert.Equal(new[] { "Alpha" }, Campaign.AvailableSaves.Select(s => s.Name));
+
+        // An older save is listed but not valid; an unreadable one is left out.
+        Campaign.Current.Version = 4;
+        Campaign.SaveState();
+        Directory.CreateDirectory(Path.GetDirectoryName(Campaign.SaveDir(Campaign.Current)) + "/Broken");
+        File.WriteAllText(Path.GetDirectoryName(Campaign.SaveDir(Campaign.Current)) + "/Broken/Campaign.dat", "{oops");
+        Assert.False(Campaign.AvailableSaves.Single().IsValid);
+    }
+
+    [Fact]
+    public void AStageIsGeneratedFromThePlanIntoItsFilesAndItsRaceGetsThePlannedMission()
+    {
+        CampaignScene s = StartCampaign();
+        CampaignState c = Campaign.Current;
+        GameObject scene = s.Root;
+        var track = Node("Track", scene);
+        foreach (Type t in new[] { typeof(PathCreator), typeof(MeshFilter), typeof(MeshRenderer), typeof(RacingPath), typeof(RoadCreator), typeof(GenerateTrack), typeof(Track) })
+            Ui(track.AddComponent(t));
+        var gen = track.GetComponent<GenerateTrack>();
+        (gen.roadCr, gen.pc, gen.objectEditor) = (track.GetComponent<RoadCreator>(), track.GetComponent<PathCreator>(), Add<ObjectsEditor>("Objects", track));
+        gen.objectEditor.gameObject.AddComponent<ObjectGrid>();
+        gen.objectEditor.gameObject.AddComponent<BoxCollider>();
+        gen.objectEditor.ObjectsContainer = gen.objectEditor.transform;
+        var cache = (Dictionary<string, GameObject>)typeof(CachedResources).GetField("gameObjects", BindingFlags.Instance | BindingFlags.NonPublic)
+            .GetValue(UnityEngine.Object.FindObjectOfType<CachedResources>());
+        foreach (string name in PrefabNames)
+        {
+            cache["Prefabs/Objects/" + name] = new GameObject(name, typeof(BoxCollider), typeof(SphereCollider), typeof(EditableObject));
+            cache["Prefabs/Objects/" + name].transform.SetParent(s.Prefabs.transform, false);
+        }
+        Set(gen, "track", track.GetComponent<Track>());
+        gen.pc.path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
+        track.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+        (track.GetComponent<Track>().TrackSurface, track.GetComponent<Track>().GroundSurface) = (Add<DrivableSurface>("Road", track), Add<DrivableSurface>("Ground", track));
+        var line = Add<StartFinish>("Start", s.Prefabs);
+        (line.BoxCollider, line.PossibleSprites, gen.roadCr.StartPlacePrefab) = (line.gameObject.AddComponent<BoxCollider>(), new Sprite[1], line.gameObject);
+        gen.roadCr.CheckpointPrefab = Add<TrackCheckpoint>("Checkpoint", s.Prefabs);
+        gen.roadCr.TrackColliderPiecePrefab = Add<TrackColliderPiece>("Collider Piece", s.Prefabs);
+        var camera = Node("Screenshot Camera", scene);
+        camera.AddComponent<Camera>();
+        var stages = Add<GenerateStage>("Stages", scene);
+        (stages.Track, stages.Gen, stages.ObjEd, stages.ScreenshotCamera) = (track.GetComponent<Track>(), gen, gen.objectEditor, Add<ScreenshotCamera>(camera));
+        stages.ScreenshotCamera.Road = gen.roadCr;
+        scene.SetActive(true);
+
+        // The dashboard asks for the week's stages, each from its planned template, seed and length.
+        var seeds = new Dictionary<int, int>();
+        Msg.Subscribe<int, int>("msg.on_campaign_stage_generated", (w, n) => seeds[n] = Track.Current.Data.Seed);
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
+        Assert.True(Host.RunUntil(() => seeds.Count == 5, 20000));
+        for (int n = 1; n <= 5; n++)
+        {
+            CampaignStage stage = c.GetStage(1, n);
+            var data = new TrackData();
+            JsonUtility.FromJsonOverwrite(FileUtils.ReadTextZipped(Campaign.StageFile(stage, "track")), data);
+            Assert.True(File.Exists(Campaign.StageFile(stage, "jpg")));
+            Assert.Equal((c.Plan.StageSeeds[stage.Index], c.Plan.StageSeeds[stage.Index], stage.TrackName), (seeds[n], stage.Seed, data.Title));
+            Assert.StartsWith(c.Plan.StageTemplates[stage.Index], data.TrackGenerationTemplate);
+            int length = data.Path.LengthMeters;
+            Assert.Equal(data.Path.IsClosed ? Mathf.Max(1, Mathf.CeilToInt(c.Plan.StageLengthMeters[stage.Index] / (float)length)) : 1, stage.Laps);
+        }
+
+        // The week's special stage is next: its card starts the campaign race with the fee taken and player 1 given
+        // the planned mission, shown in the cutscenes first.
+        c.CurrentStage = 5;
+        var card = Add<CampaignTrackCard>("Card", s.Root);
+        (card.CardTextPrefab, card.GeneratingIconRotator) = (Add<CardTextLine>("Line", s.Prefabs), Add<ConstantRotator>("Spinner", card.gameObject));
+        Host.Frame();
+        CampaignStage special = c.GetStage(1, 5);
+        card.Load(special);
+        int cash = c.Racers[0].UsableCash - special.CurrentFeeFor(c.Racers[0]);
+        card.Btn.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Cutscene Menu", 10));
+        Assert.Equal((special, true, cash), (CampaignStage.Current, GameRuntime.GetBool(Const.CareerRace), c.Racers[0].UsableCash));
+        Assert.Equal(c.Plan.StageMissions[special.Index], c.Racers[0].Mission.MissionType);
+    }
+
+    [Fact]
+    public void FinishingACampaignRaceGivesItsRewardsSyncsProgressionAndMovesToTheNextStageWeekAndSeason()
+    {
+        CampaignScene s = StartCampaign();
+        CampaignState c = Campaign.Current;
+        Racer ann = c.Racers[0];
+        ann.Level = 3;
+        ann.XP = 150;
+        int cash = ann.UsableCash;
+        // The race (the track card, RaceRankingsView, CampaignRace) set the stage, wrote the places and raised the flag.
+        CampaignStage stage = c.GetStage(1, 1);
+        CampaignStage.Current = stage;
+        for (int i = 0; i < c.RacerCount; i++)
+            c.Racers[i].SetResult(new StageResult(1, 1) { Position = i + 1, IsFinished = true, CarId = "factory-hornet" });
+        GameRuntime.SetParam(Const.RuntimeCampaignRaceFinished, true);
+
+        s.Root.SetActive(true);
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Race Finished Menu", 60));
+        Host.Frame();
+
+        // 1st place: its prize and 15 XP, which reach level 4 and its 400 level-up cash.
+        StageResult res = ann.GetResult(stage);
+        Assert.Equal((4, 0, 25, 1), (ann.Level, ann.XP, ann.PointsTotal, res.Attempts));
+        Assert.Equal(cash + res.PrizeCash + 400, ann.UsableCash);
+        Assert.Equal(4, Progression.State.MaxRacerLevel);
+        var rows = s.RaceFinished.Container.GetComponentsInChildren<StageRewardItem>(true);
+        Assert.Equal(new[] { 1, 2, 3, 4 }, rows.OrderBy(r => r.transform.GetSiblingIndex()).Select(r => r.Position));
+        Assert.Equal(1, rows.Count(r => r.gameObject.activeSelf));
+        Assert.False(GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished));
+        Assert.Equal((1, 2, 2), (stage.Attempts, c.CurrentStage, Campaign.AvailableSaves.Single().CurrentStage));
+
+        // A retried earlier stage moves nothing; the fifth stage ends the week, and advancing starts the next one.
+        c.CurrentStage = 5;
+        Campaign.ToNextStage(c.GetStage(1, 4));
+        Assert.False(c.IsWeekFinished);
+        Campaign.ToNextStage(c.GetStage(1, 5));
+        Assert.True(c.IsWeekFinished);
+        Campaign.Advance();
+        Assert.Equal((2, 1, false), (c.CurrentWeek, c.CurrentStage, c.IsWeekFinished));
+
+        // The end of the seventh week shows the season results.
+        c.CurrentWeek = 7;
+        c.IsWeekFinished = true;
+        Campaign.Advance();
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Season Finished Menu", 10));
+        Assert.True(c.IsSeasonFinished);
+        Assert.True(s.SeasonFinished.ContinueCampaignButton.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ATopThreeSeasonGoesOnToTheNextSeasonWithTheDeadDroppedAndTheStagesCleared()
+    {
+        CampaignScene s = StartCampaign();
+        CampaignState c = Campaign.Current;
+        c.Racers[0].SetResult(new StageResult(7, 5) { Position = 1, IsFinished = true, CarId = "factory-hornet" });
+        c.Racers[3].IsDead = true;
+        Campaign.SaveState();
+        File.WriteAllText(Campaign.StageFile(c.GetStage(1, 1), "track"), "");
+        Assert.True(Campaign.StageExists(1, 1));
+        c.CurrentWeek = 7;
+        c.IsWeekFinished = true;
+        s.Root.SetActive(true);
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
+
+        Campaign.Advance();
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Season Finished Menu", 10));
+        Assert.False(s.SeasonFinished.FailCampaignButton.gameObject.activeSelf);
+        s.SeasonFinished.ContinueCampaignButton.onClick.Invoke();
+
+        // The lineup is filled up again for season 2, from its start.
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Racer List Menu", 20));
+        Assert.Equal((2, 1, 1, false, false), (c.CurrentSeason, c.CurrentWeek, c.CurrentStage, c.IsSeasonFinished, c.IsGameOver));
+        Assert.Equal(3, c.RacerCount);
+        Assert.False(Campaign.StageExists(1, 1));
+        Assert.Equal(0, c.Racers[0].PointsTotal);
+        Assert.Equal(2, Campaign.AvailableSaves.Single().CurrentSeason);
+    }
+
+    [Fact]
+    public void ASeasonOutOfTheTopThreeEndsInFailureAndBoughtFreedomEndsInSuccess()
+    {
+        foreach (bool rich in new[] { false, true })
+        {
+            CampaignScene s = StartCampaign();
+            CampaignState c = Campaign.Current;
+            Racer ann = c.Racers[0];
+            for (int i = 0; i < c.RacerCount; i++)
+                c.Racers[i].SetResult(new StageResult(7, 5) { Position = c.RacerCount - i, IsFinished = true, CarId = "factory-hornet" });
+            if (rich)
+                ann.GiveCash(600000);
+            c.IsSeasonFinished = false;
+            s.Root.SetActive(true);
+            Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
+            c.IsWeekFinished = true;
+            c.CurrentWeek = 7;
+            Campaign.Advance();
+            Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Season Finished Menu", 10));
+            Assert.False(s.SeasonFinished.ContinueCampaignButton.gameObject.activeSelf);
+            Assert.Equal(!rich, s.SeasonFinished.FailCampaignButton.gameObject.activeSelf);
+            int cash = ann.UsableCash;
+
+            (rich ? s.SeasonFinished.EndCampaignButton : s.SeasonFinished.FailCampaignButton).onClick.Invoke();
+            DialogInput.Instance.BtnOk.onClick.Invoke();
+            Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "MainMenu", 30));
+            Assert.True(Campaign.AvailableSaves.Single(x => x.Name == c.Name).IsGameOver);
+            Assert.Equal(rich ? cash - 500000 : cash, ann.UsableCash);
+            Campaign.DeleteState(c);
+        }
+    }
+
+    [Fact]
+    public void ACarUpgradeIsBoughtWithEnoughCashAndRefusedWithout()
+    {
+        CampaignScene s = StartCampaign();
+        Racer ann = Campaign.Current.Racers[0];
+        ann.Level = 5;
+        s.Root.SetActive(true);
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
+
+        CarTuning tuning = ann.CurrentCar.Tuning;
+        s.Upgrade.Load(tuning.Turbo, ann);
+        s.Upgrade.GetComponent<Button>().onClick.Invoke();
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Car Upgrade Menu", 10));
+        int cost = ProgressionLock.GetUpgradeCost(0, ann.CurrentCar.Car);
+        int cash = ann.UsableCash;
+        s.UpgradeMenu.UpgradeButton.onClick.Invoke();
+        Assert.Equal((1, cash - cost, 1), (tuning.Turbo, ann.UsableCash, s.Upgrade.Level));
+        Assert.True(ann.GetResult(1, 1).CarUpgradePerformed);
+
+        // Without the cash for the next level (after the next stage) the upgrade is refused.
+        ann.SetResult(new StageResult(1, 1));
+        ann.TakeCash(ann.UsableCash);
+        s.UpgradeMenu.UpgradeButton.onClick.Invoke();
+        Assert.True(DialogInput.Instance.IsVisible);
+        Assert.Equal((1, 0), (tuning.Turbo, ann.UsableCash));
+    }
+
+    [Fact]
+    public void CampaignRulesForDeathBetterCarsAndStageFiles()
+    {
+        CampaignScene s = StartCampaign();
+        Racer ann = Campaign.Current.Racers[0];
+        s.Root.SetActive(true);
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
+
+        // A faster car needs its price (and its level); none is faster than the fastest.
+        ann.Level = 30;
+        ann.TakeCash(ann.UsableCash);
+        Assert.False(Campaign.CanGetABetterCar(ann));
+        ann.GiveCash(1000000);
+        Assert.True(Campaign.CanGetABetterCar(ann));
+        ann.Buy(CachedResources.CampaignCars.OrderBy(car => car.SpeedIndex).Last());
+        Assert.False(Campaign.CanGetABetterCar(ann));
+
+        // A stage exists while its track file does.
+        string file = Campaign.StageFile(Campaign.CurrentStage(), "track");
+        Assert.EndsWith("/stage_1_1.track", file);
+        File.WriteAllText(file, "");
+        Assert.True(Campaign.StageExists(1, 1));
+        File.Delete(file);
+        Assert.False(Campaign.StageExists(1, 1));
+
+        // A dead player's advance ends the campaign.
+        ann.IsDead = true;
+        Campaign.Advance();
+        Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "MainMenu", 30));
+        Assert.True(Campaign.AvailableSaves.Single().IsGameOver);
+    }
+
+    // ---- scene assembly: objects and fields as a scene or prefab holds them ----
+
+    /// The objects that the track generator places, as the prefabs under Resources/Prefabs/Objects would give them.
+    static readonly string[] PrefabNames = {
+        "Wall01", "Wall02", "Wall03", "Wall04", "Wall05", "Wall06", "Wall07", "Ramp01", "Ramp02", "Barrel", "PuddleOil01",
+        "PuddleOil02", "PuddleOil03", "PuddleIce01", "PuddleIce02", "RainPuddle01", "RainPuddle02", "Building01", "Building02",
+        "Building03", "Building04", "Building05", "Building06", "Building07", "Building08", "Building09", "Building10",
+        "Building11", "CityBuilding01", "CityBuilding02", "CityBuilding03", "CityBuilding04", "Vault01", "SolarPanels01",
+        "Silo01", "Rock01", "Rock02", "Rock03", "Rock04", "RockDesert01", "RockDesert02", "Forest01", "CityTreeSquare03",
+        "FlowerCircle", "TrafficCone", "TireBlue", "TireRed", "Bush01", "Bush02", "Bush03", "Bush04", "Bush05", "Bush06",
+        "CrowdCircle", "StreetLamp01" };
+
+    sealed class CampaignScene
+    {
+        public GameObject Root, Prefabs;
+        public CampaignRaceFinishedMenu RaceFinished;
+        public CampaignSeasonFinishedMenu SeasonFinished;
+        public CarUpgradeMenu UpgradeMenu;
+        public CarUpgradeButton Upgrade;
+    }
+
+    /// A new campaign of Ann (a car and some cash) and three AI racers, lineup chosen, introductions made, its
+    /// first stage generated (booting first if needed); then the Campaign scene, built inactive: its menus under the
+    /// menu switch.
+    static CampaignScene StartCampaign()
+    {
+        if (LoadingScreen.Instance == null)
+            Boot();
+        GameObject menu = Root("Main Menu");
+        GenParams(menu);
+        menu.SetActive(true);
+        Campaign.CreateNew("Run " + Guid.NewGuid().ToString("N"));
+        Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "Campaign", 30));
+        CampaignState c = Campaign.Current;
+        foreach (string name in new[] { "Ann", "Bo", "Cy", "Di" })
+        {
+            var r = new Racer { Name = name, IsHuman = name == "Ann", Avatar = name, AiSkill = 0.5f };
+            r.GiveCash(200000);
+            Assert.True(r.Buy(CachedResources.GetCar("factory-hornet")));
+            c.AddRacer(r);
+        }
+        c.IsRacersSelected = c.IsLoreIntroductionMade = c.IsSeasonIntroductionMade = true;
+        c.AddStage(new CampaignStage { WeekNumber = 1, StageNumber = 1 });
+        Campaign.SaveState();
+
+        var s = new CampaignScene { Root = Root("Campaign") };
+        GenParams(s.Root);
+        Node("EventSystem", s.Root).AddComponent<EventSystem>();
+        Add<GraphicsResources>("Graphics", s.Root).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
+        GameObject canvas = Node("Canvas", s.Root);
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<MenuSwitch>().FirstMenu = "Campaign Main Menu";
+        Add<CampaignMainMenu>(Menu("Campaign Main Menu", canvas));
+        GameObject dashboard = Menu("Campaign Dashboard Menu", canvas);
+        Menu("Racer List Menu", canvas);
+        Menu("Cutscene Menu", canvas);
+
+        s.Prefabs = Node("Prefabs", s.Root);
+        s.Prefabs.SetActive(false);
+        GameObject row = Node("Reward Row", s.Prefabs);
+        var rowItem = Add<StageRewardItem>(row);
+        var entry = Add<StageRewardItemEntry>("Entry", row);
+        Set(entry, "RewardIcons", new Sprite[Enum.GetValues(typeof(StageReward.Type)).Length]);
+        Set(rowItem, "ItemEntryPrefab", entry);
+        s.RaceFinished = Add<CampaignRaceFinishedMenu>(Menu("Campaign Race Finished Menu", canvas));
+        s.RaceFinished.RewardPrefab = rowItem;
+        s.SeasonFinished = Add<CampaignSeasonFinishedMenu>(Menu("Campaign Season Finished Menu", canvas));
+        s.SeasonFinished.RewardPrefab = rowItem;
+
+        s.UpgradeMenu = Add<CarUpgradeMenu>(Menu("Car Upgrade Menu", canvas));
+        s.UpgradeMenu.Bars = new[] { Add<Image>("Bar 1", canvas), Add<Image>("Bar 2", canvas), Add<Image>("Bar 3", canvas) };
+        s.UpgradeMenu.BuyButton = Add<CarUpgradeBuyButton>(s.UpgradeMenu.UpgradeButton.gameObject);
+        s.UpgradeMenu.CarStats = Add<CarStatsContainer>("Stats", s.UpgradeMenu.gameObject);
+        s.UpgradeMenu.CarPreviewImage = Add<CarPreviewImage>("Preview", s.UpgradeMenu.gameObject);
+        s.Upgrade = Btn<CarUpgradeButton>("Turbo Upgrade", dashboard);
+        s.Upgrade.UpgradeType = CarUpgrade.UpgradeType.TURBO;
+        return s;
+    }
+
+    static void Boot()
+    {
+        BootScene.Load();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
+        LoadingScreen.Instance.FadeOutIfNecessary();
+        Assert.True(Host.RunUntil(() => !LoadingScreen.Instance.IsVisible, 120));
+    }
+
+    /// The scene's game resources with the shipped track templates.
+    static GameResources GenParams(GameObject scene)
+    {
+        var res = Add<GameResources>("Game Resources", scene);
+        res.GenParams = Resources.LoadAll<TrackGenerationParamsSO>("TrackGeneration");
+        return res;
+    }
+
+    static GameObject Node(string name, GameObject parent = null)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        if (parent != null)
+            go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    /// A scene root, built inactive so that its objects' fields are set before they wake.
+    static GameObject Root(string name)
+    {
+        GameObject go = Node(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    static GameObject Menu(string name, GameObject canvas)
+    {
+        GameObject go = Node(name, canvas);
+        go.AddComponent<CanvasGroup>();
+        go.AddComponent<SwitchableMenu>().MenuName = name;
+        return go;
+    }
+
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+
+    static T Add<T>(GameObject go) where T : Component => Ui(go.AddComponent<T>());
+    static T Add<T>(string name, GameObject parent) where T : Component => Add<T>(Node(name, parent));
+
+    /// A component on a button of its own.
+    static T Btn<T>(string name, GameObject parent) where T : Component
+    {
+        GameObject go = Node(name, parent);
+        go.AddComponent<Button>();
+        return Add<T>(go);
+    }
+
+    static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type> {
+        { typeof(TMP_Text), typeof(TextMeshProUGUI) }, { typeof(Graphic), typeof(Image) }, { typeof(Renderer), typeof(SpriteRenderer) } };
+
+    /// Gives a component the engine parts its scene gives it: each unset engine component or object field a child of its
+    /// own, each unset list an empty one. The game's own components and art are left to the test.
+    static T Ui<T>(T c) where T : Component
+    {
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly)
+                    continue;
+                object v = f.GetValue(c);
+                if (v != null && !(v is UnityEngine.Object o && o == null))
+                    continue;
+                Type ft = f.FieldType;
+                if (ft.IsArray)
+                    f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                else if (ft == typeof(GameObject))
+                    f.SetValue(c, Node(f.Name, c.gameObject));
+                else if (ft == typeof(Transform) || ft == typeof(RectTransform))
+                    f.SetValue(c, Node(f.Name, c.gameObject).transform);
+                else if (typeof(Component).IsAssignableFrom(ft) && (ft.Namespace ?? "").Split('.')[0] is "UnityEngine" or "TMPro")
+                    f.SetValue(c, Node(f.Name, c.gameObject).AddComponent(Concrete.TryGetValue(ft, out Type k) ? k : ft));
+            }
+        return c;
+    }
+}

@@ -1,0 +1,345 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using GameInput;
+using Rewired;
+using Rewired.Config;
+using Rewired.Data.Mapping;
+using Rewired.HID;
+using Rewired.HID.Drivers;
+using Rewired.Integration.UnityUI;
+using Rewired.Libraries.SharpDX.DirectInput;
+using Rewired.Platforms;
+using Rewired.UI.ControlMapper;
+using SelteNia;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// The game's input: driving, menu navigation, map categories and the control mapper, read through Rewired.
+public class InputTests : GameTest
+{
+    const int Steer = 0, Throttle = 1, Brake = 2, Pause = 3, Handbrake = 5, UIBack = 16, Nitro = 18;
+
+    readonly List<string> heard = new List<string>();
+
+    public InputTests()
+    {
+        // What the game's Rewired data holds: the categories and the race actions, each bound on the keyboard.
+        Host.DefineMapCategory(1, "Menu");
+        Host.DefineMapCategory(2, "Race");
+        foreach (int action in new[] { Steer, Throttle, Brake, Pause, Handbrake, Nitro })
+        {
+            Host.DefineAction(action, "Action" + action, 2);
+            Host.MapElement(0, action, "Key" + action);
+        }
+        Host.DefineAction(UIBack, "Back", 1);
+        Host.MapElement(0, UIBack, "Escape");
+        ConfigurationState.DemoMode = 0;
+        ConfigurationState.ForceAI = false;
+        ConfigurationState.RaceModeType = RaceMode.RaceModeType.Race;
+    }
+
+    static T Make<T>(string name = null, bool active = true) where T : Component
+    {
+        var go = new GameObject(name ?? typeof(T).Name);
+        go.SetActive(active);
+        return go.AddComponent<T>();
+    }
+
+    /// A player's car as its prefab holds it, with the input read by the driving code (the rest of the prefab is not
+    /// needed for input, so it stays inactive).
+    static CarInput PlayerCar()
+    {
+        var car = Make<Car>("Car", active: false);
+        car.PlayerNumber = 1;
+        var input = car.gameObject.AddComponent<CarInput>();
+        input.Initialize();
+        return input;
+    }
+
+    [Fact]
+    public void DrivingActionsReachTheCarInput()
+    {
+        Make<RewiredInputHandler>();
+        CarInput input = PlayerCar();
+        Host.SetAction(0, Throttle, 0.8f);
+        Host.SetAction(0, Brake, 0.5f);
+        Host.SetAction(0, Steer, -0.6f);
+        Host.SetAction(0, Handbrake, 1f);
+        Host.SetAction(0, Nitro, 1f);
+        Host.Frame();
+
+        Assert.Equal((0.8f, 0.5f, -0.6f), (input.GetAccelerationAxis(), input.GetBrakeAxis(), input.GetSteeringAxis()));
+        Assert.True(input.GetHandbrake());
+        Assert.True(input.GetNitro());
+
+        input.ForceFullThrottle = true;
+        input.ForceInverseSteering = true;
+        Assert.Equal((1f, 0.25f, 0.6f), (input.GetAccelerationAxis(), input.GetBrakeAxis(), input.GetSteeringAxis()));
+        Assert.False(input.GetHandbrake());
+    }
+
+    [Fact]
+    public void ASwitchedOffCategoryReadsNothing()
+    {
+        Make<RewiredInputHandler>();
+        CarInput input = PlayerCar();
+        Host.SetAction(0, Throttle, 1f);
+        Msg.Trigger("msg.on_input_deactivate_cat", "Race");
+        Assert.Equal(0f, input.GetAccelerationAxis());
+        Assert.False(input.GetNitro());
+
+        Msg.Trigger("msg.on_input_activate_cat", "Race");
+        Assert.Equal(1f, input.GetAccelerationAxis());
+    }
+
+    [Fact]
+    public void BackAndPauseActionsSendTheirMessages()
+    {
+        var events = Make<EventSystem>();
+        events.gameObject.AddComponent<RewiredStandaloneInputModule>();
+        var canvas = Make<GraphicRaycaster>("Canvas");
+        canvas.tag = "MainCanvas";
+        LoadingScreen.Instance = Make<LoadingScreen>(active: false);
+        Make<UINavigationCrutch>();
+        Msg.Subscribe("msg.on_menu_back", () => heard.Add("back"));
+        Msg.Subscribe("msg.on_show_pause_panel", (string who) => heard.Add("pause " + who));
+        Host.Frame();
+
+        Host.SetAction(0, UIBack, 1f);
+        Host.Frame();
+        Host.SetAction(0, UIBack, 0f);
+        Host.SetAction(0, Pause, 1f);
+        Host.Frame();
+        Host.Frame();
+        Assert.Equal(new[] { "back", "pause Player 1" }, heard);
+        Assert.Equal("Escape", UINavigationCrutch.BackButtonName);
+    }
+
+    [Fact]
+    public void TheControlMapperOpensAndClosesAndBindingsAreSavedAndLoaded()
+    {
+        Make<EventSystem>();
+        var canvas = Make<CanvasGroup>("Canvas");
+        canvas.tag = "MainCanvas";
+        // The scene wires the mapper's screen events to the game's messages.
+        var mapper = Make<ControlMapper>();
+        var utils = mapper.gameObject.AddComponent<ControlMapperUtils>();
+        mapper.onScreenOpened.AddListener(() => utils.Trigger("msg.on_input_mapper_visible"));
+        mapper.onScreenClosed.AddListener(() => utils.Trigger("msg.on_input_mapper_hidden"));
+        Make<RewiredInputHandler>();
+        Msg.Subscribe("msg.on_input_mapper_hidden", () => heard.Add("hidden"));
+        Host.Frame();
+
+        Msg.Trigger("msg.on_input_show_mapper");
+        Assert.True(mapper.isOpen);
+        Assert.False(canvas.interactable);
+        Host.MapElement(0, Throttle, "Up Arrow");
+        mapper.Close(false);
+        Assert.True(canvas.interactable);
+        Assert.Equal(new[] { "hidden" }, heard);
+
+        utils.SaveSettings();
+        Host.Reset();
+        var bindings = new List<ActionElementMap>();
+        ReInput.players.GetPlayer(0).controllers.maps.GetElementMapsWithAction(Throttle, false, bindings);
+        Assert.Equal(new[] { "Key1", "Up Arrow" }, bindings.ConvertAll(b => b.elementIdentifierName));
+        Assert.Equal(0, ReInput.players.GetPlayer(1).controllers.maps.GetElementMapsWithAction(Throttle, false, bindings));
+    }
+}
+
+/// 003_part: the Windows input sources' own logic (HID parsing, key and mouse state, the joystick id registry).
+public class InputSourceTests : GameTest
+{
+    /// A driver as Rewired's HID drivers are: it parses its device's report (here byte 0 the buttons, 1 the X axis, 2
+    /// the hat) into its elements.
+    class ReportDriver : HIDDeviceDriver
+    {
+        public ReportDriver()
+        {
+            buttons = new[] { new HIDButton(), new HIDButton() };
+            axes = new[] { new HIDAxis { hidInfo = new HIDInfo { usagePage = 1, usage = 0x30, bitSize = 8, logicalMin = 0, logicalMax = 255 } } };
+            hats = new[] { new HIDHat { hidInfo = new HIDInfo { usagePage = 1, usage = 0x39, bitSize = 4, logicalMin = 0, logicalMax = 7 } } };
+        }
+
+        public override void ParseInputReport(IntPtr report, int length, float timestamp)
+        {
+            byte pressed = Marshal.ReadByte(report, 0);
+            for (int i = 0; i < buttons.Length; i++) buttons[i].rawValue = (pressed & (1 << i)) != 0;
+            axes[0].rawValue = Marshal.ReadByte(report, 1);
+            hats[0].rawValue = Marshal.ReadByte(report, 2);
+        }
+    }
+
+    static HidDevice Device(HidElement[] buttonCaps = null, HidValueCaps[] valueCaps = null) => new HidDevice("hid#test", buttonCaps, valueCaps);
+
+    static void Send(HidJoystick joystick, params byte[] report)
+    {
+        IntPtr buffer = Marshal.AllocHGlobal(report.Length);
+        Marshal.Copy(report, 0, buffer, report.Length);
+        joystick.UpdateValue(buffer, report.Length, 0, 0, 0f);
+        Marshal.FreeHGlobal(buffer);
+    }
+
+    [Fact]
+    public void AHidReportIsParsedIntoButtonsAxesAndHats()
+    {
+        var joystick = new HidJoystick(0, JoystickSourceType.RawInput, IntPtr.Zero, Device(), new ReportDriver(), null);
+        var axes = (CachedAxisSource)joystick.ElementIdentifier;
+        Assert.Equal((2, 1, 1), (joystick.ButtonCount, joystick.AxisCount, joystick.PovCount));
+        Assert.Equal(-1, joystick.AxisValues[0]);
+
+        Send(joystick, 0b01, 255, 2);
+        Assert.Equal(new[] { true, false }, joystick.ButtonStates);
+        Assert.Equal(1f, axes.GetAxisValue(0));
+        Assert.Equal(9000, joystick.AxisValues[0]);
+
+        joystick.UpdateFinished();
+        Send(joystick, 0b10, 127, 8);
+        Assert.Equal(new[] { false, true }, joystick.ButtonStates);
+        Assert.Equal(0f, axes.GetAxisValue(0));
+        Assert.Equal(-1, joystick.AxisValues[0]);
+        Send(joystick, 0, 0, 7);
+        Assert.Equal(-1f, axes.GetAxisValue(0));
+        Assert.Equal(31500, joystick.AxisValues[0]);
+    }
+
+    [Fact]
+    public void SignedAxesAreSignExtendedAndAnalogButtonsReadFromZero()
+    {
+        var signed = new HidAxisElement(0, 1, 0x31, 0, 8, -128, 127, -128, 127, 0, 0, 0, false);
+        signed.RawValue = 0x80;
+        Assert.Equal(-65535, signed.Value);
+        var analogButton = new HidAxisElement(0, 9, 1, 0, 8, 0, 255, 0, 255, 0, 0, 0, true);
+        Assert.Equal(0, analogButton.Value);
+        analogButton.RawValue = 255;
+        Assert.Equal(65535, analogButton.Value);
+    }
+
+    [Fact]
+    public void HidJoystick2BuildsItsElementsFromTheCapsAndReadsNothingWithoutHidDll()
+    {
+        var buttons = new HidElement { UsagePage = 9, IsRange = true, Range = new HidElement.ElementUsageRange { UsageMin = 1, UsageMax = 4 } };
+        var x = new HidValueCaps { UsagePage = 1, ReportCount = 1, BitSize = 8, LogicalMax = 255, NotRange = new HidValueCaps.ValueUsage { Usage = 0x30 } };
+        var hat = new HidValueCaps { UsagePage = 1, ReportCount = 1, BitSize = 4, LogicalMax = 7, NotRange = new HidValueCaps.ValueUsage { Usage = 0x39, DataIndex = 1 } };
+        var wheel = new HidValueCaps { UsagePage = 12, ReportCount = 1, BitSize = 8, LogicalMax = 255, NotRange = new HidValueCaps.ValueUsage { Usage = 0x238 } };
+        var joystick = new HidJoystick2(0, JoystickSourceType.RawInput, 0, Device(new[] { buttons }, new[] { x, hat, wheel }));
+
+        Assert.Equal((4, 1, 1), (joystick.ButtonCount, joystick.AxisCount, joystick.PovCount));
+        IntPtr report = Marshal.AllocHGlobal(3);
+        Marshal.Copy(new byte[] { 0, 255, 2 }, 0, report, 3);
+        joystick.UpdateValue(report, 3, 1, 3, 0f);
+        Marshal.FreeHGlobal(report);
+        Assert.Equal(0, ((RawAxisMapper)joystick.ElementIdentifier).GetRawAxisValue(RawInputAxis.X, 0));
+        Assert.Equal(-1, joystick.AxisValues[0]);
+        Assert.DoesNotContain(true, joystick.ButtonStates);
+    }
+
+    static KeyboardInputEvent Key(KeyCode2 key, KeyEventKind state, int makeCode = 0) =>
+        new KeyboardInputEvent { Key = key, State = state, MakeCode = makeCode };
+
+    [Fact]
+    public void KeyEventsSetAndClearKeyStates()
+    {
+        var keyboard = new KeyboardSource(UpdateLoopSetting.Update);
+        var data = new ControllerDataUpdater(0, 132);
+        int a = Array.IndexOf(Consts._keyboardKeyValues, (int)KeyCode.A);
+        int rightShift = Array.IndexOf(Consts._keyboardKeyValues, (int)KeyCode.RightShift);
+
+        keyboard.ApplyKeyEvent(Key(KeyCode2.A, KeyEventKind.Pressed));
+        keyboard.ApplyKeyEvent(Key(KeyCode2.Shift, KeyEventKind.Pressed, 54));
+        Host.Frame();
+        keyboard.UpdateInputData(data);
+        Assert.True(data.buttonValues[a] && data.buttonValues[rightShift]);
+
+        // A tap between two reads shows for one read.
+        keyboard.ApplyKeyEvent(Key(KeyCode2.A, KeyEventKind.Released));
+        keyboard.ApplyKeyEvent(Key(KeyCode2.A, KeyEventKind.Pressed));
+        keyboard.ApplyKeyEvent(Key(KeyCode2.A, KeyEventKind.Released));
+        keyboard.UpdateInputData(data);
+        Assert.True(data.buttonValues[a]);
+        Host.Frame();
+        keyboard.UpdateInputData(data);
+        Assert.False(data.buttonValues[a]);
+        Assert.True(data.buttonValues[rightShift]);
+    }
+
+    [Fact]
+    public void MouseEventsGiveButtonsDeltasAndWheel()
+    {
+        var mouse = new MouseInputSource(UpdateLoopSetting.Update);
+        var data = new ControllerDataUpdater(3, 5);
+        Host.Frame();
+        mouse.DispatchEvent(new HidInputEvent { Device = HidDeviceInfo.LeftButtonDown, Value = 4, Flags = 6 });
+        mouse.DispatchEvent(new HidInputEvent { Value = 6 });
+        mouse.DispatchEvent(new HidInputEvent { Device = HidDeviceInfo.Wheel, UsagePage = -240 });
+        mouse.UpdateInputData(data);
+        Assert.Equal(new[] { 5f, -3f, -2f }, data.axisValues);
+        Assert.Equal(new[] { true, false, false, false, false }, data.buttonValues);
+
+        Host.Frame();
+        mouse.DispatchEvent(new HidInputEvent { Device = HidDeviceInfo.Wheel, UsagePage = 30 });
+        mouse.UpdateInputData(data);
+        Assert.Equal(new[] { 0f, 0f, 1f }, data.axisValues);
+        Assert.True(data.buttonValues[0]);
+
+        mouse.DispatchEvent(new HidInputEvent { Device = (HidDeviceInfo)2 });
+        Host.Frame();
+        mouse.UpdateInputData(data);
+        Assert.False(data.buttonValues[0]);
+    }
+
+    [Fact]
+    public void TheRegistryGivesARepluggedJoystickItsIds()
+    {
+        int nextId = 0;
+        var manager = new JoystickInputManager(UpdateLoopSetting.Update, false, IntPtr.Zero, UnknownMap, () => nextId++);
+        manager.Initialize();
+        Guid padA = Guid.NewGuid(), padB = Guid.NewGuid();
+
+        object a = Plug(manager, (padA, "Pad A"))[0];
+        Plug(manager, (padA, "Pad A"), (padB, "Pad B"));
+        object b = Plug(manager, (padB, "Pad B"))[0];
+        object[] again = Plug(manager, (padA, "Pad A"), (padB, "Pad B"));
+
+        Assert.Equal((0, 1), (Id(a), Id(b)));
+        Assert.Equal(new[] { 0, 1 }, Array.ConvertAll(again, Id));
+        object c = Plug(manager, (Guid.NewGuid(), "Pad C"), (padA, "Pad A"))[1];
+        Assert.Equal(2, Id(c));
+    }
+
+    static HardwareJoystickMap_InputManager UnknownMap(BridgedControllerHWInfo info) =>
+        new HardwareJoystickMap_InputManager { isUnknownController = true, map = new HardwareJoystickMap.Platform_DirectInput_Base() };
+
+    static int Id(object joystick) => (int)joystick.GetType().GetProperty("rewiredId").GetValue(joystick);
+
+    /// The devices the DirectInput enumeration would find after a plug or unplug, handed to the manager as its
+    /// enumeration does (DirectInput itself finds none here); returns the manager's joysticks in order.
+    static object[] Plug(JoystickInputManager manager, params (Guid guid, string name)[] devices)
+    {
+        const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        Type record = typeof(JoystickInputManager).GetNestedType("DeviceRecord", any);
+        Type bridged = typeof(JoystickInputManager).GetNestedType("BridgedJoystick", any);
+        Type state = typeof(JoystickInputManager).GetNestedType("JoystickButtonState", any);
+        var records = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(record));
+        foreach ((Guid guid, string name) in devices)
+        {
+            var source = new ControllerInputSource(new DirectInput(), guid);
+            var info = new DeviceInfo2 { InstanceGuid = guid, ProductName = name };
+            object joystick = Activator.CreateInstance(bridged, Activator.CreateInstance(state, source, UpdateLoopSetting.Update),
+                (Func<BridgedControllerHWInfo, HardwareJoystickMap_InputManager>)UnknownMap);
+            bridged.GetField("instanceGuidValue").SetValue(joystick, guid);
+            bridged.GetField("defaultName").SetValue(joystick, name);
+            records.Add(Activator.CreateInstance(record, joystick, info));
+        }
+        typeof(JoystickInputManager).GetMethod("ApplyJoystickList", any).Invoke(manager, new object[] { records });
+        var list = (IList)typeof(JoystickInputManager).GetField("devices", any).GetValue(manager);
+        var result = new object[list.Count];
+        list.CopyTo(result, 0);
+        return result;
+    }
+}

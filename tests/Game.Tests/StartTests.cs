@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using System.IO;
+using SelteNia;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// The start: the boot scene, the resource cache, scene switching, the dialog, the version check.
+public class StartTests : GameTest
+{
+    readonly List<string> log = new List<string>();
+
+    public StartTests()
+    {
+        Application.logMessageReceived += OnLog;
+    }
+
+    public override void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        base.Dispose();
+    }
+
+    void OnLog(string message, string stack, LogType type) => log.Add(type + ": " + message);
+
+    static void BootToMainMenu()
+    {
+        BootScene.Load();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
+    }
+
+    [Fact]
+    public void ANewUserBootsToTheMainMenu()
+    {
+        Assert.Equal(0, Program.Main(new string[0]));
+
+        Assert.Equal("MainMenu", SceneSwitch.CurrentScene);
+        Assert.False(CachedResources.IsLoading);
+        Assert.Equal(4, CachedResources.AllFactoryCars.Count);
+        Assert.Equal(3, CachedResources.AllPaintJobNames.Count);
+        Assert.Empty(CachedResources.CustomCars);
+        Assert.NotNull(CachedResources.LoadTrackData("Demo", false));
+        Assert.DoesNotContain(log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+    }
+
+    [Fact]
+    public void TheCacheFindsCustomCarsAndTracksAndSkipsBlankAndOldCars()
+    {
+        string cars = Path.Combine(DataDir, "Data/Cars");
+        WriteCar(Path.Combine(cars, "mine/item.car"), "custom-1", "Homebuilt", CarSO.VERSION);
+        WriteCar(Path.Combine(cars, "old/item.car"), "custom-2", "Relic", CarSO.VERSION - 1);
+        FileUtils.WriteTextZipped(Path.Combine(cars, "blank/item.car"), " ");
+        FileUtils.WriteTextZipped(Path.Combine(DataDir, "Data/Tracks/My Track/item.track"), JsonUtility.ToJson(new TrackData()));
+
+        BootToMainMenu();
+
+        CarSO car = Assert.Single(CachedResources.CustomCars);
+        Assert.Equal("Homebuilt", car.Model);
+        Assert.Same(car, CachedResources.GetCar("custom-1"));
+        Assert.Null(CachedResources.GetCar("custom-2"));
+        Assert.Equal(new[] { "My Track" }, CachedResources.CustomTrackNames);
+        Assert.Contains(log, l => l.StartsWith("Warning: Car") && l.Contains("old version 2"));
+        Assert.Contains(log, l => l.StartsWith("Warning: Skipping custom car, JSON file is blank"));
+    }
+
+    static void WriteCar(string path, string id, string model, int version)
+    {
+        var car = ScriptableObject.CreateInstance<CarSO>();
+        car.Id = id;
+        car.Model = model;
+        car.EditorVersion = version;
+        FileUtils.WriteTextZipped(path, JsonUtility.ToJson(car));
+    }
+
+    [Fact]
+    public void AMenuButtonWithASceneNameSwitchesTheSceneBehindTheLoadingScreen()
+    {
+        BootToMainMenu();
+        LoadingScreen.Instance.FadeOutIfNecessary();
+        Assert.True(Host.RunUntil(() => !LoadingScreen.Instance.IsVisible, 120));
+
+        var go = new GameObject("Quick Race", typeof(RectTransform));
+        var button = go.AddComponent<Button>();
+        go.AddComponent<MenuButton>().LoadScene = "QuickRaceSetup";
+        Host.Frame();
+        button.onClick.Invoke();
+
+        Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "QuickRaceSetup", 10));
+        Assert.True(go == null);
+        // The loaded scene fades the loading screen out once it is ready.
+        LoadingScreen.Instance.FadeOutIfNecessary();
+        Assert.True(Host.RunUntil(() => !LoadingScreen.Instance.IsVisible, 120));
+    }
+
+    [Fact]
+    public void AConfirmationCallsBackOnYesOnlyAndTheDialogMessagesAreSent()
+    {
+        BootToMainMenu();
+        var dialog = DialogInput.Instance;
+        int shown = 0, hidden = 0, confirmed = 0, cancelled = 0;
+        Msg.Subscribe("msg.on_dialog_visible", () => shown++);
+        Msg.Subscribe("msg.on_dialog_hidden", () => hidden++);
+
+        dialog.ShowConfirmationDialog("Sure?", _ => confirmed++, () => cancelled++);
+        Assert.True(dialog.IsVisible && dialog.Window.activeSelf && dialog.BtnCancel.gameObject.activeSelf);
+        dialog.BtnCancel.onClick.Invoke();
+        Assert.Equal((0, 1), (confirmed, cancelled));
+
+        dialog.ShowConfirmationDialog("Sure?", _ => confirmed++, () => cancelled++);
+        dialog.BtnOk.onClick.Invoke();
+        Assert.Equal((1, 1), (confirmed, cancelled));
+        Assert.False(dialog.IsVisible || dialog.Window.activeSelf);
+        Assert.Equal((2, 2), (shown, hidden));
+
+        // An information dialog has no cancel; a read-only one passes its text back.
+        string got = null;
+        dialog.ShowInformationDialog("Note");
+        Assert.False(dialog.BtnCancel.gameObject.activeSelf);
+        dialog.ShowReadOnlyDialog("Delete?", "My Track", s => got = s);
+        dialog.BtnOk.onClick.Invoke();
+        Assert.Equal("My Track", got);
+        Assert.Equal((3, 3), (shown, hidden));
+    }
+
+    [Fact]
+    public void TheVersionCheckWithoutANetworkEndsOnItsErrorPath()
+    {
+        BootToMainMenu();
+        LoadingScreen.Instance.FadeOutIfNecessary();
+        new GameObject("Version").AddComponent<TextMeshProUGUI>().gameObject.AddComponent<VersionInfo>();
+        var go = new GameObject("Version Check");
+        go.SetActive(false);
+        var menu = go.AddComponent<VersionCheckMenu>();
+        menu.CheckHeaderText = new GameObject("Header").AddComponent<TextMeshProUGUI>();
+        menu.NewChangesText = new GameObject("Changes").AddComponent<TextMeshProUGUI>();
+        go.SetActive(true);
+
+        Assert.True(Host.RunUntil(() => menu.CheckHeaderText.text == "COULD NOT CHECK FOR UPDATES", 300));
+        Assert.Contains("no network connection", menu.NewChangesText.text);
+        Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+    }
+}

@@ -1,0 +1,274 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// The track: random generation (closed and open, from a seed), the road, its collider ring and checkpoints, track files,
+/// path validation and the quick race pre-generation.
+public class TrackTests : GameTest
+{
+    Track track;
+    GenerateTrack gen;
+    ObjectsEditor objects;
+
+    /// The objects that the track generator places, as the prefabs under Resources/Prefabs/Objects would give them.
+    static readonly string[] PrefabNames = {
+        "Wall01", "Wall02", "Wall03", "Wall04", "Wall05", "Wall06", "Wall07", "Ramp01", "Ramp02", "Barrel", "PuddleOil01",
+        "PuddleOil02", "PuddleOil03", "PuddleIce01", "PuddleIce02", "RainPuddle01", "RainPuddle02", "Building01", "Building02",
+        "Building03", "Building04", "Building05", "Building06", "Building07", "Building08", "Building09", "Building10",
+        "Building11", "CityBuilding01", "CityBuilding02", "CityBuilding03", "CityBuilding04", "Vault01", "SolarPanels01",
+        "Silo01", "Rock01", "Rock02", "Rock03", "Rock04", "RockDesert01", "RockDesert02", "Forest01", "CityTreeSquare03",
+        "FlowerCircle", "TrafficCone", "TireBlue", "TireRed", "Bush01", "Bush02", "Bush03", "Bush04", "Bush05", "Bush06",
+        "CrowdCircle", "StreetLamp01" };
+
+    static GameObject Obj(string name, Transform parent, params System.Type[] components)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent, false);
+        foreach (var t in components) go.AddComponent(t);
+        return go;
+    }
+
+    /// Boots to the main menu (the resource cache and its factory track), then builds the track scene: resources with
+    /// the generation params, the track with its road, path, generator and surfaces, the objects editor and prefabs.
+    void LoadTrackScene()
+    {
+        BootScene.Load();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
+        var scene = new GameObject("Track Scene");
+        scene.SetActive(false);
+        var prefabs = Obj("Prefabs", scene.transform).transform;
+        prefabs.gameObject.SetActive(false);
+        var cache = typeof(CachedResources).GetField("gameObjects", BindingFlags.Instance | BindingFlags.NonPublic)
+            .GetValue(Object.FindObjectOfType<CachedResources>()) as Dictionary<string, GameObject>;
+        foreach (string name in PrefabNames)
+            cache[Path.Combine("Prefabs/Objects", name)] = Obj(name, prefabs, typeof(BoxCollider), typeof(SphereCollider), typeof(EditableObject));
+
+        Obj("Game Resources", scene.transform, typeof(GameResources)).GetComponent<GameResources>().GenParams =
+            Resources.LoadAll<TrackGenerationParamsSO>("TrackGeneration");
+        var go = Obj("Track", scene.transform, typeof(PathCreator), typeof(MeshFilter), typeof(MeshRenderer), typeof(RacingPath),
+            typeof(RoadCreator), typeof(GenerateTrack), typeof(Track));
+        track = go.GetComponent<Track>();
+        track.TrackSurface = Obj("Road Surface", go.transform, typeof(DrivableSurface)).GetComponent<DrivableSurface>();
+        track.GroundSurface = Obj("Ground Surface", go.transform, typeof(DrivableSurface)).GetComponent<DrivableSurface>();
+        go.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+        objects = Obj("Objects", go.transform, typeof(ObjectGrid), typeof(BoxCollider), typeof(ObjectsEditor)).GetComponent<ObjectsEditor>();
+        objects.ObjectsContainer = objects.transform;
+        var road = go.GetComponent<RoadCreator>();
+        var line = Obj("StartFinish", prefabs, typeof(BoxCollider), typeof(StartFinish), typeof(SpriteRenderer)).GetComponent<StartFinish>();
+        (line.BoxCollider, line.FlagImage, line.PossibleSprites, road.StartPlacePrefab) =
+            (line.GetComponent<BoxCollider>(), line.GetComponent<SpriteRenderer>(), new Sprite[1], line.gameObject);
+        road.CheckpointPrefab = Obj("Checkpoint", prefabs, typeof(CapsuleCollider), typeof(TrackCheckpoint)).GetComponent<TrackCheckpoint>();
+        road.CheckpointPrefab.Col = road.CheckpointPrefab.GetComponent<CapsuleCollider>();
+        road.TrackColliderPiecePrefab = Obj("Collider Piece", prefabs, typeof(BoxCollider), typeof(TrackColliderPiece)).GetComponent<TrackColliderPiece>();
+        go.GetComponent<PathCreator>().path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
+        gen = go.GetComponent<GenerateTrack>();
+        (gen.roadCr, gen.pc, gen.objectEditor) = (road, go.GetComponent<PathCreator>(), objects);
+        typeof(GenerateTrack).GetField("track", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gen, track);
+        scene.SetActive(true);
+        Host.Frame();
+    }
+
+    /// A random track as a random race makes it: the placed objects cleared, the track loaded, then generated from the
+    /// params and seed.
+    List<Vector2> Generate(string paramsName, int seed)
+    {
+        objects.Clear();
+        track.Load();
+        gen.Params = GameResources.Instance.GenerationParams(paramsName);
+        gen.TrackSeed = seed;
+        gen.Generate();
+        Host.Frame();
+        return track.Data.Path.FullPoints;
+    }
+
+    static float DistanceToPath(CurvePath path, Vector2 p) => path.CalculateEvenlySpacedPoints(0.5f, 1f).Min(q => Vector2.Distance(p, q));
+
+    [Fact]
+    public void AClosedTrackIsGeneratedFromItsSeed()
+    {
+        LoadTrackScene();
+        var first = Generate("Default", 11);
+        Assert.True(track.Data.Path.IsClosed);
+        Assert.True(track.Data.Path.IsValid);
+        Assert.Same(track.Data.Path, track.pc.path);
+        Assert.Equal((11, "Default"), (track.Data.Seed, track.Data.TrackGenerationTemplate));
+        Assert.NotEmpty(objects.Objects);
+
+        Assert.Equal(first, Generate("Default", 11));
+        Assert.NotEqual(first, Generate("Default", 12));
+    }
+
+    [Fact]
+    public void AnOpenTrackIsGeneratedFromStartToFinish()
+    {
+        LoadTrackScene();
+        Generate("Open", 5);
+        CurvePath path = track.Data.Path;
+        Assert.False(path.IsClosed);
+        Assert.True(path.IsValid);
+        Assert.True(path.Length > 400);
+        // The start stands on the road near its first end, the finish line near the other.
+        Assert.True(track.rc.StartPlace.GetComponent<StartFinish>().IsStartForOpenTrack);
+        Assert.True(track.rc.FinishPlace.activeSelf);
+        Assert.True(Vector2.Distance(track.rc.FinishPlace.transform.position, path[path.NumPoints - 1]) < 30f);
+    }
+
+    [Fact]
+    public void TheRoadItsColliderRingAndCheckpointsFollowThePath()
+    {
+        LoadTrackScene();
+        Generate("Default", 3);
+        CurvePath path = track.Data.Path;
+        Assert.True(RoadCreator.ColliderPiecesUpdated);
+        Assert.Equal(2 * path.CalculateEvenlySpacedPoints(1f, 1f).Length, track.GetComponent<MeshFilter>().mesh.vertices.Length);
+        Assert.NotEmpty(track.RacingPath.Nodes);
+
+        var pieces = track.GetComponentsInChildren<TrackColliderPiece>();
+        Assert.Equal(path.CalculateEvenlySpacedPoints(track.rc.RoadWidth / 2f, 1f).Length, pieces.Length);
+        TrackColliderPiece piece = pieces[0];
+        for (int i = 0; i < pieces.Length; i++)
+        {
+            Assert.True(DistanceToPath(path, piece.Position) < 0.5f);
+            Assert.Same(piece, piece.Next.Previous);
+            piece = piece.Next;
+        }
+        Assert.Same(pieces[0], piece);
+
+        Assert.True(TrackCheckpoint.Count > 10);
+        Assert.All(TrackCheckpoint.Points, c => Assert.True(DistanceToPath(path, c.transform.position) < 0.5f));
+        Assert.Equal(Enumerable.Range(0, TrackCheckpoint.Count), TrackCheckpoint.Points.Select(c => c.Number));
+    }
+
+    [Fact]
+    public void ATrackSavedToItsFileLoadsBackWithTheSamePath()
+    {
+        LoadTrackScene();
+        Generate("Default", 7);
+        track.Save();
+        FileUtils.WriteTextZipped(CachedResources.CustomTrackSavePath("Mine", "track"), JsonUtility.ToJson(track.Data));
+
+        var data = new TrackData();
+        Assert.True(CachedResources.LoadTrackDataUncached("Mine", true, data));
+        Assert.True(data.IsValid);
+        Assert.Equal(track.Data.Path.FullPoints, data.Path.FullPoints);
+        Assert.Equal((true, track.Data.RoadWidth, track.Data.RoadSurface), (data.Path.IsClosed, data.RoadWidth, data.RoadSurface));
+
+        track.Data = data;
+        track.Load();
+        Assert.Equal(data.Path.FullPoints, track.pc.path.FullPoints);
+        Assert.Equal(data.RoadWidth, track.rc.RoadWidth);
+        Assert.Equal(data.RoadSurface, track.TrackSurface.SurfaceType);
+    }
+
+    [Fact]
+    public void ValidationRejectsASelfCrossingPathAndSaysWhere()
+    {
+        LoadTrackScene();
+        var validator = Obj("Validator", null, typeof(CanvasGroup), typeof(TrackValidator)).GetComponent<TrackValidator>();
+        validator.gameObject.SetActive(false);
+        validator.ErrorsText = Obj("Errors", validator.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        validator.RevalidateButton = Obj("Revalidate", validator.transform, typeof(Button)).GetComponent<Button>();
+        validator.MarkerPrefab = Obj("Marker", null, typeof(TrackValidationErrorMarker)).GetComponent<TrackValidationErrorMarker>();
+        validator.gameObject.SetActive(true);
+        Host.Frame();
+
+        // A bow tie: the road crosses itself in the middle.
+        track.pc.CreatePath(new List<Vector2> { new(-60, -60), new(60, 60), new(60, -60), new(-60, 60) }, 10f, true);
+        Msg.Trigger("msg.on_ed_validate_track");
+        Assert.False(TrackValidator.IsValidNow);
+        Assert.Contains("The road crosses itself", validator.ErrorsText.text);
+        var marker = Object.FindObjectsOfType<TrackValidationErrorMarker>().Single(m => m != validator.MarkerPrefab);
+        Assert.True(((Vector2)marker.transform.position).magnitude < 1f);
+
+        track.pc.CreatePath(new List<Vector2> { new(-60, -60), new(60, -60), new(60, 60), new(-60, 60) }, 10f, true);
+        Msg.Trigger("msg.on_ed_validate_track");
+        Assert.True(TrackValidator.IsValidNow);
+    }
+
+    [Fact]
+    public void ACornerTighterThanTheRoadIsTooSharpToPass()
+    {
+        LoadTrackScene();
+        // A right angle whose control points sit on its corner: it has no radius at all.
+        track.pc.CreatePath(new List<Vector2> { new(0, 0), new(60, 0), new(60, 60) }, 10f, false);
+        CurvePath path = track.pc.path;
+        path.MovePoint(2, path[3]);
+        Assert.True(path.IsValidFast);
+        Assert.False(path.IsValid);
+        Assert.Equal("A corner is too sharp", path.LastValidationErrors.Single());
+        Assert.True(Vector2.Distance(path.LastValidationErrorLocations.Single(), new Vector2(60, 0)) < 2f);
+        Assert.True(path.CurvatureScore < -100f);
+
+        Msg.Trigger("msg.on_ed_track_update");
+        bool[] passable = { true };
+        Coroutines.WaitForCoroutine(track.rc.IsPassable(passable));
+        Assert.False(passable[0]);
+    }
+
+    [Fact]
+    public void EditingThePathKeepsItsAnchors()
+    {
+        LoadTrackScene();
+        var anchors = new List<Vector2> { new(0, 0), new(100, 0), new(100, 100), new(0, 100) };
+        track.pc.CreatePath(anchors, 10f, true);
+        CurvePath path = track.pc.path;
+        Assert.Equal((4, 4, 12), (path.ControlPointCount, path.NumSegments, path.NumPoints));
+        Assert.All(anchors.Zip(path.ControlPoints), a => Assert.True(Vector2.Distance(a.First, a.Second) <= 0.02f));
+
+        path.Save();
+        path.SplitSegment(new Vector2(50, -20), 0);
+        Assert.Equal(new Vector2(50, -20), path.ControlPoint(1));
+        path.DeleteSegment(6);
+        Assert.Equal(new[] { 0f, 50f, 100f, 0f }, path.ControlPoints.Select(p => (float)System.Math.Round(p.x)));
+        path.IsClosed = false;
+        Assert.Equal((3, 10), (path.NumSegments, path.NumPoints));
+        path.Load();
+        Assert.True(path.IsClosed);
+        Assert.Equal(4, path.ControlPointCount);
+
+        // The start moves along the loop; the track stays the same.
+        float length = path.Length;
+        path.Shift(1);
+        Assert.True(Vector2.Distance(path.ControlPoint(0), anchors[1]) <= 0.02f);
+        Assert.Equal(length, path.Length, 1f);
+    }
+
+    [Fact]
+    public void QuickRacePreGenerationWritesItsTracksAndAnnouncesThem()
+    {
+        LoadTrackScene();
+        QuickRace.CreateNew();
+        var gfx = Obj("Graphics Resources", null, typeof(GraphicsResources)).GetComponent<GraphicsResources>();
+        gfx.DayTimeMask = Obj("Mask", gfx.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        var quick = Obj("Generate Quick", null, typeof(Camera), typeof(ScreenshotCamera), typeof(GenerateQuick)).GetComponent<GenerateQuick>();
+        (quick.Track, quick.Gen, quick.ObjEd, quick.ScreenshotCamera) = (track, gen, objects, quick.GetComponent<ScreenshotCamera>());
+        quick.ScreenshotCamera.Road = track.rc;
+        var heard = new List<string>();
+        Msg.Subscribe<string>("msg.on_quick_race_updated", heard.Add);
+        Msg.Subscribe("msg.on_menu_demo_start", () => heard.Add("demo"));
+
+        for (int i = 0; i < 2; i++)
+        {
+            Msg.Trigger("msg.on_generate_quick");
+            Assert.True(Host.RunUntil(() => heard.Count == 2 * i + 1, 20000));
+            Assert.Equal("GenTracks", heard.Last());
+            Assert.True(Host.RunUntil(() => heard.Count == 2 * i + 2, 400));
+        }
+
+        foreach (string name in new[] { "CustomRaceRandom_0", "CustomRaceRandom_1" })
+        {
+            var data = new TrackData();
+            Assert.True(CachedResources.LoadTrackDataUncached(name, true, data));
+            Assert.True(data.IsValid);
+            Assert.False(string.IsNullOrEmpty(data.Title));
+            Assert.Equal(data.ObjectTypes.Count, data.ObjectPositions.Count);
+        }
+        Assert.Equal("Demo", CachedResources.LoadTrackData("Demo").Title);
+    }
+}
