@@ -59,6 +59,10 @@ public abstract class BaseRace : MonoBehaviour
 			if (QuickRace.Current != null) {
 				return QuickRace.Current.HumanRacerCount;
 			}
+			// The demo menu's example race (RaceEnabler picks it in this same order).
+			if (GameRuntime.GetInt(Const.Override_PLAYER_COUNT) > 0) {
+				return GameRuntime.GetInt(Const.Override_PLAYER_COUNT);
+			}
 			return 1;
 		}
 	}

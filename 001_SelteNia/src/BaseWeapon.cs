@@ -50,6 +50,9 @@ public abstract class BaseWeapon : MonoBehaviour, IWeapon
 
   public void Drop()
   {
+    // A weapon is dropped once: a late second call (e.g. a delayed Drop after the car already
+    // swapped weapons) would unequip the car's next weapon.
+    if (IsBeingDropped) return;
     IsBeingDropped = true;
     IsFirePressed = false;
     // The weapon is unequipped before OnDrop and unparenting, so overrides see it as already

@@ -126,10 +126,6 @@ public class ConfigurationState {
 		PlayerCameraZoom [3] = PlayerPrefs.GetInt ("Settings.PlayerCameraZoom.4", PlayerCameraZoom [3]);
 	}
 
-	/// <summary>
-	/// CameraShake is read by LoadState but is not written here, so changes to it are not persisted
-	/// by this method.
-	/// </summary>
 	static public void SaveState() {
 		// While a factory reset is pending, writing would recreate the keys that are about to be
 		// deleted, so nothing is saved.
@@ -151,6 +147,7 @@ public class ConfigurationState {
 		PlayerPrefs.SetInt ("Settings.EnableCensorship", EnableCensorship);
 		PlayerPrefs.SetInt ("Settings.PostToDiscord", PostToDiscord);		
 		PlayerPrefs.SetString ("Settings.FPSCap", FPSCap);	
+		PlayerPrefs.SetFloat ("Settings.ParticleMultiplier", ParticleMultiplier);
 		PlayerPrefs.SetInt ("Settings.PostProcessing", PostProcessing);
 		PlayerPrefs.SetInt ("Settings.ShowTireTrails", ShowTireTrails);	
 		PlayerPrefs.SetInt ("Settings.ShowBrakeLights", ShowBrakeLights);	
@@ -170,6 +167,7 @@ public class ConfigurationState {
 		PlayerPrefs.SetInt ("Settings.CameraType", CameraType);
 		PlayerPrefs.SetInt ("Settings.CameraZoom", CameraZoom);
 		PlayerPrefs.SetInt ("Settings.CameraSpeedZoom", CameraSpeedZoom);	
+		PlayerPrefs.SetInt ("Settings.CameraShake", CameraShake);
 
 
 		PlayerPrefs.SetInt ("Settings.RunInBackground", RunInBackground);

@@ -96,7 +96,15 @@ public class DemoExampleRace : BaseRace
         Msg.Trigger("msg.on_discord_activity_instanced", "In Demo Race", null);
     }
 
+    /// <summary>
+    /// A random factory track with its objects, raced over the configured number of laps.
+    /// </summary>
     void LoadRandomDemoExampleTrack()
     {
+        Track.Data = CachedResources.LoadRandomTimeAttackTrack();
+        GameRuntime.SetParam(Const.NumberOfLaps, Mathf.Max(1, ConfigurationState.NumberOfLaps));
+
+        LoadTrackObjects();
+        Track.Load();
     }
 }

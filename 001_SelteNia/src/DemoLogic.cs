@@ -27,6 +27,7 @@ public class DemoLogic : MonoBehaviour
 	void StartEverything()
 	{
 		ConfigurationState.NumberOfLaps = 10;
+		GameRuntime.SetParam(Const.NumberOfLaps, ConfigurationState.NumberOfLaps);
 		Msg.Trigger("msg.on_input_activate_cat", "Race");
 
 		track = Track.Current;
@@ -49,6 +50,7 @@ public class DemoLogic : MonoBehaviour
 		
 		if (IsProcedural)
 		{
+			// A copy, so that generating does not clear and overwrite the cached factory track.
 			track.Data = CachedResources.LoadTrackData("Demo", false);
 
 			objectEditor.Clear();
@@ -127,6 +129,7 @@ public class DemoLogic : MonoBehaviour
 		
 		var instCar = Instantiate(carTemplate);
 		instCar.CarSO = carSO;
+		instCar.CarIntelligence = instCar.gameObject.AddComponent<SelteNia.CarIntelligenceRaceIdiot>();
 		instCar.transform.SetParent(transform);
 		var pair = NextCarOffset();
 		var pos = pair[0];
@@ -220,6 +223,7 @@ public class DemoLogic : MonoBehaviour
 
 	void OnDisable()
 	{
+		IsRunning = false;
 		Msg.Unsubscribe("msg.on_hide_pause_panel", LeaveDemo);
 	}
 }

@@ -171,11 +171,12 @@ public class GameResources : MonoBehaviour
     }
 
     /// <summary>
-    /// A random params set for a closed track, or for an open one when isOpen is set.
+    /// A random params set for a closed track, or for an open one when isOpen is set (any set when none is of that kind).
     /// </summary>
     public TrackGenerationParamsSO RandomGenParams(bool isOpen = false)
     {
-        return GenParams.Where(p => p.IsOpen == isOpen).OrderBy(p => Random.value).FirstOrDefault();
+        var matching = GenParams.Where(p => p.IsOpen == isOpen).ToArray();
+        return (matching.Length > 0 ? matching : GenParams).RandomFrom();
     }
 
     /// <summary>

@@ -10,8 +10,8 @@ public class RaceEnabler : MonoBehaviour
     bool launched;
 
     /// <summary>
-    /// Priority is random race, then career, then saved custom race; with none of these it falls
-    /// back to a random race.
+    /// Priority is random race, then career, then saved custom race, then the demo menu's example
+    /// race; with none of these it falls back to a random race.
     /// </summary>
     private void PrepareMode()
     {
@@ -42,6 +42,11 @@ public class RaceEnabler : MonoBehaviour
         {
             ConfigurationState.RaceModeType = QuickRace.Current.Mode;
             selectedRace = gameObject.AddComponent<CustomRace>();
+        }
+        else if (GameRuntime.GetInt(Const.Override_PLAYER_COUNT) > 0)
+        {
+            // The demo menu's example race, asked for by its player count.
+            selectedRace = gameObject.AddComponent<DemoExampleRace>();
         }
         else
         {

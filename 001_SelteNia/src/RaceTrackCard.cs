@@ -121,7 +121,7 @@ public class RaceTrackCard : ZoomableCard
     {
         RaceButtonBG.gameObject.SetActive(false);
         if (IsForTrackEditor)
-            RaceButtonBG.GetComponentInChildren<TMP_Text>().SetText("SELECT");
+            RaceButtonBG.GetComponentInChildren<TMP_Text>(true).SetText("SELECT");
 
         // Custom tracks have no leaderboards, so their leaderboard icon is hidden.
         LeaderboardIcon.gameObject.SetActive(!isCustom);

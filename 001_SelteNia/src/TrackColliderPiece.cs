@@ -9,7 +9,6 @@ public class TrackColliderPiece : MonoBehaviour
     public TrackColliderPiece Previous;
     public TrackColliderPiece Next;
     public float DistanceToNext;
-    public int Index;
 
     /// <summary>
     /// Kept apart from the transform, so that a piece made with new (no GameObject) still answers.
@@ -19,7 +18,6 @@ public class TrackColliderPiece : MonoBehaviour
 
     public void Initialize(int index)
     {
-        Index = index;
         name = "TrackColliderPiece_" + index;
     }
 

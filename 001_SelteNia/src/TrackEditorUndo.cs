@@ -40,6 +40,14 @@ public class TrackEditorUndo : MonoBehaviour
 
 	void OnInitState()
 	{
+		StartCoroutine(InitState());
+	}
+
+	IEnumerator InitState()
+	{
+		// A track that is still loading its objects is waited for, so the base holds them.
+		while (IsWorking)
+			yield return null;
 		// The initial save fills slot 0 and then the counters are zeroed, so that snapshot is the
 		// base and cannot itself be undone.
 		this.undoTrackData = new TrackData[UndoLevels];

@@ -65,7 +65,7 @@ public class TrackSeedView : MonoBehaviour
                 name += $" (WORKSHOP)";
             }
             // The path length is stored in meters; 12345 m shows as "12.35 KM".
-            NameText.SetText($"<uppercase>{name} ({data.Path.LengthMeters / 1000:0.00} KM)");
+            NameText.SetText($"<uppercase>{name} ({data.Path.LengthMeters / 1000f:0.00} KM)");
 
             // With no player cars the view stays hidden after setting the text, since the early
             // return skips the alpha change.

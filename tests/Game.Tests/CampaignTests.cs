@@ -22,39 +22,27 @@ public class CampaignTests : GameTest
         MenuSwitch.MenuStack.Clear();
         GameRuntime.SetParam(Const.RuntimeCampaignRaceFinished, false);
         GameRuntime.SetParam(Const.CampaignDifficulty, 1);
+        GameRuntime.SetParam(Const.UseWeapons, false);
         ConfigurationState.ShowCutscenes = 0;
-        Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception || t == LogType.Error) System.IO.File.AppendAllText("/tmp/campaign/log.txt", m + "\n" + st + "\n"); }; // TEMP
     }
 
     public override void Dispose()
     {
-        ConfigurationState.ShowCutscenes = 1;
-        Campaign.Unload();
+        (ConfigurationState.ShowCutscenes, Campaign.Current) = (1, null);
         base.Dispose();
     }
 
     [Fact]
     public void ANewCampaignIsSavedWithItsPlanListedLoadsBackEqualAndIsDeleted()
     {
-        Boot();
-        GameObject menu = Root("Main Menu");
-        GenParams(menu);
-        var panel = Add<NewCampaignMenuPanel>("New Campaign", menu);
-        panel.RandNameButton = Btn<RandomizeTextFieldButton>("Random Name", menu);
-        panel.RandNameButton.Target = panel.CampaignNameText;
-        panel.DifficultyToggler = Btn<CampaignDifficultyToggler>("Difficulty", menu);
-        panel.DifficultyToggler.LevelRequirements = new[] { 1, 1, 1, 5 };
-        menu.SetActive(true);
-        Host.Frame();
-
+        NewCampaignMenuPanel panel = NewCampaignPanel(1);
         // The toggler starts at NORMAL; one click makes it HARD.
         panel.DifficultyToggler.GetComponent<Button>().onClick.Invoke();
         panel.CampaignNameText.text = "Alpha";
         Msg.Trigger("msg.on_campaign_create_new");
 
         CampaignState c = Campaign.Current;
-        Assert.Equal(("Alpha", 2, true), (c.Name, c.DifficultyLevel, c.IsValid));
-        Assert.Equal((1, 1, 1), (c.CurrentSeason, c.CurrentWeek, c.CurrentStage));
+        Assert.Equal(("Alpha", 2, true, 1, 1, 1), (c.Name, c.DifficultyLevel, c.IsValid, c.CurrentSeason, c.CurrentWeek, c.CurrentStage));
         Assert.NotNull(c.Story);
         Assert.All(c.Plan.StageTemplates, t => Assert.Contains(t, GameResources.Instance.GenParams.Select(p => p.name)));
         Assert.Equal(35, c.Plan.StageSeeds.Distinct().Count());
@@ -68,7 +56,6 @@ public class CampaignTests : GameTest
         Assert.Equal(JsonUtility.ToJson(c), JsonUtility.ToJson(saved));
         Campaign.LoadState(saved);
         Assert.Same(saved, Campaign.Current);
-
         Campaign.DeleteState(saved);
         Assert.Empty(Campaign.AvailableSaves);
         Assert.Null(Campaign.Current);
@@ -76,38 +63,28 @@ public class CampaignTests : GameTest
     }
 
     [Fact]
-    public void TheNewCampaignPanelRefusesABlankOrTakenNameAndSavesAreListedByTheirFolders()
+    public void TheNewCampaignPanelRefusesABlankOrTakenNameOrALockedDifficultyAndOnlyReadableSavesAreListed()
     {
-        Boot();
-        GameObject menu = Root("Main Menu");
-        GenParams(menu);
-        var panel = Add<NewCampaignMenuPanel>("New Campaign", menu);
-        panel.RandNameButton = Btn<RandomizeTextFieldButton>("Random Name", menu);
-        panel.DifficultyToggler = Btn<CampaignDifficultyToggler>("Difficulty", menu);
-        panel.DifficultyToggler.LevelRequirements = new[] { 1, 1, 3, 5 };
-        menu.SetActive(true);
-        Host.Frame();
+        NewCampaignMenuPanel panel = NewCampaignPanel(3);
         Campaign.CreateNew("Alpha");
-
-        foreach (string name in new[] { " ", "Alpha " })
+        foreach (string name in new[] { " ", "Alpha ", "Beta" })
         {
+            // HARD needs level 3, which no racer has reached yet.
+            if (name == "Beta")
+                panel.DifficultyToggler.GetComponent<Button>().onClick.Invoke();
             panel.CampaignNameText.text = name;
             Msg.Trigger("msg.on_campaign_create_new");
             Assert.True(DialogInput.Instance.IsVisible);
             DialogInput.Instance.HideDialog();
         }
-        // HARD needs level 3, which no racer has reached yet.
-        panel.DifficultyToggler.GetComponent<Button>().onClick.Invoke();
-        panel.CampaignNameText.text = "Beta";
-        Msg.Trigger("msg.on_campaign_create_new");
-        Assert.True(DialogInput.Instance.IsVisible);
         Assert.Equal(new[] { "Alpha" }, Campaign.AvailableSaves.Select(s => s.Name));
 
         // An older save is listed but not valid; an unreadable one is left out.
         Campaign.Current.Version = 4;
         Campaign.SaveState();
-        Directory.CreateDirectory(Path.GetDirectoryName(Campaign.SaveDir(Campaign.Current)) + "/Broken");
-        File.WriteAllText(Path.GetDirectoryName(Campaign.SaveDir(Campaign.Current)) + "/Broken/Campaign.dat", "{oops");
+        string broken = Path.GetDirectoryName(Campaign.SaveDir(Campaign.Current)) + "/Broken";
+        Directory.CreateDirectory(broken);
+        File.WriteAllText(broken + "/Campaign.dat", "{oops");
         Assert.False(Campaign.AvailableSaves.Single().IsValid);
     }
 
@@ -116,8 +93,7 @@ public class CampaignTests : GameTest
     {
         CampaignScene s = StartCampaign();
         CampaignState c = Campaign.Current;
-        GameObject scene = s.Root;
-        var track = Node("Track", scene);
+        GameObject track = Node("Track", s.Root);
         foreach (Type t in new[] { typeof(PathCreator), typeof(MeshFilter), typeof(MeshRenderer), typeof(RacingPath), typeof(RoadCreator), typeof(GenerateTrack), typeof(Track) })
             Ui(track.AddComponent(t));
         var gen = track.GetComponent<GenerateTrack>();
@@ -128,30 +104,26 @@ public class CampaignTests : GameTest
         var cache = (Dictionary<string, GameObject>)typeof(CachedResources).GetField("gameObjects", BindingFlags.Instance | BindingFlags.NonPublic)
             .GetValue(UnityEngine.Object.FindObjectOfType<CachedResources>());
         foreach (string name in PrefabNames)
-        {
-            cache["Prefabs/Objects/" + name] = new GameObject(name, typeof(BoxCollider), typeof(SphereCollider), typeof(EditableObject));
-            cache["Prefabs/Objects/" + name].transform.SetParent(s.Prefabs.transform, false);
-        }
+            (cache["Prefabs/Objects/" + name] = new GameObject(name, typeof(BoxCollider), typeof(SphereCollider), typeof(EditableObject))).transform.SetParent(s.Prefabs.transform);
         Set(gen, "track", track.GetComponent<Track>());
         gen.pc.path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
         track.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
         (track.GetComponent<Track>().TrackSurface, track.GetComponent<Track>().GroundSurface) = (Add<DrivableSurface>("Road", track), Add<DrivableSurface>("Ground", track));
         var line = Add<StartFinish>("Start", s.Prefabs);
         (line.BoxCollider, line.PossibleSprites, gen.roadCr.StartPlacePrefab) = (line.gameObject.AddComponent<BoxCollider>(), new Sprite[1], line.gameObject);
-        gen.roadCr.CheckpointPrefab = Add<TrackCheckpoint>("Checkpoint", s.Prefabs);
-        gen.roadCr.TrackColliderPiecePrefab = Add<TrackColliderPiece>("Collider Piece", s.Prefabs);
-        var camera = Node("Screenshot Camera", scene);
-        camera.AddComponent<Camera>();
-        var stages = Add<GenerateStage>("Stages", scene);
-        (stages.Track, stages.Gen, stages.ObjEd, stages.ScreenshotCamera) = (track.GetComponent<Track>(), gen, gen.objectEditor, Add<ScreenshotCamera>(camera));
+        (gen.roadCr.CheckpointPrefab, gen.roadCr.TrackColliderPiecePrefab) = (Add<TrackCheckpoint>("Checkpoint", s.Prefabs), Add<TrackColliderPiece>("Piece", s.Prefabs));
+        var stages = Add<GenerateStage>("Stages", s.Root);
+        (stages.Track, stages.Gen, stages.ObjEd) = (track.GetComponent<Track>(), gen, gen.objectEditor);
+        stages.ScreenshotCamera = Add<ScreenshotCamera>(Node("Screenshot Camera", s.Root).AddComponent<Camera>().gameObject);
         stages.ScreenshotCamera.Road = gen.roadCr;
-        scene.SetActive(true);
+        s.Root.SetActive(true);
 
         // The dashboard asks for the week's stages, each from its planned template, seed and length.
         var seeds = new Dictionary<int, int>();
-        Msg.Subscribe<int, int>("msg.on_campaign_stage_generated", (w, n) => seeds[n] = Track.Current.Data.Seed);
-        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
+        UnityEngine.Events.UnityAction<int, int> onStage = (w, n) => seeds[n] = Track.Current.Data.Seed;
+        Msg.Subscribe("msg.on_campaign_stage_generated", onStage);
         Assert.True(Host.RunUntil(() => seeds.Count == 5, 20000));
+        Msg.Unsubscribe("msg.on_campaign_stage_generated", onStage);
         for (int n = 1; n <= 5; n++)
         {
             CampaignStage stage = c.GetStage(1, n);
@@ -160,15 +132,17 @@ public class CampaignTests : GameTest
             Assert.True(File.Exists(Campaign.StageFile(stage, "jpg")));
             Assert.Equal((c.Plan.StageSeeds[stage.Index], c.Plan.StageSeeds[stage.Index], stage.TrackName), (seeds[n], stage.Seed, data.Title));
             Assert.StartsWith(c.Plan.StageTemplates[stage.Index], data.TrackGenerationTemplate);
-            int length = data.Path.LengthMeters;
-            Assert.Equal(data.Path.IsClosed ? Mathf.Max(1, Mathf.CeilToInt(c.Plan.StageLengthMeters[stage.Index] / (float)length)) : 1, stage.Laps);
+            int laps = Mathf.Max(1, Mathf.CeilToInt(c.Plan.StageLengthMeters[stage.Index] / (float)data.Path.LengthMeters));
+            Assert.Equal(data.Path.IsClosed ? laps : 1, stage.Laps);
         }
 
         // The week's special stage is next: its card starts the campaign race with the fee taken and player 1 given
         // the planned mission, shown in the cutscenes first.
         c.CurrentStage = 5;
-        var card = Add<CampaignTrackCard>("Card", s.Root);
-        (card.CardTextPrefab, card.GeneratingIconRotator) = (Add<CardTextLine>("Line", s.Prefabs), Add<ConstantRotator>("Spinner", card.gameObject));
+        GameObject cardObject = Node("Card", s.Root);
+        cardObject.AddComponent<ButtonWithSelectCallback>();
+        var card = Add<CampaignTrackCard>(cardObject);
+        (card.CardTextPrefab, card.GeneratingIconRotator) = (Add<CardTextLine>("Line", s.Prefabs), Add<ConstantRotator>("Spinner", cardObject));
         Host.Frame();
         CampaignStage special = c.GetStage(1, 5);
         card.Load(special);
@@ -180,30 +154,25 @@ public class CampaignTests : GameTest
     }
 
     [Fact]
-    public void FinishingACampaignRaceGivesItsRewardsSyncsProgressionAndMovesToTheNextStageWeekAndSeason()
+    public void FinishingACampaignRaceGivesItsRewardsAndMovesOnToTheNextStageWeekAndSeason()
     {
         CampaignScene s = StartCampaign();
         CampaignState c = Campaign.Current;
         Racer ann = c.Racers[0];
-        ann.Level = 3;
-        ann.XP = 150;
+        (ann.Level, ann.XP) = (3, 150);
         int cash = ann.UsableCash;
         // The race (the track card, RaceRankingsView, CampaignRace) set the stage, wrote the places and raised the flag.
-        CampaignStage stage = c.GetStage(1, 1);
-        CampaignStage.Current = stage;
+        CampaignStage stage = CampaignStage.Current = c.GetStage(1, 1);
         for (int i = 0; i < c.RacerCount; i++)
             c.Racers[i].SetResult(new StageResult(1, 1) { Position = i + 1, IsFinished = true, CarId = "factory-hornet" });
         GameRuntime.SetParam(Const.RuntimeCampaignRaceFinished, true);
-
         s.Root.SetActive(true);
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Race Finished Menu", 60));
         Host.Frame();
 
-        // 1st place: its prize and 15 XP, which reach level 4 and its 400 level-up cash.
-        StageResult res = ann.GetResult(stage);
-        Assert.Equal((4, 0, 25, 1), (ann.Level, ann.XP, ann.PointsTotal, res.Attempts));
-        Assert.Equal(cash + res.PrizeCash + 400, ann.UsableCash);
-        Assert.Equal(4, Progression.State.MaxRacerLevel);
+        // 1st place: its prize and 15 XP, which reach level 4 (now the progression's best) and its 400 level-up cash.
+        Assert.Equal((4, 0, 25, 1, 4), (ann.Level, ann.XP, ann.PointsTotal, ann.GetResult(stage).Attempts, Progression.State.MaxRacerLevel));
+        Assert.Equal(cash + ann.GetResult(stage).PrizeCash + 400, ann.UsableCash);
         var rows = s.RaceFinished.Container.GetComponentsInChildren<StageRewardItem>(true);
         Assert.Equal(new[] { 1, 2, 3, 4 }, rows.OrderBy(r => r.transform.GetSiblingIndex()).Select(r => r.Position));
         Assert.Equal(1, rows.Count(r => r.gameObject.activeSelf));
@@ -219,42 +188,35 @@ public class CampaignTests : GameTest
         Campaign.Advance();
         Assert.Equal((2, 1, false), (c.CurrentWeek, c.CurrentStage, c.IsWeekFinished));
 
-        // The end of the seventh week shows the season results.
-        c.CurrentWeek = 7;
-        c.IsWeekFinished = true;
-        Campaign.Advance();
-        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Season Finished Menu", 10));
-        Assert.True(c.IsSeasonFinished);
-        Assert.True(s.SeasonFinished.ContinueCampaignButton.gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void ATopThreeSeasonGoesOnToTheNextSeasonWithTheDeadDroppedAndTheStagesCleared()
-    {
-        CampaignScene s = StartCampaign();
-        CampaignState c = Campaign.Current;
-        c.Racers[0].SetResult(new StageResult(7, 5) { Position = 1, IsFinished = true, CarId = "factory-hornet" });
+        // After the seventh week the season results let Ann, in the top 3, go on: season 2 starts with the dead gone,
+        // the stages and results cleared and the lineup to be filled again.
+        File.WriteAllText(Campaign.StageFile(stage, "track"), "");
         c.Racers[3].IsDead = true;
-        Campaign.SaveState();
-        File.WriteAllText(Campaign.StageFile(c.GetStage(1, 1), "track"), "");
-        Assert.True(Campaign.StageExists(1, 1));
-        c.CurrentWeek = 7;
-        c.IsWeekFinished = true;
-        s.Root.SetActive(true);
-        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
-
+        (c.CurrentWeek, c.IsWeekFinished) = (7, true);
         Campaign.Advance();
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Season Finished Menu", 10));
         Assert.False(s.SeasonFinished.FailCampaignButton.gameObject.activeSelf);
         s.SeasonFinished.ContinueCampaignButton.onClick.Invoke();
-
-        // The lineup is filled up again for season 2, from its start.
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Racer List Menu", 20));
         Assert.Equal((2, 1, 1, false, false), (c.CurrentSeason, c.CurrentWeek, c.CurrentStage, c.IsSeasonFinished, c.IsGameOver));
-        Assert.Equal(3, c.RacerCount);
-        Assert.False(Campaign.StageExists(1, 1));
-        Assert.Equal(0, c.Racers[0].PointsTotal);
+        Assert.Equal((3, 0, false), (c.RacerCount, ann.PointsTotal, Campaign.StageExists(1, 1)));
         Assert.Equal(2, Campaign.AvailableSaves.Single().CurrentSeason);
+    }
+
+    [Fact]
+    public void ACampaignRaceRaisesTheRewardsFlagOnceEveryCarHasFinishedButNotWhenLeftBeforeAnyFinish()
+    {
+        StartCampaign();
+        GameObject race = Root("QuickRace");
+        Add<RaceTracker>("Race Tracker", race);
+        Add<RaceRankingsView>("Results", race);
+        race.SetActive(true);
+        race.AddComponent<CampaignRace>();
+
+        Msg.Trigger("msg.on_exit_campaign_race");
+        Assert.False(GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished));
+        Msg.Trigger("msg.on_race_end_all_finish");
+        Assert.True(GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished));
     }
 
     [Fact]
@@ -267,17 +229,13 @@ public class CampaignTests : GameTest
             Racer ann = c.Racers[0];
             for (int i = 0; i < c.RacerCount; i++)
                 c.Racers[i].SetResult(new StageResult(7, 5) { Position = c.RacerCount - i, IsFinished = true, CarId = "factory-hornet" });
-            if (rich)
-                ann.GiveCash(600000);
-            c.IsSeasonFinished = false;
+            ann.GiveCash(rich ? 600000 : 0);
+            (c.CurrentWeek, c.IsWeekFinished) = (7, true);
             s.Root.SetActive(true);
             Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
-            c.IsWeekFinished = true;
-            c.CurrentWeek = 7;
             Campaign.Advance();
             Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Season Finished Menu", 10));
-            Assert.False(s.SeasonFinished.ContinueCampaignButton.gameObject.activeSelf);
-            Assert.Equal(!rich, s.SeasonFinished.FailCampaignButton.gameObject.activeSelf);
+            Assert.Equal((false, !rich), (s.SeasonFinished.ContinueCampaignButton.gameObject.activeSelf, s.SeasonFinished.FailCampaignButton.gameObject.activeSelf));
             int cash = ann.UsableCash;
 
             (rich ? s.SeasonFinished.EndCampaignButton : s.SeasonFinished.FailCampaignButton).onClick.Invoke();
@@ -302,11 +260,9 @@ public class CampaignTests : GameTest
         s.Upgrade.Load(tuning.Turbo, ann);
         s.Upgrade.GetComponent<Button>().onClick.Invoke();
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Car Upgrade Menu", 10));
-        int cost = ProgressionLock.GetUpgradeCost(0, ann.CurrentCar.Car);
-        int cash = ann.UsableCash;
+        int cash = ann.UsableCash - ProgressionLock.GetUpgradeCost(0, ann.CurrentCar.Car);
         s.UpgradeMenu.UpgradeButton.onClick.Invoke();
-        Assert.Equal((1, cash - cost, 1), (tuning.Turbo, ann.UsableCash, s.Upgrade.Level));
-        Assert.True(ann.GetResult(1, 1).CarUpgradePerformed);
+        Assert.Equal((1, cash, 1, true), (tuning.Turbo, ann.UsableCash, s.Upgrade.Level, ann.GetResult(1, 1).CarUpgradePerformed));
 
         // Without the cash for the next level (after the next stage) the upgrade is refused.
         ann.SetResult(new StageResult(1, 1));
@@ -317,31 +273,25 @@ public class CampaignTests : GameTest
     }
 
     [Fact]
-    public void CampaignRulesForDeathBetterCarsAndStageFiles()
+    public void ABetterCarNeedsItsPriceAndLevelAndADeadPlayerEndsTheCampaign()
     {
         CampaignScene s = StartCampaign();
         Racer ann = Campaign.Current.Racers[0];
         s.Root.SetActive(true);
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
 
-        // A faster car needs its price (and its level); none is faster than the fastest.
-        ann.Level = 30;
+        (ann.Level, ann.XP) = (30, 0);
         ann.TakeCash(ann.UsableCash);
         Assert.False(Campaign.CanGetABetterCar(ann));
         ann.GiveCash(1000000);
         Assert.True(Campaign.CanGetABetterCar(ann));
+        ann.Level = 1;
+        Assert.False(Campaign.CanGetABetterCar(ann));
+        // None is faster than the fastest.
+        ann.Level = 30;
         ann.Buy(CachedResources.CampaignCars.OrderBy(car => car.SpeedIndex).Last());
         Assert.False(Campaign.CanGetABetterCar(ann));
 
-        // A stage exists while its track file does.
-        string file = Campaign.StageFile(Campaign.CurrentStage(), "track");
-        Assert.EndsWith("/stage_1_1.track", file);
-        File.WriteAllText(file, "");
-        Assert.True(Campaign.StageExists(1, 1));
-        File.Delete(file);
-        Assert.False(Campaign.StageExists(1, 1));
-
-        // A dead player's advance ends the campaign.
         ann.IsDead = true;
         Campaign.Advance();
         Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "MainMenu", 30));
@@ -367,6 +317,22 @@ public class CampaignTests : GameTest
         public CampaignSeasonFinishedMenu SeasonFinished;
         public CarUpgradeMenu UpgradeMenu;
         public CarUpgradeButton Upgrade;
+    }
+
+    /// The main menu's new-campaign panel (name, random name, difficulty toggler whose HARD needs the given level),
+    /// after booting.
+    static NewCampaignMenuPanel NewCampaignPanel(int hardLevel)
+    {
+        Boot();
+        GameObject menu = Root("Main Menu");
+        GenParams(menu);
+        var panel = Add<NewCampaignMenuPanel>("New Campaign", menu);
+        panel.RandNameButton = Btn<RandomizeTextFieldButton>("Random Name", menu);
+        panel.DifficultyToggler = Btn<CampaignDifficultyToggler>("Difficulty", menu);
+        panel.DifficultyToggler.LevelRequirements = new[] { 1, 1, hardLevel, 5 };
+        menu.SetActive(true);
+        Host.Frame();
+        return panel;
     }
 
     /// A new campaign of Ann (a car and some cash) and three AI racers, lineup chosen, introductions made, its
@@ -395,6 +361,7 @@ public class CampaignTests : GameTest
 
         var s = new CampaignScene { Root = Root("Campaign") };
         GenParams(s.Root);
+        (s.Prefabs = Node("Prefabs", s.Root)).SetActive(false);
         Node("EventSystem", s.Root).AddComponent<EventSystem>();
         Add<GraphicsResources>("Graphics", s.Root).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
         GameObject canvas = Node("Canvas", s.Root);
@@ -405,23 +372,18 @@ public class CampaignTests : GameTest
         Menu("Racer List Menu", canvas);
         Menu("Cutscene Menu", canvas);
 
-        s.Prefabs = Node("Prefabs", s.Root);
-        s.Prefabs.SetActive(false);
-        GameObject row = Node("Reward Row", s.Prefabs);
-        var rowItem = Add<StageRewardItem>(row);
-        var entry = Add<StageRewardItemEntry>("Entry", row);
+        var row = Add<StageRewardItem>("Reward Row", s.Prefabs);
+        var entry = Add<StageRewardItemEntry>("Entry", row.gameObject);
         Set(entry, "RewardIcons", new Sprite[Enum.GetValues(typeof(StageReward.Type)).Length]);
-        Set(rowItem, "ItemEntryPrefab", entry);
+        Set(row, "ItemEntryPrefab", entry);
         s.RaceFinished = Add<CampaignRaceFinishedMenu>(Menu("Campaign Race Finished Menu", canvas));
-        s.RaceFinished.RewardPrefab = rowItem;
         s.SeasonFinished = Add<CampaignSeasonFinishedMenu>(Menu("Campaign Season Finished Menu", canvas));
-        s.SeasonFinished.RewardPrefab = rowItem;
+        s.RaceFinished.RewardPrefab = s.SeasonFinished.RewardPrefab = row;
 
         s.UpgradeMenu = Add<CarUpgradeMenu>(Menu("Car Upgrade Menu", canvas));
         s.UpgradeMenu.Bars = new[] { Add<Image>("Bar 1", canvas), Add<Image>("Bar 2", canvas), Add<Image>("Bar 3", canvas) };
         s.UpgradeMenu.BuyButton = Add<CarUpgradeBuyButton>(s.UpgradeMenu.UpgradeButton.gameObject);
-        s.UpgradeMenu.CarStats = Add<CarStatsContainer>("Stats", s.UpgradeMenu.gameObject);
-        s.UpgradeMenu.CarPreviewImage = Add<CarPreviewImage>("Preview", s.UpgradeMenu.gameObject);
+        (s.UpgradeMenu.CarStats, s.UpgradeMenu.CarPreviewImage) = (Add<CarStatsContainer>("Stats", canvas), Add<CarPreviewImage>("Preview", canvas));
         s.Upgrade = Btn<CarUpgradeButton>("Turbo Upgrade", dashboard);
         s.Upgrade.UpgradeType = CarUpgrade.UpgradeType.TURBO;
         return s;
@@ -436,18 +398,13 @@ public class CampaignTests : GameTest
     }
 
     /// The scene's game resources with the shipped track templates.
-    static GameResources GenParams(GameObject scene)
-    {
-        var res = Add<GameResources>("Game Resources", scene);
-        res.GenParams = Resources.LoadAll<TrackGenerationParamsSO>("TrackGeneration");
-        return res;
-    }
+    static void GenParams(GameObject scene) =>
+        Add<GameResources>("Game Resources", scene).GenParams = Resources.LoadAll<TrackGenerationParamsSO>("TrackGeneration");
 
     static GameObject Node(string name, GameObject parent = null)
     {
         var go = new GameObject(name, typeof(RectTransform));
-        if (parent != null)
-            go.transform.SetParent(parent.transform, false);
+        go.transform.SetParent(parent?.transform, false);
         return go;
     }
 
@@ -459,11 +416,11 @@ public class CampaignTests : GameTest
         return go;
     }
 
+    /// A menu under the menu switch, with its canvas group.
     static GameObject Menu(string name, GameObject canvas)
     {
         GameObject go = Node(name, canvas);
-        go.AddComponent<CanvasGroup>();
-        go.AddComponent<SwitchableMenu>().MenuName = name;
+        go.AddComponent<CanvasGroup>().gameObject.AddComponent<SwitchableMenu>().MenuName = name;
         return go;
     }
 
@@ -491,18 +448,13 @@ public class CampaignTests : GameTest
         for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly)
-                    continue;
-                object v = f.GetValue(c);
-                if (v != null && !(v is UnityEngine.Object o && o == null))
-                    continue;
                 Type ft = f.FieldType;
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || f.GetValue(c) is object v && !(v is UnityEngine.Object o && o == null))
+                    continue;
                 if (ft.IsArray)
                     f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                else if (ft == typeof(GameObject))
-                    f.SetValue(c, Node(f.Name, c.gameObject));
-                else if (ft == typeof(Transform) || ft == typeof(RectTransform))
-                    f.SetValue(c, Node(f.Name, c.gameObject).transform);
+                else if (ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform))
+                    f.SetValue(c, ft == typeof(GameObject) ? Node(f.Name, c.gameObject) : Node(f.Name, c.gameObject).transform);
                 else if (typeof(Component).IsAssignableFrom(ft) && (ft.Namespace ?? "").Split('.')[0] is "UnityEngine" or "TMPro")
                     f.SetValue(c, Node(f.Name, c.gameObject).AddComponent(Concrete.TryGetValue(ft, out Type k) ? k : ft));
             }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,6 +17,9 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
         Host.Reset();
+        // A new process starts with no runtime parameters.
+        foreach (FieldInfo f in typeof(GameRuntime).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            (f.GetValue(null) as IDictionary)?.Clear();
     }
 
     public virtual void Dispose()

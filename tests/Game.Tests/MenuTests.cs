@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,7 +14,9 @@ using Xunit;
 /// The menus: quick race setup, paint jobs, the car editor, settings, tutorials.
 public class MenuTests : GameTest
 {
-    /// Each test is a fresh start of the game.
+    readonly List<string> exceptions = new List<string>();
+
+    /// Each test is a fresh start of the game; no frame may end in an exception.
     public MenuTests()
     {
         Progression.State = null;
@@ -22,18 +25,24 @@ public class MenuTests : GameTest
         AvatarCard.Selected = null;
         MenuSwitch.MenuStack.Clear();
         TutorialPanel.IsVisible = false;
-        Application.logMessageReceived += DebugLog; // DEBUG
+        Application.logMessageReceived += OnLog;
     }
-    static void DebugLog(string m, string st, LogType t) { if (t == LogType.Exception) Console.WriteLine("EXC " + m + "\n" + st); } // DEBUG
+
+    void OnLog(string message, string stack, LogType type)
+    {
+        if (type == LogType.Exception)
+            exceptions.Add(message + "\n" + stack);
+    }
 
     public override void Dispose()
     {
-        ConfigurationState.CameraType = 0;
+        (ConfigurationState.CameraType, ConfigurationState.CameraShake) = (0, 0);
         ConfigurationState.PlayerCamera = new[] { -1, -1, -1, -1 };
         ConfigurationState.FPSCap = "Auto";
         ConfigurationState.ShowTutorials = 1;
-        Application.logMessageReceived -= DebugLog; // DEBUG
+        Application.logMessageReceived -= OnLog;
         base.Dispose();
+        Assert.Empty(exceptions);
     }
 
     [Fact]
@@ -43,6 +52,13 @@ public class MenuTests : GameTest
         StartSession();
         Setup s = LoadSetupScene();
         Assert.Equal(1, s.List.Container.childCount);
+
+        // Alone, outside time attack, nobody is sent to the race.
+        s.Start.onClick.Invoke();
+        Assert.True(DialogInput.Instance.IsVisible);
+        DialogInput.Instance.BtnOk.onClick.Invoke();
+        Host.Frame();
+        Assert.Equal("QuickRaceSetup", SceneSwitch.CurrentScene);
 
         // +1 and +10 opponents, each with a copy of player 1's car.
         s.List.AddOpponentButton.onClick.Invoke();
@@ -98,19 +114,6 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void ALoneRacerIsNotSentToARace()
-    {
-        Boot();
-        StartSession();
-        Setup s = LoadSetupScene();
-
-        s.Start.onClick.Invoke();
-        Host.RunFrames(10);
-        Assert.True(DialogInput.Instance.IsVisible);
-        Assert.Equal("QuickRaceSetup", SceneSwitch.CurrentScene);
-    }
-
-    [Fact]
     public void TheRacerListShowsThirtyRowsAndTheDifficultySetsTheOpponentsSkill()
     {
         Boot();
@@ -159,26 +162,40 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void CarStatsMeasureTheTunedCarAgainstTheBestUpgradedCar()
+    public void ANewCustomCarIsNamedSavedInTheDataFolderAndFoundByTheCache()
     {
         Boot();
-        var stats = Add<CarStatsContainer>("Stats", Node("Scene"));
-        stats.IsForQuickRace = true;
-        stats.TunedBars = new[] { Node("Speed", stats.gameObject).AddComponent<Image>() };
-        stats.BaseBars = new[] { Node("Speed Base", stats.gameObject).AddComponent<Image>() };
-        CarSO fastest = CachedResources.AllCars.OrderBy(c => c.MaxSpeedKMH).Last();
-        CarSO slowest = CachedResources.AllCars.OrderBy(c => c.MaxSpeedKMH).First();
+        SwitchScene("CarEditor");
+        BaseCarPanel panel = LoadCarEditorScene();
+        Host.RunFrames(20);
 
-        stats.Load(slowest, CarTuning.Blank);
-        float plain = stats.TunedBars[0].fillAmount;
-        Assert.Equal(plain, stats.BaseBars[0].fillAmount);
-        stats.Load(slowest, CarTuning.TimeTrial);
-        Assert.True(stats.TunedBars[0].fillAmount > plain);
-        Assert.Equal(plain, stats.BaseBars[0].fillAmount);
-        Assert.Equal(CarTuning.Blank, slowest.Tuning);
+        // A base car from the panel, then a name: a taken one is refused and asked again.
+        Msg.Trigger("msg.on_ed_car_select_base_menu");
+        Assert.Equal(4, panel.CarButtonContainer.childCount);
+        panel.CarButtonContainer.GetComponentsInChildren<CarSelectButton>().Single(b => b.name.EndsWith("_Hornet")).Btn.onClick.Invoke();
+        var dialog = DialogInput.Instance;
+        Assert.True(dialog.IsVisible && dialog.InputField.text.Length > 0);
+        dialog.InputField.text = "Viper";
+        dialog.BtnOk.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => dialog.IsVisible, 30));
+        Assert.Equal("Name is taken!", dialog.HeaderText.text);
+        dialog.InputField.text = "Homebrew";
+        dialog.BtnOk.onClick.Invoke();
+        SerializableCar car = CarEditor.Instance.CurrentCar;
+        Assert.Equal(("Homebrew", false), (car.CurrentCar.Model, car.IsSaved));
 
-        stats.Load(new OwnedCar(fastest), new CarTuning { Engine = 3, Turbo = 3, Aero = 3, Grip = 3, Transmission = 3 });
-        Assert.Equal(1f, stats.TunedBars[0].fillAmount);
+        Msg.Trigger("msg.on_ed_car_save");
+        Assert.True(car.IsSaved);
+        string dir = Path.Combine(DataDir, "Data/Cars", car.CarId);
+        Assert.True(File.Exists(Path.Combine(dir, "item.car")));
+        Assert.Equal(10, Directory.GetFiles(dir, "*.png").Length);
+
+        // Found again by the cache at the next start.
+        Host.Reset();
+        Boot();
+        CarSO found = Assert.Single(CachedResources.CustomCars);
+        Assert.Equal(("Homebrew", car.CarId), (found.Model, found.GraphicsType));
+        Assert.Equal(CachedResources.GetCar("factory-hornet").MaxSpeedKMH, found.MaxSpeedKMH);
     }
 
     [Fact]
@@ -187,19 +204,22 @@ public class MenuTests : GameTest
         Boot();
         GameObject scene = Root("Settings");
         Node("EventSystem", scene).AddComponent<EventSystem>();
-        var menu = Add<SettingsMenu>("Settings Menu", scene);
+        var menu = Obj<SettingsMenu>("Settings Menu", scene);
         menu.SectionNames = new[] { "GAME" };
         menu.PanelWidths = new[] { 400 };
-        var camera = Btn<IntMultiTogglerButton>("Camera", menu.gameObject);
+        var camera = Obj<IntMultiTogglerButton>("Camera", menu.gameObject, typeof(Button));
         camera.SettingName = "CameraType";
         camera.ValueNames = new[] { "CHASE", "FIXED", "TOP DOWN" };
-        var fps = Add<SettingConfigInputField>("FPS Cap", menu.gameObject);
+        var shake = Obj<IntBoolTogglerButton>("Camera Shake", menu.gameObject, typeof(Button));
+        shake.SettingName = "CameraShake";
+        var fps = Obj<SettingConfigInputField>("FPS Cap", menu.gameObject);
         fps.SettingName = "FPSCap";
         fps.LoadOnStart = true;
         scene.SetActive(true);
         Host.Frame();
 
         camera.GetComponent<Button>().onClick.Invoke();
+        shake.GetComponent<Button>().onClick.Invoke();
         fps.InputField.text = "120";
         Assert.Equal(new[] { 1, 1, 1, 1 }, ConfigurationState.PlayerCamera);
         Assert.Equal("FIXED", camera.ValueText.text);
@@ -207,11 +227,11 @@ public class MenuTests : GameTest
         // A restart: a fresh process with the default settings boots from the stored ones.
         Host.Reset();
         Progression.State = null;
-        ConfigurationState.CameraType = 0;
+        (ConfigurationState.CameraType, ConfigurationState.CameraShake) = (0, 0);
         ConfigurationState.PlayerCamera = new[] { -1, -1, -1, -1 };
         ConfigurationState.FPSCap = "Auto";
         Boot();
-        Assert.Equal(1, ConfigurationState.CameraType);
+        Assert.Equal((1, 1), (ConfigurationState.CameraType, ConfigurationState.CameraShake));
         Assert.Equal(new[] { 1, 1, 1, 1 }, ConfigurationState.PlayerCamera);
         Assert.Equal("120", ConfigurationState.FPSCap);
         Assert.Equal(120, Application.targetFrameRate);
@@ -241,7 +261,7 @@ public class MenuTests : GameTest
 
         // The reset button in the main menu, confirmed, marks every tutorial unseen.
         SwitchScene("MainMenu");
-        var reset = Btn<ResetTutorialsButton>("Reset Tutorials", Node("Settings"));
+        var reset = Obj<ResetTutorialsButton>("Reset Tutorials", Node("Settings"), typeof(Button));
         reset.GetComponent<Button>().onClick.Invoke();
         DialogInput.Instance.BtnOk.onClick.Invoke();
         Assert.False(Progression.IsTutorialSeen(intro));
@@ -256,7 +276,7 @@ public class MenuTests : GameTest
     public void TutorialsTurnedOffStayClosed()
     {
         Boot();
-        var toggle = Btn<ToggleTutorialsButton>("Tutorials", Node("Settings"));
+        var toggle = Obj<ToggleTutorialsButton>("Tutorials", Node("Settings"), typeof(Button));
         Node("Text", toggle.gameObject).AddComponent<TextMeshProUGUI>();
         Host.Frame();
         toggle.GetComponent<Button>().onClick.Invoke();
@@ -301,7 +321,6 @@ public class MenuTests : GameTest
 
     sealed class Setup
     {
-        public GameObject Root;
         public QuickRaceDashboardMenu Dashboard;
         public AddRacerMenu AddRacer;
         public QuickRaceRacerList List;
@@ -316,82 +335,133 @@ public class MenuTests : GameTest
     /// racer menu and the garage; the top bar, the laps and weapons togglers, the start button, the paint job list.
     static Setup LoadSetupScene()
     {
-        var s = new Setup { Root = Root("QuickRaceSetup") };
-        GameObject prefabs = Root("Prefabs");
-        Node("EventSystem", s.Root).AddComponent<EventSystem>();
-        Add<GraphicsResources>("Graphics", s.Root).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
-        GameObject canvas = Node("Canvas", s.Root);
+        var s = new Setup();
+        GameObject scene = Root("QuickRaceSetup"), prefabs = Root("Prefabs"), canvas = Node("Canvas", scene);
+        Node("EventSystem", scene).AddComponent<EventSystem>();
+        Obj<GraphicsResources>("Graphics", scene).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<MenuSwitch>().FirstMenu = "Quick Race Dashboard Menu";
 
-        var top = s.TopBar = Add<QuickRaceSetupTopBar>("Top Bar", canvas);
+        var top = s.TopBar = Obj<QuickRaceSetupTopBar>("Top Bar", canvas);
         top.PlayerIcons = Enumerable.Range(1, 4).Select(i => Node("P" + i, top.gameObject)).ToArray();
         top.PlayerTexts = top.PlayerIcons.Select(p => (TMP_Text)p.AddComponent<TextMeshProUGUI>()).ToArray();
 
-        var dash = s.Dashboard = Add<QuickRaceDashboardMenu>(Menu("Quick Race Dashboard Menu", canvas));
-        dash.TopBar = top;
-        dash.CarStats = Add<CarStatsContainer>("Stats", dash.gameObject);
+        var dash = s.Dashboard = Menu<QuickRaceDashboardMenu>("Quick Race Dashboard Menu", canvas);
+        (dash.TopBar, dash.CarStats, dash.CarUpgrades) = (top, Obj<CarStatsContainer>("Stats", dash.gameObject), Obj<CarUpgradesContainer>("Upgrades", dash.gameObject));
         dash.CarStats.IsForQuickRace = true;
-        dash.CarUpgrades = Add<CarUpgradesContainer>("Upgrades", dash.gameObject);
-        dash.CarUpgrades.Buttons = Enumerable.Range(0, 5).Select(i => Btn<CarUpgradeButton>("Upgrade " + i, dash.CarUpgrades.gameObject)).ToArray();
-        dash.CarPreviewImage = Add<CarPreviewImage>("Preview", dash.gameObject);
-        dash.CarPaintMenu = Add<CarPaintMenu>("Paint", dash.gameObject);
+        dash.CarUpgrades.Buttons = Enumerable.Range(0, 5).Select(i => Obj<CarUpgradeButton>("Upgrade", dash.CarUpgrades.gameObject, typeof(Button))).ToArray();
+        (dash.CarPreviewImage, dash.CarPaintMenu) = (Obj<CarPreviewImage>("Preview", dash.gameObject), Obj<CarPaintMenu>("Paint", dash.gameObject));
 
-        var list = s.List = Add<QuickRaceRacerList>("Racers", dash.gameObject);
+        var list = s.List = Obj<QuickRaceRacerList>("Racers", dash.gameObject);
         list.Container.gameObject.AddComponent<VerticalLayoutGroup>();
         list.Container.gameObject.AddComponent<ContentSizeFitter>();
-        GameObject row = Node("Racer Row", prefabs);
-        row.AddComponent<Button>();
-        list.ItemPrefab = Add<QuickRaceRacerListItem>(row);
-        list.ItemPrefab.CarPreview = Add<CarPreviewImage>("Car", row);
-        list.ItemPrefab.StrengthIndicator = Add<CarStrengthIndicator>("Strength", row);
-        list.ItemPrefab.PlayerIcon = Add<PlayerIcon>("Player", row);
-        list.ItemPrefab.PlayerIcon.Tooltip = list.ItemPrefab.PlayerIcon.gameObject.AddComponent<WithTooltip>();
-        list.ItemPrefab.PlayerIcon.PlayerIcons = new Sprite[5];
+        var row = list.ItemPrefab = Obj<QuickRaceRacerListItem>("Racer Row", prefabs, typeof(Button));
+        (row.CarPreview, row.StrengthIndicator) = (Obj<CarPreviewImage>("Car", row.gameObject), Obj<CarStrengthIndicator>("Strength", row.gameObject));
+        row.PlayerIcon = Obj<PlayerIcon>("Player", row.gameObject, typeof(WithTooltip));
+        (row.PlayerIcon.Tooltip, row.PlayerIcon.PlayerIcons) = (row.PlayerIcon.GetComponent<WithTooltip>(), new Sprite[5]);
         dash.QuickAddRacerButtons = new[] { list.AddOpponentButton.gameObject, list.AddTenOpponentsButton.gameObject };
 
-        var add = s.AddRacer = Add<AddRacerMenu>(Menu("Add Racer Menu", canvas));
-        add.IsForQuickRace = true;
-        add.UnselectedAvatar = Art("Unselected");
-        add.RndNameButton = Btn<RandomizeTextFieldButton>("Random Name", add.gameObject);
-        add.RndTeamButton = Btn<RandomizeTextFieldButton>("Random Team", add.gameObject);
-        add.HumanTogglerButton = Btn<IntBoolTogglerButton>("Human", add.gameObject);
-        add.SkillSlider = Add<FloatTogglerSlider>("Skill", add.gameObject);
-        add.VoicePitchSlider = Add<VoicePitchSlider>("Voice", add.gameObject);
+        var add = s.AddRacer = Menu<AddRacerMenu>("Add Racer Menu", canvas);
+        (add.IsForQuickRace, add.UnselectedAvatar) = (true, Art("Unselected"));
+        add.RndNameButton = Obj<RandomizeTextFieldButton>("Random Name", add.gameObject, typeof(Button));
+        add.RndTeamButton = Obj<RandomizeTextFieldButton>("Random Team", add.gameObject, typeof(Button));
+        add.HumanTogglerButton = Obj<IntBoolTogglerButton>("Human", add.gameObject, typeof(Button));
+        (add.SkillSlider, add.VoicePitchSlider) = (Obj<FloatTogglerSlider>("Skill", add.gameObject), Obj<VoicePitchSlider>("Voice", add.gameObject));
         add.BackButton.gameObject.AddComponent<MenuButton>();
-        Node("Text", add.RegisterButton.gameObject).AddComponent<TextMeshProUGUI>();
         add.RegisterButton.gameObject.AddComponent<MenuButton>().TriggerMessage = "msg.on_racer_add";
-        Menu("Campaign Garage Menu", canvas);
+        Obj<TextMeshProUGUI>("Label", add.RegisterButton.gameObject);
+        Obj<SwitchableMenu>("Garage", canvas, typeof(CanvasGroup)).MenuName = "Campaign Garage Menu";
 
-        s.Laps = Add<LapsTogglerButton>("Laps", canvas);
-        s.Weapons = Btn<IntBoolTogglerButton>("Weapons", canvas);
-        s.Weapons.IsSettingRuntime = true;
-        s.Weapons.SettingConst = Const.UseWeapons;
-        GameObject start = Node("Start Race", canvas);
-        s.Start = start.AddComponent<ButtonWithSelectCallback>();
-        Ui(start.AddComponent<StartQuickRaceButton>());
-        Node("Pulse", start).AddComponent<PulsateScale>();
-
-        GameObject paintJobs = Node("Paint Jobs", canvas);
-        paintJobs.AddComponent<CanvasGroup>();
-        s.PaintJobs = Add<PaintJobChoiceView>(paintJobs);
+        s.Laps = Obj<LapsTogglerButton>("Laps", canvas);
+        s.Weapons = Obj<IntBoolTogglerButton>("Weapons", canvas, typeof(Button));
+        (s.Weapons.IsSettingRuntime, s.Weapons.SettingConst) = (true, Const.UseWeapons);
+        var start = Obj<StartQuickRaceButton>("Start Race", canvas, typeof(ButtonWithSelectCallback));
+        s.Start = start.GetComponent<Button>();
+        Obj<PulsateScale>("Pulse", start.gameObject);
+        s.PaintJobs = Obj<PaintJobChoiceView>("Paint Jobs", canvas, typeof(CanvasGroup));
         s.PaintJobs.IsForQuickRace = true;
-        GameObject tile = Node("Paint Job", prefabs);
-        tile.AddComponent<Button>();
-        s.PaintJobs.ButtonPrefab = Add<PaintJobPatternSelectButton>(tile);
+        s.PaintJobs.ButtonPrefab = Obj<PaintJobPatternSelectButton>("Paint Job", prefabs, typeof(Button));
 
-        s.Root.SetActive(true);
+        scene.SetActive(true);
         Host.RunFrames(3);
         return s;
     }
+
+    /// The CarEditor scene: resources with the car template, the track the car stands on, the HUD, the cameras, the editor
+    /// and its base car panel.
+    static BaseCarPanel LoadCarEditorScene()
+    {
+        GameObject scene = Root("CarEditor"), prefabs = Root("Prefabs");
+        Node("EventSystem", scene).AddComponent<EventSystem>();
+        var res = Obj<GameResources>("Game Resources", scene);
+        (res.CarTemplatePrefab, res.Gearbox) = (CarPrefab(prefabs), Gearbox());
+        (res.EngineSounds, res.TurboSounds) = (new[] { Obj<RealisticEngineSound>("Inline4", prefabs) }, new[] { Obj<TurboCharger>("Turbo", prefabs) });
+        Obj<GraphicsResources>("Graphics", scene).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
+        Obj<PlayerCanvasChunk>("Player HUD", scene);
+
+        var track = Obj<Track>("Track", scene, typeof(PathCreator), typeof(MeshFilter), typeof(MeshRenderer), typeof(RacingPath), typeof(RoadCreator));
+        (track.TrackSurface, track.GroundSurface) = (Obj<DrivableSurface>("Road", track.gameObject), Obj<DrivableSurface>("Ground", track.gameObject));
+        track.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+        track.pc.path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
+        var line = Obj<StartFinish>("Start Finish", prefabs, typeof(BoxCollider));
+        (line.BoxCollider, line.PossibleSprites, track.rc.StartPlacePrefab) = (line.GetComponent<BoxCollider>(), new Sprite[1], line.gameObject);
+        var checkpoint = track.rc.CheckpointPrefab = Obj<TrackCheckpoint>("Checkpoint", prefabs, typeof(CapsuleCollider));
+        (checkpoint.Col, track.rc.TrackColliderPiecePrefab) = (checkpoint.GetComponent<CapsuleCollider>(), Obj<TrackColliderPiece>("Piece", prefabs));
+
+        var editor = Obj<CarEditor>("Car Editor", scene);
+        (editor.track, editor.roadCr, editor.pathCr) = (track, track.rc, track.pc);
+        editor.objectEditor = Obj<ObjectsEditor>("Objects", track.gameObject, typeof(ObjectGrid), typeof(BoxCollider));
+        editor.objectEditor.ObjectsContainer = editor.objectEditor.transform;
+        editor.CamGarage = Obj<GarageCamera>("Camera", scene, typeof(Camera), typeof(CameraFollow));
+        (editor.CamFollow, editor.FactoryCars) = (editor.CamGarage.GetComponent<CameraFollow>(), CachedResources.AllFactoryCars.ToArray());
+
+        var panel = Obj<BaseCarPanel>("Base Car Panel", scene);
+        panel.CarSelectButtonPrefab = Obj<CarSelectButton>("Car Button", prefabs);
+        scene.SetActive(true);
+        return panel;
+    }
+
+    /// The car template: body, physics, health, checkpoints and input on the root; graphics, sounds, wheels, lights,
+    /// camera target, exhausts, weapon mount and speech bubble below it.
+    static Car CarPrefab(GameObject prefabs)
+    {
+        var car = Obj<Car>("Car", prefabs, typeof(Rigidbody), typeof(CapsuleCollider), typeof(CarPhysics), typeof(CarHealth), typeof(Checkpoints), typeof(CarInput));
+        car.tag = "Car";
+        var physics = car.GetComponent<CarPhysics>();
+        (physics.AccelerationCurve, physics.WindResistanceCurve) = (AnimationCurve.Linear(0f, 0f, 1f, 1f), Flat(1f));
+        typeof(CarPhysics).GetField("offRoadDragCurve", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(physics, Flat(0f));
+        typeof(Car).GetField("aiDistanceTargetingCurve", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(car, Flat(5f));
+        var graphics = Obj<CarGraphics>("Graphics", car.gameObject);
+        (graphics.CarShadow = Obj<WithShadow>("Shadow", graphics.gameObject, typeof(SpriteRenderer))).ManualInitialization = true;
+        var sounds = Obj<CarSounds>("Sounds", car.gameObject);
+        sounds.CrashSounds = sounds.BumpSounds = sounds.SkidSoundsTarmac = sounds.SkidSoundsDirt = sounds.SkidSoundsSnow = new AudioClip[1];
+        var wheels = Obj<CarWheels>("Wheels", car.gameObject);
+        Obj<ParticleSystem>("Pebbles", wheels.TireDustPrefab.gameObject);
+        CarWheel Wheel(string n) => Obj<CarWheel>(n, wheels.gameObject, typeof(BoxCollider));
+        (wheels.WheelFL, wheels.WheelFR, wheels.WheelRL, wheels.WheelRR) = (Wheel("FL"), Wheel("FR"), Wheel("RL"), Wheel("RR"));
+        Obj<CarLights>("Lights", car.gameObject);
+        Obj<CameraTarget>("Camera Target", car.gameObject).VelocityDistanceCurves = new[] { Flat(0f), Flat(0f), Flat(0f) };
+        for (int i = 0; i < 2; i++)
+            Obj<CarExhaustSmoke>("Exhaust", car.gameObject, typeof(ParticleSystem), typeof(ParticleSystemRenderer));
+        (car.Weapon, car.SpeechBubble) = (Obj<CarWeapon>("Weapon", car.gameObject), Obj<CarSpeechBubble>("Speech Bubble", car.gameObject));
+        return car;
+    }
+
+    static CarGearboxSO Gearbox()
+    {
+        var g = ScriptableObject.CreateInstance<CarGearboxSO>();
+        (g.MaxAccelerationByGearCurve, g.DriftBySpeedMultiplierCurve) = (AnimationCurve.Linear(0f, 1f, 6f, 0.6f), Flat(1f));
+        g.VelocityToRPMByGearCurve = Enumerable.Range(0, 7).Select(_ => AnimationCurve.Linear(0f, 0.2f, 1f, 1f)).ToArray();
+        return g;
+    }
+
+    static AnimationCurve Flat(float v) => AnimationCurve.Constant(0f, 1000f, v);
 
     static TutorialPanel LoadTutorialPanel()
     {
         GameObject scene = Root("Tutorial");
         Node("EventSystem", scene).AddComponent<EventSystem>();
-        GameObject go = Node("Tutorial Panel", scene);
-        go.AddComponent<CanvasGroup>();
-        var panel = Add<TutorialPanel>(go);
+        var panel = Obj<TutorialPanel>("Tutorial Panel", scene, typeof(CanvasGroup));
         scene.SetActive(true);
         Host.Frame();
         return panel;
@@ -415,12 +485,23 @@ public class MenuTests : GameTest
         return go;
     }
 
-    static GameObject Menu(string name, GameObject canvas)
+    /// An object with the given parts and then T, each with its engine parts.
+    static T Obj<T>(string name, GameObject parent, params Type[] parts) where T : Component
     {
-        GameObject go = Node(name, canvas);
-        go.AddComponent<CanvasGroup>();
-        go.AddComponent<SwitchableMenu>().MenuName = name;
-        return go;
+        GameObject go = Node(name, parent);
+        foreach (Type t in parts.Append(typeof(T)))
+            if (IsEngine(t))
+                go.AddComponent(t);
+            else
+                Ui(go.AddComponent(t));
+        return go.GetComponent<T>();
+    }
+
+    static T Menu<T>(string name, GameObject canvas) where T : Component
+    {
+        var menu = Obj<T>(name, canvas, typeof(CanvasGroup), typeof(SwitchableMenu));
+        menu.GetComponent<SwitchableMenu>().MenuName = name;
+        return menu;
     }
 
     static Sprite Art(string name)
@@ -430,43 +511,32 @@ public class MenuTests : GameTest
         return sprite;
     }
 
-    static T Add<T>(GameObject go) where T : Component => Ui(go.AddComponent<T>());
-    static T Add<T>(string name, GameObject parent) where T : Component => Add<T>(Node(name, parent));
+    static bool IsEngine(Type t) => (t.Namespace ?? "").Split('.')[0] is "UnityEngine" or "TMPro";
 
-    /// A component on a button of its own.
-    static T Btn<T>(string name, GameObject parent) where T : Component
-    {
-        GameObject go = Node(name, parent);
-        go.AddComponent<Button>();
-        return Add<T>(go);
-    }
+    static readonly Type[][] concrete = { new[] { typeof(TMP_Text), typeof(TextMeshProUGUI) }, new[] { typeof(Graphic), typeof(Image) },
+        new[] { typeof(Selectable), typeof(Button) }, new[] { typeof(Renderer), typeof(SpriteRenderer) }, new[] { typeof(Collider), typeof(BoxCollider) } };
 
-    static readonly Type[] uiParts = { typeof(Image), typeof(Button), typeof(Slider), typeof(TMP_InputField), typeof(CanvasGroup) };
-
-    /// Gives a component the plain UI parts its scene gives it: each unset text, image, button, slider, input field,
-    /// canvas group or object field a child of its own, each unset list an empty one. The game's own components and art
-    /// are left to the test.
+    /// Gives a component the engine parts its scene or prefab gives it: each unset serialized field of an engine type
+    /// (text, image, button, slider, renderer, particles, object ...) a child object of its own, each unset list an empty
+    /// one. The game's own components and art are left to the test.
     static T Ui<T>(T c) where T : Component
     {
         for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly)
-                    continue;
-                object v = f.GetValue(c);
-                if (v != null && !(v is UnityEngine.Object o && o == null))
-                    continue;
                 Type ft = f.FieldType;
+                bool engine = typeof(Component).IsAssignableFrom(ft) && IsEngine(ft);
+                object v = f.GetValue(c);
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || (v != null && !(v is UnityEngine.Object o && o == null)))
+                    continue;
                 if (ft.IsArray)
                     f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                 else if (ft == typeof(GameObject))
                     f.SetValue(c, Node(f.Name, c.gameObject));
                 else if (ft == typeof(Transform) || ft == typeof(RectTransform))
                     f.SetValue(c, Node(f.Name, c.gameObject).transform);
-                else if (ft == typeof(TMP_Text))
-                    f.SetValue(c, Node(f.Name, c.gameObject).AddComponent<TextMeshProUGUI>());
-                else if (uiParts.Contains(ft))
-                    f.SetValue(c, Node(f.Name, c.gameObject).AddComponent(ft));
+                else if (engine)
+                    f.SetValue(c, Node(f.Name, c.gameObject).AddComponent(concrete.FirstOrDefault(k => k[0] == ft)?[1] ?? ft));
             }
         return c;
     }

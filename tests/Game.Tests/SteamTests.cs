@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using SelteNia;
 using Steamworks;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,6 +13,8 @@ using static Parts;
 /// Steam: stats and achievements, leaderboards, the daily challenge, the workshop, screenshots and the no-Steam notice.
 public class SteamTests : GameTest
 {
+    readonly List<string> log = new List<string>();
+
     public SteamTests()
     {
         // The game's Steam helpers keep their state in statics for the run; each test is a run of its own.
@@ -26,7 +27,16 @@ public class SteamTests : GameTest
                 else v?.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);
             }
         ConfigurationState.LeaderboardType = 0;
-        Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception) Console.WriteLine("STACK " + st); }; //DEBUG
+        Application.logMessageReceived += OnLog;
+    }
+
+    void OnLog(string message, string stack, LogType type) => log.Add(message);
+
+    public override void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        MenuDemoLogic.IsRunning = false;
+        base.Dispose();
     }
 
     static SteamStats BootWithSteam()
@@ -35,7 +45,7 @@ public class SteamTests : GameTest
         return StartSteam();
     }
 
-    /// The kept-on-load Steam object of the main menu scene, once its stats are usable.
+    /// The main menu scene's kept-on-load Steam object, once its stats are usable.
     static SteamStats StartSteam()
     {
         var stats = new GameObject("Steam Stats").AddComponent<SteamStats>();
@@ -81,7 +91,6 @@ public class SteamTests : GameTest
     public void AnAchievementUnlocksOnceAndShowsAsUnlocked()
     {
         BootWithSteam();
-        Host.RunFrames(10);
         SteamStats.UnlockAchievement("ACH_COSMOS");
         SteamUserStats.GetAchievementAndUnlockTime("ACH_COSMOS", out bool achieved, out uint at);
         Assert.True(achieved);
@@ -102,10 +111,8 @@ public class SteamTests : GameTest
         Assert.True(Host.RunUntil(() => menu.Container.childCount == SteamStats.Instance.Achievements.Length, 60));
         var views = menu.Container.GetComponentsInChildren<AchievementView>();
         AchievementView cosmos = views.Single(v => v.TitleText.text == "ACH_COSMOS"), party = views.Single(v => v.TitleText.text == "ACH_PARTY");
-        Assert.Same(unlocked, cosmos.AchievementImage.sprite);
-        Assert.True(cosmos.AchievedAtText.gameObject.activeSelf);
-        Assert.Same(locked, party.AchievementImage.sprite);
-        Assert.False(party.AchievedAtText.gameObject.activeSelf);
+        Assert.Equal((unlocked, true), (cosmos.AchievementImage.sprite, cosmos.AchievedAtText.gameObject.activeSelf));
+        Assert.Equal((locked, false), (party.AchievementImage.sprite, party.AchievedAtText.gameObject.activeSelf));
     }
 
     [Fact]
@@ -219,5 +226,49 @@ public class SteamTests : GameTest
         Assert.Empty(CachedResources.WorkshopTrackNames);
         Assert.Equal(new[] { "Hot Rod" }, SteamMods.GetSubscribedItems().Select(m => m.m_rgchTitle));
         Assert.Equal(0, mods.TracksParent.childCount);
+    }
+
+    /// The no-Steam notice and an object that only shows without Steam, in a menu.
+    static (NoSteamButton, GameObject) Notices()
+    {
+        GameObject scene = Root("Menu Scene");
+        var notice = Node("No Steam", scene.transform, typeof(CanvasGroup), typeof(Button), typeof(NoSteamButton)).GetComponent<NoSteamButton>();
+        GameObject steamless = Node("Steamless", scene.transform, typeof(DestroyIfSteamWorks));
+        scene.SetActive(true);
+        Host.RunFrames(300);
+        return (notice, steamless);
+    }
+
+    [Fact]
+    public void ScreenshotsWaitTheirIntervalAndTheNoSteamNoticeShowsWhenFewPlayersAreKnown()
+    {
+        const string skipped = "Not taking screenshot, menu demo logic running";
+        BootWithSteam();
+        (NoSteamButton notice, GameObject steamless) = Notices();
+        Assert.True(steamless == null);
+        Assert.Equal(1f, notice.GetComponent<CanvasGroup>().alpha);
+        notice.GetComponent<Button>().onClick.Invoke();
+        Assert.True(notice.NoSteamPanel.activeSelf);
+
+        // The first screenshot comes 5 to 20 minutes after the start; behind the menu demo it is skipped, and the next
+        // waits a full interval again.
+        MenuDemoLogic.IsRunning = true;
+        SteamStats.TakeScreenshot();
+        Assert.DoesNotContain(skipped, log);
+        Host.RunFrames(5000, 0.3f);
+        SteamStats.TakeScreenshot();
+        SteamStats.TakeScreenshot();
+        Assert.Single(log, skipped);
+    }
+
+    [Fact]
+    public void TheNoSteamNoticeLeavesWhenTheBoardsShowFivePlayers()
+    {
+        foreach (string board in new[] { "People Hit", "Max Racer Level", "KM Driven", "Campaign Podium Finishes" })
+            for (int i = 0; i < 5; i++)
+                Host.AddLeaderboardScore(board, "Racer " + i, 10 + i, lowerIsBetter: false);
+        BootWithSteam();
+        (NoSteamButton notice, _) = Notices();
+        Assert.False(notice.gameObject.activeSelf);
     }
 }

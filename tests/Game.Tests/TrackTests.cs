@@ -65,6 +65,7 @@ public class TrackTests : GameTest
             (line.GetComponent<BoxCollider>(), line.GetComponent<SpriteRenderer>(), new Sprite[1], line.gameObject);
         road.CheckpointPrefab = Obj("Checkpoint", prefabs, typeof(CapsuleCollider), typeof(TrackCheckpoint)).GetComponent<TrackCheckpoint>();
         road.CheckpointPrefab.Col = road.CheckpointPrefab.GetComponent<CapsuleCollider>();
+        road.WeaponZonePrefab = Obj("Weapon Zone", prefabs, typeof(SpriteRenderer), typeof(BoxCollider), typeof(WeaponZone)).GetComponent<WeaponZone>();
         road.TrackColliderPiecePrefab = Obj("Collider Piece", prefabs, typeof(BoxCollider), typeof(TrackColliderPiece)).GetComponent<TrackColliderPiece>();
         go.GetComponent<PathCreator>().path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
         gen = go.GetComponent<GenerateTrack>();
@@ -170,12 +171,13 @@ public class TrackTests : GameTest
     public void ValidationRejectsASelfCrossingPathAndSaysWhere()
     {
         LoadTrackScene();
-        var validator = Obj("Validator", null, typeof(CanvasGroup), typeof(TrackValidator)).GetComponent<TrackValidator>();
-        validator.gameObject.SetActive(false);
+        var ui = Obj("UI", null);
+        ui.SetActive(false);
+        var validator = Obj("Validator", ui.transform, typeof(CanvasGroup), typeof(TrackValidator)).GetComponent<TrackValidator>();
         validator.ErrorsText = Obj("Errors", validator.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         validator.RevalidateButton = Obj("Revalidate", validator.transform, typeof(Button)).GetComponent<Button>();
         validator.MarkerPrefab = Obj("Marker", null, typeof(TrackValidationErrorMarker)).GetComponent<TrackValidationErrorMarker>();
-        validator.gameObject.SetActive(true);
+        ui.SetActive(true);
         Host.Frame();
 
         // A bow tie: the road crosses itself in the middle.

@@ -5,11 +5,13 @@ using System.Reflection;
 using SelteNia;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
-/// Weapons and battle mode: pickups from the zones, firing from the pools, hits, drops, the powerups, the battle's timer
-/// and results.
+/// Weapons and battle mode: pickups from the zones, guns firing from the pools, hits and drops, the powerups, and the
+/// battle's clock, frags and results.
 public class WeaponTests : GameTest
 {
     readonly List<string> log = new List<string>();
@@ -25,12 +27,16 @@ public class WeaponTests : GameTest
     public override void Dispose()
     {
         Application.logMessageReceived -= OnLog;
+        ConfigurationState.RaceModeType = RaceMode.RaceModeType.Race;
+        GameRuntime.SetParam(Const.UseWeapons, false);
         base.Dispose();
     }
 
     void OnLog(string message, string stack, LogType type) => log.Add(type + ": " + message + (type == LogType.Exception ? "\n" + stack : ""));
 
-    // ---- What the scene and its prefabs hold (engine data), assembled as the engine would. ----
+    void NoExceptions() => Assert.False(log.Any(l => l.StartsWith("Exception")), string.Join("\n", log.Where(l => l.StartsWith("Exception"))));
+
+    // ---- What the race scene and its prefabs hold (engine data), assembled as the engine would. ----
 
     static GameObject Obj(string name, Component parent, params Type[] components)
     {
@@ -42,41 +48,43 @@ public class WeaponTests : GameTest
 
     static T Add<T>(string name, Component parent) where T : Component => Obj(name, parent, typeof(T)).GetComponent<T>();
 
-    /// Every unset serialized field holding an engine part (renderer, particles, text, transform, object) gets a child
-    /// object of its own, as the prefab's hierarchy would give it.
+    /// Every unset serialized field holding an engine part (renderer, particles, text, transform, object, sprites) gets
+    /// one of its own, as the prefab would give it.
     static Component Fill(Component c)
     {
         for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 Type ft = f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || f.GetValue(c) as UnityEngine.Object != null) continue;
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || f.GetValue(c) != null) continue;
                 if (ft == typeof(GameObject)) f.SetValue(c, Obj(f.Name, c));
-                else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && (ft.Namespace ?? "").Split('.')[0] is "UnityEngine" or "TMPro")
+                else if (typeof(Component).IsAssignableFrom(ft) && (ft.Namespace ?? "").Split('.')[0] is "UnityEngine" or "TMPro")
                 {
                     GameObject go = Obj(f.Name, c);
                     f.SetValue(c, ft == typeof(Transform) ? go.transform : Fill(go.AddComponent(ft == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : ft)));
                 }
-                else if (ft == typeof(Sprite[])) f.SetValue(c, new[] { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) });
+                else if (ft == typeof(Sprite[])) f.SetValue(c, new[] { NewSprite() });
+                else if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType())) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
             }
         return c;
     }
+
+    static Sprite NewSprite() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
     static AnimationCurve Flat(float v) => AnimationCurve.Constant(0f, 1000f, v);
 
-    /// The car template as the race scene's resources hold it.
+    /// The car template: body, physics, health, checkpoints and input on the root; graphics, shadow, sounds, wheels,
+    /// lights, camera target, two exhausts, the weapon mount, the speech bubble and the skid point below it.
     Car CarPrefab()
     {
         var root = Obj("Car", prefabs, typeof(Rigidbody), typeof(CapsuleCollider), typeof(CarPhysics), typeof(CarHealth),
             typeof(Checkpoints), typeof(CarInput));
-        root.tag = "Car";
-        root.layer = LayerMask.NameToLayer("Car");
+        (root.tag, root.layer) = ("Car", LayerMask.NameToLayer("Car"));
         var physics = root.GetComponent<CarPhysics>();
-        physics.AccelerationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        physics.WindResistanceCurve = Flat(1f);
+        (physics.AccelerationCurve, physics.WindResistanceCurve) = (AnimationCurve.Linear(0f, 0f, 1f, 1f), Flat(1f));
         Set(physics, "offRoadDragCurve", Flat(0f));
         Add<CarGraphics>("Graphics", root.transform).CarShadow = Obj("Shadow", root.transform, typeof(SpriteRenderer), typeof(WithShadow)).GetComponent<WithShadow>();
         Add<CarSounds>("Sounds", root.transform);
@@ -87,6 +95,7 @@ public class WeaponTests : GameTest
         Add<CarLights>("Lights", root.transform);
         Add<CameraTarget>("CameraTarget", root.transform).VelocityDistanceCurves = new[] { Flat(0f), Flat(0f), Flat(0f) };
         for (int i = 0; i < 2; i++) Obj("Exhaust" + i, root.transform, typeof(ParticleSystem), typeof(ParticleSystemRenderer), typeof(CarExhaustSmoke));
+        root.GetComponent<CarHealth>().OilSpillPrefabs = new[] { Obj("Oil", prefabs, typeof(BoxCollider), typeof(Puddle)).GetComponent<Puddle>() };
         var car = (Car)Fill(root.AddComponent<Car>());
         Set(car, "aiDistanceTargetingCurve", AnimationCurve.Linear(0f, 5f, 20f, 15f));
         car.Weapon = Add<CarWeapon>("Weapon", root.transform);
@@ -104,14 +113,15 @@ public class WeaponTests : GameTest
         return g;
     }
 
-    /// A weapon prefab: its sprite, its own parts, and the bullet and shell prefabs its gun fires.
+    /// A weapon prefab with its own parts; a gun also gets the bullet and shell prefabs it fires.
     T Weapon<T>() where T : BaseWeapon
     {
-        var w = (T)Obj(typeof(T).Name, prefabs, typeof(T)).GetComponent<T>();
+        var w = Obj(typeof(T).Name, prefabs).AddComponent<T>();
         switch (w)
         {
             case WeaponM2 m2:
-                m2.BulletPrefab = Bullet();
+                m2.BulletPrefab = Obj("Bullet", prefabs, typeof(Rigidbody), typeof(BoxCollider), typeof(WeaponBullet)).GetComponent<WeaponBullet>();
+                (m2.BulletPrefab.tag, m2.BulletPrefab.HandleCollision) = ("Bullet", true);
                 m2.ShellPrefab = Obj("Shell", prefabs, typeof(Rigidbody), typeof(BoxCollider)).GetComponent<Rigidbody>();
                 break;
             case WeaponShield shield:
@@ -119,79 +129,327 @@ public class WeaponTests : GameTest
                 Obj("Glow", shield.ForceField, typeof(ParticleSystem));
                 break;
             case WeaponSaw saw:
-                saw.SawDisc = Obj("Disc", saw, typeof(Rigidbody), typeof(SphereCollider), typeof(HingeJoint), typeof(AudioSource), typeof(WeaponSawDisc)).GetComponent<WeaponSawDisc>();
-                (saw.SawDisc.SawRB, saw.SawDisc.Attachment, saw.SawDisc.SawAudio) =
-                    (saw.SawDisc.GetComponent<Rigidbody>(), saw.SawDisc.GetComponent<HingeJoint>(), saw.SawDisc.GetComponent<AudioSource>());
+                saw.SawDisc = Add<WeaponSawDisc>("Disc", saw);
                 break;
         }
-        return w;
+        return (T)Fill(w);
     }
 
-    WeaponBullet Bullet()
+    /// The race scene's objects: resources, the track, the battle area wall, the battle tracker and the results panel.
+    void LoadScene(RaceMode.RaceModeType mode)
     {
-        var b = Obj("Bullet", prefabs, typeof(Rigidbody), typeof(BoxCollider), typeof(WeaponBullet)).GetComponent<WeaponBullet>();
-        b.tag = "Bullet";
-        b.HandleCollision = true;
-        return b;
-    }
-
-    /// The battle scene: resources, the track, the battle area wall, the tracker and the results panel.
-    void LoadBattleScene()
-    {
-        ConfigurationState.RaceModeType = RaceMode.RaceModeType.CarBattle;
-        var scene = new GameObject("Battle Scene");
+        // The input data's race bindings of players one to three: steering, throttle, brake, handbrake.
+        for (int p = 0; p < 3; p++)
+            for (int a = 0; a < 4; a++) Host.MapElement(p, a, "Key" + a);
+        BootScene.Load();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
+        ConfigurationState.RaceModeType = mode;
+        var scene = new GameObject("Race Scene");
         scene.SetActive(false);
         prefabs = Obj("Prefabs", scene.transform).transform;
         prefabs.gameObject.SetActive(false);
 
         res = Add<GameResources>("Game Resources", scene.transform);
-        res.CarTemplatePrefab = carPrefab = CarPrefab();
-        res.Gearbox = Gearbox();
-        res.EngineSounds = Resources.LoadAll<CarSO>("Cars").Select(c => c.SoundType).Distinct()
-            .Select(s => { var e = Add<RealisticEngineSound>(s, prefabs); e.name = s; return e; }).ToArray();
+        (res.CarTemplatePrefab, res.Gearbox) = (carPrefab = CarPrefab(), Gearbox());
+        res.EngineSounds = Resources.LoadAll<CarSO>("Cars").Select(c => c.SoundType).Distinct().Select(s => Add<RealisticEngineSound>(s, prefabs)).ToArray();
         res.TurboSounds = new[] { Add<TurboCharger>("Turbo", prefabs) };
-        res.TurboSounds[0].name = "Turbo";
-        res.FirearmPrefabs = new BaseWeapon[] { Weapon<WeaponM2>() };
-        res.BattleWeaponPrefabs = res.FirearmPrefabs;
+        res.FirearmPrefabs = res.BattleWeaponPrefabs = new BaseWeapon[] { Weapon<WeaponM2>() };
+        res.CarBattleWeaponZonePrefab = Obj("Weapon Zone", prefabs, typeof(BoxCollider), typeof(CarBattleWeaponZone)).GetComponent<CarBattleWeaponZone>();
         Add<GraphicsResources>("Graphics Resources", scene.transform).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
+        var audio = Add<AudioResources>("Audio Resources", scene.transform);
+        (audio.propsAudioSourcePrefab, audio.pedAudioSourcePrefab) = (Add<PoolableAudioSource>("Sound", prefabs), Add<PoolableAudioSource>("Voice", prefabs));
 
-        var cache = Add<CachedResources>("Cached Resources", scene.transform);
-        Set(cache, "FactoryCars", Resources.LoadAll<CarSO>("Cars"));
-        Set(cache, "DemoRaceCars", new CarSO[0]);
-        Set(cache, "FactoryPaintJobs", Resources.LoadAll<Sprite>("PaintJobs"));
+        var track = Obj("Track", scene.transform, typeof(PathCreator), typeof(Track)).GetComponent<Track>();
+        track.pc.path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
+        (track.TrackSurface, track.GroundSurface) = (Add<DrivableSurface>("Road", track), Add<DrivableSurface>("Ground", track));
+        Obj("Objects", track, typeof(ObjectGrid), typeof(BoxCollider), typeof(ObjectsEditor));
+        var area = Add<BattleAreaWall>("Battle Area", scene.transform);
+        (area.WallPrefab, area.AngleFactor) = (Add<BattleWall>("Battle Wall", prefabs), 2000f);
+        Add<BattleTracker>("Battle Tracker", scene.transform);
 
-        var track = Obj("Track", scene.transform, typeof(PathCreator), typeof(Track));
-        track.GetComponent<PathCreator>().path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
-        var t = track.GetComponent<Track>();
-        (t.TrackSurface, t.GroundSurface) = (Add<DrivableSurface>("Road", t), Add<DrivableSurface>("Ground", t));
+        Obj("Event System", scene.transform, typeof(UnityEngine.EventSystems.EventSystem));
+        var panel = Obj("Battle Results", scene.transform, typeof(CanvasGroup), typeof(BattleFinishedPanel)).GetComponent<BattleFinishedPanel>();
+        panel.ExitButton = Obj("Exit", panel, typeof(Button), typeof(RaceExitButton)).GetComponent<RaceExitButton>();
+        Obj("Label", panel.ExitButton, typeof(TextMeshProUGUI));
+        panel.RankingsView = Add<BattleRankingsView>("Rankings", panel);
+        panel.RankingsView.ItemPrefab = Add<BattleFinishedItem>("Row", prefabs);
 
         scene.SetActive(true);
-        Assert.True(Host.RunUntil(() => !CachedResources.IsLoading));
     }
 
-    Car SpawnCar(string name, Vector2 at, int carIndex = 0)
+    /// A car as the race spawns it from the template: a player's, or an AI's with its battle driver and driftometer.
+    Car SpawnCar(string name, Vector2 at, int carIndex = 0, int player = 0)
     {
-        var car = UnityEngine.Object.Instantiate(carPrefab);
-        car.CarSO = Resources.LoadAll<CarSO>("Cars")[carIndex];
-        car.Racer = new Racer { Name = name, AiSkill = 0.5f };
+        var car = Object.Instantiate(carPrefab);
+        var racer = new Racer { Name = name, IsHuman = player > 0, PlayerNumber = player, AiSkill = 0.5f };
+        (car.CarSO, car.Racer, car.PlayerNumber) = (CachedResources.AllFactoryCars[carIndex], racer, player);
         car.MoveTo(at, Quaternion.identity);
-        car.CarIntelligence = car.gameObject.AddComponent<CarIntelligenceBattle>();
+        if (player == 0) car.CarIntelligence = car.gameObject.AddComponent<CarIntelligenceBattle>();
         car.Initialize();
-        car.gameObject.AddComponent<Driftometer>().Target = car;
+        if (player == 0)
+            car.gameObject.AddComponent<Driftometer>().Target = car;
+        else
+        {
+            // A player's driftometer is on the HUD.
+            var hud = new GameObject("HUD " + player);
+            hud.SetActive(false);
+            var drifto = hud.AddComponent<Driftometer>();
+            TMP_Text Boxed(string n) => Add<TextMeshProUGUI>(n, Obj(n + " Box", drifto).transform);
+            (drifto.LapNumberText, drifto.LapPercentText, drifto.DriftCountText) = (Boxed("Lap"), Boxed("Percent"), Boxed("Drifts"));
+            drifto.LapTexts = Enumerable.Range(0, 5).Select(i => Add<RaceLapText>("Lap" + i, drifto)).ToArray();
+            ((Driftometer)Fill(drifto)).Target = car;
+            hud.SetActive(true);
+        }
         return car;
+    }
+
+    /// A battle weapon zone as the race places it.
+    CarBattleWeaponZone Zone(Vector2 at)
+    {
+        var zone = Object.Instantiate(res.CarBattleWeaponZonePrefab, at, Quaternion.identity);
+        zone.SetWeapon(res.RandomBattleWeaponPrefab);
+        return zone;
+    }
+
+    /// What the race does when its countdown starts.
+    static void StartRace()
+    {
+        Msg.Trigger("msg.on_play_mode", true);
+        Msg.Trigger("msg.on_race_start");
     }
 
     static Collider SkidPoint(Car c) => c.transform.Find("SkidPoint").GetComponent<Collider>();
     static Collider Body(Car c) => c.GetComponent<CapsuleCollider>();
+    static WeaponBullet[] Bullets => Object.FindObjectsOfType<WeaponBullet>(true);
+
+    /// One shot of the car's gun, hitting the target.
+    static void ShootAt(Car shooter, Car target)
+    {
+        shooter.Weapon.FirePressed();
+        shooter.Weapon.FireReleased();
+        Host.Collide(Bullets.Single(b => b.gameObject.activeInHierarchy).gameObject, Body(target));
+        Host.RunFrames(10);
+    }
 
     [Fact]
-    public void Experiment()
+    public void ACarInAWeaponZoneTakesAGunWhosePooledBulletsHurtCarsAndDropsItWhenSpent()
     {
-        LoadBattleScene();
-        var a = SpawnCar("Ann", new Vector2(0, 0));
-        var b = SpawnCar("Bob", new Vector2(0, 20), 1);
-        Host.RunFrames(5);
-        Assert.Equal(2, Car.CarsInGame.Count);
-        Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+        LoadScene(RaceMode.RaceModeType.CarBattle);
+        var ann = SpawnCar("Ann", new Vector2(0, -10));
+        var bob = SpawnCar("Bob", new Vector2(0, 10), 1);
+        var zone = Zone(new Vector2(0, -10));
+        StartRace();
+        Host.Frame();
+
+        Host.Trigger(zone.GetComponent<Collider>(), SkidPoint(ann));
+        var gun = Assert.IsType<WeaponM2>(ann.Weapon.Weapon);
+        Assert.Equal(ann.Weapon.transform, gun.transform.parent);
+        Assert.Equal(150f, gun.ShotsLeft);
+        Assert.False(zone.HasOrWillHaveWeaponSoon);
+
+        ann.Weapon.FirePressed();
+        Assert.Equal(149f, gun.ShotsLeft);
+        var bullet = Bullets.Single(b => b.gameObject.activeInHierarchy);
+        Assert.Same(ann.gameObject, bullet.Shooter);
+        Host.Collide(bullet.gameObject, Body(bob));
+        Assert.Equal(bob.CarSO.MaxHealth - 15f, bob.CarHealth.Health);
+        Assert.Equal(15, ann.DamageGiven);
+        Assert.False(bullet.gameObject.activeSelf);
+
+        // The driver keeps pulling the trigger until the gun is spent; bullets and shells come back to their pools.
+        for (int i = 0; i < 200 && ann.Weapon.IsEquipped; i++)
+        {
+            ann.Weapon.FirePressed();
+            Host.RunFrames(6);
+        }
+        Assert.False(ann.Weapon.IsEquipped);
+        Assert.Equal(0f, gun.ShotsLeft);
+        Assert.Null(gun.transform.parent);
+        Assert.InRange(Bullets.Length, 1, 149);
+        Host.RunFrames(400);
+        Assert.True(gun == null);
+        var shells = Object.FindObjectsOfType<Rigidbody>(true).Where(r => r.name.StartsWith("Shell (")).ToArray();
+        Assert.True(shells.Length is > 0 and < 150 && shells.All(sh => !sh.gameObject.activeSelf));
+        NoExceptions();
+    }
+
+    [Fact]
+    public void TheShieldGuardsTheCarNitroRefillsAndTheSawGrindsUntilEachRunsOut()
+    {
+        LoadScene(RaceMode.RaceModeType.CarBattle);
+        var ann = SpawnCar("Ann", new Vector2(-10, 0));
+        var bob = SpawnCar("Bob", new Vector2(0, 0), 1);
+        var cid = SpawnCar("Cid", new Vector2(10, 0), 2);
+        StartRace();
+        Host.Frame();
+
+        Object.Instantiate(Weapon<WeaponShield>()).PickUp(ann);
+        var saw = Object.Instantiate(Weapon<WeaponSaw>());
+        saw.PickUp(bob);
+        Object.Instantiate(Weapon<WeaponNitro>()).PickUp(cid);
+        Assert.True(ann.CarHealth.ForceInvincible);
+        Assert.Equal(WeaponPosition.FRONT_TOP, saw.Position);
+        Assert.Same(bob.CarPhysics.RB, saw.SawDisc.Attachment.connectedBody);
+
+        // The saw grinds every car it touches, but not through the force field.
+        Host.Collide(saw.SawDisc.gameObject, Body(cid), default, "OnCollisionStay");
+        Assert.Equal(cid.CarSO.MaxHealth - 5f, cid.CarHealth.Health);
+        Host.Collide(saw.SawDisc.gameObject, Body(ann), default, "OnCollisionStay");
+        Assert.Equal(ann.CarSO.MaxHealth, ann.CarHealth.Health);
+        Assert.Equal(5, bob.DamageGiven);
+
+        float before = cid.CarPhysics.NitroValue;
+        Host.RunFrames(30);
+        Assert.True(cid.CarPhysics.NitroValue > before, before + " " + cid.CarPhysics.NitroValue);
+        Assert.True(Host.RunUntil(() => !cid.Weapon.IsEquipped, 330));
+        Assert.True(ann.Weapon.IsEquipped && bob.Weapon.IsEquipped);
+
+        Assert.True(Host.RunUntil(() => !ann.Weapon.IsEquipped && !bob.Weapon.IsEquipped, 1600));
+        Assert.False(ann.CarHealth.ForceInvincible);
+        Assert.True(saw.SawDisc.Attachment == null);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void ABattleCountsFragsAndTimeAndEndsWhenTimeRunsOutWithTheCarsRanked()
+    {
+        var ended = 0;
+        Msg.Subscribe("msg.on_race_end", () => ended++);
+        LoadScene(RaceMode.RaceModeType.CarBattle);
+        var ann = SpawnCar("Ann", new Vector2(-10, 0), 0, 1);
+        var bob = SpawnCar("Bob", new Vector2(0, 10), 1, 2);
+        var cid = SpawnCar("Cid", new Vector2(10, 0), 2, 3);
+        foreach (var c in new[] { ann, bob, cid }) res.RandomFirearmInstance.PickUp(c);
+        StartRace();
+        Msg.Trigger("msg.on_pause");
+        Host.RunFrames(60);
+        Assert.Equal(300f, BattleTracker.TimeLeftSeconds);
+        Msg.Trigger("msg.on_unpause");
+
+        Assert.True(Host.RunUntil(() => BattleTracker.TimeLeftSeconds < 4f, 2000, 0.2f));
+        Assert.InRange(BattleTracker.TimeLeftPercent, 0f, 0.02f);
+        // The wall has closed in around the cars; Ann shoots Bob down in the last seconds.
+        Assert.NotEmpty(Object.FindObjectsOfType<BattleWall>());
+        Assert.All(Car.CarsInGame, c => Assert.False(BattleAreaWall.IsOutside(c.transform.position)));
+        while (!bob.CarHealth.Totalled) ShootAt(ann, bob);
+        Assert.Equal(1, ann.Frags);
+        Assert.Equal(new[] { 1, 3, 2 }, new[] { ann, bob, cid }.Select(c => c.Position));
+        Assert.Equal(0, ended);
+
+        Assert.True(Host.RunUntil(() => ended > 0, 300));
+        Assert.Equal(0f, BattleTracker.TimeLeftSeconds);
+        Assert.All(Car.CarsInGame, c => Assert.True(c.RaceEnded && c.Checkpoints.IsFinished));
+        var rows = Object.FindObjectsOfType<BattleFinishedItem>();
+        Assert.Equal(new[] { "Ann", "Cid", "Bob" }, rows.OrderBy(r => r.transform.GetSiblingIndex()).Select(r => r.NameText.text));
+        Assert.Equal(1f, Object.FindObjectOfType<BattleFinishedPanel>().GetComponent<CanvasGroup>().alpha);
+        Host.RunFrames(10);
+        Assert.Equal(1, ended);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void InARaceWithWeaponsAZoneGivesByPositionSkipsArmedCarsAndFlipsAndTheBattlePartsStandDown()
+    {
+        GameRuntime.SetParam(Const.UseWeapons, true);
+        LoadScene(RaceMode.RaceModeType.Race);
+        var prefab = Obj("Race Weapon Zone", prefabs, typeof(SpriteRenderer), typeof(BoxCollider), typeof(WeaponZone)).GetComponent<WeaponZone>();
+        (prefab.WeaponsForPos1, prefab.PowerupsForPos1) = (new BaseWeapon[] { Weapon<WeaponM2>() }, new BaseWeapon[] { Weapon<WeaponNitro>() });
+        prefab.StateSprites = new[] { NewSprite(), NewSprite() };
+        var ann = SpawnCar("Ann", new Vector2(0, 0), 0, 1);
+        var bob = SpawnCar("Bob", new Vector2(5, 0), 1, 2);
+        (ann.Position, bob.Position) = (1, 1);
+        var zone = Object.Instantiate(prefab, new Vector2(0, 10), Quaternion.identity);
+        zone.Resize(8f);
+        StartRace();
+        Host.Frame();
+        bool GivesWeapon() => zone.GetComponent<SpriteRenderer>().sprite == prefab.StateSprites[0];
+
+        bool gaveWeapon = GivesWeapon();
+        Host.Trigger(zone.GetComponent<Collider>(), SkidPoint(ann));
+        var first = ann.Weapon.Weapon;
+        Assert.IsType(gaveWeapon ? typeof(WeaponM2) : typeof(WeaponNitro), first);
+        Assert.True(ann.Weapon.enabled);
+        if (gaveWeapon) Assert.Equal(30f, first.ShotsLeft);
+        Host.Trigger(zone.GetComponent<Collider>(), SkidPoint(ann));
+        Assert.Same(first, ann.Weapon.Weapon);
+
+        Assert.True(Host.RunUntil(() => GivesWeapon() != gaveWeapon, 120));
+        Host.Trigger(zone.GetComponent<Collider>(), SkidPoint(bob));
+        Assert.IsType(gaveWeapon ? typeof(WeaponNitro) : typeof(WeaponM2), bob.Weapon.Weapon);
+
+        // Outside battle mode the battle clock, the results panel and the battle area stand down.
+        Assert.False(Object.FindObjectOfType<BattleTracker>().enabled);
+        Assert.Null(Object.FindObjectOfType<BattleFinishedPanel>());
+        Assert.Empty(Object.FindObjectsOfType<BattleWall>());
+        NoExceptions();
+    }
+
+    [Fact]
+    public void ABattleZoneSwapsTheHeldWeaponAndRefillsAfterItsTimer()
+    {
+        LoadScene(RaceMode.RaceModeType.CarBattle);
+        var ann = SpawnCar("Ann", new Vector2(0, 0), 0, 1);
+        var zone = Zone(new Vector2(0, 10));
+        StartRace();
+        var fax = Object.Instantiate(Weapon<WeaponMadFax>());
+        fax.PickUp(ann);
+        // Three prints, three seconds apart; the spent fax drops itself three seconds after the last one.
+        for (int i = 0; i < 3; i++)
+        {
+            Host.RunFrames(i == 0 ? 1 : 190);
+            ann.Weapon.FirePressed();
+        }
+        Assert.Equal(0f, fax.ShotsLeft);
+        Assert.Same(fax, ann.Weapon.Weapon);
+
+        Host.Trigger(zone.GetComponent<Collider>(), SkidPoint(ann));
+        var gun = Assert.IsType<WeaponM2>(ann.Weapon.Weapon);
+        Assert.Null(fax.transform.parent);
+        Assert.False(zone.HasOrWillHaveWeaponSoon);
+        Assert.InRange(zone.WillHaveWeaponIn, 15f, 30f);
+        Host.RunFrames(300);
+        Assert.Same(gun, ann.Weapon.Weapon);
+        Assert.Equal(Mathf.CeilToInt(zone.WillHaveWeaponIn).ToString(), zone.TimerText.text);
+
+        Assert.True(Host.RunUntil(() => zone.HasOrWillHaveWeaponSoon, 1800));
+        Assert.False(zone.WeaponSR.enabled);
+        Assert.True(Host.RunUntil(() => zone.WeaponSR.enabled, 200));
+        Host.Trigger(zone.GetComponent<Collider>(), SkidPoint(ann));
+        Assert.NotSame(gun, ann.Weapon.Weapon);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void TheSimplePoolReusesObjectsDespawnsThemAfterADelayAndDestroysStrangers()
+    {
+        var res = new GameObject("Game Resources").AddComponent<GameResources>();
+        var holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        var prefab = Obj("Shell", holder.transform, typeof(Rigidbody));
+        SimplePool.Preload(prefab, 2);
+        Assert.Equal(2, res.transform.childCount);
+
+        var a = SimplePool.Spawn(prefab, new Vector3(1f, 2f, 0f), Quaternion.identity);
+        Assert.True(a.activeSelf && a.transform.parent == res.transform);
+        Assert.Equal(new Vector3(1f, 2f, 0f), a.transform.position);
+        SimplePool.Despawn(a, new WaitForSeconds(1f));
+        Host.RunFrames(50);
+        Assert.True(a.activeSelf);
+        Host.RunFrames(20);
+        Assert.False(a.activeSelf);
+        Assert.Same(a, SimplePool.Spawn(prefab, Vector3.zero, Quaternion.identity));
+
+        // A pooled object destroyed meanwhile is skipped; one that no pool made is destroyed.
+        var b = SimplePool.Spawn(prefab, Vector3.zero, Quaternion.identity);
+        SimplePool.Despawn(b);
+        Object.Destroy(b);
+        var stranger = new GameObject("Stranger");
+        SimplePool.Despawn(stranger);
+        Host.Frame();
+        var c = SimplePool.Spawn(prefab, Vector3.zero, Quaternion.identity);
+        Assert.True(b == null && stranger == null);
+        Assert.True(c != null && c != a);
+        Assert.Equal("Shell (3)", c.name);
+        Assert.Contains(log, l => l == "Error: Object 'Stranger' wasn't spawned from a pool. Destroying it instead.");
     }
 }
