@@ -51,7 +51,7 @@ public class DemoLogic : MonoBehaviour
 		if (IsProcedural)
 		{
 			// A copy, so that generating does not clear and overwrite the cached factory track.
-			track.Data = CachedResources.LoadTrackData("Demo", false);
+			track.Data = JsonUtility.FromJson<TrackData>(JsonUtility.ToJson(CachedResources.LoadTrackData("Demo", false)));
 
 			objectEditor.Clear();
 

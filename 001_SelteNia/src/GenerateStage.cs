@@ -370,8 +370,9 @@ public class GenerateStage : MonoBehaviour
         }
 
         // The scene is reset to the demo track and its objects are cleared before generating, so
-        // nothing left over ends up in the new track.
-        Track.Data = CachedResources.LoadTrackData("Demo");
+        // nothing left over ends up in the new track. A copy, so that the cached factory track is
+        // not cleared and overwritten.
+        Track.Data = JsonUtility.FromJson<TrackData>(JsonUtility.ToJson(CachedResources.LoadTrackData("Demo")));
         yield return ObjEd.ClearAsync();
 
         CampaignStage stage = new CampaignStage();
