@@ -1,22 +1,23 @@
+using System.Numerics;
 using UnityEngine;
 
 /// <summary>
-/// An integer Steam stat: SteamValue is the last value read from or written to Steam, DirtyValue the
-/// local value that the next flush writes.
+/// A Steam stat: SteamValue is the last value read from or written to Steam, DirtyValue the local
+/// value that the next flush writes.
 /// </summary>
-public class GameStat
+public class GameStat<T> where T : INumber<T>
 {
     public string Id;
-    public int SteamValue;
+    public T SteamValue;
 
     public GameStat(string id)
     {
         Id = id;
     }
 
-    public int DirtyValue { get; set; }
+    public T DirtyValue { get; set; }
 
-    public int Value => DirtyValue;
+    public T Value => DirtyValue;
 
     public bool IsLoaded { get; private set; }
 
@@ -36,8 +37,8 @@ public class GameStat
     /// </summary>
     public void Reset()
     {
-        SteamValue = 0;
-        DirtyValue = 0;
+        SteamValue = T.Zero;
+        DirtyValue = T.Zero;
         IsLoaded = false;
     }
 
@@ -48,6 +49,19 @@ public class GameStat
     {
         SteamValue = DirtyValue;
     }
+
+    public void IncrementBy(T amount)
+    {
+        DirtyValue += amount;
+    }
+}
+
+/// <summary>
+/// An integer Steam stat.
+/// </summary>
+public class GameStat : GameStat<int>
+{
+    public GameStat(string id) : base(id) { }
 
     /// <summary>
     /// The stats set this way are highs (longest jump, level reached), so a lower value leaves the
@@ -61,10 +75,5 @@ public class GameStat
     public void Increment()
     {
         DirtyValue++;
-    }
-
-    public void IncrementBy(int amount)
-    {
-        DirtyValue += amount;
     }
 }

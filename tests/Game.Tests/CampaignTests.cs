@@ -1,35 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using SelteNia;
-using TMPro;
-using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-
 /// The campaign: new campaigns and their saves, stages, race rewards, weeks and seasons, the endings, car upgrades.
 public class CampaignTests : GameTest
 {
     public CampaignTests()
     {
-        Campaign.Unload();
-        Racer.Player = Racer.Selected = null;
-        Progression.State = null;
-        MenuSwitch.MenuStack.Clear();
-        GameRuntime.SetParam(Const.RuntimeCampaignRaceFinished, false);
         GameRuntime.SetParam(Const.CampaignDifficulty, 1);
-        GameRuntime.SetParam(Const.UseWeapons, false);
         ConfigurationState.ShowCutscenes = 0;
-    }
-
-    public override void Dispose()
-    {
-        (ConfigurationState.ShowCutscenes, Campaign.Current) = (1, null);
-        base.Dispose();
     }
 
     [Fact]
@@ -93,29 +68,11 @@ public class CampaignTests : GameTest
     {
         CampaignScene s = StartCampaign();
         CampaignState c = Campaign.Current;
-        GameObject track = Node("Track", s.Root);
-        foreach (Type t in new[] { typeof(PathCreator), typeof(MeshFilter), typeof(MeshRenderer), typeof(RacingPath), typeof(RoadCreator), typeof(GenerateTrack), typeof(Track) })
-            Ui(track.AddComponent(t));
-        var gen = track.GetComponent<GenerateTrack>();
-        (gen.roadCr, gen.pc, gen.objectEditor) = (track.GetComponent<RoadCreator>(), track.GetComponent<PathCreator>(), Add<ObjectsEditor>("Objects", track));
-        gen.objectEditor.gameObject.AddComponent<ObjectGrid>();
-        gen.objectEditor.gameObject.AddComponent<BoxCollider>();
-        gen.objectEditor.ObjectsContainer = gen.objectEditor.transform;
-        var cache = (Dictionary<string, GameObject>)typeof(CachedResources).GetField("gameObjects", BindingFlags.Instance | BindingFlags.NonPublic)
-            .GetValue(UnityEngine.Object.FindObjectOfType<CachedResources>());
-        foreach (string name in PrefabNames)
-            (cache["Prefabs/Objects/" + name] = new GameObject(name, typeof(BoxCollider), typeof(SphereCollider), typeof(EditableObject))).transform.SetParent(s.Prefabs.transform);
-        Set(gen, "track", track.GetComponent<Track>());
-        gen.pc.path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
-        track.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-        (track.GetComponent<Track>().TrackSurface, track.GetComponent<Track>().GroundSurface) = (Add<DrivableSurface>("Road", track), Add<DrivableSurface>("Ground", track));
-        var line = Add<StartFinish>("Start", s.Prefabs);
-        (line.BoxCollider, line.PossibleSprites, gen.roadCr.StartPlacePrefab) = (line.gameObject.AddComponent<BoxCollider>(), new Sprite[1], line.gameObject);
-        (gen.roadCr.CheckpointPrefab, gen.roadCr.TrackColliderPiecePrefab) = (Add<TrackCheckpoint>("Checkpoint", s.Prefabs), Add<TrackColliderPiece>("Piece", s.Prefabs));
+        AddTrack(s.Root, s.Prefabs);
+        var track = s.Root.GetComponentInChildren<Track>(true);
         var stages = Add<GenerateStage>("Stages", s.Root);
-        (stages.Track, stages.Gen, stages.ObjEd) = (track.GetComponent<Track>(), gen, gen.objectEditor);
-        stages.ScreenshotCamera = Add<ScreenshotCamera>(Node("Screenshot Camera", s.Root).AddComponent<Camera>().gameObject);
-        stages.ScreenshotCamera.Road = gen.roadCr;
+        (stages.Track, stages.Gen, stages.ObjEd) = (track, track.GetComponent<GenerateTrack>(), track.GetComponentInChildren<ObjectsEditor>(true));
+        (stages.ScreenshotCamera = Add<ScreenshotCamera>("Screenshot Camera", s.Root, typeof(Camera))).Road = track.rc;
         s.Root.SetActive(true);
 
         // The dashboard asks for the week's stages, each from its planned template, seed and length.
@@ -139,10 +96,8 @@ public class CampaignTests : GameTest
         // The week's special stage is next: its card starts the campaign race with the fee taken and player 1 given
         // the planned mission, shown in the cutscenes first.
         c.CurrentStage = 5;
-        GameObject cardObject = Node("Card", s.Root);
-        cardObject.AddComponent<ButtonWithSelectCallback>();
-        var card = Add<CampaignTrackCard>(cardObject);
-        (card.CardTextPrefab, card.GeneratingIconRotator) = (Add<CardTextLine>("Line", s.Prefabs), Add<ConstantRotator>("Spinner", cardObject));
+        var card = Add<CampaignTrackCard>("Card", s.Root, typeof(ButtonWithSelectCallback));
+        (card.CardTextPrefab, card.GeneratingIconRotator) = (Add<CardTextLine>("Line", s.Prefabs), Add<ConstantRotator>("Spinner", card));
         Host.Frame();
         CampaignStage special = c.GetStage(1, 5);
         card.Load(special);
@@ -204,14 +159,19 @@ public class CampaignTests : GameTest
     }
 
     [Fact]
-    public void ACampaignRaceRaisesTheRewardsFlagOnceEveryCarHasFinishedButNotWhenLeftBeforeAnyFinish()
+    public void TheRaceStarterPicksTheCampaignRaceWhichRaisesTheRewardsFlagOnceEveryCarHasFinishedButNotWhenLeftEarlier()
     {
         StartCampaign();
         GameObject race = Root("QuickRace");
         Add<RaceTracker>("Race Tracker", race);
         Add<RaceRankingsView>("Results", race);
         race.SetActive(true);
-        race.AddComponent<CampaignRace>();
+        // The race starter's choice, from the flag the stage card set (its launch needs the whole race scene).
+        GameRuntime.SetParam(Const.CareerRace, true);
+        var starter = race.AddComponent<RaceEnabler>();
+        starter.enabled = false;
+        typeof(RaceEnabler).GetMethod("PrepareMode", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(starter, null);
+        Assert.IsType<CampaignRace>(race.GetComponent<BaseRace>());
 
         Msg.Trigger("msg.on_exit_campaign_race");
         Assert.False(GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished));
@@ -300,19 +260,10 @@ public class CampaignTests : GameTest
 
     // ---- scene assembly: objects and fields as a scene or prefab holds them ----
 
-    /// The objects that the track generator places, as the prefabs under Resources/Prefabs/Objects would give them.
-    static readonly string[] PrefabNames = {
-        "Wall01", "Wall02", "Wall03", "Wall04", "Wall05", "Wall06", "Wall07", "Ramp01", "Ramp02", "Barrel", "PuddleOil01",
-        "PuddleOil02", "PuddleOil03", "PuddleIce01", "PuddleIce02", "RainPuddle01", "RainPuddle02", "Building01", "Building02",
-        "Building03", "Building04", "Building05", "Building06", "Building07", "Building08", "Building09", "Building10",
-        "Building11", "CityBuilding01", "CityBuilding02", "CityBuilding03", "CityBuilding04", "Vault01", "SolarPanels01",
-        "Silo01", "Rock01", "Rock02", "Rock03", "Rock04", "RockDesert01", "RockDesert02", "Forest01", "CityTreeSquare03",
-        "FlowerCircle", "TrafficCone", "TireBlue", "TireRed", "Bush01", "Bush02", "Bush03", "Bush04", "Bush05", "Bush06",
-        "CrowdCircle", "StreetLamp01" };
-
     sealed class CampaignScene
     {
-        public GameObject Root, Prefabs;
+        public GameObject Root;
+        public Transform Prefabs;
         public CampaignRaceFinishedMenu RaceFinished;
         public CampaignSeasonFinishedMenu SeasonFinished;
         public CarUpgradeMenu UpgradeMenu;
@@ -325,10 +276,10 @@ public class CampaignTests : GameTest
     {
         Boot();
         GameObject menu = Root("Main Menu");
-        GenParams(menu);
+        AddResources(menu, Prefabs(menu));
         var panel = Add<NewCampaignMenuPanel>("New Campaign", menu);
-        panel.RandNameButton = Btn<RandomizeTextFieldButton>("Random Name", menu);
-        panel.DifficultyToggler = Btn<CampaignDifficultyToggler>("Difficulty", menu);
+        panel.RandNameButton = Add<RandomizeTextFieldButton>("Random Name", menu, typeof(Button));
+        panel.DifficultyToggler = Add<CampaignDifficultyToggler>("Difficulty", menu, typeof(Button));
         panel.DifficultyToggler.LevelRequirements = new[] { 1, 1, hardLevel, 5 };
         menu.SetActive(true);
         Host.Frame();
@@ -342,9 +293,7 @@ public class CampaignTests : GameTest
     {
         if (LoadingScreen.Instance == null)
             Boot();
-        GameObject menu = Root("Main Menu");
-        GenParams(menu);
-        menu.SetActive(true);
+        Load("Main Menu");
         Campaign.CreateNew("Run " + Guid.NewGuid().ToString("N"));
         Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "Campaign", 30));
         CampaignState c = Campaign.Current;
@@ -359,105 +308,28 @@ public class CampaignTests : GameTest
         c.AddStage(new CampaignStage { WeekNumber = 1, StageNumber = 1 });
         Campaign.SaveState();
 
-        var s = new CampaignScene { Root = Root("Campaign") };
-        GenParams(s.Root);
-        (s.Prefabs = Node("Prefabs", s.Root)).SetActive(false);
-        Node("EventSystem", s.Root).AddComponent<EventSystem>();
-        Add<GraphicsResources>("Graphics", s.Root).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
-        GameObject canvas = Node("Canvas", s.Root);
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<MenuSwitch>().FirstMenu = "Campaign Main Menu";
-        Add<CampaignMainMenu>(Menu("Campaign Main Menu", canvas));
-        GameObject dashboard = Menu("Campaign Dashboard Menu", canvas);
+        var s = new CampaignScene { Root = SceneRoot("Campaign") };
+        AddResources(s.Root, s.Prefabs = Prefabs(s.Root));
+        GameObject canvas = Canvas("Campaign Main Menu", s.Root);
+        Menu<CampaignMainMenu>("Campaign Main Menu", canvas);
+        SwitchableMenu dashboard = Menu("Campaign Dashboard Menu", canvas);
         Menu("Racer List Menu", canvas);
         Menu("Cutscene Menu", canvas);
 
         var row = Add<StageRewardItem>("Reward Row", s.Prefabs);
-        var entry = Add<StageRewardItemEntry>("Entry", row.gameObject);
+        var entry = Add<StageRewardItemEntry>("Entry", row);
         Set(entry, "RewardIcons", new Sprite[Enum.GetValues(typeof(StageReward.Type)).Length]);
         Set(row, "ItemEntryPrefab", entry);
-        s.RaceFinished = Add<CampaignRaceFinishedMenu>(Menu("Campaign Race Finished Menu", canvas));
-        s.SeasonFinished = Add<CampaignSeasonFinishedMenu>(Menu("Campaign Season Finished Menu", canvas));
+        s.RaceFinished = Menu<CampaignRaceFinishedMenu>("Campaign Race Finished Menu", canvas);
+        s.SeasonFinished = Menu<CampaignSeasonFinishedMenu>("Campaign Season Finished Menu", canvas);
         s.RaceFinished.RewardPrefab = s.SeasonFinished.RewardPrefab = row;
 
-        s.UpgradeMenu = Add<CarUpgradeMenu>(Menu("Car Upgrade Menu", canvas));
+        s.UpgradeMenu = Menu<CarUpgradeMenu>("Car Upgrade Menu", canvas);
         s.UpgradeMenu.Bars = new[] { Add<Image>("Bar 1", canvas), Add<Image>("Bar 2", canvas), Add<Image>("Bar 3", canvas) };
-        s.UpgradeMenu.BuyButton = Add<CarUpgradeBuyButton>(s.UpgradeMenu.UpgradeButton.gameObject);
+        s.UpgradeMenu.BuyButton = AddTo<CarUpgradeBuyButton>(s.UpgradeMenu.UpgradeButton);
         (s.UpgradeMenu.CarStats, s.UpgradeMenu.CarPreviewImage) = (Add<CarStatsContainer>("Stats", canvas), Add<CarPreviewImage>("Preview", canvas));
-        s.Upgrade = Btn<CarUpgradeButton>("Turbo Upgrade", dashboard);
+        s.Upgrade = Add<CarUpgradeButton>("Turbo Upgrade", dashboard, typeof(Button));
         s.Upgrade.UpgradeType = CarUpgrade.UpgradeType.TURBO;
         return s;
-    }
-
-    static void Boot()
-    {
-        BootScene.Load();
-        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
-        LoadingScreen.Instance.FadeOutIfNecessary();
-        Assert.True(Host.RunUntil(() => !LoadingScreen.Instance.IsVisible, 120));
-    }
-
-    /// The scene's game resources with the shipped track templates.
-    static void GenParams(GameObject scene) =>
-        Add<GameResources>("Game Resources", scene).GenParams = Resources.LoadAll<TrackGenerationParamsSO>("TrackGeneration");
-
-    static GameObject Node(string name, GameObject parent = null)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent?.transform, false);
-        return go;
-    }
-
-    /// A scene root, built inactive so that its objects' fields are set before they wake.
-    static GameObject Root(string name)
-    {
-        GameObject go = Node(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    /// A menu under the menu switch, with its canvas group.
-    static GameObject Menu(string name, GameObject canvas)
-    {
-        GameObject go = Node(name, canvas);
-        go.AddComponent<CanvasGroup>().gameObject.AddComponent<SwitchableMenu>().MenuName = name;
-        return go;
-    }
-
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-
-    static T Add<T>(GameObject go) where T : Component => Ui(go.AddComponent<T>());
-    static T Add<T>(string name, GameObject parent) where T : Component => Add<T>(Node(name, parent));
-
-    /// A component on a button of its own.
-    static T Btn<T>(string name, GameObject parent) where T : Component
-    {
-        GameObject go = Node(name, parent);
-        go.AddComponent<Button>();
-        return Add<T>(go);
-    }
-
-    static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type> {
-        { typeof(TMP_Text), typeof(TextMeshProUGUI) }, { typeof(Graphic), typeof(Image) }, { typeof(Renderer), typeof(SpriteRenderer) } };
-
-    /// Gives a component the engine parts its scene gives it: each unset engine component or object field a child of its
-    /// own, each unset list an empty one. The game's own components and art are left to the test.
-    static T Ui<T>(T c) where T : Component
-    {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                Type ft = f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || f.GetValue(c) is object v && !(v is UnityEngine.Object o && o == null))
-                    continue;
-                if (ft.IsArray)
-                    f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                else if (ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform))
-                    f.SetValue(c, ft == typeof(GameObject) ? Node(f.Name, c.gameObject) : Node(f.Name, c.gameObject).transform);
-                else if (typeof(Component).IsAssignableFrom(ft) && (ft.Namespace ?? "").Split('.')[0] is "UnityEngine" or "TMPro")
-                    f.SetValue(c, Node(f.Name, c.gameObject).AddComponent(Concrete.TryGetValue(ft, out Type k) ? k : ft));
-            }
-        return c;
     }
 }

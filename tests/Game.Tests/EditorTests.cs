@@ -1,92 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using SelteNia;
-using TMPro;
-using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-using static Parts;
-
-/// Scene and prefab parts (engine data) assembled as the engine would give them; no logic of the game's own.
-static class Parts
-{
-    static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type> {
-        { typeof(TMP_Text), typeof(TextMeshProUGUI) }, { typeof(Graphic), typeof(Image) }, { typeof(Collider), typeof(BoxCollider) } };
-
-    /// A root built inactive, so that its objects' fields are set before they wake.
-    public static GameObject Root(string name)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.SetActive(false);
-        return go;
-    }
-
-    public static GameObject Node(string name, Component parent, params Type[] components)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        foreach (Type t in components) Fill(go.AddComponent(t));
-        return go;
-    }
-
-    public static T Add<T>(string name, Component parent) where T : Component => Node(name, parent, typeof(T)).GetComponent<T>();
-
-    /// A menu under a canvas: its canvas group, its switchable menu by that name and its logic.
-    public static T Menu<T>(string name, Component canvas) where T : Component
-    {
-        GameObject menu = Node(name, canvas, typeof(CanvasGroup), typeof(SwitchableMenu));
-        menu.GetComponent<SwitchableMenu>().MenuName = name;
-        return (T)Fill(menu.AddComponent<T>());
-    }
-
-    /// A canvas with the menu switch that opens the first menu.
-    public static GameObject Canvas(string first, Component parent)
-    {
-        GameObject canvas = Node("Canvas", parent, typeof(Canvas), typeof(MenuSwitch));
-        canvas.GetComponent<MenuSwitch>().FirstMenu = first;
-        return canvas;
-    }
-
-    /// Every unset serialized field holding an engine part (object, transform, text, image, button, dropdown...) gets an
-    /// object of its own in a row below, and every unset array an empty one; game components and art are left to the test.
-    public static Component Fill(Component c)
-    {
-        for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                Type ft = f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || f.GetValue(c) is UnityEngine.Object o && o != null) continue;
-                if (ft.IsArray && f.GetValue(c) == null) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                if (ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && (ft.Namespace ?? "").Split('.')[0] is "UnityEngine" or "TMPro")) continue;
-                GameObject part = Node(f.Name, Node(f.Name + " Row", c).transform, ft == typeof(RectTransform) ? new[] { typeof(Image) } : new Type[0]);
-                f.SetValue(c, ft == typeof(GameObject) ? part : typeof(Transform).IsAssignableFrom(ft) ? part.transform
-                    : part.AddComponent(Concrete.TryGetValue(ft, out Type k) ? k : ft));
-            }
-        return c;
-    }
-
-    public static Sprite Art(string name)
-    {
-        Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
-        sprite.name = name;
-        return sprite;
-    }
-
-    public static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-
-    public static void BootToMainMenu()
-    {
-        BootScene.Load();
-        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu" && !CachedResources.IsLoading));
-    }
-}
-
 /// The track editor: road editing, objects, undo and redo, saving and loading, generating, test driving.
 public class EditorTests : GameTest
 {
@@ -100,134 +11,62 @@ public class EditorTests : GameTest
     TrackSelectionPanel selection;
     PlayerCanvasChunk hud;
 
-    public EditorTests() => EditorAction.Current = null;
-
-    /// The editor scene (engine data): resources, the camera, the toolbars, the cursor, the track length, the track picker
-    /// and the HUD; the editor with its file menu, undo, road handles and validator; the track with its path, road, objects,
-    /// generator and ground. Opened from the main menu's editor button.
+    /// The editor scene (engine data), opened from the main menu's editor button: the camera, the toolbars, the cursor,
+    /// the track length, the track picker, the HUD and the editor; the track with its ground; the editor's file menu, undo,
+    /// road handles and validator.
     void OpenEditor()
     {
-        BootToMainMenu();
-        var open = Node("Editor Button", Root("Main Menu").transform, typeof(Button), typeof(OpenEditorMenuButton)).GetComponent<OpenEditorMenuButton>();
+        Boot();
+        var open = Add<OpenEditorMenuButton>("Editor Button", Root("Main Menu"), typeof(Button));
         open.TargetSceneName = "TrackEditor";
         open.transform.parent.gameObject.SetActive(true);
         Host.Frame();
-        open.GetComponent<Button>().onClick.Invoke();
+        Click(open);
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "TrackEditor"));
 
-        GameObject scene = Root("Track Editor");
-        prefabs = Node("Prefabs", scene.transform).transform;
-        prefabs.gameObject.SetActive(false);
-        Node("EventSystem", scene.transform, typeof(EventSystem));
-        var res = Add<GameResources>("Game Resources", scene.transform);
-        (res.GenParams, res.CarTemplatePrefab, res.Gearbox) = (Resources.LoadAll<TrackGenerationParamsSO>("TrackGeneration"), CarTemplate(), Gearbox());
-        (res.EngineSounds, res.TurboSounds) = (new[] { Add<RealisticEngineSound>("Inline4", prefabs), Add<RealisticEngineSound>("V8", prefabs) }, new[] { Add<TurboCharger>("Turbo", prefabs) });
-        var graphics = Add<GraphicsResources>("Graphics Resources", scene.transform);
-        (graphics.DayTimeMask, graphics.PaintJobs) = (Add<SpriteRenderer>("Night", scene.transform), Resources.LoadAll<Sprite>("PaintJobs"));
-        GameObject cam = Node("Main Camera", scene.transform, typeof(Camera), typeof(CameraFollow), typeof(CameraViewPan));
-        (cam.tag, cam.GetComponent<Camera>().orthographicSize) = ("MainCamera", 50);
-
-        GameObject canvas = Canvas(null, scene.transform);
-        canvas.tag = "MainCanvas";
-        var toolbar = Add<Toolbar>("Toolbar", canvas.transform);
-        GameObject group = toolbar.MenuItemButtonPrefab = Node("Group", prefabs, typeof(Button), typeof(TrackEditorToggleButton), typeof(TrackEditorL2MenuButton));
-        Add<TextMeshProUGUI>("Label", group.transform);
-        group.GetComponent<TrackEditorToggleButton>().enabled = group.GetComponent<TrackEditorL2MenuButton>().enabled = false;
-        Add<ToolbarL2>("Toolbar L2", canvas.transform).ActionPrefab = Node("Action", prefabs, typeof(Button), typeof(EditorAction)).GetComponent<EditorAction>();
-        Node("Cursor", canvas.transform, typeof(Image), typeof(VirtualCursor));
-        Node("Active Tool", canvas.transform, typeof(CanvasGroup), typeof(ShowActiveTool));
-        length = Add<TextMeshProUGUI>("Text", Add<TrackLengthView>("Track Length", canvas.transform));
-        selection = Menu<TrackSelectionPanel>("Quick Race Tracks Menu", canvas.transform);
-        var card = selection.RaceTrackCardPrefab = Node("Card", prefabs, typeof(ButtonWithSelectCallback), typeof(RaceTrackCard)).GetComponent<RaceTrackCard>();
-        (selection.IsForTrackEditor, card.Button) = (true, card.GetComponent<ButtonWithSelectCallback>());
-        Add<TextMeshProUGUI>("Label", card.RaceButtonBG);
-        hud = Hud(canvas.transform);
-
-        editor = Add<TrackEditor>("Editor", scene.transform);
-        track = Node("Track", scene.transform, typeof(PathCreator), typeof(MeshFilter), typeof(MeshRenderer), typeof(RacingPath),
-            typeof(RoadCreator), typeof(GenerateTrack), typeof(Track)).GetComponent<Track>();
-        (track.TrackSurface, track.GroundSurface) = (Add<DrivableSurface>("Road Surface", track), Add<DrivableSurface>("Ground Surface", track));
-        objects = Node("Objects", track, typeof(ObjectGrid), typeof(BoxCollider), typeof(ObjectsEditor)).GetComponent<ObjectsEditor>();
-        RoadCreator road = track.rc;
-        (track.GetComponent<MeshRenderer>().sharedMaterial, track.pc.path) = (new Material((Shader)null), new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth));
-        var line = Node("StartFinish", prefabs, typeof(BoxCollider), typeof(StartFinish)).GetComponent<StartFinish>();
-        (line.BoxCollider, line.PossibleSprites, road.StartPlacePrefab) = (line.GetComponent<BoxCollider>(), new Sprite[1], line.gameObject);
-        road.CheckpointPrefab = Node("Checkpoint", prefabs, typeof(CapsuleCollider), typeof(TrackCheckpoint)).GetComponent<TrackCheckpoint>();
-        (road.CheckpointPrefab.Col, road.TrackColliderPiecePrefab) = (road.CheckpointPrefab.GetComponent<CapsuleCollider>(), Add<TrackColliderPiece>("Collider Piece", prefabs));
-        var gen = track.GetComponent<GenerateTrack>();
-        (gen.roadCr, gen.pc, gen.objectEditor) = (road, track.pc, objects);
-        Set(gen, "track", track);
-        var ground = Node("Ground", track, typeof(BoxCollider), typeof(TrackPathPlacer), typeof(TrackPathSplitter));
-        (ground.GetComponent<TrackPathPlacer>().pathCreator, ground.GetComponent<TrackPathPlacer>().roadCreator, ground.GetComponent<TrackPathSplitter>().pathCreator) = (track.pc, road, track.pc);
-
-        Set(cam.GetComponent<CameraViewPan>(), "Road", road);
-        (editor.Track, editor.RoadCr, editor.PathCr, editor.ObjectsEd, editor.CameraFoll) = (track, road, track.pc, objects, cam.GetComponent<CameraFollow>());
-        var files = Add<FileActionHandler>("File Menu", editor);
-        (files.track, files.roadCr, files.pc, files.objectEditor) = (track, road, track.pc, objects);
-        files.ScreenshotCamera = Node("Screenshot Camera", scene.transform, typeof(Camera), typeof(ScreenshotCamera)).GetComponent<ScreenshotCamera>();
-        files.ScreenshotCamera.Road = road;
-        Add<TrackEditorUndo>("Undo", editor);
-        Add<RoadTypeEditor>("Road Type", editor);
-        handles = Add<RoadEditorControlls>("Road Handles", editor);
-        handles.pathCreator = track.pc;
-        handles.TrackPointPrefab = handles.ControlPointPrefab = Node("Handle", prefabs, typeof(SpriteRenderer), typeof(DistanceScaler), typeof(VirtualCursorTarget), typeof(ControlHandle));
-        validator = Node("Validator", editor, typeof(CanvasGroup), typeof(TrackValidator)).GetComponent<TrackValidator>();
-        validator.MarkerPrefab = Add<TrackValidationErrorMarker>("Marker", prefabs);
-        scene.SetActive(true);
+        CameraFollow cam = null;
+        Load("Track Editor", (scene, p) =>
+        {
+            prefabs = p;
+            cam = Add<CameraFollow>("Main Camera", scene, typeof(Camera), typeof(CameraViewPan));
+            (cam.tag, cam.GetComponent<Camera>().orthographicSize) = ("MainCamera", 50);
+            GameObject canvas = Canvas(null, scene);
+            canvas.tag = "MainCanvas";
+            GameObject group = Add<Toolbar>("Toolbar", canvas).MenuItemButtonPrefab = Obj("Group", prefabs, typeof(Button), typeof(TrackEditorToggleButton), typeof(TrackEditorL2MenuButton));
+            Add<TextMeshProUGUI>("Label", group);
+            group.GetComponent<TrackEditorToggleButton>().enabled = group.GetComponent<TrackEditorL2MenuButton>().enabled = false;
+            Add<ToolbarL2>("Toolbar L2", canvas).ActionPrefab = Add<EditorAction>("Action", prefabs, typeof(Button));
+            Obj("Cursor", canvas, typeof(Image), typeof(VirtualCursor));
+            Obj("Active Tool", canvas, typeof(CanvasGroup), typeof(ShowActiveTool));
+            length = Add<TextMeshProUGUI>("Text", Add<TrackLengthView>("Track Length", canvas));
+            selection = Menu<TrackSelectionPanel>("Quick Race Tracks Menu", canvas);
+            var card = selection.RaceTrackCardPrefab = Add<RaceTrackCard>("Card", prefabs, typeof(ButtonWithSelectCallback));
+            (selection.IsForTrackEditor, card.Button) = (true, card.GetComponent<ButtonWithSelectCallback>());
+            Add<TextMeshProUGUI>("Label", card.RaceButtonBG);
+            hud = Hud(canvas);
+            editor = Add<TrackEditor>("Editor", scene);
+        }, AddTrack, (scene, p) =>
+        {
+            track = scene.GetComponentInChildren<Track>(true);
+            (objects, RoadCreator road) = (track.GetComponentInChildren<ObjectsEditor>(true), track.rc);
+            var ground = Obj("Ground", track, typeof(BoxCollider), typeof(TrackPathPlacer), typeof(TrackPathSplitter));
+            (ground.GetComponent<TrackPathPlacer>().pathCreator, ground.GetComponent<TrackPathPlacer>().roadCreator, ground.GetComponent<TrackPathSplitter>().pathCreator) = (track.pc, road, track.pc);
+            Set(cam.GetComponent<CameraViewPan>(), "Road", road);
+            (editor.Track, editor.RoadCr, editor.PathCr, editor.ObjectsEd, editor.CameraFoll) = (track, road, track.pc, objects, cam);
+            var files = Add<FileActionHandler>("File Menu", editor);
+            (files.track, files.roadCr, files.pc, files.objectEditor) = (track, road, track.pc, objects);
+            files.ScreenshotCamera = Add<ScreenshotCamera>("Screenshot Camera", scene, typeof(Camera));
+            files.ScreenshotCamera.Road = road;
+            Add<TrackEditorUndo>("Undo", editor);
+            Add<RoadTypeEditor>("Road Type", editor);
+            handles = Add<RoadEditorControlls>("Road Handles", editor);
+            handles.pathCreator = track.pc;
+            handles.TrackPointPrefab = handles.ControlPointPrefab = Obj("Handle", prefabs, typeof(SpriteRenderer), typeof(DistanceScaler), typeof(VirtualCursorTarget), typeof(ControlHandle));
+            validator = Add<TrackValidator>("Validator", editor, typeof(CanvasGroup));
+            validator.MarkerPrefab = Add<TrackValidationErrorMarker>("Marker", prefabs);
+        });
         Assert.True(Host.RunUntil(() => track.pc.path.NumPoints > 0 && length.text != "", 600));
         Host.RunFrames(90);
-    }
-
-    static AnimationCurve Flat(float v) => AnimationCurve.Constant(0f, 1000f, v);
-
-    /// The car template: body, physics, health, checkpoints and input; graphics, sounds, wheels, lights, camera target,
-    /// exhausts, weapon mount and speech bubble below.
-    Car CarTemplate()
-    {
-        var root = Node("Car", prefabs, typeof(Rigidbody), typeof(CapsuleCollider), typeof(CarPhysics), typeof(CarHealth), typeof(Checkpoints), typeof(CarInput));
-        root.tag = "Car";
-        var physics = root.GetComponent<CarPhysics>();
-        (physics.AccelerationCurve, physics.WindResistanceCurve) = (AnimationCurve.Linear(0f, 0f, 1f, 1f), Flat(1f));
-        Set(physics, "offRoadDragCurve", Flat(0f));
-        root.GetComponent<CarHealth>().OilSpillPrefabs = new[] { Node("Oil", prefabs, typeof(BoxCollider), typeof(ParticleSystem), typeof(Puddle)).GetComponent<Puddle>() };
-        var graphics = Add<CarGraphics>("Graphics", root.transform);
-        graphics.CarShadow = Node("Shadow", graphics, typeof(SpriteRenderer), typeof(WithShadow)).GetComponent<WithShadow>();
-        graphics.CarShadow.ManualInitialization = true;
-        var sounds = Add<CarSounds>("Sounds", root.transform);
-        sounds.CrashSounds = sounds.BumpSounds = sounds.SkidSoundsTarmac = sounds.SkidSoundsDirt = sounds.SkidSoundsSnow = new AudioClip[1];
-        var wheels = Add<CarWheels>("Wheels", root.transform);
-        Node("Pebbles", wheels.TireDustPrefab, typeof(ParticleSystem));
-        CarWheel Wheel(string n) => Node(n, wheels, typeof(BoxCollider), typeof(CarWheel)).GetComponent<CarWheel>();
-        (wheels.WheelFL, wheels.WheelFR, wheels.WheelRL, wheels.WheelRR) = (Wheel("FL"), Wheel("FR"), Wheel("RL"), Wheel("RR"));
-        Add<CarLights>("Lights", root.transform);
-        Add<CameraTarget>("Camera Target", root.transform).VelocityDistanceCurves = new[] { Flat(0f), Flat(0f), Flat(0f) };
-        for (int i = 0; i < 2; i++) Node("Exhaust", root.transform, typeof(ParticleSystem), typeof(ParticleSystemRenderer), typeof(CarExhaustSmoke));
-        var car = (Car)Fill(root.AddComponent<Car>());
-        Set(car, "aiDistanceTargetingCurve", AnimationCurve.Linear(0f, 5f, 20f, 15f));
-        (car.Racer, car.Weapon, car.SpeechBubble) = (new Racer(), Add<CarWeapon>("Weapon", root.transform), Add<CarSpeechBubble>("Speech Bubble", root.transform));
-        return car;
-    }
-
-    static CarGearboxSO Gearbox()
-    {
-        var g = ScriptableObject.CreateInstance<CarGearboxSO>();
-        (g.MaxAccelerationByGearCurve, g.DriftBySpeedMultiplierCurve) = (AnimationCurve.Linear(0f, 1f, 6f, 0.6f), Flat(1f));
-        g.VelocityToRPMByGearCurve = Enumerable.Range(0, 7).Select(_ => AnimationCurve.Linear(0f, 0.2f, 1f, 1f)).ToArray();
-        return g;
-    }
-
-    /// The player's HUD chunk with its widgets.
-    static PlayerCanvasChunk Hud(Transform canvas)
-    {
-        var hud = Add<PlayerCanvasChunk>("HUD", canvas);
-        hud.Drifto = Add<Driftometer>("Driftometer", hud);
-        hud.Drifto.LapTexts = Enumerable.Range(0, 5).Select(i => Add<RaceLapText>("Lap", hud.Drifto)).ToArray();
-        (hud.Pedo, hud.NitroBar, hud.RPMMeter) = (Add<Pedometer>("Pedometer", hud), Add<NitroBar>("Nitro", hud), Add<RPMMeter>("RPM", hud));
-        (hud.PlayerCarMarker, hud.MissionTracker, hud.MissionBriefing) = (Add<PlayerCarMarker>("Marker", hud), Add<MissionTracker>("Mission", hud), Add<MissionBriefingPanel>("Briefing", hud));
-        (hud.HudMessage, hud.RedMessage, hud.WeaponBar) = (Add<HudMessage>("Message", hud), Add<RedMessage>("Red Message", hud), Add<WeaponBar>("Weapon", hud));
-        ControlsContainer Controls() => Node("Controls", hud, typeof(CanvasGroup), typeof(ControlsContainer)).GetComponent<ControlsContainer>();
-        (hud.ControllsContainerOdd, hud.ControllsContainerEven) = (Controls(), Controls());
-        return hud;
     }
 
     static TrackEditorToggleButton Group(string id) => TrackEditorToggleButton.AllByName["msg.on_ed_" + id];
@@ -293,13 +132,10 @@ public class EditorTests : GameTest
         Assert.Equal(path.LengthMeters + "m", length.text);
     }
 
-    /// A placeable object's prefab, as the game's Resources hold it.
-    void ObjectPrefab(string name) => Host.AddPrefab("Prefabs/Objects/" + name, Node(name, prefabs, typeof(BoxCollider), typeof(EditableObject)));
-
     /// The object's add tool, then a click and release on the ground at a world point.
     GameObject Place(string name, Vector2 at)
     {
-        ObjectPrefab(name);
+        ObjectPrefab(name, prefabs);
         Tool("add_objects", name);
         Point(at);
         Host.Frame();
@@ -416,12 +252,6 @@ public class EditorTests : GameTest
     public void ATrackGeneratedFromASeedIsValidatedAndABrokenPathIsMarked()
     {
         OpenEditor();
-        foreach (string name in ("Wall01 Wall02 Wall03 Wall04 Wall05 Wall06 Wall07 Ramp01 Ramp02 Barrel PuddleOil01 PuddleOil02 PuddleOil03 " +
-            "PuddleIce01 PuddleIce02 RainPuddle01 RainPuddle02 Building01 Building02 Building03 Building04 Building05 Building06 Building07 " +
-            "Building08 Building09 Building10 Building11 CityBuilding01 CityBuilding02 CityBuilding03 CityBuilding04 Vault01 SolarPanels01 " +
-            "Silo01 Rock01 Rock02 Rock03 Rock04 RockDesert01 RockDesert02 Forest01 CityTreeSquare03 FlowerCircle TrafficCone TireBlue " +
-            "TireRed Bush01 Bush02 Bush03 Bush04 Bush05 Bush06 CrowdCircle StreetLamp01").Split(' '))
-            ObjectPrefab(name);
         track.GetComponent<GenerateTrack>().TrackSeed = 4242;
         Tool("file", "GenerateTrackAction");
         Assert.True(Host.RunUntil(() => !GenerateTrack.IsGeneratingOrLoading && track.Data.Seed == 4242, 5000));

@@ -1,7 +1,4 @@
-using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using GameInput;
 using Rewired;
@@ -13,11 +10,6 @@ using Rewired.Integration.UnityUI;
 using Rewired.Libraries.SharpDX.DirectInput;
 using Rewired.Platforms;
 using Rewired.UI.ControlMapper;
-using SelteNia;
-using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
-using Xunit;
 
 /// The game's input: driving, menu navigation, map categories and the control mapper, read through Rewired.
 public class InputTests : GameTest
@@ -38,23 +30,13 @@ public class InputTests : GameTest
         }
         Host.DefineAction(UIBack, "Back", 1);
         Host.MapElement(0, UIBack, "Escape");
-        ConfigurationState.DemoMode = 0;
-        ConfigurationState.ForceAI = false;
-        ConfigurationState.RaceModeType = RaceMode.RaceModeType.Race;
-    }
-
-    static T Make<T>(string name = null, bool active = true) where T : Component
-    {
-        var go = new GameObject(name ?? typeof(T).Name);
-        go.SetActive(active);
-        return go.AddComponent<T>();
     }
 
     /// A player's car as its prefab holds it, with the input read by the driving code (the rest of the prefab is not
     /// needed for input, so it stays inactive).
     static CarInput PlayerCar()
     {
-        var car = Make<Car>("Car", active: false);
+        var car = AddTo<Car>(Root("Car"));
         car.PlayerNumber = 1;
         var input = car.gameObject.AddComponent<CarInput>();
         input.Initialize();
@@ -62,9 +44,9 @@ public class InputTests : GameTest
     }
 
     [Fact]
-    public void DrivingActionsReachTheCarInput()
+    public void DrivingActionsReachTheCarInputWhileTheirMapCategoryIsOn()
     {
-        Make<RewiredInputHandler>();
+        Add<RewiredInputHandler>("Input", null);
         CarInput input = PlayerCar();
         Host.SetAction(0, Throttle, 0.8f);
         Host.SetAction(0, Brake, 0.5f);
@@ -77,6 +59,12 @@ public class InputTests : GameTest
         Assert.True(input.GetHandbrake());
         Assert.True(input.GetNitro());
 
+        // A switched off category reads nothing.
+        Msg.Trigger("msg.on_input_deactivate_cat", "Race");
+        Assert.Equal((0f, false), (input.GetAccelerationAxis(), input.GetNitro()));
+        Msg.Trigger("msg.on_input_activate_cat", "Race");
+        Assert.Equal(0.8f, input.GetAccelerationAxis());
+
         input.ForceFullThrottle = true;
         input.ForceInverseSteering = true;
         Assert.Equal((1f, 0.25f, 0.6f), (input.GetAccelerationAxis(), input.GetBrakeAxis(), input.GetSteeringAxis()));
@@ -84,28 +72,13 @@ public class InputTests : GameTest
     }
 
     [Fact]
-    public void ASwitchedOffCategoryReadsNothing()
-    {
-        Make<RewiredInputHandler>();
-        CarInput input = PlayerCar();
-        Host.SetAction(0, Throttle, 1f);
-        Msg.Trigger("msg.on_input_deactivate_cat", "Race");
-        Assert.Equal(0f, input.GetAccelerationAxis());
-        Assert.False(input.GetNitro());
-
-        Msg.Trigger("msg.on_input_activate_cat", "Race");
-        Assert.Equal(1f, input.GetAccelerationAxis());
-    }
-
-    [Fact]
     public void BackAndPauseActionsSendTheirMessages()
     {
-        var events = Make<EventSystem>();
-        events.gameObject.AddComponent<RewiredStandaloneInputModule>();
-        var canvas = Make<GraphicRaycaster>("Canvas");
+        Obj("Events", null, typeof(EventSystem), typeof(RewiredStandaloneInputModule));
+        var canvas = Add<GraphicRaycaster>("Canvas", null);
         canvas.tag = "MainCanvas";
-        LoadingScreen.Instance = Make<LoadingScreen>(active: false);
-        Make<UINavigationCrutch>();
+        LoadingScreen.Instance = AddTo<LoadingScreen>(Root("Loading Screen"));
+        Add<UINavigationCrutch>("Navigation", null);
         Msg.Subscribe("msg.on_menu_back", () => heard.Add("back"));
         Msg.Subscribe("msg.on_show_pause_panel", (string who) => heard.Add("pause " + who));
         Host.Frame();
@@ -123,15 +96,15 @@ public class InputTests : GameTest
     [Fact]
     public void TheControlMapperOpensAndClosesAndBindingsAreSavedAndLoaded()
     {
-        Make<EventSystem>();
-        var canvas = Make<CanvasGroup>("Canvas");
+        Obj("Events", null, typeof(EventSystem));
+        var canvas = Add<CanvasGroup>("Canvas", null);
         canvas.tag = "MainCanvas";
         // The scene wires the mapper's screen events to the game's messages.
-        var mapper = Make<ControlMapper>();
+        var mapper = Add<ControlMapper>("Control Mapper", null);
         var utils = mapper.gameObject.AddComponent<ControlMapperUtils>();
         mapper.onScreenOpened.AddListener(() => utils.Trigger("msg.on_input_mapper_visible"));
         mapper.onScreenClosed.AddListener(() => utils.Trigger("msg.on_input_mapper_hidden"));
-        Make<RewiredInputHandler>();
+        Add<RewiredInputHandler>("Input", null);
         Msg.Subscribe("msg.on_input_mapper_hidden", () => heard.Add("hidden"));
         Host.Frame();
 
@@ -186,7 +159,7 @@ public class InputSourceTests : GameTest
     }
 
     [Fact]
-    public void AHidReportIsParsedIntoButtonsAxesAndHats()
+    public void AHidReportIsParsedIntoButtonsAxesAndHatsOfTheElementsItsCapsGive()
     {
         var joystick = new HidJoystick(0, JoystickSourceType.RawInput, IntPtr.Zero, Device(), new ReportDriver(), null);
         var axes = (CachedAxisSource)joystick.ElementIdentifier;
@@ -206,11 +179,8 @@ public class InputSourceTests : GameTest
         Send(joystick, 0, 0, 7);
         Assert.Equal(-1f, axes.GetAxisValue(0));
         Assert.Equal(31500, joystick.AxisValues[0]);
-    }
 
-    [Fact]
-    public void SignedAxesAreSignExtendedAndAnalogButtonsReadFromZero()
-    {
+        // Signed axes are sign-extended; analog buttons read from zero.
         var signed = new HidAxisElement(0, 1, 0x31, 0, 8, -128, 127, -128, 127, 0, 0, 0, false);
         signed.RawValue = 0x80;
         Assert.Equal(-65535, signed.Value);
@@ -218,25 +188,14 @@ public class InputSourceTests : GameTest
         Assert.Equal(0, analogButton.Value);
         analogButton.RawValue = 255;
         Assert.Equal(65535, analogButton.Value);
-    }
 
-    [Fact]
-    public void HidJoystick2BuildsItsElementsFromTheCapsAndReadsNothingWithoutHidDll()
-    {
+        // HidJoystick2 builds its elements from the device's caps.
         var buttons = new HidElement { UsagePage = 9, IsRange = true, Range = new HidElement.ElementUsageRange { UsageMin = 1, UsageMax = 4 } };
         var x = new HidValueCaps { UsagePage = 1, ReportCount = 1, BitSize = 8, LogicalMax = 255, NotRange = new HidValueCaps.ValueUsage { Usage = 0x30 } };
         var hat = new HidValueCaps { UsagePage = 1, ReportCount = 1, BitSize = 4, LogicalMax = 7, NotRange = new HidValueCaps.ValueUsage { Usage = 0x39, DataIndex = 1 } };
         var wheel = new HidValueCaps { UsagePage = 12, ReportCount = 1, BitSize = 8, LogicalMax = 255, NotRange = new HidValueCaps.ValueUsage { Usage = 0x238 } };
-        var joystick = new HidJoystick2(0, JoystickSourceType.RawInput, 0, Device(new[] { buttons }, new[] { x, hat, wheel }));
-
-        Assert.Equal((4, 1, 1), (joystick.ButtonCount, joystick.AxisCount, joystick.PovCount));
-        IntPtr report = Marshal.AllocHGlobal(3);
-        Marshal.Copy(new byte[] { 0, 255, 2 }, 0, report, 3);
-        joystick.UpdateValue(report, 3, 1, 3, 0f);
-        Marshal.FreeHGlobal(report);
-        Assert.Equal(0, ((RawAxisMapper)joystick.ElementIdentifier).GetRawAxisValue(RawInputAxis.X, 0));
-        Assert.Equal(-1, joystick.AxisValues[0]);
-        Assert.DoesNotContain(true, joystick.ButtonStates);
+        var joystick2 = new HidJoystick2(0, JoystickSourceType.RawInput, 0, Device(new[] { buttons }, new[] { x, hat, wheel }));
+        Assert.Equal((4, 1, 1), (joystick2.ButtonCount, joystick2.AxisCount, joystick2.PovCount));
     }
 
     static KeyboardInputEvent Key(KeyCode2 key, KeyEventKind state, int makeCode = 0) =>

@@ -1,56 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using SelteNia;
-using TMPro;
-using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-
 /// The menus: quick race setup, paint jobs, the car editor, settings, tutorials.
 public class MenuTests : GameTest
 {
-    readonly List<string> exceptions = new List<string>();
-
-    /// Each test is a fresh start of the game; no frame may end in an exception.
-    public MenuTests()
-    {
-        Progression.State = null;
-        QuickRace.Current = null;
-        Racer.Selected = null;
-        AvatarCard.Selected = null;
-        MenuSwitch.MenuStack.Clear();
-        TutorialPanel.IsVisible = false;
-        Application.logMessageReceived += OnLog;
-    }
-
-    void OnLog(string message, string stack, LogType type)
-    {
-        if (type == LogType.Exception)
-            exceptions.Add(message + "\n" + stack);
-    }
-
-    public override void Dispose()
-    {
-        (ConfigurationState.CameraType, ConfigurationState.CameraShake) = (0, 0);
-        ConfigurationState.PlayerCamera = new[] { -1, -1, -1, -1 };
-        ConfigurationState.FPSCap = "Auto";
-        ConfigurationState.ShowTutorials = 1;
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-        Assert.Empty(exceptions);
-    }
-
     [Fact]
     public void AQuickRaceSessionTakesRacersLapsAndWeaponsSavesThemAndStartsTheRace()
     {
-        Boot();
-        StartSession();
-        Setup s = LoadSetupScene();
+        Setup s = StartSession();
         Assert.Equal(1, s.List.Container.childCount);
 
         // Alone, outside time attack, nobody is sent to the race.
@@ -116,9 +70,7 @@ public class MenuTests : GameTest
     [Fact]
     public void TheRacerListShowsThirtyRowsAndTheDifficultySetsTheOpponentsSkill()
     {
-        Boot();
-        StartSession();
-        Setup s = LoadSetupScene();
+        Setup s = StartSession();
         for (int i = 0; i < 4; i++)
         {
             s.List.AddTenOpponentsButton.onClick.Invoke();
@@ -128,7 +80,7 @@ public class MenuTests : GameTest
         Assert.Equal(30, s.List.Container.childCount);
 
         GameObject difficulty = Root("Difficulty");
-        var slider = Node("Slider", difficulty).AddComponent<Slider>();
+        var slider = Add<Slider>("Slider", difficulty);
         difficulty.AddComponent<DifficultySlider>();
         difficulty.SetActive(true);
         Host.Frame();
@@ -139,9 +91,7 @@ public class MenuTests : GameTest
     [Fact]
     public void AChosenPaintJobIsPutOnTheRacersCar()
     {
-        Boot();
-        StartSession();
-        Setup s = LoadSetupScene();
+        Setup s = StartSession();
 
         s.Dashboard.PaintCarButton.onClick.Invoke();
         Host.Frame();
@@ -191,7 +141,7 @@ public class MenuTests : GameTest
         Assert.Equal(10, Directory.GetFiles(dir, "*.png").Length);
 
         // Found again by the cache at the next start.
-        Host.Reset();
+        NewProcess();
         Boot();
         CarSO found = Assert.Single(CachedResources.CustomCars);
         Assert.Equal(("Homebrew", car.CarId), (found.Model, found.GraphicsType));
@@ -202,17 +152,16 @@ public class MenuTests : GameTest
     public void ASettingChangedInTheSettingsMenuIsStoredAppliedAndSurvivesARestart()
     {
         Boot();
-        GameObject scene = Root("Settings");
-        Node("EventSystem", scene).AddComponent<EventSystem>();
-        var menu = Obj<SettingsMenu>("Settings Menu", scene);
+        GameObject scene = SceneRoot("Settings");
+        var menu = Add<SettingsMenu>("Settings Menu", scene);
         menu.SectionNames = new[] { "GAME" };
         menu.PanelWidths = new[] { 400 };
-        var camera = Obj<IntMultiTogglerButton>("Camera", menu.gameObject, typeof(Button));
+        var camera = Add<IntMultiTogglerButton>("Camera", menu, typeof(Button));
         camera.SettingName = "CameraType";
         camera.ValueNames = new[] { "CHASE", "FIXED", "TOP DOWN" };
-        var shake = Obj<IntBoolTogglerButton>("Camera Shake", menu.gameObject, typeof(Button));
+        var shake = Add<IntBoolTogglerButton>("Camera Shake", menu, typeof(Button));
         shake.SettingName = "CameraShake";
-        var fps = Obj<SettingConfigInputField>("FPS Cap", menu.gameObject);
+        var fps = Add<SettingConfigInputField>("FPS Cap", menu);
         fps.SettingName = "FPSCap";
         fps.LoadOnStart = true;
         scene.SetActive(true);
@@ -225,11 +174,7 @@ public class MenuTests : GameTest
         Assert.Equal("FIXED", camera.ValueText.text);
 
         // A restart: a fresh process with the default settings boots from the stored ones.
-        Host.Reset();
-        Progression.State = null;
-        (ConfigurationState.CameraType, ConfigurationState.CameraShake) = (0, 0);
-        ConfigurationState.PlayerCamera = new[] { -1, -1, -1, -1 };
-        ConfigurationState.FPSCap = "Auto";
+        NewProcess();
         Boot();
         Assert.Equal((1, 1), (ConfigurationState.CameraType, ConfigurationState.CameraShake));
         Assert.Equal(new[] { 1, 1, 1, 1 }, ConfigurationState.PlayerCamera);
@@ -261,7 +206,7 @@ public class MenuTests : GameTest
 
         // The reset button in the main menu, confirmed, marks every tutorial unseen.
         SwitchScene("MainMenu");
-        var reset = Obj<ResetTutorialsButton>("Reset Tutorials", Node("Settings"), typeof(Button));
+        var reset = Add<ResetTutorialsButton>("Reset Tutorials", Obj("Settings", null), typeof(Button));
         reset.GetComponent<Button>().onClick.Invoke();
         DialogInput.Instance.BtnOk.onClick.Invoke();
         Assert.False(Progression.IsTutorialSeen(intro));
@@ -276,8 +221,8 @@ public class MenuTests : GameTest
     public void TutorialsTurnedOffStayClosed()
     {
         Boot();
-        var toggle = Obj<ToggleTutorialsButton>("Tutorials", Node("Settings"), typeof(Button));
-        Node("Text", toggle.gameObject).AddComponent<TextMeshProUGUI>();
+        var toggle = Add<ToggleTutorialsButton>("Tutorials", Obj("Settings", null), typeof(Button));
+        Add<TextMeshProUGUI>("Text", toggle);
         Host.Frame();
         toggle.GetComponent<Button>().onClick.Invoke();
         Assert.Equal("TUTORIALS: OFF", toggle.GetComponentInChildren<TMP_Text>().text);
@@ -289,34 +234,17 @@ public class MenuTests : GameTest
         Assert.False(Progression.IsTutorialSeen(TutorialItemId.CUSTOM_RACE_DASHBOARD_INTRO));
     }
 
-    // ---- the game's start and its scenes, as the engine loads them ----
+    // ---- the scenes, as the engine loads them ----
 
-    static void Boot()
+    /// After the start, a saved session of player 1 with a factory car on the factory track, continued from the quick
+    /// race menu.
+    static Setup StartSession()
     {
-        BootScene.Load();
-        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
-        LoadingScreen.Instance.FadeOutIfNecessary();
-        Assert.True(Host.RunUntil(() => !LoadingScreen.Instance.IsVisible, 120));
-    }
-
-    static void SwitchScene(string scene)
-    {
-        Msg.Trigger(Msgs.ON_SWITCH_SCENE, scene);
-        Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == scene, 30));
-        LoadingScreen.Instance.FadeOutIfNecessary();
-        Assert.True(Host.RunUntil(() => !LoadingScreen.Instance.IsVisible, 120));
-    }
-
-    /// A saved session of player 1 with a factory car on the factory track, continued from the quick race menu.
-    static void StartSession()
-    {
-        QuickRace.CreateNew();
-        var ann = new Racer { Name = "Ann", IsHuman = true, Avatar = "Ann" };
-        QuickRace.Current.AddRacer(ann);
-        ann.QuickRaceCar = new OwnedCar(CachedResources.GetCar("factory-hornet"));
-        QuickRace.Current.Track = "Demo";
+        Boot();
+        NewQuickRace(new Racer { Name = "Ann", IsHuman = true, Avatar = "Ann", QuickRaceCar = new OwnedCar(CachedResources.GetCar("factory-hornet")) });
         QuickRace.Save();
         SwitchScene(SceneNames.QUICK_RACE_SETUP);
+        return LoadSetupScene();
     }
 
     sealed class Setup
@@ -336,53 +264,49 @@ public class MenuTests : GameTest
     static Setup LoadSetupScene()
     {
         var s = new Setup();
-        GameObject scene = Root("QuickRaceSetup"), prefabs = Root("Prefabs"), canvas = Node("Canvas", scene);
-        Node("EventSystem", scene).AddComponent<EventSystem>();
-        Obj<GraphicsResources>("Graphics", scene).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<MenuSwitch>().FirstMenu = "Quick Race Dashboard Menu";
+        Load("QuickRaceSetup", (scene, prefabs) =>
+        {
+            GameObject canvas = Canvas("Quick Race Dashboard Menu", scene);
+            var top = s.TopBar = Add<QuickRaceSetupTopBar>("Top Bar", canvas);
+            top.PlayerIcons = Enumerable.Range(1, 4).Select(i => Obj("P" + i, top)).ToArray();
+            top.PlayerTexts = top.PlayerIcons.Select(p => (TMP_Text)p.AddComponent<TextMeshProUGUI>()).ToArray();
 
-        var top = s.TopBar = Obj<QuickRaceSetupTopBar>("Top Bar", canvas);
-        top.PlayerIcons = Enumerable.Range(1, 4).Select(i => Node("P" + i, top.gameObject)).ToArray();
-        top.PlayerTexts = top.PlayerIcons.Select(p => (TMP_Text)p.AddComponent<TextMeshProUGUI>()).ToArray();
+            var dash = s.Dashboard = Menu<QuickRaceDashboardMenu>("Quick Race Dashboard Menu", canvas);
+            (dash.TopBar, dash.CarStats, dash.CarUpgrades) = (top, Add<CarStatsContainer>("Stats", dash), Add<CarUpgradesContainer>("Upgrades", dash));
+            dash.CarStats.IsForQuickRace = true;
+            dash.CarUpgrades.Buttons = Enumerable.Range(0, 5).Select(i => Add<CarUpgradeButton>("Upgrade", dash.CarUpgrades, typeof(Button))).ToArray();
+            (dash.CarPreviewImage, dash.CarPaintMenu) = (Add<CarPreviewImage>("Preview", dash), Add<CarPaintMenu>("Paint", dash));
 
-        var dash = s.Dashboard = Menu<QuickRaceDashboardMenu>("Quick Race Dashboard Menu", canvas);
-        (dash.TopBar, dash.CarStats, dash.CarUpgrades) = (top, Obj<CarStatsContainer>("Stats", dash.gameObject), Obj<CarUpgradesContainer>("Upgrades", dash.gameObject));
-        dash.CarStats.IsForQuickRace = true;
-        dash.CarUpgrades.Buttons = Enumerable.Range(0, 5).Select(i => Obj<CarUpgradeButton>("Upgrade", dash.CarUpgrades.gameObject, typeof(Button))).ToArray();
-        (dash.CarPreviewImage, dash.CarPaintMenu) = (Obj<CarPreviewImage>("Preview", dash.gameObject), Obj<CarPaintMenu>("Paint", dash.gameObject));
+            var list = s.List = Add<QuickRaceRacerList>("Racers", dash);
+            list.Container.gameObject.AddComponent<VerticalLayoutGroup>();
+            list.Container.gameObject.AddComponent<ContentSizeFitter>();
+            var row = list.ItemPrefab = Add<QuickRaceRacerListItem>("Racer Row", prefabs, typeof(Button));
+            (row.CarPreview, row.StrengthIndicator) = (Add<CarPreviewImage>("Car", row), Add<CarStrengthIndicator>("Strength", row));
+            row.PlayerIcon = Add<PlayerIcon>("Player", row, typeof(WithTooltip));
+            (row.PlayerIcon.Tooltip, row.PlayerIcon.PlayerIcons) = (row.PlayerIcon.GetComponent<WithTooltip>(), new Sprite[5]);
+            dash.QuickAddRacerButtons = new[] { list.AddOpponentButton.gameObject, list.AddTenOpponentsButton.gameObject };
 
-        var list = s.List = Obj<QuickRaceRacerList>("Racers", dash.gameObject);
-        list.Container.gameObject.AddComponent<VerticalLayoutGroup>();
-        list.Container.gameObject.AddComponent<ContentSizeFitter>();
-        var row = list.ItemPrefab = Obj<QuickRaceRacerListItem>("Racer Row", prefabs, typeof(Button));
-        (row.CarPreview, row.StrengthIndicator) = (Obj<CarPreviewImage>("Car", row.gameObject), Obj<CarStrengthIndicator>("Strength", row.gameObject));
-        row.PlayerIcon = Obj<PlayerIcon>("Player", row.gameObject, typeof(WithTooltip));
-        (row.PlayerIcon.Tooltip, row.PlayerIcon.PlayerIcons) = (row.PlayerIcon.GetComponent<WithTooltip>(), new Sprite[5]);
-        dash.QuickAddRacerButtons = new[] { list.AddOpponentButton.gameObject, list.AddTenOpponentsButton.gameObject };
+            var add = s.AddRacer = Menu<AddRacerMenu>("Add Racer Menu", canvas);
+            (add.IsForQuickRace, add.UnselectedAvatar) = (true, Art("Unselected"));
+            add.RndNameButton = Add<RandomizeTextFieldButton>("Random Name", add, typeof(Button));
+            add.RndTeamButton = Add<RandomizeTextFieldButton>("Random Team", add, typeof(Button));
+            add.HumanTogglerButton = Add<IntBoolTogglerButton>("Human", add, typeof(Button));
+            (add.SkillSlider, add.VoicePitchSlider) = (Add<FloatTogglerSlider>("Skill", add), Add<VoicePitchSlider>("Voice", add));
+            add.BackButton.gameObject.AddComponent<MenuButton>();
+            add.RegisterButton.gameObject.AddComponent<MenuButton>().TriggerMessage = "msg.on_racer_add";
+            Add<TextMeshProUGUI>("Label", add.RegisterButton);
+            Menu("Campaign Garage Menu", canvas);
 
-        var add = s.AddRacer = Menu<AddRacerMenu>("Add Racer Menu", canvas);
-        (add.IsForQuickRace, add.UnselectedAvatar) = (true, Art("Unselected"));
-        add.RndNameButton = Obj<RandomizeTextFieldButton>("Random Name", add.gameObject, typeof(Button));
-        add.RndTeamButton = Obj<RandomizeTextFieldButton>("Random Team", add.gameObject, typeof(Button));
-        add.HumanTogglerButton = Obj<IntBoolTogglerButton>("Human", add.gameObject, typeof(Button));
-        (add.SkillSlider, add.VoicePitchSlider) = (Obj<FloatTogglerSlider>("Skill", add.gameObject), Obj<VoicePitchSlider>("Voice", add.gameObject));
-        add.BackButton.gameObject.AddComponent<MenuButton>();
-        add.RegisterButton.gameObject.AddComponent<MenuButton>().TriggerMessage = "msg.on_racer_add";
-        Obj<TextMeshProUGUI>("Label", add.RegisterButton.gameObject);
-        Obj<SwitchableMenu>("Garage", canvas, typeof(CanvasGroup)).MenuName = "Campaign Garage Menu";
-
-        s.Laps = Obj<LapsTogglerButton>("Laps", canvas);
-        s.Weapons = Obj<IntBoolTogglerButton>("Weapons", canvas, typeof(Button));
-        (s.Weapons.IsSettingRuntime, s.Weapons.SettingConst) = (true, Const.UseWeapons);
-        var start = Obj<StartQuickRaceButton>("Start Race", canvas, typeof(ButtonWithSelectCallback));
-        s.Start = start.GetComponent<Button>();
-        Obj<PulsateScale>("Pulse", start.gameObject);
-        s.PaintJobs = Obj<PaintJobChoiceView>("Paint Jobs", canvas, typeof(CanvasGroup));
-        s.PaintJobs.IsForQuickRace = true;
-        s.PaintJobs.ButtonPrefab = Obj<PaintJobPatternSelectButton>("Paint Job", prefabs, typeof(Button));
-
-        scene.SetActive(true);
+            s.Laps = Add<LapsTogglerButton>("Laps", canvas);
+            s.Weapons = Add<IntBoolTogglerButton>("Weapons", canvas, typeof(Button));
+            (s.Weapons.IsSettingRuntime, s.Weapons.SettingConst) = (true, Const.UseWeapons);
+            var start = Add<StartQuickRaceButton>("Start Race", canvas, typeof(ButtonWithSelectCallback));
+            s.Start = start.GetComponent<Button>();
+            Add<PulsateScale>("Pulse", start);
+            s.PaintJobs = Add<PaintJobChoiceView>("Paint Jobs", canvas, typeof(CanvasGroup));
+            s.PaintJobs.IsForQuickRace = true;
+            s.PaintJobs.ButtonPrefab = Add<PaintJobPatternSelectButton>("Paint Job", prefabs, typeof(Button));
+        });
         Host.RunFrames(3);
         return s;
     }
@@ -391,153 +315,27 @@ public class MenuTests : GameTest
     /// and its base car panel.
     static BaseCarPanel LoadCarEditorScene()
     {
-        GameObject scene = Root("CarEditor"), prefabs = Root("Prefabs");
-        Node("EventSystem", scene).AddComponent<EventSystem>();
-        var res = Obj<GameResources>("Game Resources", scene);
-        (res.CarTemplatePrefab, res.Gearbox) = (CarPrefab(prefabs), Gearbox());
-        (res.EngineSounds, res.TurboSounds) = (new[] { Obj<RealisticEngineSound>("Inline4", prefabs) }, new[] { Obj<TurboCharger>("Turbo", prefabs) });
-        Obj<GraphicsResources>("Graphics", scene).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
-        Obj<PlayerCanvasChunk>("Player HUD", scene);
-
-        var track = Obj<Track>("Track", scene, typeof(PathCreator), typeof(MeshFilter), typeof(MeshRenderer), typeof(RacingPath), typeof(RoadCreator));
-        (track.TrackSurface, track.GroundSurface) = (Obj<DrivableSurface>("Road", track.gameObject), Obj<DrivableSurface>("Ground", track.gameObject));
-        track.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-        track.pc.path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
-        var line = Obj<StartFinish>("Start Finish", prefabs, typeof(BoxCollider));
-        (line.BoxCollider, line.PossibleSprites, track.rc.StartPlacePrefab) = (line.GetComponent<BoxCollider>(), new Sprite[1], line.gameObject);
-        var checkpoint = track.rc.CheckpointPrefab = Obj<TrackCheckpoint>("Checkpoint", prefabs, typeof(CapsuleCollider));
-        (checkpoint.Col, track.rc.TrackColliderPiecePrefab) = (checkpoint.GetComponent<CapsuleCollider>(), Obj<TrackColliderPiece>("Piece", prefabs));
-
-        var editor = Obj<CarEditor>("Car Editor", scene);
-        (editor.track, editor.roadCr, editor.pathCr) = (track, track.rc, track.pc);
-        editor.objectEditor = Obj<ObjectsEditor>("Objects", track.gameObject, typeof(ObjectGrid), typeof(BoxCollider));
-        editor.objectEditor.ObjectsContainer = editor.objectEditor.transform;
-        editor.CamGarage = Obj<GarageCamera>("Camera", scene, typeof(Camera), typeof(CameraFollow));
-        (editor.CamFollow, editor.FactoryCars) = (editor.CamGarage.GetComponent<CameraFollow>(), CachedResources.AllFactoryCars.ToArray());
-
-        var panel = Obj<BaseCarPanel>("Base Car Panel", scene);
-        panel.CarSelectButtonPrefab = Obj<CarSelectButton>("Car Button", prefabs);
-        scene.SetActive(true);
+        BaseCarPanel panel = null;
+        Load("CarEditor", AddTrack, (scene, prefabs) =>
+        {
+            Obj("Player HUD", scene, typeof(PlayerCanvasChunk));
+            var track = scene.GetComponentInChildren<Track>(true);
+            var editor = Add<CarEditor>("Car Editor", scene);
+            (editor.track, editor.roadCr, editor.pathCr, editor.objectEditor) = (track, track.rc, track.pc, track.GetComponentInChildren<ObjectsEditor>(true));
+            editor.CamGarage = Add<GarageCamera>("Camera", scene, typeof(Camera), typeof(CameraFollow));
+            (editor.CamFollow, editor.FactoryCars) = (editor.CamGarage.GetComponent<CameraFollow>(), CachedResources.AllFactoryCars.ToArray());
+            panel = Add<BaseCarPanel>("Base Car Panel", scene);
+            panel.CarSelectButtonPrefab = Add<CarSelectButton>("Car Button", prefabs);
+        });
         return panel;
     }
-
-    /// The car template: body, physics, health, checkpoints and input on the root; graphics, sounds, wheels, lights,
-    /// camera target, exhausts, weapon mount and speech bubble below it.
-    static Car CarPrefab(GameObject prefabs)
-    {
-        var car = Obj<Car>("Car", prefabs, typeof(Rigidbody), typeof(CapsuleCollider), typeof(CarPhysics), typeof(CarHealth), typeof(Checkpoints), typeof(CarInput));
-        car.tag = "Car";
-        var physics = car.GetComponent<CarPhysics>();
-        (physics.AccelerationCurve, physics.WindResistanceCurve) = (AnimationCurve.Linear(0f, 0f, 1f, 1f), Flat(1f));
-        typeof(CarPhysics).GetField("offRoadDragCurve", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(physics, Flat(0f));
-        typeof(Car).GetField("aiDistanceTargetingCurve", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(car, Flat(5f));
-        var graphics = Obj<CarGraphics>("Graphics", car.gameObject);
-        (graphics.CarShadow = Obj<WithShadow>("Shadow", graphics.gameObject, typeof(SpriteRenderer))).ManualInitialization = true;
-        var sounds = Obj<CarSounds>("Sounds", car.gameObject);
-        sounds.CrashSounds = sounds.BumpSounds = sounds.SkidSoundsTarmac = sounds.SkidSoundsDirt = sounds.SkidSoundsSnow = new AudioClip[1];
-        var wheels = Obj<CarWheels>("Wheels", car.gameObject);
-        Obj<ParticleSystem>("Pebbles", wheels.TireDustPrefab.gameObject);
-        CarWheel Wheel(string n) => Obj<CarWheel>(n, wheels.gameObject, typeof(BoxCollider));
-        (wheels.WheelFL, wheels.WheelFR, wheels.WheelRL, wheels.WheelRR) = (Wheel("FL"), Wheel("FR"), Wheel("RL"), Wheel("RR"));
-        Obj<CarLights>("Lights", car.gameObject);
-        Obj<CameraTarget>("Camera Target", car.gameObject).VelocityDistanceCurves = new[] { Flat(0f), Flat(0f), Flat(0f) };
-        for (int i = 0; i < 2; i++)
-            Obj<CarExhaustSmoke>("Exhaust", car.gameObject, typeof(ParticleSystem), typeof(ParticleSystemRenderer));
-        (car.Weapon, car.SpeechBubble) = (Obj<CarWeapon>("Weapon", car.gameObject), Obj<CarSpeechBubble>("Speech Bubble", car.gameObject));
-        return car;
-    }
-
-    static CarGearboxSO Gearbox()
-    {
-        var g = ScriptableObject.CreateInstance<CarGearboxSO>();
-        (g.MaxAccelerationByGearCurve, g.DriftBySpeedMultiplierCurve) = (AnimationCurve.Linear(0f, 1f, 6f, 0.6f), Flat(1f));
-        g.VelocityToRPMByGearCurve = Enumerable.Range(0, 7).Select(_ => AnimationCurve.Linear(0f, 0.2f, 1f, 1f)).ToArray();
-        return g;
-    }
-
-    static AnimationCurve Flat(float v) => AnimationCurve.Constant(0f, 1000f, v);
 
     static TutorialPanel LoadTutorialPanel()
     {
-        GameObject scene = Root("Tutorial");
-        Node("EventSystem", scene).AddComponent<EventSystem>();
-        var panel = Obj<TutorialPanel>("Tutorial Panel", scene, typeof(CanvasGroup));
+        GameObject scene = SceneRoot("Tutorial");
+        var panel = Add<TutorialPanel>("Tutorial Panel", scene, typeof(CanvasGroup));
         scene.SetActive(true);
         Host.Frame();
         return panel;
-    }
-
-    // ---- scene assembly: objects and fields as a scene or prefab holds them ----
-
-    static GameObject Node(string name, GameObject parent = null)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        if (parent != null)
-            go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    /// A scene root, built inactive so that its objects' fields are set before they wake.
-    static GameObject Root(string name)
-    {
-        GameObject go = Node(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    /// An object with the given parts and then T, each with its engine parts.
-    static T Obj<T>(string name, GameObject parent, params Type[] parts) where T : Component
-    {
-        GameObject go = Node(name, parent);
-        foreach (Type t in parts.Append(typeof(T)))
-            if (IsEngine(t))
-                go.AddComponent(t);
-            else
-                Ui(go.AddComponent(t));
-        return go.GetComponent<T>();
-    }
-
-    static T Menu<T>(string name, GameObject canvas) where T : Component
-    {
-        var menu = Obj<T>(name, canvas, typeof(CanvasGroup), typeof(SwitchableMenu));
-        menu.GetComponent<SwitchableMenu>().MenuName = name;
-        return menu;
-    }
-
-    static Sprite Art(string name)
-    {
-        Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
-        sprite.name = name;
-        return sprite;
-    }
-
-    static bool IsEngine(Type t) => (t.Namespace ?? "").Split('.')[0] is "UnityEngine" or "TMPro";
-
-    static readonly Type[][] concrete = { new[] { typeof(TMP_Text), typeof(TextMeshProUGUI) }, new[] { typeof(Graphic), typeof(Image) },
-        new[] { typeof(Selectable), typeof(Button) }, new[] { typeof(Renderer), typeof(SpriteRenderer) }, new[] { typeof(Collider), typeof(BoxCollider) } };
-
-    /// Gives a component the engine parts its scene or prefab gives it: each unset serialized field of an engine type
-    /// (text, image, button, slider, renderer, particles, object ...) a child object of its own, each unset list an empty
-    /// one. The game's own components and art are left to the test.
-    static T Ui<T>(T c) where T : Component
-    {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                Type ft = f.FieldType;
-                bool engine = typeof(Component).IsAssignableFrom(ft) && IsEngine(ft);
-                object v = f.GetValue(c);
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || (v != null && !(v is UnityEngine.Object o && o == null)))
-                    continue;
-                if (ft.IsArray)
-                    f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                else if (ft == typeof(GameObject))
-                    f.SetValue(c, Node(f.Name, c.gameObject));
-                else if (ft == typeof(Transform) || ft == typeof(RectTransform))
-                    f.SetValue(c, Node(f.Name, c.gameObject).transform);
-                else if (engine)
-                    f.SetValue(c, Node(f.Name, c.gameObject).AddComponent(concrete.FirstOrDefault(k => k[0] == ft)?[1] ?? ft));
-            }
-        return c;
     }
 }

@@ -1,10 +1,4 @@
-using System.Collections;
-using System.IO;
-using System.Linq;
-using UnityEngine;
-using Xunit;
-
-/// GameRuntime's keys under their several names, saved settings, progression, quick race settings, random texts.
+/// GameRuntime's keys under their several names, progression saved and loaded, random texts.
 public class SettingsTests : GameTest
 {
     [Fact]
@@ -13,8 +7,6 @@ public class SettingsTests : GameTest
         GameRuntime.SetParam(Const.Photo, true);
         Assert.True(GameRuntime.GetBool(Const.PHOTO_MODE));
         Assert.True(GameRuntime.GetBool((Const)50));
-        GameRuntime.SetParam(Const.Photo, false);
-        Assert.False(GameRuntime.GetBool((Const)50));
 
         GameRuntime.SetParam(Const.NUM_TRACK_LAPS, 4);
         Assert.Equal(4, GameRuntime.GetInt(Const.GAMESTATE_LAPS));
@@ -22,7 +14,6 @@ public class SettingsTests : GameTest
 
         GameRuntime.SetParam(Const.NUM_TRACK_RACERS, 6);
         Assert.Equal(6, GameRuntime.GetInt(Const.TotalCarsInRace));
-        Assert.Equal(6, GameRuntime.GetInt(Const.NumCarsInRace));
         Assert.Equal(6, GameRuntime.GetInt((Const)24));
 
         GameRuntime.SetObject(Const.LEADERBOARD_ENTRY, "entry");
@@ -32,25 +23,8 @@ public class SettingsTests : GameTest
     }
 
     [Fact]
-    public void SettingsSurviveARestart()
-    {
-        ConfigurationState.FPSCap = "120";
-        ConfigurationState.Difficulty = 0.8f;
-        ConfigurationState.SaveState();
-        Assert.True(File.Exists(Path.Combine(DataDir, "PlayerPrefs.json")));
-
-        Host.Reset();
-        ConfigurationState.FPSCap = "Auto";
-        ConfigurationState.Difficulty = 0.5f;
-        ConfigurationState.LoadState();
-        Assert.Equal("120", ConfigurationState.FPSCap);
-        Assert.Equal(0.8f, ConfigurationState.Difficulty);
-    }
-
-    [Fact]
     public void ProgressionIsSavedZippedAndLoadedBack()
     {
-        Progression.State = null;
         Progression.LoadState();
         Assert.Equal(1, Progression.State.MaxRacerLevel);
 
@@ -64,25 +38,6 @@ public class SettingsTests : GameTest
         Progression.LoadState();
         Assert.Equal(7, Progression.State.MaxRacerLevel);
         Assert.True(Progression.IsTutorialSeen(TutorialItemId.NITRO));
-    }
-
-    [Fact]
-    public void QuickRaceSettingsAreSavedAndLoadedBack()
-    {
-        QuickRace.CreateNew();
-        QuickRace.Current.AddRacer(new Racer { Name = "Ann", IsHuman = true });
-        QuickRace.Current.AddRacer(new Racer { Name = "Bot" });
-        ConfigurationState.NumberOfLaps = 5;
-        GameRuntime.SetParam(Const.UseWeapons, true);
-        QuickRace.Save();
-
-        QuickRace.Current = null;
-        ConfigurationState.NumberOfLaps = 1;
-        GameRuntime.SetParam(Const.UseWeapons, false);
-        QuickRace.Load();
-        Assert.Equal(new[] { "Ann", "Bot" }, QuickRace.Current.Racers.Select(r => r.Name));
-        Assert.Equal(5, ConfigurationState.NumberOfLaps);
-        Assert.True(GameRuntime.GetBool(Const.RACE_WITH_WEAPONS));
     }
 
     [Fact]

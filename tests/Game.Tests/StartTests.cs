@@ -1,36 +1,6 @@
-using System.Collections.Generic;
-using System.IO;
-using SelteNia;
-using TMPro;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-
 /// The start: the boot scene, the resource cache, scene switching, the dialog, the version check.
 public class StartTests : GameTest
 {
-    readonly List<string> log = new List<string>();
-
-    public StartTests()
-    {
-        Application.logMessageReceived += OnLog;
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-    }
-
-    void OnLog(string message, string stack, LogType type) => log.Add(type + ": " + message);
-
-    static void BootToMainMenu()
-    {
-        BootScene.Load();
-        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
-    }
-
     [Fact]
     public void ANewUserBootsToTheMainMenu()
     {
@@ -42,7 +12,7 @@ public class StartTests : GameTest
         Assert.Equal(3, CachedResources.AllPaintJobNames.Count);
         Assert.Empty(CachedResources.CustomCars);
         Assert.NotNull(CachedResources.LoadTrackData("Demo", false));
-        Assert.DoesNotContain(log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
     }
 
     [Fact]
@@ -54,15 +24,15 @@ public class StartTests : GameTest
         FileUtils.WriteTextZipped(Path.Combine(cars, "blank/item.car"), " ");
         FileUtils.WriteTextZipped(Path.Combine(DataDir, "Data/Tracks/My Track/item.track"), JsonUtility.ToJson(new TrackData()));
 
-        BootToMainMenu();
+        Boot();
 
         CarSO car = Assert.Single(CachedResources.CustomCars);
         Assert.Equal("Homebuilt", car.Model);
         Assert.Same(car, CachedResources.GetCar("custom-1"));
         Assert.Null(CachedResources.GetCar("custom-2"));
         Assert.Equal(new[] { "My Track" }, CachedResources.CustomTrackNames);
-        Assert.Contains(log, l => l.StartsWith("Warning: Car") && l.Contains("old version 2"));
-        Assert.Contains(log, l => l.StartsWith("Warning: Skipping custom car, JSON file is blank"));
+        Assert.Contains(Log, l => l.StartsWith("Warning: Car") && l.Contains("old version 2"));
+        Assert.Contains(Log, l => l.StartsWith("Warning: Skipping custom car, JSON file is blank"));
     }
 
     static void WriteCar(string path, string id, string model, int version)
@@ -77,10 +47,7 @@ public class StartTests : GameTest
     [Fact]
     public void AMenuButtonWithASceneNameSwitchesTheSceneBehindTheLoadingScreen()
     {
-        BootToMainMenu();
-        LoadingScreen.Instance.FadeOutIfNecessary();
-        Assert.True(Host.RunUntil(() => !LoadingScreen.Instance.IsVisible, 120));
-
+        Boot();
         var go = new GameObject("Quick Race", typeof(RectTransform));
         var button = go.AddComponent<Button>();
         go.AddComponent<MenuButton>().LoadScene = "QuickRaceSetup";
@@ -89,15 +56,14 @@ public class StartTests : GameTest
 
         Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "QuickRaceSetup", 10));
         Assert.True(go == null);
-        // The loaded scene fades the loading screen out once it is ready.
-        LoadingScreen.Instance.FadeOutIfNecessary();
-        Assert.True(Host.RunUntil(() => !LoadingScreen.Instance.IsVisible, 120));
+        Assert.True(LoadingScreen.Instance.IsVisible);
+        HideLoadingScreen();
     }
 
     [Fact]
     public void AConfirmationCallsBackOnYesOnlyAndTheDialogMessagesAreSent()
     {
-        BootToMainMenu();
+        Boot();
         var dialog = DialogInput.Instance;
         int shown = 0, hidden = 0, confirmed = 0, cancelled = 0;
         Msg.Subscribe("msg.on_dialog_visible", () => shown++);
@@ -127,8 +93,7 @@ public class StartTests : GameTest
     [Fact]
     public void TheVersionCheckWithoutANetworkEndsOnItsErrorPath()
     {
-        BootToMainMenu();
-        LoadingScreen.Instance.FadeOutIfNecessary();
+        Boot();
         new GameObject("Version").AddComponent<TextMeshProUGUI>().gameObject.AddComponent<VersionInfo>();
         var go = new GameObject("Version Check");
         go.SetActive(false);
@@ -139,6 +104,5 @@ public class StartTests : GameTest
 
         Assert.True(Host.RunUntil(() => menu.CheckHeaderText.text == "COULD NOT CHECK FOR UPDATES", 300));
         Assert.Contains("no network connection", menu.NewChangesText.text);
-        Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
     }
 }

@@ -1,47 +1,11 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using SelteNia;
 using Steamworks;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-using static Parts;
 
 /// Steam: stats and achievements, leaderboards, the daily challenge, the workshop, screenshots and the no-Steam notice.
 public class SteamTests : GameTest
 {
-    readonly List<string> log = new List<string>();
-
-    public SteamTests()
-    {
-        // The game's Steam helpers keep their state in statics for the run; each test is a run of its own.
-        foreach (Type t in new[] { typeof(SteamLeaderboards), typeof(SteamMods) })
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-            {
-                object v = f.GetValue(null);
-                if (v is Array a) Array.Clear(a, 0, a.Length);
-                else if (v is bool) f.SetValue(null, false);
-                else v?.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);
-            }
-        ConfigurationState.LeaderboardType = 0;
-        Application.logMessageReceived += OnLog;
-    }
-
-    void OnLog(string message, string stack, LogType type) => log.Add(message);
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        MenuDemoLogic.IsRunning = false;
-        base.Dispose();
-    }
-
     static SteamStats BootWithSteam()
     {
-        BootToMainMenu();
+        Boot();
         return StartSteam();
     }
 
@@ -63,7 +27,7 @@ public class SteamTests : GameTest
         .Select(e => $"{e.PositionText.text} {e.NameText.text} {e.ValueText.text}").ToArray();
 
     [Fact]
-    public void StatsAreReceivedChangedByARaceStoredAndReadBack()
+    public void StatsAreReceivedChangedByARaceStoredAndReadBackAndAnAchievementUnlocksOnceAndShowsAsUnlocked()
     {
         SteamStats stats = BootWithSteam();
         Assert.Equal(1, SteamStat("STAT_VERSION"));
@@ -78,19 +42,15 @@ public class SteamTests : GameTest
         Assert.Equal(2.5f, km);
 
         // The next start reads them back and goes on from there.
-        UnityEngine.Object.Destroy(stats.gameObject);
+        Object.Destroy(stats.gameObject);
         Host.Frame();
         StartSteam();
         Msg.Trigger("msg.on_increment_stat", "STAT_NUM_PEOPLE_HIT");
         Msg.Trigger("msg.on_set_stat", "STAT_LEVEL_REACHED", 3);
         Assert.True(Host.RunUntil(() => SteamStat("STAT_NUM_PEOPLE_HIT") == 2, 900));
         Assert.Equal((250, 3), (SteamStat("STAT_CASH_EARNED"), SteamStat("STAT_LEVEL_REACHED")));
-    }
 
-    [Fact]
-    public void AnAchievementUnlocksOnceAndShowsAsUnlocked()
-    {
-        BootWithSteam();
+        // An achievement unlocks once.
         SteamStats.UnlockAchievement("ACH_COSMOS");
         SteamUserStats.GetAchievementAndUnlockTime("ACH_COSMOS", out bool achieved, out uint at);
         Assert.True(achieved);
@@ -101,8 +61,8 @@ public class SteamTests : GameTest
 
         // The achievements menu lists every achievement, this one unlocked.
         GameObject scene = Root("Menu Scene");
-        var menu = Menu<AchievementsMenu>("Achievements Menu", Canvas("Achievements Menu", scene.transform).transform);
-        menu.ItemPrefab = Add<AchievementView>("Achievement", Root("Prefabs").transform);
+        var menu = Menu<AchievementsMenu>("Achievements Menu", Canvas("Achievements Menu", scene));
+        menu.ItemPrefab = Add<AchievementView>("Achievement", Root("Prefabs"));
         Sprite unlocked = Art("Cosmos"), locked = Art("Cosmos Locked");
         Set(menu.ItemPrefab, "achievementNames", new[] { "ACH_COSMOS", "ACH_PARTY" });
         Set(menu.ItemPrefab, "achievementSprites", new[] { unlocked, unlocked });
@@ -128,10 +88,10 @@ public class SteamTests : GameTest
         // The race results open the track's board.
         GameRuntime.SetParam(Const.RaceTrackSelected, board);
         GameObject scene = Root("Leaderboard Scene");
-        var toggle = Node("Leaderboard Type", scene.transform, typeof(Button), typeof(IntMultiTogglerButton)).GetComponent<IntMultiTogglerButton>();
+        var toggle = Add<IntMultiTogglerButton>("Leaderboard Type", scene, typeof(Button));
         (toggle.SettingName, toggle.ValueNames, toggle.TriggerMessageAfterToggle) = ("LeaderboardType", new[] { "Global", "Friends" }, "msg.on_leaderboard_type_change");
-        var menu = Menu<TrackLeaderboardMenu>("Track Leaderboard Menu", Canvas("Track Leaderboard Menu", scene.transform).transform);
-        menu.EntryPrefab = Add<LeaderboardEntryItem>("Entry", Root("Prefabs").transform);
+        var menu = Menu<TrackLeaderboardMenu>("Track Leaderboard Menu", Canvas("Track Leaderboard Menu", scene));
+        menu.EntryPrefab = Add<LeaderboardEntryItem>("Entry", Root("Prefabs"));
         scene.SetActive(true);
         Assert.True(Host.RunUntil(() => menu.ContentMain.childCount == 2, 120));
         Assert.Equal("Area 51 / Hornet", menu.TitleText.text);
@@ -162,8 +122,8 @@ public class SteamTests : GameTest
         string today = MiscUtils.FormatDate(MiscUtils.Today());
         string pick = $"{today} / {CachedResources.GetDailyChallengeTrack(today).Title} / {CachedResources.GetDailyChallengeCar(today).Model}";
         GameObject scene = Root("Daily Scene");
-        var menu = Menu<DailyChallengeMenu>("Daily Challenge Menu", Canvas("Daily Challenge Menu", scene.transform).transform);
-        menu.EntryPrefab = Add<LeaderboardEntryItem>("Entry", Root("Prefabs").transform);
+        var menu = Menu<DailyChallengeMenu>("Daily Challenge Menu", Canvas("Daily Challenge Menu", scene));
+        menu.EntryPrefab = Add<LeaderboardEntryItem>("Entry", Root("Prefabs"));
         scene.SetActive(true);
         Assert.True(Host.RunUntil(() => menu.TitleText.text == pick, 120));
         Assert.Equal(7, menu.DaysDropdown.options.Count);
@@ -202,9 +162,9 @@ public class SteamTests : GameTest
 
         // The mod manager downloads the subscriptions behind the loading screen; the cache loads them.
         GameObject scene = Root("Mods Scene");
-        var mods = Add<ModManagerMenuPanel>("Mod Manager", scene.transform);
+        var mods = Add<ModManagerMenuPanel>("Mod Manager", scene);
         (mods.SectionNames, mods.PanelWidths) = (new[] { "Tracks", "Cars", "Mods" }, new[] { 400, 400, 400 });
-        mods.ModItemPrefab = Add<ModItem>("Mod", Root("Prefabs").transform);
+        mods.ModItemPrefab = Add<ModItem>("Mod", Root("Prefabs"));
         scene.SetActive(true);
         Host.Frame();
         mods.ReloadModsButton.onClick.Invoke();
@@ -232,8 +192,8 @@ public class SteamTests : GameTest
     static (NoSteamButton, GameObject) Notices()
     {
         GameObject scene = Root("Menu Scene");
-        var notice = Node("No Steam", scene.transform, typeof(CanvasGroup), typeof(Button), typeof(NoSteamButton)).GetComponent<NoSteamButton>();
-        GameObject steamless = Node("Steamless", scene.transform, typeof(DestroyIfSteamWorks));
+        var notice = Add<NoSteamButton>("No Steam", scene, typeof(CanvasGroup), typeof(Button));
+        GameObject steamless = Obj("Steamless", scene, typeof(DestroyIfSteamWorks));
         scene.SetActive(true);
         Host.RunFrames(300);
         return (notice, steamless);
@@ -242,7 +202,7 @@ public class SteamTests : GameTest
     [Fact]
     public void ScreenshotsWaitTheirIntervalAndTheNoSteamNoticeShowsWhenFewPlayersAreKnown()
     {
-        const string skipped = "Not taking screenshot, menu demo logic running";
+        const string skipped = "Log: Not taking screenshot, menu demo logic running";
         BootWithSteam();
         (NoSteamButton notice, GameObject steamless) = Notices();
         Assert.True(steamless == null);
@@ -254,11 +214,11 @@ public class SteamTests : GameTest
         // waits a full interval again.
         MenuDemoLogic.IsRunning = true;
         SteamStats.TakeScreenshot();
-        Assert.DoesNotContain(skipped, log);
+        Assert.DoesNotContain(skipped, Log);
         Host.RunFrames(5000, 0.3f);
         SteamStats.TakeScreenshot();
         SteamStats.TakeScreenshot();
-        Assert.Single(log, skipped);
+        Assert.Single(Log, skipped);
     }
 
     [Fact]

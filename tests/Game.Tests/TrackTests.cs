@@ -1,13 +1,3 @@
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using TMPro;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-
 /// The track: random generation (closed and open, from a seed), the road, its collider ring and checkpoints, track files,
 /// path validation and the quick race pre-generation.
 public class TrackTests : GameTest
@@ -16,62 +6,12 @@ public class TrackTests : GameTest
     GenerateTrack gen;
     ObjectsEditor objects;
 
-    /// The objects that the track generator places, as the prefabs under Resources/Prefabs/Objects would give them.
-    static readonly string[] PrefabNames = {
-        "Wall01", "Wall02", "Wall03", "Wall04", "Wall05", "Wall06", "Wall07", "Ramp01", "Ramp02", "Barrel", "PuddleOil01",
-        "PuddleOil02", "PuddleOil03", "PuddleIce01", "PuddleIce02", "RainPuddle01", "RainPuddle02", "Building01", "Building02",
-        "Building03", "Building04", "Building05", "Building06", "Building07", "Building08", "Building09", "Building10",
-        "Building11", "CityBuilding01", "CityBuilding02", "CityBuilding03", "CityBuilding04", "Vault01", "SolarPanels01",
-        "Silo01", "Rock01", "Rock02", "Rock03", "Rock04", "RockDesert01", "RockDesert02", "Forest01", "CityTreeSquare03",
-        "FlowerCircle", "TrafficCone", "TireBlue", "TireRed", "Bush01", "Bush02", "Bush03", "Bush04", "Bush05", "Bush06",
-        "CrowdCircle", "StreetLamp01" };
-
-    static GameObject Obj(string name, Transform parent, params System.Type[] components)
-    {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent, false);
-        foreach (var t in components) go.AddComponent(t);
-        return go;
-    }
-
-    /// Boots to the main menu (the resource cache and its factory track), then builds the track scene: resources with
-    /// the generation params, the track with its road, path, generator and surfaces, the objects editor and prefabs.
+    /// Boots to the main menu (the resource cache and its factory track), then loads a scene with the track.
     void LoadTrackScene()
     {
-        BootScene.Load();
-        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
-        var scene = new GameObject("Track Scene");
-        scene.SetActive(false);
-        var prefabs = Obj("Prefabs", scene.transform).transform;
-        prefabs.gameObject.SetActive(false);
-        var cache = typeof(CachedResources).GetField("gameObjects", BindingFlags.Instance | BindingFlags.NonPublic)
-            .GetValue(Object.FindObjectOfType<CachedResources>()) as Dictionary<string, GameObject>;
-        foreach (string name in PrefabNames)
-            cache[Path.Combine("Prefabs/Objects", name)] = Obj(name, prefabs, typeof(BoxCollider), typeof(SphereCollider), typeof(EditableObject));
-
-        Obj("Game Resources", scene.transform, typeof(GameResources)).GetComponent<GameResources>().GenParams =
-            Resources.LoadAll<TrackGenerationParamsSO>("TrackGeneration");
-        var go = Obj("Track", scene.transform, typeof(PathCreator), typeof(MeshFilter), typeof(MeshRenderer), typeof(RacingPath),
-            typeof(RoadCreator), typeof(GenerateTrack), typeof(Track));
-        track = go.GetComponent<Track>();
-        track.TrackSurface = Obj("Road Surface", go.transform, typeof(DrivableSurface)).GetComponent<DrivableSurface>();
-        track.GroundSurface = Obj("Ground Surface", go.transform, typeof(DrivableSurface)).GetComponent<DrivableSurface>();
-        go.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-        objects = Obj("Objects", go.transform, typeof(ObjectGrid), typeof(BoxCollider), typeof(ObjectsEditor)).GetComponent<ObjectsEditor>();
-        objects.ObjectsContainer = objects.transform;
-        var road = go.GetComponent<RoadCreator>();
-        var line = Obj("StartFinish", prefabs, typeof(BoxCollider), typeof(StartFinish), typeof(SpriteRenderer)).GetComponent<StartFinish>();
-        (line.BoxCollider, line.FlagImage, line.PossibleSprites, road.StartPlacePrefab) =
-            (line.GetComponent<BoxCollider>(), line.GetComponent<SpriteRenderer>(), new Sprite[1], line.gameObject);
-        road.CheckpointPrefab = Obj("Checkpoint", prefabs, typeof(CapsuleCollider), typeof(TrackCheckpoint)).GetComponent<TrackCheckpoint>();
-        road.CheckpointPrefab.Col = road.CheckpointPrefab.GetComponent<CapsuleCollider>();
-        road.WeaponZonePrefab = Obj("Weapon Zone", prefabs, typeof(SpriteRenderer), typeof(BoxCollider), typeof(WeaponZone)).GetComponent<WeaponZone>();
-        road.TrackColliderPiecePrefab = Obj("Collider Piece", prefabs, typeof(BoxCollider), typeof(TrackColliderPiece)).GetComponent<TrackColliderPiece>();
-        go.GetComponent<PathCreator>().path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
-        gen = go.GetComponent<GenerateTrack>();
-        (gen.roadCr, gen.pc, gen.objectEditor) = (road, go.GetComponent<PathCreator>(), objects);
-        typeof(GenerateTrack).GetField("track", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gen, track);
-        scene.SetActive(true);
+        Boot();
+        Load("Track Scene", AddTrack);
+        (track, gen, objects) = (Track.Current, Track.Current.GetComponent<GenerateTrack>(), Track.Current.GetComponentInChildren<ObjectsEditor>());
         Host.Frame();
     }
 
@@ -168,15 +108,12 @@ public class TrackTests : GameTest
     }
 
     [Fact]
-    public void ValidationRejectsASelfCrossingPathAndSaysWhere()
+    public void ValidationRejectsASelfCrossingPathOrACornerTooSharpToPassAndSaysWhere()
     {
         LoadTrackScene();
-        var ui = Obj("UI", null);
-        ui.SetActive(false);
-        var validator = Obj("Validator", ui.transform, typeof(CanvasGroup), typeof(TrackValidator)).GetComponent<TrackValidator>();
-        validator.ErrorsText = Obj("Errors", validator.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        validator.RevalidateButton = Obj("Revalidate", validator.transform, typeof(Button)).GetComponent<Button>();
-        validator.MarkerPrefab = Obj("Marker", null, typeof(TrackValidationErrorMarker)).GetComponent<TrackValidationErrorMarker>();
+        GameObject ui = Root("UI");
+        var validator = Add<TrackValidator>("Validator", ui, typeof(CanvasGroup));
+        validator.MarkerPrefab = Add<TrackValidationErrorMarker>("Marker", null);
         ui.SetActive(true);
         Host.Frame();
 
@@ -191,12 +128,7 @@ public class TrackTests : GameTest
         track.pc.CreatePath(new List<Vector2> { new(-60, -60), new(60, -60), new(60, 60), new(-60, 60) }, 10f, true);
         Msg.Trigger("msg.on_ed_validate_track");
         Assert.True(TrackValidator.IsValidNow);
-    }
 
-    [Fact]
-    public void ACornerTighterThanTheRoadIsTooSharpToPass()
-    {
-        LoadTrackScene();
         // A right angle whose control points sit on its corner: it has no radius at all.
         track.pc.CreatePath(new List<Vector2> { new(0, 0), new(60, 0), new(60, 60) }, 10f, false);
         CurvePath path = track.pc.path;
@@ -246,9 +178,7 @@ public class TrackTests : GameTest
     {
         LoadTrackScene();
         QuickRace.CreateNew();
-        var gfx = Obj("Graphics Resources", null, typeof(GraphicsResources)).GetComponent<GraphicsResources>();
-        gfx.DayTimeMask = Obj("Mask", gfx.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
-        var quick = Obj("Generate Quick", null, typeof(Camera), typeof(ScreenshotCamera), typeof(GenerateQuick)).GetComponent<GenerateQuick>();
+        var quick = Add<GenerateQuick>("Generate Quick", null, typeof(Camera), typeof(ScreenshotCamera));
         (quick.Track, quick.Gen, quick.ObjEd, quick.ScreenshotCamera) = (track, gen, objects, quick.GetComponent<ScreenshotCamera>());
         quick.ScreenshotCamera.Road = track.rc;
         var heard = new List<string>();

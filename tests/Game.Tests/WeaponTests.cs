@@ -1,117 +1,9 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
-using SelteNia;
-using TMPro;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-using Object = UnityEngine.Object;
-
 /// Weapons and battle mode: pickups from the zones, guns firing from the pools, hits and drops, the powerups, and the
 /// battle's clock, frags and results.
 public class WeaponTests : GameTest
 {
-    readonly List<string> log = new List<string>();
     Transform prefabs;
-    Car carPrefab;
     GameResources res;
-
-    public WeaponTests()
-    {
-        Application.logMessageReceived += OnLog;
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        ConfigurationState.RaceModeType = RaceMode.RaceModeType.Race;
-        GameRuntime.SetParam(Const.UseWeapons, false);
-        base.Dispose();
-    }
-
-    void OnLog(string message, string stack, LogType type) => log.Add(type + ": " + message + (type == LogType.Exception ? "\n" + stack : ""));
-
-    void NoExceptions() => Assert.False(log.Any(l => l.StartsWith("Exception")), string.Join("\n", log.Where(l => l.StartsWith("Exception"))));
-
-    // ---- What the race scene and its prefabs hold (engine data), assembled as the engine would. ----
-
-    static GameObject Obj(string name, Component parent, params Type[] components)
-    {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent.transform, false);
-        foreach (Type t in components) Fill(go.AddComponent(t));
-        return go;
-    }
-
-    static T Add<T>(string name, Component parent) where T : Component => Obj(name, parent, typeof(T)).GetComponent<T>();
-
-    /// Every unset serialized field holding an engine part (renderer, particles, text, transform, object, sprites) gets
-    /// one of its own, as the prefab would give it.
-    static Component Fill(Component c)
-    {
-        for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                Type ft = f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || f.GetValue(c) != null) continue;
-                if (ft == typeof(GameObject)) f.SetValue(c, Obj(f.Name, c));
-                else if (typeof(Component).IsAssignableFrom(ft) && (ft.Namespace ?? "").Split('.')[0] is "UnityEngine" or "TMPro")
-                {
-                    GameObject go = Obj(f.Name, c);
-                    f.SetValue(c, ft == typeof(Transform) ? go.transform : Fill(go.AddComponent(ft == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : ft)));
-                }
-                else if (ft == typeof(Sprite[])) f.SetValue(c, new[] { NewSprite() });
-                else if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType())) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-            }
-        return c;
-    }
-
-    static Sprite NewSprite() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-
-    static AnimationCurve Flat(float v) => AnimationCurve.Constant(0f, 1000f, v);
-
-    /// The car template: body, physics, health, checkpoints and input on the root; graphics, shadow, sounds, wheels,
-    /// lights, camera target, two exhausts, the weapon mount, the speech bubble and the skid point below it.
-    Car CarPrefab()
-    {
-        var root = Obj("Car", prefabs, typeof(Rigidbody), typeof(CapsuleCollider), typeof(CarPhysics), typeof(CarHealth),
-            typeof(Checkpoints), typeof(CarInput));
-        (root.tag, root.layer) = ("Car", LayerMask.NameToLayer("Car"));
-        var physics = root.GetComponent<CarPhysics>();
-        (physics.AccelerationCurve, physics.WindResistanceCurve) = (AnimationCurve.Linear(0f, 0f, 1f, 1f), Flat(1f));
-        Set(physics, "offRoadDragCurve", Flat(0f));
-        Add<CarGraphics>("Graphics", root.transform).CarShadow = Obj("Shadow", root.transform, typeof(SpriteRenderer), typeof(WithShadow)).GetComponent<WithShadow>();
-        Add<CarSounds>("Sounds", root.transform);
-        var wheels = Add<CarWheels>("Wheels", root.transform);
-        Obj("Pebbles", wheels.TireDustPrefab, typeof(ParticleSystem));
-        CarWheel Wheel(string n) => Obj(n, wheels, typeof(BoxCollider), typeof(CarWheel)).GetComponent<CarWheel>();
-        (wheels.WheelFL, wheels.WheelFR, wheels.WheelRL, wheels.WheelRR) = (Wheel("FL"), Wheel("FR"), Wheel("RL"), Wheel("RR"));
-        Add<CarLights>("Lights", root.transform);
-        Add<CameraTarget>("CameraTarget", root.transform).VelocityDistanceCurves = new[] { Flat(0f), Flat(0f), Flat(0f) };
-        for (int i = 0; i < 2; i++) Obj("Exhaust" + i, root.transform, typeof(ParticleSystem), typeof(ParticleSystemRenderer), typeof(CarExhaustSmoke));
-        root.GetComponent<CarHealth>().OilSpillPrefabs = new[] { Obj("Oil", prefabs, typeof(BoxCollider), typeof(Puddle)).GetComponent<Puddle>() };
-        var car = (Car)Fill(root.AddComponent<Car>());
-        Set(car, "aiDistanceTargetingCurve", AnimationCurve.Linear(0f, 5f, 20f, 15f));
-        car.Weapon = Add<CarWeapon>("Weapon", root.transform);
-        car.SpeechBubble = Add<CarSpeechBubble>("SpeechBubble", root.transform);
-        Obj("SkidPoint", root.transform, typeof(BoxCollider)).layer = LayerMask.NameToLayer("CarSkidPoint");
-        return car;
-    }
-
-    static CarGearboxSO Gearbox()
-    {
-        var g = ScriptableObject.CreateInstance<CarGearboxSO>();
-        g.MaxAccelerationByGearCurve = AnimationCurve.Linear(0f, 1f, 6f, 0.6f);
-        g.DriftBySpeedMultiplierCurve = Flat(1f);
-        g.VelocityToRPMByGearCurve = Enumerable.Range(0, 7).Select(_ => AnimationCurve.Linear(0f, 0.2f, 1f, 1f)).ToArray();
-        return g;
-    }
 
     /// A weapon prefab with its own parts; a gun also gets the bullet and shell prefabs it fires.
     T Weapon<T>() where T : BaseWeapon
@@ -120,9 +12,9 @@ public class WeaponTests : GameTest
         switch (w)
         {
             case WeaponM2 m2:
-                m2.BulletPrefab = Obj("Bullet", prefabs, typeof(Rigidbody), typeof(BoxCollider), typeof(WeaponBullet)).GetComponent<WeaponBullet>();
+                m2.BulletPrefab = Add<WeaponBullet>("Bullet", prefabs, typeof(Rigidbody), typeof(BoxCollider));
                 (m2.BulletPrefab.tag, m2.BulletPrefab.HandleCollision) = ("Bullet", true);
-                m2.ShellPrefab = Obj("Shell", prefabs, typeof(Rigidbody), typeof(BoxCollider)).GetComponent<Rigidbody>();
+                m2.ShellPrefab = Add<Rigidbody>("Shell", prefabs, typeof(BoxCollider));
                 break;
             case WeaponShield shield:
                 shield.ForceField = Add<WeaponShieldForceField>("ForceField", shield);
@@ -135,52 +27,35 @@ public class WeaponTests : GameTest
         return (T)Fill(w);
     }
 
-    /// The race scene's objects: resources, the track, the battle area wall, the battle tracker and the results panel.
+    /// The race scene's objects: resources with the weapons, the track, the battle area wall, the battle tracker and the
+    /// results panel.
     void LoadScene(RaceMode.RaceModeType mode)
     {
-        // The input data's race bindings of players one to three: steering, throttle, brake, handbrake.
-        for (int p = 0; p < 3; p++)
-            for (int a = 0; a < 4; a++) Host.MapElement(p, a, "Key" + a);
-        BootScene.Load();
-        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
+        Boot();
         ConfigurationState.RaceModeType = mode;
-        var scene = new GameObject("Race Scene");
-        scene.SetActive(false);
-        prefabs = Obj("Prefabs", scene.transform).transform;
-        prefabs.gameObject.SetActive(false);
-
-        res = Add<GameResources>("Game Resources", scene.transform);
-        (res.CarTemplatePrefab, res.Gearbox) = (carPrefab = CarPrefab(), Gearbox());
-        res.EngineSounds = Resources.LoadAll<CarSO>("Cars").Select(c => c.SoundType).Distinct().Select(s => Add<RealisticEngineSound>(s, prefabs)).ToArray();
-        res.TurboSounds = new[] { Add<TurboCharger>("Turbo", prefabs) };
-        res.FirearmPrefabs = res.BattleWeaponPrefabs = new BaseWeapon[] { Weapon<WeaponM2>() };
-        res.CarBattleWeaponZonePrefab = Obj("Weapon Zone", prefabs, typeof(BoxCollider), typeof(CarBattleWeaponZone)).GetComponent<CarBattleWeaponZone>();
-        Add<GraphicsResources>("Graphics Resources", scene.transform).PaintJobs = Resources.LoadAll<Sprite>("PaintJobs");
-        var audio = Add<AudioResources>("Audio Resources", scene.transform);
-        (audio.propsAudioSourcePrefab, audio.pedAudioSourcePrefab) = (Add<PoolableAudioSource>("Sound", prefabs), Add<PoolableAudioSource>("Voice", prefabs));
-
-        var track = Obj("Track", scene.transform, typeof(PathCreator), typeof(Track)).GetComponent<Track>();
-        track.pc.path = new CurvePath(Vector2.zero, RoadCreator.DefaultRoadWidth);
-        (track.TrackSurface, track.GroundSurface) = (Add<DrivableSurface>("Road", track), Add<DrivableSurface>("Ground", track));
-        Obj("Objects", track, typeof(ObjectGrid), typeof(BoxCollider), typeof(ObjectsEditor));
-        var area = Add<BattleAreaWall>("Battle Area", scene.transform);
-        (area.WallPrefab, area.AngleFactor) = (Add<BattleWall>("Battle Wall", prefabs), 2000f);
-        Add<BattleTracker>("Battle Tracker", scene.transform);
-
-        Obj("Event System", scene.transform, typeof(UnityEngine.EventSystems.EventSystem));
-        var panel = Obj("Battle Results", scene.transform, typeof(CanvasGroup), typeof(BattleFinishedPanel)).GetComponent<BattleFinishedPanel>();
-        panel.ExitButton = Obj("Exit", panel, typeof(Button), typeof(RaceExitButton)).GetComponent<RaceExitButton>();
-        Obj("Label", panel.ExitButton, typeof(TextMeshProUGUI));
-        panel.RankingsView = Add<BattleRankingsView>("Rankings", panel);
-        panel.RankingsView.ItemPrefab = Add<BattleFinishedItem>("Row", prefabs);
-
-        scene.SetActive(true);
+        Load("Race Scene", AddTrack, (scene, p) =>
+        {
+            prefabs = p;
+            res = scene.GetComponentInChildren<GameResources>(true);
+            res.FirearmPrefabs = res.BattleWeaponPrefabs = new BaseWeapon[] { Weapon<WeaponM2>() };
+            res.CarBattleWeaponZonePrefab = Add<CarBattleWeaponZone>("Weapon Zone", prefabs, typeof(BoxCollider));
+            var area = Add<BattleAreaWall>("Battle Area", scene);
+            (area.WallPrefab, area.AngleFactor) = (Add<BattleWall>("Battle Wall", prefabs), 2000f);
+            Add<BattleTracker>("Battle Tracker", scene);
+            var panel = Add<BattleFinishedPanel>("Battle Results", scene, typeof(CanvasGroup));
+            panel.ExitButton = Add<RaceExitButton>("Exit", panel, typeof(Button));
+            Obj("Label", panel.ExitButton, typeof(TextMeshProUGUI));
+            (panel.RankingsView = Add<BattleRankingsView>("Rankings", panel)).ItemPrefab = Add<BattleFinishedItem>("Row", prefabs);
+        });
+        // The race lays the track's road before it starts.
+        Host.Frame();
+        Track.Current.Load();
     }
 
     /// A car as the race spawns it from the template: a player's, or an AI's with its battle driver and driftometer.
     Car SpawnCar(string name, Vector2 at, int carIndex = 0, int player = 0)
     {
-        var car = Object.Instantiate(carPrefab);
+        var car = Object.Instantiate(res.CarTemplatePrefab);
         var racer = new Racer { Name = name, IsHuman = player > 0, PlayerNumber = player, AiSkill = 0.5f };
         (car.CarSO, car.Racer, car.PlayerNumber) = (CachedResources.AllFactoryCars[carIndex], racer, player);
         car.MoveTo(at, Quaternion.identity);
@@ -191,13 +66,8 @@ public class WeaponTests : GameTest
         else
         {
             // A player's driftometer is on the HUD.
-            var hud = new GameObject("HUD " + player);
-            hud.SetActive(false);
-            var drifto = hud.AddComponent<Driftometer>();
-            TMP_Text Boxed(string n) => Add<TextMeshProUGUI>(n, Obj(n + " Box", drifto).transform);
-            (drifto.LapNumberText, drifto.LapPercentText, drifto.DriftCountText) = (Boxed("Lap"), Boxed("Percent"), Boxed("Drifts"));
-            drifto.LapTexts = Enumerable.Range(0, 5).Select(i => Add<RaceLapText>("Lap" + i, drifto)).ToArray();
-            ((Driftometer)Fill(drifto)).Target = car;
+            GameObject hud = Root("HUD " + player);
+            AddDriftometer(hud).Target = car;
             hud.SetActive(true);
         }
         return car;
@@ -219,7 +89,6 @@ public class WeaponTests : GameTest
     }
 
     static Collider SkidPoint(Car c) => c.transform.Find("SkidPoint").GetComponent<Collider>();
-    static Collider Body(Car c) => c.GetComponent<CapsuleCollider>();
     static WeaponBullet[] Bullets => Object.FindObjectsOfType<WeaponBullet>(true);
 
     /// One shot of the car's gun, hitting the target.
@@ -270,7 +139,6 @@ public class WeaponTests : GameTest
         Assert.True(gun == null);
         var shells = Object.FindObjectsOfType<Rigidbody>(true).Where(r => r.name.StartsWith("Shell (")).ToArray();
         Assert.True(shells.Length is > 0 and < 150 && shells.All(sh => !sh.gameObject.activeSelf));
-        NoExceptions();
     }
 
     [Fact]
@@ -307,7 +175,6 @@ public class WeaponTests : GameTest
         Assert.True(Host.RunUntil(() => !ann.Weapon.IsEquipped && !bob.Weapon.IsEquipped, 1600));
         Assert.False(ann.CarHealth.ForceInvincible);
         Assert.True(saw.SawDisc.Attachment == null);
-        NoExceptions();
     }
 
     [Fact]
@@ -344,7 +211,6 @@ public class WeaponTests : GameTest
         Assert.Equal(1f, Object.FindObjectOfType<BattleFinishedPanel>().GetComponent<CanvasGroup>().alpha);
         Host.RunFrames(10);
         Assert.Equal(1, ended);
-        NoExceptions();
     }
 
     [Fact]
@@ -352,9 +218,9 @@ public class WeaponTests : GameTest
     {
         GameRuntime.SetParam(Const.UseWeapons, true);
         LoadScene(RaceMode.RaceModeType.Race);
-        var prefab = Obj("Race Weapon Zone", prefabs, typeof(SpriteRenderer), typeof(BoxCollider), typeof(WeaponZone)).GetComponent<WeaponZone>();
+        var prefab = Add<WeaponZone>("Race Weapon Zone", prefabs, typeof(SpriteRenderer), typeof(BoxCollider));
         (prefab.WeaponsForPos1, prefab.PowerupsForPos1) = (new BaseWeapon[] { Weapon<WeaponM2>() }, new BaseWeapon[] { Weapon<WeaponNitro>() });
-        prefab.StateSprites = new[] { NewSprite(), NewSprite() };
+        prefab.StateSprites = new[] { Art("Weapon"), Art("Powerup") };
         var ann = SpawnCar("Ann", new Vector2(0, 0), 0, 1);
         var bob = SpawnCar("Bob", new Vector2(5, 0), 1, 2);
         (ann.Position, bob.Position) = (1, 1);
@@ -381,7 +247,6 @@ public class WeaponTests : GameTest
         Assert.False(Object.FindObjectOfType<BattleTracker>().enabled);
         Assert.Null(Object.FindObjectOfType<BattleFinishedPanel>());
         Assert.Empty(Object.FindObjectsOfType<BattleWall>());
-        NoExceptions();
     }
 
     [Fact]
@@ -416,16 +281,13 @@ public class WeaponTests : GameTest
         Assert.True(Host.RunUntil(() => zone.WeaponSR.enabled, 200));
         Host.Trigger(zone.GetComponent<Collider>(), SkidPoint(ann));
         Assert.NotSame(gun, ann.Weapon.Weapon);
-        NoExceptions();
     }
 
     [Fact]
     public void TheSimplePoolReusesObjectsDespawnsThemAfterADelayAndDestroysStrangers()
     {
         var res = new GameObject("Game Resources").AddComponent<GameResources>();
-        var holder = new GameObject("Prefabs");
-        holder.SetActive(false);
-        var prefab = Obj("Shell", holder.transform, typeof(Rigidbody));
+        var prefab = Obj("Shell", Prefabs(null), typeof(Rigidbody));
         SimplePool.Preload(prefab, 2);
         Assert.Equal(2, res.transform.childCount);
 
@@ -450,6 +312,6 @@ public class WeaponTests : GameTest
         Assert.True(b == null && stranger == null);
         Assert.True(c != null && c != a);
         Assert.Equal("Shell (3)", c.name);
-        Assert.Contains(log, l => l == "Error: Object 'Stranger' wasn't spawned from a pool. Destroying it instead.");
+        Assert.Contains(Log, l => l == "Error: Object 'Stranger' wasn't spawned from a pool. Destroying it instead.");
     }
 }
