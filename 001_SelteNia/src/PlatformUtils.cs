@@ -8,7 +8,7 @@ public static class PlatformUtils
 	public static string GetPlayerName()
 	{
 		if (SteamManager.Initialized)
-			SteamFriends.GetPersonaName();
+			return SteamFriends.GetPersonaName();
 
 		return null;
 	}

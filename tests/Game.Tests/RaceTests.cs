@@ -79,6 +79,8 @@ public class RaceTests : GameTest
         Assert.InRange(Car.CarsInGame.Count, 3, 7);
         Assert.Equal(1, BaseRace.HumanCount);
         Assert.Single(Car.PlayerCars);
+        // With no name used before, the player races under the platform's name (GAME_USER, else "Player").
+        Assert.Equal(Environment.GetEnvironmentVariable("GAME_USER") ?? "Player", Car.PlayerCars[0].Racer.Name);
         for (int i = 0; i < GameRuntime.GetInt(Const.NumberOfLaps); i++) Lap(Car.CarsInGame.ToList());
         Assert.True(allFinished);
         Assert.All(Car.CarsInGame, c => Assert.True(c.Checkpoints.IsFinished));
