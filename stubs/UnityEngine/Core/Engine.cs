@@ -32,7 +32,7 @@ namespace UnityEngine
                 if (!includeInactive && !g.activeInHierarchy) continue;
                 if (type == typeof(GameObject)) { yield return g; continue; }
                 foreach (Component c in g.components.ToArray())
-                    if (!c.destroyed && type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || true)) yield return c;
+                    if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
 
