@@ -29,12 +29,10 @@ public static class Host
 
     public static void PressKey(KeyCode key) => Input.Press(key);
     public static void ReleaseKey(KeyCode key) => Input.Release(key);
-    public static void PressMouse(int button) => Input.PressMouse(button);
-    public static void ReleaseMouse(int button) => Input.ReleaseMouse(button);
     public static void SetMousePosition(Vector3 position) => Input.mousePosition = position;
 
     /// Sets a Rewired action's value for a player (buttons: 1 pressed, 0 released; axes -1..1), as if it came from the
-    /// player's controller of that type (a joystick must be connected first); a name that no action has yet becomes one.
+    /// player's controller of that type (a joystick source needs a connected joystick); a name that no action has yet becomes one.
     public static void SetAction(int playerId, int actionId, float value, ControllerType source = ControllerType.Keyboard) =>
         ReInput.SetAction(playerId, actionId, value, source);
     public static void SetAction(int playerId, string actionName, float value, ControllerType source = ControllerType.Keyboard) =>
@@ -48,8 +46,6 @@ public static class Host
         ReInput.MapElement(playerId, actionId, elementName, type);
 
     /// Plugs a joystick into a player, or unplugs the player's last one; Rewired's connected/disconnected events fire.
-    public static void ConnectJoystick(int playerId, string name = "Gamepad") => ReInput.ConnectJoystick(playerId, name);
-    public static void DisconnectJoystick(int playerId) => ReInput.DisconnectJoystick(playerId);
 
     /// Delivers a contact as the physics engine would (the stand-in has no collision world): the receiver's behaviours get
     /// the message (OnCollisionEnter, OnCollisionStay or OnCollisionExit) with a Collision holding the other collider, its
@@ -71,8 +67,6 @@ public static class Host
     /// an inactive root so that it stays out of the frame loop while its copies run.
     public static void AddPrefab(string resourcesPath, GameObject prefab) => Resources.AddPrefab(resourcesPath, prefab);
 
-    public static bool QuitRequested => Application.quitRequested;
-    public static string LastOpenedUrl => Application.lastOpenedUrl;
 
     /// Hooks that other stand-ins (Rewired, Steam ...) add to be reset with the engine.
     public static event Action OnReset;

@@ -19,22 +19,17 @@ namespace UnityEngine
         public string tag { get => owner.tag; set => owner.tag = value; }
         public bool CompareTag(string t) => owner.CompareTag(t);
 
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public Component GetComponent(string type) => owner.GetComponent(type);
         public T GetComponent<T>() => owner.GetComponent<T>();
         public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => owner.GetComponents(results);
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => owner.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => owner.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string methodName) => owner.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => owner.SendMessage(methodName, value);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => owner.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -55,7 +50,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -77,9 +71,6 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => Engine.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

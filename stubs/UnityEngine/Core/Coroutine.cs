@@ -121,7 +121,6 @@ namespace UnityEngine
         public bool isDone => doneValue;
         public float progress => doneValue ? 1f : 0f;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete()
         {

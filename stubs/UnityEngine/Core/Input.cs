@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input and KeyCode (the Unity engine is not available here): keys and mouse buttons read an input state that the Host sets.
+// Stand-in for UnityEngine.Input and KeyCode (the Unity engine is not available here): keys read an input state that the Host sets; mouse buttons stay up.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,19 +6,16 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        static readonly HashSet<int> mouseHeld = new HashSet<int>(), mouseDown = new HashSet<int>(), mouseUp = new HashSet<int>();
+        static readonly HashSet<int> mouseHeld = new HashSet<int>(), mouseDown = new HashSet<int>();
 
         public static Vector3 mousePosition { get; internal set; }
         public static Vector2 mouseScrollDelta { get; internal set; }
         public static bool anyKey => held.Count > 0 || mouseHeld.Count > 0;
-        public static bool anyKeyDown => down.Count > 0 || mouseDown.Count > 0;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => mouseHeld.Contains(button);
         public static bool GetMouseButtonDown(int button) => mouseDown.Contains(button);
-        public static bool GetMouseButtonUp(int button) => mouseUp.Contains(button);
         public static float GetAxis(string axisName)
         {
             switch (axisName)
@@ -33,9 +30,7 @@ namespace UnityEngine
 
         internal static void Press(KeyCode k) { if (held.Add(k)) down.Add(k); }
         internal static void Release(KeyCode k) { if (held.Remove(k)) up.Add(k); }
-        internal static void PressMouse(int b) { if (mouseHeld.Add(b)) mouseDown.Add(b); }
-        internal static void ReleaseMouse(int b) { if (mouseHeld.Remove(b)) mouseUp.Add(b); }
-        internal static void EndFrame() { down.Clear(); up.Clear(); mouseDown.Clear(); mouseUp.Clear(); mouseScrollDelta = Vector2.zero; }
+        internal static void EndFrame() { down.Clear(); up.Clear(); mouseDown.Clear(); mouseScrollDelta = Vector2.zero; }
         internal static void Reset() { held.Clear(); mouseHeld.Clear(); EndFrame(); mousePosition = Vector3.zero; }
     }
 

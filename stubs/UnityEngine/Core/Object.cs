@@ -40,7 +40,6 @@ namespace UnityEngine
             Engine.QueueDestroy(obj, t);
         }
         public static void DestroyImmediate(Object obj) { if (IsAlive(obj)) Engine.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -59,7 +58,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Engine.Clone(original, parent, instantiateInWorldSpace, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, true, position, rotation);
-        public static Object Instantiate(Object original) => Engine.Clone(original, null, false, null, null);
 
         internal virtual Object CloneShallow() => (Object)MemberwiseClone();
         internal void ResetIdentity(Object from)

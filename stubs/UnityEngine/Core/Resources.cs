@@ -18,7 +18,6 @@ namespace UnityEngine
         public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { data = bytes; }
         public string text => Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
-        public byte[] bytes => data;
         public override string ToString() => text;
     }
 
@@ -87,7 +86,6 @@ namespace UnityEngine
             return result;
         }
 
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -101,7 +99,6 @@ namespace UnityEngine
         }
 
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static Object[] LoadAll(string path, Type type)
         {
             string dir = Path.Combine(Root, path);
@@ -109,7 +106,6 @@ namespace UnityEngine
             return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => LoadFile(f, type)).Where(o => o != null).ToArray();
         }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type)
         {
@@ -118,7 +114,5 @@ namespace UnityEngine
             return r;
         }
 
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
 }

@@ -10,15 +10,12 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float realtimeSinceStartupAsDouble => realtimeSinceStartup;
         public static float timeSinceLevelLoad => time - levelLoadTime;
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
         public static float unscaledDeltaTime => frameUnscaledDelta;
-        public static float smoothDeltaTime => frameDelta;
         public static int frameCount { get; private set; }
         public static float timeScale { get => scale; set => scale = value < 0 ? 0 : value; }
         internal static float levelLoadTime;

@@ -59,9 +59,7 @@ namespace UnityEngine
             parentValue.children.Remove(this);
             parentValue.children.Insert(Math.Max(0, Math.Min(index, parentValue.children.Count)), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null); }
         public Transform Find(string n)
         {
             Transform t = this;
@@ -120,12 +118,9 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
         public void Translate(Vector3 t) => Translate(t, Space.Self);
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
         public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.Self ? TransformDirection(t) : t;
-        public void Rotate(Vector3 euler) => Rotate(euler, Space.Self);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
         public void Rotate(Vector3 euler, Space relativeTo)
         {
@@ -133,7 +128,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRot * q;
             else rotation = q * rotation;
         }
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             if (relativeTo == Space.Self) localRotation = localRot * Quaternion.AngleAxis(angle, axis);
@@ -145,7 +139,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Transform target) => LookAt(target.position);
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
     }
 
@@ -162,11 +155,6 @@ namespace UnityEngine
             get => new Vector2(localPosition.x, localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
-        public Vector3 anchoredPosition3D
-        {
-            get => localPosition;
-            set => localPosition = value;
-        }
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
         public Vector2 offsetMin
         {
@@ -179,8 +167,6 @@ namespace UnityEngine
             set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += new Vector2(d.x * pivot.x, d.y * pivot.y); }
         }
         public void SetSizeWithCurrentAnchors(Axis axis, float size) => sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size) => SetSizeWithCurrentAnchors(edge == Edge.Left || edge == Edge.Right ? Axis.Horizontal : Axis.Vertical, size);
-        public void ForceUpdateRectTransforms() { }
         public void GetWorldCorners(Vector3[] corners)
         {
             Rect r = rect; float xMin = r.x, yMin = r.y, xMax = r.x + r.width, yMax = r.y + r.height;
@@ -189,14 +175,7 @@ namespace UnityEngine
             corners[2] = TransformPoint(new Vector3(xMax, yMax, 0));
             corners[3] = TransformPoint(new Vector3(xMax, yMin, 0));
         }
-        public void GetLocalCorners(Vector3[] corners)
-        {
-            Rect r = rect; float xMin = r.x, yMin = r.y, xMax = r.x + r.width, yMax = r.y + r.height;
-            corners[0] = new Vector3(xMin, yMin, 0); corners[1] = new Vector3(xMin, yMax, 0);
-            corners[2] = new Vector3(xMax, yMax, 0); corners[3] = new Vector3(xMax, yMin, 0);
-        }
 
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
     }
 }

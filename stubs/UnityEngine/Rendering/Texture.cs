@@ -44,7 +44,6 @@ namespace UnityEngine
             colors.CopyTo(pixels, 0);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
         public void Compress(bool highQuality) { }
 
         // RGBA bytes (the game's textures are RGBA32), rows from the bottom up as Unity stores them.
@@ -75,12 +74,6 @@ namespace UnityEngine
             return tex;
         }
 
-        public bool Resize(int width, int height)
-        {
-            this.width = width; this.height = height;
-            pixels = new Color[width * height];
-            return true;
-        }
     }
 
     public class Sprite : Object
@@ -95,8 +88,6 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border, bool generateFallbackPhysicsShape) =>
-            Create(texture, rect, pivot, pixelsPerUnit);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) =>
             Create(texture, rect, pivot, pixelsPerUnit);
     }
 }

@@ -13,51 +13,28 @@ namespace UnityEngine.SceneManagement
         readonly string sceneName;
         internal Scene(string name) { sceneName = name; }
         public string name => sceneName;
-        public int buildIndex => SceneManager.IndexOf(sceneName);
-        public bool isLoaded => sceneName != null;
-        public bool IsValid() => sceneName != null;
-        public GameObject[] GetRootGameObjects() { string n = sceneName; return Engine.Live().Where(g => g.transform.parent == null && g.scene.name == n).ToArray(); }
         public override string ToString() => sceneName;
     }
 
     public static class SceneManager
     {
         internal static string activeSceneName = "Boot";
-        static readonly List<string> knownScenes = new List<string>();
         static readonly List<(string name, AsyncOperation op)> pending = new List<(string, AsyncOperation)>();
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount => 1;
         public static Scene GetActiveScene() => new Scene(activeSceneName);
 
-        internal static int IndexOf(string name)
-        {
-            if (!knownScenes.Contains(name)) knownScenes.Add(name);
-            return knownScenes.IndexOf(name);
-        }
-
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(knownScenes[sceneBuildIndex], LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
-            Scene old = GetActiveScene();
-            if (mode == LoadSceneMode.Single)
-            {
-                Engine.DestroyScene(sceneName);
-                sceneUnloaded?.Invoke(old);
-            }
+            if (mode == LoadSceneMode.Single) Engine.DestroyScene(sceneName);
             activeSceneName = sceneName;
-            IndexOf(sceneName);
             Time.levelLoadTime = Time.time;
-            activeSceneChanged?.Invoke(old, GetActiveScene());
             sceneLoaded?.Invoke(GetActiveScene(), mode);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(knownScenes[sceneBuildIndex], LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
@@ -82,7 +59,7 @@ namespace UnityEngine.SceneManagement
         {
             activeSceneName = "Boot";
             pending.Clear();
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            sceneLoaded = null;
         }
     }
 }
