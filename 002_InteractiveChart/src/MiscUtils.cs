@@ -22,7 +22,7 @@ using NativeWebSocket;
 
 public static class MiscUtils {
     public static int DaysSinceLaunch { get { return ((int)(ServerTime - 1582156800) / 3600) / 24;} }
-    public static Color Negative(Color source) {
+    public static Color Negative(this Color source) {
         return new Color(1-source.r, 1-source.g, 1-source.b, source.a);
     }
 
@@ -60,7 +60,7 @@ public static class MiscUtils {
         return gameObject == null && !ReferenceEquals(gameObject, null);
     }
 
-    public static uint ParseUint(string input)
+    public static uint ParseUint(this string input)
     {
         uint output = 0;
         if (input != null)
@@ -161,7 +161,7 @@ public static class MiscUtils {
 
 
 
-    public static byte[] Zip(string str) {
+    public static byte[] Zip(this string str) {
         using (var outputStream = new MemoryStream(Encoding.UTF8.GetBytes(str))) {
             using (var memoryStream = new MemoryStream()) {
                 using (var gzip = new GZipStream(memoryStream, CompressionMode.Compress)) {
