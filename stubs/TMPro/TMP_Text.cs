@@ -17,7 +17,6 @@ namespace TMPro
         public void SetText(StringBuilder sourceText) => text = sourceText.ToString();
         public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0, 0f, 0f);
         public void SetText(string sourceText, float arg0, float arg1) => text = Format(sourceText, arg0, arg1, 0f);
-        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2);
 
         // "{n}" or "{n:d}": argument n written with d decimals (none when d is not given).
         static string Format(string format, float arg0, float arg1, float arg2)

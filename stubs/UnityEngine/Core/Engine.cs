@@ -171,8 +171,6 @@ namespace UnityEngine
             invokes.Add(new InvokeEntry { target = target, method = method, time = Time.time + time, repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour target, string method) =>
             invokes.RemoveAll(i => i.target == target && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            invokes.Any(i => i.target == target && (method == null || i.method == method));
 
         // One frame of the player loop.
         internal static void Frame(float dt)

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool keptOnLoad;
-        internal string sceneName;
         bool activeSelfValue = true;
         Transform transformValue;
 
@@ -18,7 +17,6 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            sceneName = SceneManagement.SceneManager.activeSceneName;
             bool rect = components.Any(t => typeof(RectTransform).IsAssignableFrom(t));
             transformValue = rect ? new RectTransform() : new Transform();
             transformValue.Attach(this);
@@ -32,7 +30,6 @@ namespace UnityEngine
         {
             this.name = name;
             activeSelfValue = active;
-            sceneName = SceneManagement.SceneManager.activeSceneName;
             transformValue = rect ? new RectTransform() : new Transform();
             transformValue.Attach(this);
             this.components.Add(transformValue);
@@ -44,7 +41,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool isStatic { get; set; }
-        public SceneManagement.Scene scene => new SceneManagement.Scene(keptOnLoad ? "DontDestroyOnLoad" : sceneName);
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && activeSelfValue && (transformValue.parent == null || transformValue.parent.gameObject.activeInHierarchy);
         public bool CompareTag(string t) => tag == t;
@@ -68,8 +64,7 @@ namespace UnityEngine
                 return transformValue;
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (r != null && GetComponent(r) == null) AddComponent(r);
+                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
             c.Attach(this);
             components.Add(c);
@@ -94,14 +89,11 @@ namespace UnityEngine
         public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Walk(this, includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public T GetComponentInParent<T>() => GetComponentsInParent<T>(false).FirstOrDefault();
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {

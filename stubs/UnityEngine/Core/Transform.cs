@@ -139,7 +139,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
     }
 
     public enum Space { World, Self }
@@ -166,7 +165,6 @@ namespace UnityEngine
             get => anchoredPosition + new Vector2(sizeDelta.x * (1 - pivot.x), sizeDelta.y * (1 - pivot.y));
             set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += new Vector2(d.x * pivot.x, d.y * pivot.y); }
         }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) => sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
         public void GetWorldCorners(Vector3[] corners)
         {
             Rect r = rect; float xMin = r.x, yMin = r.y, xMax = r.x + r.width, yMax = r.y + r.height;
@@ -176,6 +174,5 @@ namespace UnityEngine
             corners[3] = TransformPoint(new Vector3(xMax, yMin, 0));
         }
 
-        public enum Axis { Horizontal, Vertical }
     }
 }

@@ -5,8 +5,5 @@ using System;
 namespace UnityEngine.Serialization
 {
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
-    public sealed class FormerlySerializedAsAttribute : Attribute
-    {
-        public FormerlySerializedAsAttribute(string oldName) { }
-    }
+    public sealed class FormerlySerializedAsAttribute : Attribute { }
 }

@@ -25,6 +25,5 @@ namespace UnityEngine.UI
             Press();
         }
 
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 }
