@@ -12,8 +12,6 @@ public class MouseDraggable : MonoBehaviour
     Rigidbody rb;
     bool isDragged;
 
-    public bool IsDragged => isDragged;
-
     void Awake()
     {
         rb = GetComponent<Rigidbody>();

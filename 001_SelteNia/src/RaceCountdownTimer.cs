@@ -20,8 +20,6 @@ public class RaceCountdownTimer : MonoBehaviour
 
     Coroutine countdown;
 
-    public bool IsCountingDown => countdown != null;
-
     void Awake()
     {
         Instance = this;
