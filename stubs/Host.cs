@@ -31,21 +31,24 @@ public static class Host
     public static void ReleaseKey(KeyCode key) => Input.Release(key);
     public static void SetMousePosition(Vector3 position) => Input.mousePosition = position;
 
-    /// Sets a Rewired action's value for a player (buttons: 1 pressed, 0 released; axes -1..1), as if it came from the
-    /// player's controller of that type (a joystick source needs a connected joystick); a name that no action has yet becomes one.
-    public static void SetAction(int playerId, int actionId, float value, ControllerType source = ControllerType.Keyboard) =>
-        ReInput.SetAction(playerId, actionId, value, source);
-    public static void SetAction(int playerId, string actionName, float value, ControllerType source = ControllerType.Keyboard) =>
-        ReInput.SetAction(playerId, ReInput.mapping.Action(actionName).id, value, source);
+    /// The keyboard reads a Windows keyboard source (003_part's KeyboardSource) in place of the keys pressed here, as Rewired
+    /// does on Windows with the source its platform starts.
+    public static void UseKeyboardSource(Rewired.Interfaces.IUnifiedKeyboardSource source) => ReInput.controllers.Keyboard.source = source;
 
-    /// What the game's Rewired editor data would hold: an action's name and category, a map category's name, and a
-    /// player's default binding of an action to a controller element (it sits in the maps of the action's category).
-    public static void DefineAction(int actionId, string name, int categoryId = 0) => ReInput.mapping.DefineAction(actionId, name, categoryId);
-    public static void DefineMapCategory(int categoryId, string name) => ReInput.mapping.DefineCategory(categoryId, name);
-    public static void MapElement(int playerId, int actionId, string elementName, ControllerType type = ControllerType.Keyboard) =>
-        ReInput.MapElement(playerId, actionId, elementName, type);
+    /// What the control mapper's screen does when the user assigns an element to an action (it has no UI here): the
+    /// player's binding of the action on that controller type (in that direction) becomes the element.
+    public static void MapElement(int playerId, int actionId, string elementName, ControllerType type = ControllerType.Keyboard, bool negative = false) =>
+        ReInput.MapElement(playerId, actionId, elementName, type, negative);
 
     /// Plugs a joystick into a player, or unplugs the player's last one; Rewired's connected/disconnected events fire.
+    public static void PlugJoystick(int playerId, bool plugged = true, string name = "Joystick")
+    {
+        if (plugged) ReInput.ConnectJoystick(playerId, name);
+        else ReInput.DisconnectJoystick(playerId, ReInput.LastJoystick(playerId));
+    }
+
+    /// Sets an element of the player's last plugged joystick as its device reports it: "Axis 1".. -1..1, "Button 1".. 0 or 1.
+    public static void SetJoystickElement(int playerId, string element, float value) => ReInput.LastJoystick(playerId).values[element] = value;
 
     /// Delivers a contact as the physics engine would (the stand-in has no collision world): the receiver's behaviours get
     /// the message (OnCollisionEnter, OnCollisionStay or OnCollisionExit) with a Collision holding the other collider, its

@@ -1,7 +1,7 @@
-// Stand-in for Rewired's input data (the Rewired input library is not available here): actions, map categories and
-// layouts, which in the game come from an editor asset that is not here. Each exists once its id or name is used (or
-// the Host defines it); a name keeps its id for the run (a new name gets a new id from 1000 up). A player's controller
-// maps (one per controller and category) hold the element maps that the Host binds.
+// Stand-in for Rewired's actions, map categories, layouts and maps (the Rewired input library is not available here):
+// actions and categories come from the input data (InputData); one the data lacks exists once its id or name is used (a
+// new name gets a new id from 1000 up). A player's controller maps (one per controller and category) hold the player's
+// element maps of that controller type whose action is in that category.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -26,6 +26,7 @@ namespace Rewired
     {
         internal readonly int id;
         internal string name;
+        internal bool startEnabled = true;
 
         internal InputMapCategory(int id, string name)
         {
@@ -46,12 +47,14 @@ namespace Rewired
     public sealed class ActionElementMap
     {
         internal readonly ControllerType controllerType;
+        internal readonly bool negative;
 
-        internal ActionElementMap(ControllerType controllerType, int actionId, string elementIdentifierName)
+        internal ActionElementMap(ControllerType controllerType, int actionId, string elementIdentifierName, bool negative)
         {
             this.controllerType = controllerType;
             this.actionId = actionId;
             this.elementIdentifierName = elementIdentifierName;
+            this.negative = negative;
         }
 
         public int actionId { get; }
@@ -69,9 +72,10 @@ namespace Rewired
             this.controller = controller;
             this.categoryId = categoryId;
             this.bindings = bindings;
+            enabled = ReInput.mapping.Category(categoryId).startEnabled;
         }
 
-        public bool enabled { get; set; } = true;
+        public bool enabled { get; set; }
         public int categoryId { get; }
         public int layoutId => 0;
 

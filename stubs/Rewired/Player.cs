@@ -1,7 +1,8 @@
-// Stand-in for Rewired.Player (the Rewired input library is not available here): buttons and axes read the action
-// values that the Host sets (through the controller it names), zero while the player is not playing or the map of the
-// action's category on that controller is disabled; a button is its value above zero, and down/up compare with the value
-// at the end of the last frame. Input-event delegates fire once a frame (Update loop only), vibration keeps its levels.
+// Stand-in for Rewired.Player (the Rewired input library is not available here): each update (once a frame) an action's
+// value is computed from the player's bindings in the enabled maps of the player's controllers: the bound element's value
+// (negated for a negative binding) of the largest size wins, and its controller becomes the last active one; all are zero
+// while the player is not playing. A button is its value above zero, and down/up compare with the value of the last
+// update. Input-event delegates fire after each update (Update loop only), vibration keeps its levels.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,11 +30,14 @@ namespace Rewired
         readonly List<EventEntry> events = new List<EventEntry>();
         readonly float[] vibration = new float[2], vibrationUntil = new float[2];
 
-        internal Player(string descriptiveName)
+        internal Player(int id, string descriptiveName)
         {
+            this.id = id;
             this.descriptiveName = descriptiveName;
-            controllers = new ControllerHelper();
+            controllers = new ControllerHelper(this);
         }
+
+        internal int id { get; }
 
         public string descriptiveName { get; }
         public bool isPlaying { get; set; } = true;
@@ -72,34 +76,38 @@ namespace Rewired
 
         public void RemoveInputEventDelegate(Action<InputActionEventData> callback) => events.RemoveAll(e => e.callback == callback);
 
-        internal void Set(int actionId, float value, ControllerType source)
+        internal void Update()
         {
-            Controller controller = controllers.OfType(source)
-                ?? throw new InvalidOperationException(descriptiveName + " has no " + source + " controller; connect one first.");
-            ActionState state = State(actionId);
-            state.value = value;
-            if (value == 0f) return;
-            state.source = source;
-            controllers.lastActive = controller;
-            ReInput.controllers.lastActive = controller;
+            foreach (ActionState state in actions.Values) (state.previous, state.value, state.source) = (state.value, 0f, null);
+            if (!isPlaying) return;
+            foreach (ActionElementMap binding in controllers.maps.bindings)
+            {
+                int categoryId = ReInput.mapping.Action(binding.actionId).categoryId;
+                foreach (Controller controller in controllers.All)
+                {
+                    if (controller.type != binding.controllerType || !controllers.maps.Map(controller, categoryId).enabled) continue;
+                    float value = controller.Element(binding.elementIdentifierName) * (binding.negative ? -1f : 1f);
+                    ActionState state = State(binding.actionId);
+                    if (Math.Abs(value) <= Math.Abs(state.value)) continue;
+                    (state.value, state.source) = (value, binding.controllerType);
+                    controllers.lastActive = ReInput.controllers.lastActive = controller;
+                }
+            }
         }
 
         internal ControllerType? SourceOf(int actionId) => State(actionId).source;
+
+        internal float Previous(int actionId) => State(actionId).previous;
 
         internal void FireEvents()
         {
             foreach (EventEntry e in events.ToArray())
             {
                 if (e.updateLoop != UpdateLoopType.Update || !events.Contains(e)) continue;
-                if (!Fires(e.eventType, Value(e.actionId), State(e.actionId).previous)) continue;
+                if (!Fires(e.eventType, Value(e.actionId), Previous(e.actionId))) continue;
                 try { e.callback(new InputActionEventData(this, e.actionId, e.eventType)); }
                 catch (Exception ex) { Debug.LogException(ex); }
             }
-        }
-
-        internal void EndFrame()
-        {
-            foreach (KeyValuePair<int, ActionState> pair in actions) pair.Value.previous = Effective(pair.Key, pair.Value);
         }
 
         static bool Fires(InputActionEventType type, float value, float previous)
@@ -125,21 +133,14 @@ namespace Rewired
             return state;
         }
 
-        float Value(int actionId) => Effective(actionId, State(actionId));
-
-        float Effective(int actionId, ActionState state)
-        {
-            Controller source = state.source.HasValue ? controllers.OfType(state.source.Value) : null;
-            if (!isPlaying || source == null) return 0f;
-            return controllers.maps.Map(source, ReInput.mapping.Action(actionId).categoryId).enabled ? state.value : 0f;
-        }
+        float Value(int actionId) => State(actionId).value;
 
         public sealed class ControllerHelper
         {
             internal readonly List<Joystick> joysticks = new List<Joystick>();
             internal Controller lastActive;
 
-            internal ControllerHelper() { maps = new MapHelper(this); }
+            internal ControllerHelper(Player player) { maps = new MapHelper(player, this); }
 
             public int joystickCount => joysticks.Count;
             public IList<Joystick> Joysticks => joysticks.AsReadOnly();
@@ -149,15 +150,21 @@ namespace Rewired
             public Controller GetLastActiveController() => lastActive;
 
             internal IEnumerable<Controller> All => new Controller[] { Keyboard, ReInput.controllers.Mouse }.Concat(joysticks);
-            internal Controller OfType(ControllerType type) => All.FirstOrDefault(c => c.type == type);
 
             public sealed class MapHelper
             {
+                readonly Player player;
                 readonly ControllerHelper controllers;
                 readonly List<ControllerMap> maps = new List<ControllerMap>();
                 internal readonly List<ActionElementMap> bindings = new List<ActionElementMap>();
 
-                internal MapHelper(ControllerHelper controllers) { this.controllers = controllers; }
+                internal MapHelper(Player player, ControllerHelper controllers)
+                {
+                    this.player = player;
+                    this.controllers = controllers;
+                    foreach (ControllerType type in new[] { ControllerType.Keyboard, ControllerType.Joystick })
+                        bindings.AddRange(ReInput.data.Defaults(player.id, type));
+                }
 
                 public IList<ControllerMap> GetMaps(Controller controller) => ReInput.mapping.Categories.Select(c => Map(controller, c.id)).ToList();
                 public IEnumerable<ControllerMap> GetAllMaps() => controllers.All.SelectMany(c => GetMaps(c)).ToList();
@@ -184,7 +191,12 @@ namespace Rewired
                 public ActionElementMap GetFirstElementMapWithAction(ControllerType controllerType, string actionName, bool skipDisabledMaps) =>
                     With(controllerType, ReInput.mapping.Action(actionName).id, skipDisabledMaps).FirstOrDefault();
 
-                public void LoadDefaultMaps(ControllerType controllerType) => maps.RemoveAll(m => m.controller.type == controllerType);
+                public void LoadDefaultMaps(ControllerType controllerType)
+                {
+                    maps.RemoveAll(m => m.controller.type == controllerType);
+                    bindings.RemoveAll(b => b.controllerType == controllerType);
+                    bindings.AddRange(ReInput.data.Defaults(player.id, controllerType));
+                }
 
                 internal ControllerMap Map(Controller controller, int categoryId)
                 {

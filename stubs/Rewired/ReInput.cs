@@ -1,7 +1,8 @@
 // Stand-in for Rewired.ReInput (the Rewired input library is not available here): four players and the system player,
-// the action/category/layout lists and the controllers in memory, and the user data store (bindings in PlayerPrefs,
-// loaded at start). Rewired's update runs at the engine's frame end: input-event delegates fire, then the button edges
-// roll over. Host.Reset starts it afresh.
+// the actions, categories and default maps of the input data (InputData, loaded at start), the controllers, and the user
+// data store (saved bindings in PlayerPrefs, loaded at start over the defaults). Rewired's update runs at the start of each
+// engine frame: the controllers' element values are read, each player's action values computed from them, and the
+// input-event delegates fire. Host.Reset starts it afresh.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,27 +31,37 @@ namespace Rewired
         internal static Player PlayerOrThrow(int playerId) =>
             players.GetPlayer(playerId) ?? throw new ArgumentOutOfRangeException(nameof(playerId), "No Rewired player " + playerId + ".");
 
-        internal static void SetAction(int playerId, int actionId, float value, ControllerType source) => PlayerOrThrow(playerId).Set(actionId, value, source);
+        internal static InputData data { get; private set; }
 
-        internal static void MapElement(int playerId, int actionId, string elementName, ControllerType controllerType)
+        // As the control mapper's screen assigns an element: it replaces the action's bindings of that direction on that
+        // controller type.
+        internal static void MapElement(int playerId, int actionId, string elementName, ControllerType controllerType, bool negative)
         {
             mapping.Action(actionId);
-            PlayerOrThrow(playerId).controllers.maps.bindings.Add(new ActionElementMap(controllerType, actionId, elementName));
+            List<ActionElementMap> bindings = PlayerOrThrow(playerId).controllers.maps.bindings;
+            bindings.RemoveAll(b => b.controllerType == controllerType && b.actionId == actionId && b.negative == negative);
+            bindings.Add(new ActionElementMap(controllerType, actionId, elementName, negative));
         }
 
-        internal static void ConnectJoystick(int playerId, string name)
+        internal static Joystick ConnectJoystick(int playerId, string name)
         {
             Player player = PlayerOrThrow(playerId);
             var joystick = new Joystick(name);
             controllers.joysticks.Add(joystick);
             player.controllers.joysticks.Add(joystick);
             ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(name));
+            return joystick;
         }
 
-        internal static void DisconnectJoystick(int playerId)
+        internal static Joystick LastJoystick(int playerId)
         {
             Player player = PlayerOrThrow(playerId);
-            Joystick joystick = player.controllers.joysticks.LastOrDefault() ?? throw new InvalidOperationException(player.descriptiveName + " has no joystick.");
+            return player.controllers.joysticks.LastOrDefault() ?? throw new InvalidOperationException(player.descriptiveName + " has no joystick.");
+        }
+
+        internal static void DisconnectJoystick(int playerId, Joystick joystick)
+        {
+            Player player = PlayerOrThrow(playerId);
             player.controllers.joysticks.Remove(joystick);
             player.controllers.maps.Forget(joystick);
             controllers.joysticks.Remove(joystick);
@@ -62,14 +73,17 @@ namespace Rewired
         static void Update()
         {
             UpdateStartedEvent?.Invoke(UpdateLoopType.Update);
+            controllers.Keyboard.Read();
+            controllers.Mouse.Read();
+            foreach (Player player in players.All) player.Update();
             foreach (Player player in players.All) player.FireEvents();
-            foreach (Player player in players.All) player.EndFrame();
             UpdateEndedEvent?.Invoke(UpdateLoopType.Update);
         }
 
         static void Reset()
         {
-            if (!Engine.frameEndHooks.Contains(Update)) Engine.frameEndHooks.Add(Update);
+            if (!Engine.frameStartHooks.Contains(Update)) Engine.frameStartHooks.Add(Update);
+            data = InputData.Load();
             mapping = new MappingHelper();
             controllers = new ControllerHelper();
             players = new PlayerHelper();
@@ -82,11 +96,11 @@ namespace Rewired
         public sealed class PlayerHelper
         {
             const int SystemPlayerId = 9999999;
-            readonly List<Player> players = Enumerable.Range(0, 4).Select(i => new Player("Player " + (i + 1))).ToList();
+            readonly List<Player> players = Enumerable.Range(0, 4).Select(i => new Player(i, "Player " + (i + 1))).ToList();
 
             public int playerCount => players.Count;
             public IList<Player> Players => players.AsReadOnly();
-            public Player SystemPlayer { get; } = new Player("System");
+            public Player SystemPlayer { get; } = new Player(SystemPlayerId, "System");
 
             public Player GetPlayer(int playerId) =>
                 playerId >= 0 && playerId < players.Count ? players[playerId] : playerId == SystemPlayerId ? SystemPlayer : null;
@@ -97,8 +111,25 @@ namespace Rewired
         public sealed class MappingHelper
         {
             readonly List<InputAction> actions = new List<InputAction>();
+            readonly Dictionary<int, InputAction> actionsById = new Dictionary<int, InputAction>();
             readonly List<InputMapCategory> categories = new List<InputMapCategory> { new InputMapCategory(0, "Default") };
             readonly Dictionary<(ControllerType, int), InputLayout> layouts = new Dictionary<(ControllerType, int), InputLayout>();
+
+            internal MappingHelper()
+            {
+                foreach (InputData.Entry c in data.mapCategories)
+                {
+                    InputMapCategory category = Category(c.id);
+                    category.name = c.name;
+                    category.startEnabled = c.startEnabled;
+                }
+                foreach (InputData.Entry a in data.actions)
+                {
+                    InputAction action = Action(a.id);
+                    action.name = a.name;
+                    action.categoryId = a.category;
+                }
+            }
 
             public IList<InputAction> Actions => actions.AsReadOnly();
 
@@ -113,24 +144,16 @@ namespace Rewired
 
             internal IEnumerable<InputMapCategory> Categories => categories.ToArray();
 
-            internal InputAction Action(int id) => actions.Find(a => a.id == id) ?? Add(actions, new InputAction(id, "Action" + id));
-            internal InputAction Action(string name) => actions.Find(a => a.name == name) ?? Add(actions, new InputAction(NextId(actions.Select(a => a.id)), name));
+            internal InputAction Action(int id) => actionsById.TryGetValue(id, out InputAction a) ? a : Add(new InputAction(id, "Action" + id));
+            internal InputAction Action(string name) => actions.Find(a => a.name == name) ?? Add(new InputAction(NextId(actions.Select(a => a.id)), name));
             internal InputMapCategory Category(int id) => categories.Find(c => c.id == id) ?? Add(categories, new InputMapCategory(id, "Category" + id));
             internal InputMapCategory Category(string name) =>
                 categories.Find(c => c.name == name) ?? Add(categories, new InputMapCategory(NextId(categories.Select(c => c.id)), name));
 
-            internal void DefineAction(int id, string name, int categoryId)
+            InputAction Add(InputAction action)
             {
-                foreach (InputAction other in actions) if (other.name == name && other.id != id) other.name = "Action" + other.id;
-                InputAction action = Action(id);
-                action.name = name;
-                action.categoryId = Category(categoryId).id;
-            }
-
-            internal void DefineCategory(int id, string name)
-            {
-                foreach (InputMapCategory other in categories) if (other.name == name && other.id != id) other.name = "Category" + other.id;
-                Category(id).name = name;
+                actionsById.Add(action.id, action);
+                return Add(actions, action);
             }
 
             static T Add<T>(List<T> list, T item)

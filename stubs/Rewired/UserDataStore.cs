@@ -1,6 +1,6 @@
 // Stand-in for Rewired.Data.UserDataStore (the Rewired input library is not available here): as Rewired's PlayerPrefs
 // store, saving a player's data writes its bindings to PlayerPrefs, and Rewired loads them back for each player when it
-// starts (ReInput on Host.Reset), in place of the player's bindings.
+// starts (ReInput on Host.Reset), in place of the player's default bindings.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -13,7 +13,7 @@ namespace Rewired.Data
         public void SavePlayerData(int playerId)
         {
             List<ActionElementMap> bindings = ReInput.PlayerOrThrow(playerId).controllers.maps.bindings;
-            string[][] saved = bindings.Select(b => new[] { b.controllerType.ToString(), b.actionId.ToString(), b.elementIdentifierName }).ToArray();
+            string[][] saved = bindings.Select(b => new[] { b.controllerType.ToString(), b.actionId.ToString(), b.elementIdentifierName, b.negative.ToString() }).ToArray();
             PlayerPrefs.SetString(Key(playerId), JsonSerializer.Serialize(saved));
         }
 
@@ -29,7 +29,7 @@ namespace Rewired.Data
                 {
                     int actionId = int.Parse(b[1]);
                     ReInput.mapping.Action(actionId);
-                    bindings.Add(new ActionElementMap(System.Enum.Parse<ControllerType>(b[0]), actionId, b[2]));
+                    bindings.Add(new ActionElementMap(System.Enum.Parse<ControllerType>(b[0]), actionId, b[2], bool.Parse(b[3])));
                 }
             }
         }

@@ -11,90 +11,110 @@ using Rewired.Libraries.SharpDX.DirectInput;
 using Rewired.Platforms;
 using Rewired.UI.ControlMapper;
 
-/// The game's input: driving, menu navigation, map categories and the control mapper, read through Rewired.
+/// The game's input: driving, menu navigation, map categories and the control mapper, read through Rewired from the
+/// default keys and joystick map of the game's input data.
 public class InputTests : GameTest
 {
-    const int Steer = 0, Throttle = 1, Brake = 2, Pause = 3, Handbrake = 5, UIBack = 16, Nitro = 18;
-
     readonly List<string> heard = new List<string>();
-
-    public InputTests()
-    {
-        // What the game's Rewired data holds: the categories and the race actions, each bound on the keyboard.
-        Host.DefineMapCategory(1, "Menu");
-        Host.DefineMapCategory(2, "Race");
-        foreach (int action in new[] { Steer, Throttle, Brake, Pause, Handbrake, Nitro })
-        {
-            Host.DefineAction(action, "Action" + action, 2);
-            Host.MapElement(0, action, "Key" + action);
-        }
-        Host.DefineAction(UIBack, "Back", 1);
-        Host.MapElement(0, UIBack, "Escape");
-    }
 
     /// A player's car as its prefab holds it, with the input read by the driving code (the rest of the prefab is not
     /// needed for input, so it stays inactive).
-    static CarInput PlayerCar()
+    static CarInput PlayerCar(int playerNumber)
     {
         var car = AddTo<Car>(Root("Car"));
-        car.PlayerNumber = 1;
+        car.PlayerNumber = playerNumber;
         var input = car.gameObject.AddComponent<CarInput>();
         input.Initialize();
         return input;
     }
 
-    [Fact]
-    public void DrivingActionsReachTheCarInputWhileTheirMapCategoryIsOn()
+    static void Press(params KeyCode[] keys)
     {
-        Add<RewiredInputHandler>("Input", null);
-        CarInput input = PlayerCar();
-        Host.SetAction(0, Throttle, 0.8f);
-        Host.SetAction(0, Brake, 0.5f);
-        Host.SetAction(0, Steer, -0.6f);
-        Host.SetAction(0, Handbrake, 1f);
-        Host.SetAction(0, Nitro, 1f);
+        foreach (KeyCode key in keys) Host.PressKey(key);
         Host.Frame();
-
-        Assert.Equal((0.8f, 0.5f, -0.6f), (input.GetAccelerationAxis(), input.GetBrakeAxis(), input.GetSteeringAxis()));
-        Assert.True(input.GetHandbrake());
-        Assert.True(input.GetNitro());
-
-        // A switched off category reads nothing.
-        Msg.Trigger("msg.on_input_deactivate_cat", "Race");
-        Assert.Equal((0f, false), (input.GetAccelerationAxis(), input.GetNitro()));
-        Msg.Trigger("msg.on_input_activate_cat", "Race");
-        Assert.Equal(0.8f, input.GetAccelerationAxis());
-
-        input.ForceFullThrottle = true;
-        input.ForceInverseSteering = true;
-        Assert.Equal((1f, 0.25f, 0.6f), (input.GetAccelerationAxis(), input.GetBrakeAxis(), input.GetSteeringAxis()));
-        Assert.False(input.GetHandbrake());
+        foreach (KeyCode key in keys) Host.ReleaseKey(key);
+        Host.Frame();
     }
 
     [Fact]
-    public void BackAndPauseActionsSendTheirMessages()
+    public void TwoPlayersDefaultKeysAndAJoysticksElementsDriveTheirCarsWhileTheRaceMapsAreOn()
+    {
+        Add<RewiredInputHandler>("Input", null);
+        CarInput one = PlayerCar(1), two = PlayerCar(2);
+        foreach (KeyCode key in new[] { KeyCode.W, KeyCode.A, KeyCode.Space, KeyCode.LeftShift, KeyCode.DownArrow, KeyCode.RightArrow })
+            Host.PressKey(key);
+        Host.Frame();
+
+        Assert.Equal((1f, 0f, -1f), (one.GetAccelerationAxis(), one.GetBrakeAxis(), one.GetSteeringAxis()));
+        Assert.True(one.GetHandbrake() && one.GetNitro());
+        Assert.Equal((0f, 1f, 1f), (two.GetAccelerationAxis(), two.GetBrakeAxis(), two.GetSteeringAxis()));
+        Assert.False(two.GetHandbrake() || two.GetNitro());
+
+        // A switched off category reads nothing.
+        Msg.Trigger("msg.on_input_deactivate_cat", "Race");
+        Host.Frame();
+        Assert.Equal((0f, false), (one.GetAccelerationAxis(), one.GetNitro()));
+        Msg.Trigger("msg.on_input_activate_cat", "Race");
+        Host.Frame();
+        Assert.Equal(1f, one.GetAccelerationAxis());
+
+        // Player two's joystick: stick, trigger axis and a button, with the larger of key and stick winning.
+        Host.PlugJoystick(1);
+        Host.SetJoystickElement(1, "Axis 1", -0.6f);
+        Host.SetJoystickElement(1, "Axis 3", 0.8f);
+        Host.SetJoystickElement(1, "Button 1", 1f);
+        Host.ReleaseKey(KeyCode.RightArrow);
+        Host.Frame();
+        Assert.Equal((0.8f, 1f, -0.6f), (two.GetAccelerationAxis(), two.GetBrakeAxis(), two.GetSteeringAxis()));
+        Assert.True(two.GetNitro());
+        Assert.Equal(ControllerType.Joystick, ReInput.players.GetPlayer(1).controllers.GetLastActiveController().type);
+        Host.PlugJoystick(1, false);
+        Host.Frame();
+        Assert.Equal((0f, 0f), (two.GetAccelerationAxis(), two.GetSteeringAxis()));
+
+        one.ForceFullThrottle = true;
+        one.ForceInverseSteering = true;
+        Host.ReleaseKey(KeyCode.W);
+        Host.Frame();
+        Assert.Equal((1f, 0f, 1f), (one.GetAccelerationAxis(), one.GetBrakeAxis(), one.GetSteeringAxis()));
+        Assert.False(one.GetHandbrake());
+    }
+
+    [Fact]
+    public void TheDefaultKeysWalkAMenuPressItsButtonGoBackAndPause()
     {
         Obj("Events", null, typeof(EventSystem), typeof(RewiredStandaloneInputModule));
         var canvas = Add<GraphicRaycaster>("Canvas", null);
         canvas.tag = "MainCanvas";
         LoadingScreen.Instance = AddTo<LoadingScreen>(Root("Loading Screen"));
+        var buttons = new[] { "Play", "Options", "Quit" }.Select((name, i) => Add<MenuButton>(name, canvas, typeof(Button))).ToArray();
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            buttons[i].transform.localPosition = new Vector3(0f, -100f * i, 0f);
+            buttons[i].TriggerMessage = "msg.on_" + buttons[i].name;
+        }
         Add<UINavigationCrutch>("Navigation", null);
         Msg.Subscribe("msg.on_menu_back", () => heard.Add("back"));
         Msg.Subscribe("msg.on_show_pause_panel", (string who) => heard.Add("pause " + who));
+        Msg.Subscribe("msg.on_Options", () => heard.Add("options"));
         Host.Frame();
 
-        Host.SetAction(0, UIBack, 1f);
-        Host.Frame();
-        Host.SetAction(0, UIBack, 0f);
-        Host.SetAction(0, Pause, 1f);
-        Host.Frame();
-        Host.Frame();
-        Assert.Equal(new[] { "back", "pause Player 1" }, heard);
-        Assert.Equal("Escape", UINavigationCrutch.BackButtonName);
+        // A first press selects the first button; down moves to the next, return presses it.
+        Press(KeyCode.RightArrow);
+        Assert.Equal(buttons[0].gameObject, EventSystem.current.currentSelectedGameObject);
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.UpArrow);
+        Assert.Equal(buttons[1].gameObject, EventSystem.current.currentSelectedGameObject);
+        Press(KeyCode.Return);
+        Press(KeyCode.Backspace);
+        Press(KeyCode.Escape);
+        Assert.Equal(new[] { "options", "back", "pause Player 1" }, heard);
+        Assert.Equal("Backspace", UINavigationCrutch.BackButtonName);
     }
 
     [Fact]
-    public void TheControlMapperOpensAndClosesAndBindingsAreSavedAndLoaded()
+    public void AKeyReboundInTheControlMapperDrivesItsActionAfterARestartAndTheOldKeyNoLonger()
     {
         Obj("Events", null, typeof(EventSystem));
         var canvas = Add<CanvasGroup>("Canvas", null);
@@ -111,17 +131,21 @@ public class InputTests : GameTest
         Msg.Trigger("msg.on_input_show_mapper");
         Assert.True(mapper.isOpen);
         Assert.False(canvas.interactable);
-        Host.MapElement(0, Throttle, "Up Arrow");
+        Host.MapElement(0, 1, "I");
         mapper.Close(false);
         Assert.True(canvas.interactable);
         Assert.Equal(new[] { "hidden" }, heard);
 
         utils.SaveSettings();
-        Host.Reset();
-        var bindings = new List<ActionElementMap>();
-        ReInput.players.GetPlayer(0).controllers.maps.GetElementMapsWithAction(Throttle, false, bindings);
-        Assert.Equal(new[] { "Key1", "Up Arrow" }, bindings.ConvertAll(b => b.elementIdentifierName));
-        Assert.Equal(0, ReInput.players.GetPlayer(1).controllers.maps.GetElementMapsWithAction(Throttle, false, bindings));
+        NewProcess();
+        CarInput one = PlayerCar(1), two = PlayerCar(2);
+        Host.PressKey(KeyCode.W);
+        Host.Frame();
+        Assert.Equal(0f, one.GetAccelerationAxis());
+        Host.PressKey(KeyCode.I);
+        Host.PressKey(KeyCode.UpArrow);
+        Host.Frame();
+        Assert.Equal((1f, 1f), (one.GetAccelerationAxis(), two.GetAccelerationAxis()));
     }
 }
 
@@ -201,30 +225,30 @@ public class InputSourceTests : GameTest
     static KeyboardInputEvent Key(KeyCode2 key, KeyEventKind state, int makeCode = 0) =>
         new KeyboardInputEvent { Key = key, State = state, MakeCode = makeCode };
 
+    /// On Windows the keyboard reads 003's keyboard source (UpdateInputData) each update.
     [Fact]
-    public void KeyEventsSetAndClearKeyStates()
+    public void KeyEventsOfTheKeyboardSourceReachTheKeyboardAndDriveTheBoundActions()
     {
         var keyboard = new KeyboardSource(UpdateLoopSetting.Update);
-        var data = new ControllerDataUpdater(0, 132);
-        int a = Array.IndexOf(Consts._keyboardKeyValues, (int)KeyCode.A);
-        int rightShift = Array.IndexOf(Consts._keyboardKeyValues, (int)KeyCode.RightShift);
+        Host.UseKeyboardSource(keyboard);
+        Player one = ReInput.players.GetPlayer(0), two = ReInput.players.GetPlayer(1);
+        const int Throttle = 1, Nitro = 18;
 
-        keyboard.ApplyKeyEvent(Key(KeyCode2.A, KeyEventKind.Pressed));
+        keyboard.ApplyKeyEvent(Key(KeyCode2.W, KeyEventKind.Pressed));
         keyboard.ApplyKeyEvent(Key(KeyCode2.Shift, KeyEventKind.Pressed, 54));
         Host.Frame();
-        keyboard.UpdateInputData(data);
-        Assert.True(data.buttonValues[a] && data.buttonValues[rightShift]);
+        Assert.True(one.GetButton(Throttle) && two.GetButton(Nitro));
+        Assert.False(one.GetButton(Nitro));
 
-        // A tap between two reads shows for one read.
-        keyboard.ApplyKeyEvent(Key(KeyCode2.A, KeyEventKind.Released));
-        keyboard.ApplyKeyEvent(Key(KeyCode2.A, KeyEventKind.Pressed));
-        keyboard.ApplyKeyEvent(Key(KeyCode2.A, KeyEventKind.Released));
-        keyboard.UpdateInputData(data);
-        Assert.True(data.buttonValues[a]);
+        // A tap between two updates shows for one update.
+        keyboard.ApplyKeyEvent(Key(KeyCode2.W, KeyEventKind.Released));
+        keyboard.ApplyKeyEvent(Key(KeyCode2.W, KeyEventKind.Pressed));
+        keyboard.ApplyKeyEvent(Key(KeyCode2.W, KeyEventKind.Released));
         Host.Frame();
-        keyboard.UpdateInputData(data);
-        Assert.False(data.buttonValues[a]);
-        Assert.True(data.buttonValues[rightShift]);
+        Assert.True(one.GetButton(Throttle));
+        Host.Frame();
+        Assert.False(one.GetButton(Throttle));
+        Assert.True(two.GetButton(Nitro));
     }
 
     [Fact]

@@ -4,12 +4,13 @@ public class RaceTests : GameTest
     static Racer NewRacer(string name, bool human, CarSO car) =>
         new Racer { Name = name, IsHuman = human, AiSkill = 0.5f, QuickRaceCar = new OwnedCar(car) };
 
-    /// The setup menu's saved quick race (one human, two AI, two laps) is loaded and its race started.
-    static void StartQuickRace(RaceMode.RaceModeType mode = RaceMode.RaceModeType.Race)
+    /// The setup menu's saved quick race (one human, or two, and two AI, two laps) is loaded and its race started.
+    static void StartQuickRace(RaceMode.RaceModeType mode = RaceMode.RaceModeType.Race, bool twoHumans = false)
     {
         Boot();
         var cars = CachedResources.AllFactoryCars;
-        NewQuickRace(NewRacer("Ann", true, cars[0]), NewRacer("Bob", false, cars[1]), NewRacer("Cid", false, cars[2]));
+        NewQuickRace(new[] { NewRacer("Ann", true, cars[0]), NewRacer("Bob", false, cars[1]), NewRacer("Cid", false, cars[2]), NewRacer("Dee", true, cars[0]) }
+            .Take(twoHumans ? 4 : 3).ToArray());
         (ConfigurationState.NumberOfLaps, ConfigurationState.RaceModeType) = (2, mode);
         QuickRace.Save();
         QuickRace.Current = null;
@@ -87,26 +88,32 @@ public class RaceTests : GameTest
     }
 
     [Fact]
-    public void ThrottleSpeedsTheCarUpBrakeSlowsItAndSteeringTurnsIt()
+    public void EachOfTwoPlayersDrivesWithHisDefaultKeysThrottleSpeedsUpBrakeSlowsDownSteeringTurns()
     {
-        StartQuickRace();
-        var physics = Player.CarPhysics;
-        Host.SetAction(0, 1, 1f);
+        StartQuickRace(twoHumans: true);
+        Car[] cars = Car.PlayerCars.OrderBy(c => c.Racer.PlayerNumber).ToArray();
+        Assert.Equal(new[] { 1, 2 }, cars.Select(c => c.Racer.PlayerNumber));
+        Host.PressKey(KeyCode.W);
+        Host.PressKey(KeyCode.UpArrow);
         Host.RunFrames(120);
-        float fast = physics.SpeedKMH;
-        Assert.True(fast > 30f, "speed " + fast);
+        float fast = cars[0].CarPhysics.SpeedKMH;
+        Assert.All(cars, c => Assert.True(c.CarPhysics.SpeedKMH > 30f, "speed " + c.CarPhysics.SpeedKMH));
 
-        Host.SetAction(0, 1, 0f);
-        Host.SetAction(0, 2, 1f);
+        Host.ReleaseKey(KeyCode.W);
+        Host.PressKey(KeyCode.S);
         Host.RunFrames(30);
-        Assert.True(physics.SpeedKMH < fast * 0.8f, "speed " + physics.SpeedKMH);
+        Assert.True(cars[0].CarPhysics.SpeedKMH < fast * 0.8f, "speed " + cars[0].CarPhysics.SpeedKMH);
+        Assert.True(cars[1].CarPhysics.SpeedKMH > fast, "speed " + cars[1].CarPhysics.SpeedKMH);
 
-        Host.SetAction(0, 2, 0f);
-        Host.SetAction(0, 1, 1f);
-        Host.SetAction(0, 0, 1f);
-        Vector2 heading = Player.transform.up;
+        Host.ReleaseKey(KeyCode.S);
+        Host.PressKey(KeyCode.W);
+        Host.PressKey(KeyCode.D);
+        Host.PressKey(KeyCode.LeftArrow);
+        Vector2[] heading = cars.Select(c => (Vector2)c.transform.up).ToArray();
         Host.RunFrames(60);
-        Assert.True(Vector2.Angle(heading, Player.transform.up) > 10f);
+        Assert.All(cars, c => Assert.True(Vector2.Angle(heading[c.Racer.PlayerNumber - 1], c.transform.up) > 10f));
+        // Every player's race actions are bound: no missing-bindings warning came up.
+        Assert.False(DialogInput.Instance.IsVisible);
     }
 
     [Fact]

@@ -110,12 +110,9 @@ public static class Scenes
 
     // ---- the start and the scene loads ----
 
-    /// The start, as a new user has it: the boot scene (with the input data's race bindings of players one to three:
-    /// steering, throttle, brake, handbrake), until the main menu has loaded and the loading screen is gone.
+    /// The start, as a new user has it: the boot scene, until the main menu has loaded and the loading screen is gone.
     public static void Boot()
     {
-        for (int p = 0; p < 3; p++)
-            for (int a = 0; a < 4; a++) Host.MapElement(p, a, "Key" + a);
         BootScene.Load();
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu" && !CachedResources.IsLoading));
         HideLoadingScreen();
@@ -241,6 +238,7 @@ public static class Scenes
         (hud.PlayerCarMarker, hud.MissionTracker, hud.MissionBriefing) = (Add<PlayerCarMarker>("Marker", hud), Add<MissionTracker>("Mission", hud), Add<MissionBriefingPanel>("Briefing", hud));
         (hud.HudMessage, hud.RedMessage, hud.WeaponBar) = (Add<HudMessage>("Message", hud), Add<RedMessage>("Red Message", hud), Add<WeaponBar>("Weapon", hud));
         (hud.ControllsContainerOdd, hud.ControllsContainerEven) = (Add<ControlsContainer>("Controls", hud, typeof(CanvasGroup)), Add<ControlsContainer>("Controls", hud, typeof(CanvasGroup)));
+        hud.ControllsContainerOdd.ItemPrefab = hud.ControllsContainerEven.ItemPrefab = Add<ControlsContainerItem>("Control", parent);
         return hud;
     }
 

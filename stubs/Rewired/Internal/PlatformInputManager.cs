@@ -13,10 +13,18 @@ namespace Rewired.Interfaces
     public interface IInputManagerJoystickPublic
     {
         int rewiredId { get; }
-        string name { get; }
+        long? systemId { get; }
     }
-    public interface IUnifiedKeyboardSource { }
-    public interface IUnifiedMouseSource { }
+    public interface IUnifiedKeyboardSource
+    {
+        HardwareControllerMap_Game ControllerMap { get; }
+        void UpdateInputData(ControllerDataUpdater dataUpdater);
+    }
+    public interface IUnifiedMouseSource
+    {
+        HardwareControllerMap_Game ControllerMap { get; }
+        void UpdateInputData(ControllerDataUpdater dataUpdater);
+    }
 }
 
 namespace Rewired

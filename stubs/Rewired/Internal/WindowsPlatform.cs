@@ -2,8 +2,9 @@
 // at its first update, Rewired starts its platform back-end (003_part, which sits in the game's assembly and is found
 // by its types, as Rewired finds its platform library): the input thread, the device-change listener, the joystick
 // manager (given the update loop, no XInput back-end, the listener's window, a lookup of unknown-controller hardware
-// maps and the joystick-id counter), and the unified keyboard and mouse sources. Each update drives the joystick
-// manager; a joystick it connects is plugged into the first player without one, and unplugged when it disconnects.
+// maps and the joystick-id counter), and the unified keyboard and mouse sources, which the keyboard and mouse then read.
+// Each update drives the joystick manager and reads each connected joystick's data (axes "Axis 1".., buttons
+// "Button 1"..); a joystick it connects is plugged into the first player without one, and unplugged when it disconnects.
 // Host.Reset stops it all. On other platforms none of these Windows calls are made.
 using System;
 using System.Collections.Generic;
@@ -21,7 +22,9 @@ namespace Rewired
         static Type threadManager;
         static PlatformInputManager joystickManager;
         static IDisposable listener, keyboard, mouse;
-        static readonly Dictionary<int, int> joysticks = new Dictionary<int, int>(); // Rewired joystick id -> player
+        // Rewired joystick id -> its player, its joystick and the manager's controller
+        static readonly Dictionary<int, (int player, Joystick joystick, BridgedController controller)> joysticks =
+            new Dictionary<int, (int, Joystick, BridgedController)>();
         static int nextJoystickId;
 
         internal static void Reset()
@@ -65,6 +68,8 @@ namespace Rewired
             }
             keyboard = (IDisposable)Activator.CreateInstance(types.First(t => typeof(IUnifiedKeyboardSource).IsAssignableFrom(t) && !t.IsInterface), loops);
             mouse = (IDisposable)Activator.CreateInstance(types.First(t => typeof(IUnifiedMouseSource).IsAssignableFrom(t) && !t.IsInterface), loops);
+            ReInput.controllers.Keyboard.source = (IUnifiedKeyboardSource)keyboard;
+            ReInput.controllers.Mouse.source = (IUnifiedMouseSource)mouse;
             ReInput.UpdateStartedEvent += Update;
         }
 
@@ -74,21 +79,31 @@ namespace Rewired
             catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
         }
 
-        static void Update(UpdateLoopType updateLoop) => joystickManager.Update(updateLoop);
+        static void Update(UpdateLoopType updateLoop)
+        {
+            joystickManager.Update(updateLoop);
+            foreach ((int _, Joystick joystick, BridgedController controller) in joysticks.Values)
+            {
+                var data = new ControllerDataUpdater(controller.axisCount, controller.buttonCount);
+                joystickManager.UpdateControllerData((int)controller.sourceJoystick.systemId, data);
+                joystick.values.Clear();
+                for (int i = 0; i < data.axisCount; i++) joystick.values["Axis " + (i + 1)] = data.axisValues[i];
+                for (int i = 0; i < data.buttonCount; i++) joystick.values["Button " + (i + 1)] = data.buttonValues[i] ? 1f : 0f;
+            }
+        }
 
         static void OnJoystickConnected(BridgedController controller)
         {
             Player player = ReInput.players.Players.FirstOrDefault(p => p.controllers.joystickCount == 0) ?? ReInput.players.GetPlayer(0);
             int playerId = ReInput.players.Players.IndexOf(player);
-            ReInput.ConnectJoystick(playerId, controller.productName);
-            joysticks[controller.sourceJoystick.rewiredId] = playerId;
+            joysticks[controller.sourceJoystick.rewiredId] = (playerId, ReInput.ConnectJoystick(playerId, controller.productName), controller);
         }
 
         static void OnJoystickDisconnected(ControllerDisconnectedEventArgs args)
         {
-            if (!joysticks.TryGetValue(args.joystickId, out int playerId)) return;
+            if (!joysticks.TryGetValue(args.joystickId, out var joystick)) return;
             joysticks.Remove(args.joystickId);
-            ReInput.DisconnectJoystick(playerId);
+            ReInput.DisconnectJoystick(joystick.player, joystick.joystick);
         }
 
         static void Stop()

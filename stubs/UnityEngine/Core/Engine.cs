@@ -15,6 +15,7 @@ namespace UnityEngine
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<(Object obj, float time)> destroyQueue = new List<(Object, float)>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methodCache = new Dictionary<(Type, string, int), MethodInfo>();
+        internal static readonly List<Action> frameStartHooks = new List<Action>();
         internal static readonly List<Action> fixedStepHooks = new List<Action>();
         internal static readonly List<Action> frameEndHooks = new List<Action>();
         internal static readonly List<Action> resetHooks = new List<Action>();
@@ -176,6 +177,7 @@ namespace UnityEngine
         internal static void Frame(float dt)
         {
             Time.BeginFrame(dt);
+            foreach (Action a in frameStartHooks.ToArray()) a();
             foreach (Component c in ActiveBehaviours()) if (!c.started) { c.started = true; Call(c, "Start"); }
             fixedAccumulator += Time.deltaTime;
             int steps = 0;
@@ -231,7 +233,7 @@ namespace UnityEngine
         {
             foreach (GameObject g in objects.ToArray()) if (!g.destroyed && g.transform.parent == null) DestroyNow(g);
             objects.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
-            fixedStepHooks.Clear(); frameEndHooks.Clear();
+            frameStartHooks.Clear(); fixedStepHooks.Clear(); frameEndHooks.Clear();
             fixedAccumulator = 0;
             foreach (Action a in resetHooks.ToArray()) a();
             Time.Reset();

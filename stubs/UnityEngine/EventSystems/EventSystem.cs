@@ -44,7 +44,7 @@ namespace UnityEngine.EventSystems
         }
 
         // Calls the handler on each component of the target that implements it and is active and enabled; an exception is logged.
-        static void Send<T>(GameObject target, Action<T> call) where T : class
+        internal static void Send<T>(GameObject target, Action<T> call) where T : class
         {
             if (target == null) return;
             foreach (Component c in target.GetComponents<Component>())

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -25,5 +25,6 @@ namespace UnityEngine.UI
             Press();
         }
 
+        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 }
