@@ -1,8 +1,10 @@
 // Stand-in for Rewired's HID device layer (the Rewired input library is not available here): the device, its button and
-// value capabilities, the driver with its parsed elements, and the hid.dll calls. hid.dll and device files are
-// Windows-only, so a device never opens here, the native calls fail and the reader receives no reports; what is set in
-// these objects is kept.
+// value capabilities, the driver with its parsed elements, and the hid.dll calls. On Windows a device opens its device
+// file (kernel32 CreateFile) and the native calls go to hid.dll; device files and hid.dll are Windows-only, so elsewhere a
+// device never opens and the native calls fail. The reader receives no reports; what is set in these objects is kept.
 using System;
+using System.Runtime.InteropServices;
+using Microsoft.Win32.SafeHandles;
 using Rewired.HID;
 using Rewired.HID.Drivers;
 using Rewired.Windows.RawInput;
@@ -13,6 +15,9 @@ namespace Rewired
 
     public class HidDevice : IDisposable
     {
+        const uint GenericRead = 0x80000000, GenericWrite = 0x40000000, FileShareRead = 1, FileShareWrite = 2, OpenExisting = 3;
+        SafeFileHandle handle;
+
         public HidDevice(string devicePath, HidElement[] buttonCaps, HidValueCaps[] valueCaps)
         {
             DevicePath = devicePath;
@@ -26,12 +31,25 @@ namespace Rewired
         public HidCapabilities Capabilities { get; set; }
         public string ProductName { get; set; }
         public bool UseAlternateName { get; set; }
-        public IntPtr Handle => IntPtr.Zero;
-        public bool IsOpen => false;
+        public IntPtr Handle => IsOpen ? handle.DangerousGetHandle() : IntPtr.Zero;
+        public bool IsOpen => handle != null && !handle.IsInvalid && !handle.IsClosed;
 
-        public void OpenDevice() { }
-        public void CloseDevice() { }
+        public void OpenDevice()
+        {
+            if (IsOpen || !OperatingSystem.IsWindows()) return;
+            handle = CreateFile(DevicePath, GenericRead | GenericWrite, FileShareRead | FileShareWrite, IntPtr.Zero, OpenExisting, 0, IntPtr.Zero);
+        }
+
+        public void CloseDevice()
+        {
+            handle?.Dispose();
+            handle = null;
+        }
+
         public void Dispose() => CloseDevice();
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        static extern SafeFileHandle CreateFile(string fileName, uint access, uint share, IntPtr security, uint creation, uint flags, IntPtr template);
 
         public struct HidCapabilities
         {
@@ -133,6 +151,7 @@ namespace Rewired
     public static class HidNativeMethods
     {
         const int Failed = 0;
+        static readonly bool windows = OperatingSystem.IsWindows();
 
         public struct HidUsageEntry
         {
@@ -141,12 +160,13 @@ namespace Rewired
             public uint RawValue;
         }
 
-        public static bool GetPreparsedData(IntPtr deviceHandle, ref IntPtr preparsedData) => false;
-        public static bool FreePreparsedData(IntPtr preparsedData) => false;
-        public static int MaxDataListLength(int reportType, IntPtr preparsedData) => 0;
+        public static bool GetPreparsedData(IntPtr deviceHandle, ref IntPtr preparsedData) => windows && HidD_GetPreparsedData(deviceHandle, ref preparsedData);
+        public static bool FreePreparsedData(IntPtr preparsedData) => windows && HidD_FreePreparsedData(preparsedData);
+        public static int MaxDataListLength(int reportType, IntPtr preparsedData) => windows ? (int)HidP_MaxDataListLength(reportType, preparsedData) : 0;
 
         public static int GetData(int reportType, IntPtr dataList, ref uint dataLength, IntPtr preparsedData, IntPtr report, uint reportLength)
         {
+            if (windows) return HidP_GetData(reportType, dataList, ref dataLength, preparsedData, report, reportLength);
             dataLength = 0;
             return Failed;
         }
@@ -154,12 +174,36 @@ namespace Rewired
         public static int GetUsages(int reportType, ushort usagePage, ushort linkCollection, IntPtr usageList, ref uint usageLength,
             IntPtr preparsedData, IntPtr report, uint reportLength)
         {
+            if (windows) return HidP_GetUsages(reportType, usagePage, linkCollection, usageList, ref usageLength, preparsedData, report, reportLength);
             usageLength = 0;
             return Failed;
         }
 
         public static int GetUsageValueArray(int reportType, ushort usagePage, ushort linkCollection, ushort usage, IntPtr usageValue,
-            ushort usageValueByteLength, IntPtr preparsedData, IntPtr report, uint reportLength) => Failed;
+            ushort usageValueByteLength, IntPtr preparsedData, IntPtr report, uint reportLength) =>
+            windows ? HidP_GetUsageValueArray(reportType, usagePage, linkCollection, usage, usageValue, usageValueByteLength, preparsedData, report, reportLength) : Failed;
+
+        [DllImport("hid.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        static extern bool HidD_GetPreparsedData(IntPtr deviceHandle, ref IntPtr preparsedData);
+
+        [DllImport("hid.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        static extern bool HidD_FreePreparsedData(IntPtr preparsedData);
+
+        [DllImport("hid.dll")]
+        static extern uint HidP_MaxDataListLength(int reportType, IntPtr preparsedData);
+
+        [DllImport("hid.dll")]
+        static extern int HidP_GetData(int reportType, IntPtr dataList, ref uint dataLength, IntPtr preparsedData, IntPtr report, uint reportLength);
+
+        [DllImport("hid.dll")]
+        static extern int HidP_GetUsages(int reportType, ushort usagePage, ushort linkCollection, IntPtr usageList, ref uint usageLength,
+            IntPtr preparsedData, IntPtr report, uint reportLength);
+
+        [DllImport("hid.dll")]
+        static extern int HidP_GetUsageValueArray(int reportType, ushort usagePage, ushort linkCollection, ushort usage, IntPtr usageValue,
+            ushort usageValueByteLength, IntPtr preparsedData, IntPtr report, uint reportLength);
     }
 }
 
