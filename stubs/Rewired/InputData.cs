@@ -13,29 +13,30 @@ namespace Rewired.Data
 {
     sealed class InputData
     {
-        public Entry[] mapCategories = new Entry[0];
-        public Entry[] actions = new Entry[0];
-        public Binding[][] keyboardMaps = new Binding[0][];
-        public Binding[] joystickMap = new Binding[0];
+        public Entry[] mapCategories { get; set; } = new Entry[0];
+        public Entry[] actions { get; set; } = new Entry[0];
+        public Binding[][] keyboardMaps { get; set; } = new Binding[0][];
+        public Binding[] joystickMap { get; set; } = new Binding[0];
 
         public sealed class Entry
         {
-            public int id, category;
-            public string name;
-            public bool startEnabled = true;
+            public int id { get; set; }
+            public int category { get; set; }
+            public string name { get; set; }
+            public bool startEnabled { get; set; } = true;
         }
 
         public sealed class Binding
         {
-            public int action;
-            public string element;
-            public bool negative;
+            public int action { get; set; }
+            public string element { get; set; }
+            public bool negative { get; set; }
         }
 
         internal static InputData Load()
         {
             var asset = Resources.Load<TextAsset>("RewiredInputData");
-            return asset == null ? new InputData() : JsonSerializer.Deserialize<InputData>(asset.text, new JsonSerializerOptions { IncludeFields = true });
+            return asset == null ? new InputData() : JsonSerializer.Deserialize<InputData>(asset.text);
         }
 
         /// A player's default bindings on a controller type.

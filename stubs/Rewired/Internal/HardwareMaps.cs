@@ -1,6 +1,7 @@
 // Stand-in for Rewired's hardware controller maps (the Rewired input library is not available here): the definitions
 // that tell a platform back-end where each joystick element comes from (axis, button, hat or custom calculation), and
-// the game-side map a back-end builds for Rewired. They hold what is set in them; no definitions ship here.
+// the game-side map a back-end builds for Rewired, of which the stand-in keeps what names a source's data: the element
+// identifiers (id, name) and the elements of each axis and button. The definitions hold what is set in them; none ship here.
 using System;
 using System.Collections.Generic;
 using Rewired.Data.Mapping;
@@ -29,19 +30,13 @@ namespace Rewired
 
     public sealed class ControllerElementIdentifier
     {
-        internal readonly string name, positiveName, negativeName;
-        internal readonly ControllerElementType elementType;
-        internal readonly bool isMappableInControllerMapper;
+        internal readonly string name;
 
         public ControllerElementIdentifier(int id, string name, string positiveName, string negativeName, ControllerElementType elementType,
             bool isMappableInControllerMapper)
         {
             this.id = id;
             this.name = name;
-            this.positiveName = positiveName;
-            this.negativeName = negativeName;
-            this.elementType = elementType;
-            this.isMappableInControllerMapper = isMappableInControllerMapper;
         }
 
         public int id { get; }
@@ -54,30 +49,16 @@ namespace Rewired
 
     public sealed class HardwareControllerMap_Game
     {
-        internal readonly string controllerName;
-        internal readonly HardwareControllerMapIdentifier identifier;
         internal readonly ControllerElementIdentifier[] elementIdentifiers;
         internal readonly int[] buttonElementIds, axisElementIds;
-        internal readonly AxisCalibrationData[] axisCalibrations;
-        internal readonly AxisRange[] axisRanges;
-        internal readonly HardwareAxisInfo[] axisInfos;
-        internal readonly HardwareButtonInfo[] buttonInfos;
-        internal readonly UnknownControllerHat[] unknownControllerHats;
 
         public HardwareControllerMap_Game(string controllerName, HardwareControllerMapIdentifier identifier, ControllerElementIdentifier[] elementIdentifiers,
             int[] buttonElementIds, int[] axisElementIds, AxisCalibrationData[] axisCalibrations, AxisRange[] axisRanges,
             HardwareAxisInfo[] axisInfos, HardwareButtonInfo[] buttonInfos, UnknownControllerHat[] unknownControllerHats)
         {
-            this.controllerName = controllerName;
-            this.identifier = identifier;
             this.elementIdentifiers = elementIdentifiers;
             this.buttonElementIds = buttonElementIds;
             this.axisElementIds = axisElementIds;
-            this.axisCalibrations = axisCalibrations;
-            this.axisRanges = axisRanges;
-            this.axisInfos = axisInfos;
-            this.buttonInfos = buttonInfos;
-            this.unknownControllerHats = unknownControllerHats;
         }
     }
 
@@ -103,16 +84,7 @@ namespace Rewired.Data.Mapping
 {
     public sealed class HardwareAxisInfo
     {
-        internal readonly AxisCoordinateMode dataFormat;
-        internal readonly bool excludeFromPolling;
-        internal readonly SpecialAxisType specialAxisType;
-
-        public HardwareAxisInfo(AxisCoordinateMode dataFormat, bool excludeFromPolling, SpecialAxisType specialAxisType)
-        {
-            this.dataFormat = dataFormat;
-            this.excludeFromPolling = excludeFromPolling;
-            this.specialAxisType = specialAxisType;
-        }
+        public HardwareAxisInfo(AxisCoordinateMode dataFormat, bool excludeFromPolling, SpecialAxisType specialAxisType) { }
     }
 
     public sealed class HardwareButtonInfo { }
