@@ -28,11 +28,11 @@ public class InputTests : GameTest
         return input;
     }
 
-    static void Press(params KeyCode[] keys)
+    static void Press(KeyCode key)
     {
-        foreach (KeyCode key in keys) Host.PressKey(key);
+        Host.PressKey(key);
         Host.Frame();
-        foreach (KeyCode key in keys) Host.ReleaseKey(key);
+        Host.ReleaseKey(key);
         Host.Frame();
     }
 
@@ -87,7 +87,7 @@ public class InputTests : GameTest
         var canvas = Add<GraphicRaycaster>("Canvas", null);
         canvas.tag = "MainCanvas";
         LoadingScreen.Instance = AddTo<LoadingScreen>(Root("Loading Screen"));
-        var buttons = new[] { "Play", "Options", "Quit" }.Select((name, i) => Add<MenuButton>(name, canvas, typeof(Button))).ToArray();
+        var buttons = new[] { "Play", "Options", "Quit" }.Select(name => Add<MenuButton>(name, canvas, typeof(Button))).ToArray();
         for (int i = 0; i < buttons.Length; i++)
         {
             buttons[i].transform.localPosition = new Vector3(0f, -100f * i, 0f);
