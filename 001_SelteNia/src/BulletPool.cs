@@ -53,10 +53,48 @@ public static class BulletPool
     /// Reuses inactive bullets in last-in first-out order and creates a new one only when the stack
     /// is empty.
     /// </summary>
-    public class Pool : SimplePool.Pool<WeaponBullet>
+    public class Pool
     {
-        public Pool(WeaponBullet prefab, int initialQty) : base(prefab, initialQty) { }
+        int nextId = 1;
+        Stack<WeaponBullet> inactive;
+        WeaponBullet prefab;
 
-        protected override void OnCreated(WeaponBullet obj) => obj.Pool = this;
+        public Pool(WeaponBullet prefab, int initialQty)
+        {
+            this.prefab = prefab;
+            inactive = new Stack<WeaponBullet>(initialQty);
+        }
+
+        public WeaponBullet Spawn(Vector3 pos, Quaternion rot)
+        {
+            WeaponBullet obj;
+            if (inactive.Count == 0)
+            {
+                obj = GameObject.Instantiate<WeaponBullet>(this.prefab, pos, rot, GameResources.Instance.transform);
+                // Sequential numbering gives each instance a distinct name, e.g. "Bullet (3)".
+                obj.name = string.Format("{0} ({1})", prefab.name, nextId++);
+                obj.Pool = this;
+            }
+            else
+            {
+                obj = inactive.Pop();
+                // An entry destroyed elsewhere compares equal to null; it is dropped and the next
+                // one tried.
+                if (obj == null)
+                {
+                    return Spawn(pos, rot);
+                }
+            }
+            obj.transform.position = pos;
+            obj.transform.rotation = rot;
+            obj.gameObject.SetActive(true);
+            return obj;
+        }
+
+        public void Despawn(WeaponBullet obj)
+        {
+            obj.gameObject.SetActive(false);
+            inactive.Push(obj);
+        }
     }
 }

@@ -4,57 +4,30 @@ using UnityEngine;
 
 /// <summary>
 /// Per-prefab pools of plain game objects (e.g. the M2's ejected shells) that are deactivated and
-/// reused instead of destroyed. Its Pool is also the stack pool behind BulletPool.
+/// reused instead of destroyed.
 /// </summary>
 public static class SimplePool
 {
-    static Dictionary<GameObject, GameObjectPool> pools;
-    static Dictionary<GameObject, GameObjectPool> members;
-
-    static void Init(GameObject prefab = null, int qty = 128)
-    {
-        if (pools == null)
-        {
-            pools = new Dictionary<GameObject, GameObjectPool>();
-            members = new Dictionary<GameObject, GameObjectPool>();
-        }
-
-        if (prefab != null && pools.ContainsKey(prefab) == false)
-            pools[prefab] = new GameObjectPool(prefab, qty);
-    }
+    static Dictionary<GameObject, Pool> pools = new Dictionary<GameObject, Pool>();
+    static Dictionary<GameObject, Pool> members = new Dictionary<GameObject, Pool>();
 
     /// <summary>
     /// Spawns qty objects and despawns them all, so the pool holds qty ready objects before play.
     /// </summary>
     public static void Preload(GameObject prefab, int qty = 1)
     {
-        Init(prefab, qty);
         var cached = new GameObject[qty];
         for (int i = 0; i < qty; i++)
             cached[i] = Spawn(prefab, Vector3.zero, Quaternion.identity);
         for (int i = 0; i < qty; i++)
-            Despawn(cached[i]);
+            members[cached[i]].Despawn(cached[i]);
     }
 
     public static GameObject Spawn(GameObject prefab, Vector3 pos, Quaternion rot)
     {
-        Init(prefab);
+        if (pools.ContainsKey(prefab) == false)
+            pools[prefab] = new Pool(prefab);
         return pools[prefab].Spawn(pos, rot);
-    }
-
-    public static void Despawn(GameObject obj)
-    {
-        GameObjectPool pool;
-        // An object with no pool is destroyed instead.
-        if (members == null || !members.TryGetValue(obj, out pool))
-        {
-            Debug.LogErrorFormat("Object '{0}' wasn't spawned from a pool. Destroying it instead.", obj.name);
-            Object.Destroy(obj);
-        }
-        else
-        {
-            pool.Despawn(obj);
-        }
     }
 
     /// <summary>
@@ -69,72 +42,48 @@ public static class SimplePool
     static IEnumerator DespawnAfter(GameObject obj, WaitForSeconds delay)
     {
         yield return delay;
-        // Skipped when the object was destroyed while waiting.
-        if (obj != null)
-            Despawn(obj);
+        members[obj].Despawn(obj);
     }
 
     /// <summary>
     /// Reuses inactive objects in last-in first-out order and creates a new one, parented under
     /// GameResources, only when the stack is empty.
     /// </summary>
-    public class Pool<T> where T : Object
+    class Pool
     {
         int nextId = 1;
-        Stack<T> inactive;
-        T prefab;
+        Stack<GameObject> inactive = new Stack<GameObject>();
+        GameObject prefab;
 
-        public Pool(T prefab, int initialQty)
+        public Pool(GameObject prefab)
         {
             this.prefab = prefab;
-            inactive = new Stack<T>(initialQty);
         }
 
-        /// <summary>
-        /// Called once for each newly created object, e.g. to tell it its pool.
-        /// </summary>
-        protected virtual void OnCreated(T obj) { }
-
-        public T Spawn(Vector3 pos, Quaternion rot)
+        public GameObject Spawn(Vector3 pos, Quaternion rot)
         {
-            T obj;
+            GameObject obj;
             if (inactive.Count == 0)
             {
-                obj = Object.Instantiate<T>(this.prefab, pos, rot, GameResources.Instance.transform);
-                // Sequential numbering gives each instance a distinct name, e.g. "Bullet (3)".
+                obj = Object.Instantiate(prefab, pos, rot, GameResources.Instance.transform);
+                // Sequential numbering gives each instance a distinct name, e.g. "Shell (3)".
                 obj.name = string.Format("{0} ({1})", prefab.name, nextId++);
-                OnCreated(obj);
+                members[obj] = this;
             }
             else
             {
                 obj = inactive.Pop();
-                // An entry destroyed elsewhere compares equal to null; it is dropped and the next
-                // one tried.
-                if (obj == null)
-                {
-                    return Spawn(pos, rot);
-                }
             }
-            var go = GameObjectOf(obj);
-            go.transform.position = pos;
-            go.transform.rotation = rot;
-            go.SetActive(true);
+            obj.transform.position = pos;
+            obj.transform.rotation = rot;
+            obj.SetActive(true);
             return obj;
         }
 
-        public void Despawn(T obj)
+        public void Despawn(GameObject obj)
         {
-            GameObjectOf(obj).SetActive(false);
+            obj.SetActive(false);
             inactive.Push(obj);
         }
-
-        static GameObject GameObjectOf(T obj) => obj as GameObject ?? (obj as Component).gameObject;
-    }
-
-    class GameObjectPool : Pool<GameObject>
-    {
-        public GameObjectPool(GameObject prefab, int initialQty) : base(prefab, initialQty) { }
-
-        protected override void OnCreated(GameObject obj) => members[obj] = this;
     }
 }

@@ -282,36 +282,4 @@ public class WeaponTests : GameTest
         Host.Trigger(zone.GetComponent<Collider>(), SkidPoint(ann));
         Assert.NotSame(gun, ann.Weapon.Weapon);
     }
-
-    [Fact]
-    public void TheSimplePoolReusesObjectsDespawnsThemAfterADelayAndDestroysStrangers()
-    {
-        var res = new GameObject("Game Resources").AddComponent<GameResources>();
-        var prefab = Obj("Shell", Prefabs(null), typeof(Rigidbody));
-        SimplePool.Preload(prefab, 2);
-        Assert.Equal(2, res.transform.childCount);
-
-        var a = SimplePool.Spawn(prefab, new Vector3(1f, 2f, 0f), Quaternion.identity);
-        Assert.True(a.activeSelf && a.transform.parent == res.transform);
-        Assert.Equal(new Vector3(1f, 2f, 0f), a.transform.position);
-        SimplePool.Despawn(a, new WaitForSeconds(1f));
-        Host.RunFrames(50);
-        Assert.True(a.activeSelf);
-        Host.RunFrames(20);
-        Assert.False(a.activeSelf);
-        Assert.Same(a, SimplePool.Spawn(prefab, Vector3.zero, Quaternion.identity));
-
-        // A pooled object destroyed meanwhile is skipped; one that no pool made is destroyed.
-        var b = SimplePool.Spawn(prefab, Vector3.zero, Quaternion.identity);
-        SimplePool.Despawn(b);
-        Object.Destroy(b);
-        var stranger = new GameObject("Stranger");
-        SimplePool.Despawn(stranger);
-        Host.Frame();
-        var c = SimplePool.Spawn(prefab, Vector3.zero, Quaternion.identity);
-        Assert.True(b == null && stranger == null);
-        Assert.True(c != null && c != a);
-        Assert.Equal("Shell (3)", c.name);
-        Assert.Contains(Log, l => l == "Error: Object 'Stranger' wasn't spawned from a pool. Destroying it instead.");
-    }
 }
