@@ -16,10 +16,9 @@ public class CarStatsContainer : MonoBehaviour
     /// </summary>
     public enum Stat { TopSpeed, Acceleration, Handling, Grip }
 
-    public Image[] TunedBars = new Image[0];
-    public Image[] BaseBars = new Image[0];
-    public TMP_Text[] ValueTexts = new TMP_Text[0];
-    public TMP_Text SpeedIndexText;
+    public Image[] TunedBars;
+    public Image[] BaseBars;
+    public TMP_Text[] ValueTexts;
 
     public bool IsForQuickRace;
 
@@ -37,15 +36,10 @@ public class CarStatsContainer : MonoBehaviour
         float[] best = BestValues(tuned);
         for (int i = 0; i < tuned.Length; i++)
         {
-            if (i < TunedBars.Length && TunedBars[i] != null)
-                TunedBars[i].fillAmount = tuned[i] / best[i];
-            if (i < BaseBars.Length && BaseBars[i] != null)
-                BaseBars[i].fillAmount = plain[i] / best[i];
-            if (i < ValueTexts.Length && ValueTexts[i] != null)
-                ValueTexts[i].SetText(Format((Stat)i, tuned[i]));
+            TunedBars[i].fillAmount = tuned[i] / best[i];
+            BaseBars[i].fillAmount = plain[i] / best[i];
+            ValueTexts[i].SetText(Format((Stat)i, tuned[i]));
         }
-        if (SpeedIndexText != null)
-            SpeedIndexText.SetText(WithTuning(car, tuning, c => c.SpeedIndexTuned).ToString());
     }
 
     static string Format(Stat stat, float value)

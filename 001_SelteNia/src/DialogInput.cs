@@ -41,11 +41,8 @@ public class DialogInput : MonoBehaviour
             DontDestroyOnLoad(gameObject);
             BtnOk.onClick.AddListener(OnOk);
             BtnCancel.onClick.AddListener(OnCancel);
-            if (Window != null)
-            {
-                windowPosition = Window.transform.localPosition;
-                Window.SetActive(false);
-            }
+            windowPosition = Window.transform.localPosition;
+            Window.SetActive(false);
         }
         else
             Destroy(gameObject);
@@ -67,8 +64,7 @@ public class DialogInput : MonoBehaviour
     public void ShowInputDialog(string header, string placeholder, string initialText, Action<string> onConfirm, Action onCancel)
     {
         Show(header, placeholder, initialText, true, true, onConfirm, onCancel);
-        if (InputField != null)
-            InputField.interactable = true;
+        InputField.interactable = true;
     }
 
     /// <summary>
@@ -77,8 +73,7 @@ public class DialogInput : MonoBehaviour
     public void ShowReadOnlyDialog(string header, string text, Action<string> onConfirm)
     {
         Show(header, null, text, true, true, onConfirm, null);
-        if (InputField != null)
-            InputField.interactable = false;
+        InputField.interactable = false;
     }
 
     void Show(string header, string placeholder, string inputText, bool withInput, bool withCancel, Action<string> ok, Action cancel)
@@ -86,29 +81,20 @@ public class DialogInput : MonoBehaviour
         onOk = ok;
         onCancel = cancel;
 
-        if (HeaderText != null)
-            HeaderText.SetText(header ?? "");
-        if (InputField != null)
-        {
-            InputField.text = inputText ?? "";
-            InputField.gameObject.SetActive(withInput);
-        }
-        if (InputPlaceholder != null)
-            InputPlaceholder.SetText(placeholder ?? "");
-        if (AvatarImage != null)
-        {
-            AvatarImage.sprite = OneTimeAvatar;
-            AvatarImage.gameObject.SetActive(OneTimeAvatar != null);
-        }
+        HeaderText.SetText(header ?? "");
+        InputField.text = inputText ?? "";
+        InputField.gameObject.SetActive(withInput);
+        InputPlaceholder.SetText(placeholder ?? "");
+        AvatarImage.sprite = OneTimeAvatar;
+        AvatarImage.gameObject.SetActive(OneTimeAvatar != null);
         OneTimeAvatar = null;
         BtnCancel.gameObject.SetActive(withCancel);
 
-        if (Window != null)
-            Window.SetActive(true);
+        Window.SetActive(true);
         var wasVisible = isVisible;
         isVisible = true;
 
-        if (withInput && InputField != null && InputField.interactable)
+        if (withInput && InputField.interactable)
             InputField.Select();
         else
             BtnOk.Select();
@@ -127,12 +113,9 @@ public class DialogInput : MonoBehaviour
         if (!isVisible)
             return;
         isVisible = false;
-        if (Window != null)
-        {
-            LeanTween.cancel(Window);
-            Window.transform.localPosition = windowPosition;
-            Window.SetActive(false);
-        }
+        LeanTween.cancel(Window);
+        Window.transform.localPosition = windowPosition;
+        Window.SetActive(false);
         Msg.Trigger("msg.on_dialog_hidden");
     }
 
@@ -141,7 +124,7 @@ public class DialogInput : MonoBehaviour
     /// </summary>
     public void Shake()
     {
-        if (!isVisible || Window == null)
+        if (!isVisible)
             return;
         LeanTween.cancel(Window);
         Window.transform.localPosition = windowPosition;
@@ -154,7 +137,7 @@ public class DialogInput : MonoBehaviour
     void OnOk()
     {
         var callback = onOk;
-        var text = InputField != null ? InputField.text : "";
+        var text = InputField.text;
         MenuSounds.PlayUIOk();
         HideDialog();
         if (callback != null)

@@ -83,10 +83,7 @@ public class GraphicsResources : MonoBehaviour
     /// </summary>
     public void OnDayTime(int dayTime)
     {
-        if (DayTimeMask != null)
-        {
-            DayTimeMask.gameObject.SetActive(dayTime > 0);
-        }
+        DayTimeMask.gameObject.SetActive(dayTime > 0);
     }
 
     /// <summary>
@@ -218,10 +215,6 @@ public class GraphicsResources : MonoBehaviour
 
     static void EffectAt(GameObject prefab, Vector3 position, Quaternion rotation)
     {
-        if (prefab == null)
-        {
-            return;
-        }
         var effect = Instantiate(prefab, position, rotation, Instance.transform);
         Destroy(effect, EffectLifetime);
     }

@@ -4,19 +4,14 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// The start countdown shown over the race: counts whole seconds down on scaled time, shows the go
-/// text, then calls back. A cancelled countdown never calls back.
+/// The start countdown shown over the race: counts whole seconds down on scaled time, then hides
+/// and calls back. A cancelled countdown never calls back.
 /// </summary>
 public class RaceCountdownTimer : MonoBehaviour
 {
     public static RaceCountdownTimer Instance;
 
     public TMP_Text CountdownText;
-    public string GoText = "GO!";
-    /// <summary>
-    /// Seconds the go text stays up after the countdown ends.
-    /// </summary>
-    public float GoTextTime = 1f;
 
     Coroutine countdown;
 
@@ -61,24 +56,12 @@ public class RaceCountdownTimer : MonoBehaviour
             yield return new WaitForSeconds(1f);
         }
         countdown = null;
-        ShowText(GoText);
-        if (onDone != null)
-        {
-            onDone();
-        }
-        yield return new WaitForSeconds(GoTextTime);
-        if (countdown == null)
-        {
-            ShowText(null);
-        }
+        ShowText(null);
+        onDone();
     }
 
     void ShowText(string text)
     {
-        if (CountdownText == null)
-        {
-            return;
-        }
         CountdownText.gameObject.SetActive(text != null);
         if (text != null)
         {

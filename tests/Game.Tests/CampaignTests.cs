@@ -327,7 +327,7 @@ public class CampaignTests : GameTest
         s.UpgradeMenu = Menu<CarUpgradeMenu>("Car Upgrade Menu", canvas);
         s.UpgradeMenu.Bars = new[] { Add<Image>("Bar 1", canvas), Add<Image>("Bar 2", canvas), Add<Image>("Bar 3", canvas) };
         s.UpgradeMenu.BuyButton = AddTo<CarUpgradeBuyButton>(s.UpgradeMenu.UpgradeButton);
-        (s.UpgradeMenu.CarStats, s.UpgradeMenu.CarPreviewImage) = (Add<CarStatsContainer>("Stats", canvas), Add<CarPreviewImage>("Preview", canvas));
+        (s.UpgradeMenu.CarStats, s.UpgradeMenu.CarPreviewImage) = (CarStats(canvas), Add<CarPreviewImage>("Preview", canvas));
         s.Upgrade = Add<CarUpgradeButton>("Turbo Upgrade", dashboard, typeof(Button));
         s.Upgrade.UpgradeType = CarUpgrade.UpgradeType.TURBO;
         return s;

@@ -272,7 +272,7 @@ public class MenuTests : GameTest
             top.PlayerTexts = top.PlayerIcons.Select(p => (TMP_Text)p.AddComponent<TextMeshProUGUI>()).ToArray();
 
             var dash = s.Dashboard = Menu<QuickRaceDashboardMenu>("Quick Race Dashboard Menu", canvas);
-            (dash.TopBar, dash.CarStats, dash.CarUpgrades) = (top, Add<CarStatsContainer>("Stats", dash), Add<CarUpgradesContainer>("Upgrades", dash));
+            (dash.TopBar, dash.CarStats, dash.CarUpgrades) = (top, CarStats(dash), Add<CarUpgradesContainer>("Upgrades", dash));
             dash.CarStats.IsForQuickRace = true;
             dash.CarUpgrades.Buttons = Enumerable.Range(0, 5).Select(i => Add<CarUpgradeButton>("Upgrade", dash.CarUpgrades, typeof(Button))).ToArray();
             (dash.CarPreviewImage, dash.CarPaintMenu) = (Add<CarPreviewImage>("Preview", dash), Add<CarPaintMenu>("Paint", dash));

@@ -172,7 +172,9 @@ public class RaceTests : GameTest
     [Fact]
     public void ACancelledCountdownNeverUnlocksTheControls()
     {
-        var timer = Add<RaceCountdownTimer>("Countdown", null);
+        GameObject scene = Root("Race");
+        var timer = Add<RaceCountdownTimer>("Countdown", scene);
+        scene.SetActive(true);
         int done = 0;
         timer.StartCountdown(3, () => done++);
         Host.RunFrames(60);

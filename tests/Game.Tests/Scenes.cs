@@ -233,6 +233,16 @@ public static class Scenes
         return drifto;
     }
 
+    /// A car's stat bars and texts, one of each a stat.
+    public static CarStatsContainer CarStats(Object parent)
+    {
+        var stats = Add<CarStatsContainer>("Stats", parent);
+        stats.TunedBars = Enumerable.Range(0, 4).Select(i => Add<Image>("Tuned", stats)).ToArray();
+        stats.BaseBars = Enumerable.Range(0, 4).Select(i => Add<Image>("Base", stats)).ToArray();
+        stats.ValueTexts = Enumerable.Range(0, 4).Select(i => (TMP_Text)Add<TextMeshProUGUI>("Value", stats)).ToArray();
+        return stats;
+    }
+
     /// One player's HUD chunk with its widgets.
     public static PlayerCanvasChunk Hud(Object parent)
     {
