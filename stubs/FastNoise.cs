@@ -1,6 +1,6 @@
 // Stand-in for the FastNoise asset (not available here): seeded 2D noise of the noise types the game asks for, in
 // -1..1, at the asset's default frequency of 0.01; fractal types add three octaves (lacunarity 2, gain 0.5). The same
-// seed gives the same field. Cubic types give value noise here.
+// seed gives the same field. The types that the track data doesn't pick (value, cubic, white) give value noise here.
 using System;
 
 public class FastNoise
@@ -29,8 +29,6 @@ public class FastNoise
             case NoiseType.Simplex: return Simplex(x, y, seed);
             case NoiseType.SimplexFractal: return Fractal(Simplex, x, y);
             case NoiseType.Cellular: return Cellular(x, y);
-            case NoiseType.WhiteNoise: return Lattice(BitConverter.SingleToInt32Bits(x), BitConverter.SingleToInt32Bits(y), seed);
-            case NoiseType.ValueFractal: case NoiseType.CubicFractal: return Fractal(Value, x, y);
             default: return Value(x, y, seed);
         }
     }

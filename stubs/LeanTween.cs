@@ -6,8 +6,8 @@ using UnityEngine;
 
 public enum LeanTweenType
 {
-    notUsed, linear, easeOutQuad, easeInQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic,
-    easeInSine, easeOutSine, easeInOutSine, easePunch, easeShake
+    linear, easeOutQuad, easeInQuad, easeInOutQuad, easeOutCubic, easeInOutCubic,
+    easeInOutSine, easePunch, easeShake
 }
 
 public class LTDescr
@@ -197,11 +197,8 @@ public static class LeanTween
             case LeanTweenType.easeInQuad: return t * t;
             case LeanTweenType.easeOutQuad: return 1f - (1f - t) * (1f - t);
             case LeanTweenType.easeInOutQuad: return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
-            case LeanTweenType.easeInCubic: return t * t * t;
             case LeanTweenType.easeOutCubic: return 1f - (1f - t) * (1f - t) * (1f - t);
             case LeanTweenType.easeInOutCubic: return t < 0.5f ? 4f * t * t * t : 1f - 4f * (1f - t) * (1f - t) * (1f - t);
-            case LeanTweenType.easeInSine: return 1f - Mathf.Cos(t * Mathf.PI / 2f);
-            case LeanTweenType.easeOutSine: return Mathf.Sin(t * Mathf.PI / 2f);
             case LeanTweenType.easeInOutSine: return -(Mathf.Cos(Mathf.PI * t) - 1f) / 2f;
             case LeanTweenType.easePunch: return t >= 1f ? 0f : Mathf.Sin(t * Mathf.PI * 3f) * (1f - t);
             case LeanTweenType.easeShake: return t >= 1f ? 0f : Mathf.Sin(t * Mathf.PI * 6f) * (1f - t);

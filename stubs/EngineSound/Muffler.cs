@@ -1,5 +1,5 @@
 // Stand-in for the Realistic Engine Sound asset's muffler add-on (the asset is not available here): a plain
-// component with the settings the game sets and the fire callbacks it registers; no sound is made.
+// component with the settings the game sets; no sound is made and no fire callback is called.
 using System;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -11,15 +11,7 @@ public class Muffler : MonoBehaviour
     public float dopplerAmount = 1f;
     public AudioClip onClip;
 
-    public RealisticEngineSound EngineSound { get; private set; }
-    public Action<float> OnFireOn { get; private set; }
-    public Action<float> OnFireOff { get; private set; }
+    public void Initialize(RealisticEngineSound engineSound) { }
 
-    public void Initialize(RealisticEngineSound engineSound) { EngineSound = engineSound; }
-
-    public void AddFireCallbacks(Action<float> onFireOn, Action<float> onFireOff)
-    {
-        OnFireOn += onFireOn;
-        OnFireOff += onFireOff;
-    }
+    public void AddFireCallbacks(Action<float> onFireOn, Action<float> onFireOff) { }
 }

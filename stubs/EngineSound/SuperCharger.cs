@@ -11,7 +11,5 @@ public class SuperCharger : MonoBehaviour
     public AudioClip chargerOnLoopClip;
     public AudioClip chargerOffLoopClip;
 
-    public RealisticEngineSound EngineSound { get; private set; }
-
-    public void Initialize(RealisticEngineSound engineSound) { EngineSound = engineSound; }
+    public void Initialize(RealisticEngineSound engineSound) { }
 }

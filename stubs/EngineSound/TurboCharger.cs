@@ -11,7 +11,5 @@ public class TurboCharger : MonoBehaviour
     public AudioClip turboLoopClip;
     public AudioClip[] longShotClips = new AudioClip[0];
 
-    public RealisticEngineSound EngineSound { get; private set; }
-
-    public void Initialize(RealisticEngineSound engineSound) { EngineSound = engineSound; }
+    public void Initialize(RealisticEngineSound engineSound) { }
 }
