@@ -52,7 +52,16 @@ public class CurvePath
     /// Number of anchors (the track points the player places).
     /// </summary>
     public int ControlPointCount => (points.Count + 2) / 3;
-    public List<Vector2> ControlPoints { get { var res = new List<Vector2>(); for (int i = 0; i < points.Count; i += 3) res.Add(points[i]); return res; } }
+    public List<Vector2> ControlPoints
+    {
+        get
+        {
+            var res = new List<Vector2>();
+            for (int i = 0; i < points.Count; i += 3)
+                res.Add(points[i]);
+            return res;
+        }
+    }
     public Vector2 ControlPoint(int anchor) => points[LoopIndex(anchor * 3)];
     public Vector2[] GetPointsInSegment(int i) => new[] { points[i * 3], points[i * 3 + 1], points[i * 3 + 2], points[LoopIndex(i * 3 + 3)] };
     public float ExpectedWidth { get => expectedWidth; set => expectedWidth = value; }
@@ -69,7 +78,11 @@ public class CurvePath
                 // The closing segment's controls mirror the neighbouring ones across the end anchors.
                 points.Add(points[points.Count - 1] * 2 - points[points.Count - 2]);
                 points.Add(points[0] * 2 - points[1]);
-                if (autoSetControlPoints) { AutoSetAnchor(0); AutoSetAnchor(points.Count - 3); }
+                if (autoSetControlPoints)
+                {
+                    AutoSetAnchor(0);
+                    AutoSetAnchor(points.Count - 3);
+                }
             }
             else
             {
@@ -144,14 +157,21 @@ public class CurvePath
         {
             Vector2 delta = pos - points[i];
             points[i] = pos;
-            if (autoSetControlPoints) { AutoSetAffected(i); return; }
-            if (i + 1 < points.Count || isClosed) points[LoopIndex(i + 1)] += delta;
-            if (i - 1 >= 0 || isClosed) points[LoopIndex(i - 1)] += delta;
+            if (autoSetControlPoints)
+            {
+                AutoSetAffected(i);
+                return;
+            }
+            if (i + 1 < points.Count || isClosed)
+                points[LoopIndex(i + 1)] += delta;
+            if (i - 1 >= 0 || isClosed)
+                points[LoopIndex(i - 1)] += delta;
             return;
         }
         if (autoSetControlPoints) return;
         points[i] = pos;
-        int anchor = i % 3 == 1 ? i - 1 : i + 1, other = i % 3 == 1 ? i - 2 : i + 2;
+        int anchor = i % 3 == 1 ? i - 1 : i + 1;
+        int other = i % 3 == 1 ? i - 2 : i + 2;
         if (isClosed || (other >= 0 && other < points.Count))
         {
             float dist = (points[LoopIndex(anchor)] - points[LoopIndex(other)]).magnitude;
@@ -172,7 +192,11 @@ public class CurvePath
             for (int k = 0; k <= CoarseSteps; k++)
             {
                 float d = Vector2.Distance(pos, Bezier.EvaluateCubic(p[0], p[1], p[2], p[3], k / (float)CoarseSteps));
-                if (d < bestDist) { bestDist = d; best = s; }
+                if (d < bestDist)
+                {
+                    bestDist = d;
+                    best = s;
+                }
             }
         }
         return best;
@@ -198,7 +222,8 @@ public class CurvePath
         for (int a = isClosed ? 0 : 1; a < (isClosed ? n : n - 1); a++)
         {
             int i = a * 3;
-            if (Vector2.Distance(points[i], this[i - 3]) < minDist || Vector2.Distance(points[i], this[i + 3]) < minDist) continue;
+            if (Vector2.Distance(points[i], this[i - 3]) < minDist || Vector2.Distance(points[i], this[i + 3]) < minDist)
+                continue;
             AutoSetAnchor(i);
             float angle = UnityEngine.Random.Range(minAngle, maxAngle) * (UnityEngine.Random.value > 0.5f ? 1f : -1f);
             points[LoopIndex(i - 1)] = points[i] + Rotated(points[LoopIndex(i - 1)] - points[i], angle);
@@ -513,7 +538,11 @@ public class CurvePath
             if (bend > limit)
             {
                 count++;
-                if (bend > worst) { worst = bend; worstAt = i; }
+                if (bend > worst)
+                {
+                    worst = bend;
+                    worstAt = i;
+                }
             }
             else if (worstAt >= 0)
             {
@@ -532,7 +561,8 @@ public class CurvePath
         Vector2 r = b - a, s = d - c;
         float den = r.x * s.y - r.y * s.x;
         if (Mathf.Abs(den) < 1e-9f) return false;
-        float t = ((c.x - a.x) * s.y - (c.y - a.y) * s.x) / den, u = ((c.x - a.x) * r.y - (c.y - a.y) * r.x) / den;
+        float t = ((c.x - a.x) * s.y - (c.y - a.y) * s.x) / den;
+        float u = ((c.x - a.x) * r.y - (c.y - a.y) * r.x) / den;
         if (t < 0f || t >= 1f || u < 0f || u >= 1f) return false;
         at = a + r * t;
         return true;
@@ -546,7 +576,9 @@ public class CurvePath
 
     private static Vector2 Rotated(Vector2 v, float degrees)
     {
-        float r = degrees * Mathf.Deg2Rad, c = Mathf.Cos(r), s = Mathf.Sin(r);
+        float r = degrees * Mathf.Deg2Rad;
+        float c = Mathf.Cos(r);
+        float s = Mathf.Sin(r);
         return new Vector2(v.x * c - v.y * s, v.x * s + v.y * c);
     }
 

@@ -1,23 +1,22 @@
-using System.Numerics;
 using UnityEngine;
 
 /// <summary>
-/// A Steam stat: SteamValue is the last value read from or written to Steam, DirtyValue the local
-/// value that the next flush writes.
+/// An integer Steam stat: SteamValue is the last value read from or written to Steam, DirtyValue
+/// the local value that the next flush writes.
 /// </summary>
-public class GameStat<T> where T : INumber<T>
+public class GameStat
 {
     public string Id;
-    public T SteamValue;
+    public int SteamValue;
 
     public GameStat(string id)
     {
         Id = id;
     }
 
-    public T DirtyValue { get; set; }
+    public int DirtyValue { get; set; }
 
-    public T Value => DirtyValue;
+    public int Value => DirtyValue;
 
     public bool IsLoaded { get; private set; }
 
@@ -37,8 +36,8 @@ public class GameStat<T> where T : INumber<T>
     /// </summary>
     public void Reset()
     {
-        SteamValue = T.Zero;
-        DirtyValue = T.Zero;
+        SteamValue = 0;
+        DirtyValue = 0;
         IsLoaded = false;
     }
 
@@ -50,18 +49,10 @@ public class GameStat<T> where T : INumber<T>
         SteamValue = DirtyValue;
     }
 
-    public void IncrementBy(T amount)
+    public void IncrementBy(int amount)
     {
         DirtyValue += amount;
     }
-}
-
-/// <summary>
-/// An integer Steam stat.
-/// </summary>
-public class GameStat : GameStat<int>
-{
-    public GameStat(string id) : base(id) { }
 
     /// <summary>
     /// The stats set this way are highs (longest jump, level reached), so a lower value leaves the

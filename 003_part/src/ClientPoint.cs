@@ -1,6 +1,3 @@
-// A window rectangle from user32 (left, top, right, bottom) is four ints: IntQuad.
-global using RectType = IntQuad;
-global using WindowRect = IntQuad;
 using System.Runtime.InteropServices;
 
 /// <summary>

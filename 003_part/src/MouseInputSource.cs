@@ -7,6 +7,7 @@ using Rewired.Data.Mapping;
 using Rewired.Utils;
 using Rewired.Utils.Classes.Data;
 using UnityEngine;
+using WindowRect = IntQuad;
 
 internal class MouseInputSource : IDisposable, IUnifiedMouseSource {
 

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Rewired.Utils;
+using RectType = IntQuad;
 
 /// <summary>
 /// Thin wrappers over user32 functions for the active window, cursor, window bounds, raw input
