@@ -33,7 +33,9 @@ public class RaceTests : GameTest
 
         var order = Car.CarsInGame.OrderBy(c => c.IsAI).ToList();
         Lap(order);
+        // The race's laps, written under one name, reach the HUD and the checkpoints under others.
         Assert.All(order, c => Assert.Equal(2, c.Checkpoints.CurrentLap));
+        Assert.EndsWith(" / 2", Player.Driftometer.LapNumberText.text);
         Lap(order);
 
         Assert.Equal(new[] { "msg.on_race_start", "msg.on_race_end", "msg.on_race_end_all_finish" }, events);

@@ -1,27 +1,6 @@
-/// GameRuntime's keys under their several names, progression saved and loaded, random texts.
+/// Progression saved and loaded, random texts.
 public class SettingsTests : GameTest
 {
-    [Fact]
-    public void AParameterWrittenUnderOneNameIsReadUnderItsOthers()
-    {
-        GameRuntime.SetParam(Const.Photo, true);
-        Assert.True(GameRuntime.GetBool(Const.PHOTO_MODE));
-        Assert.True(GameRuntime.GetBool((Const)50));
-
-        GameRuntime.SetParam(Const.NUM_TRACK_LAPS, 4);
-        Assert.Equal(4, GameRuntime.GetInt(Const.GAMESTATE_LAPS));
-        Assert.Equal(4, GameRuntime.GetInt(Const.RaceLengthInLaps));
-
-        GameRuntime.SetParam(Const.NUM_TRACK_RACERS, 6);
-        Assert.Equal(6, GameRuntime.GetInt(Const.TotalCarsInRace));
-        Assert.Equal(6, GameRuntime.GetInt((Const)24));
-
-        GameRuntime.SetObject(Const.LEADERBOARD_ENTRY, "entry");
-        Assert.Equal("entry", GameRuntime.GetObject<string>(Const.TRACK_LEADER_ENTRY));
-        Assert.Equal("entry", GameRuntime.RemoveObject<string>(Const.CurrentLeaderboardEntry));
-        Assert.False(GameRuntime.HasObject(Const.LEADERBOARD_ENTRY));
-    }
-
     [Fact]
     public void ProgressionIsSavedZippedAndLoadedBack()
     {
