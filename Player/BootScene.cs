@@ -39,6 +39,16 @@ public static class BootScene
         dialog.BtnCancel = Node("Cancel", dialog.Window).AddComponent<Button>();
         dialogRoot.SetActive(true);
 
+        // The progression (the resets after a version change run on it) and the menu music, each keeping itself across
+        // scene loads; the music's tracks are silent clips of a few minutes.
+        Root("Progression").AddComponent<Progression>().gameObject.SetActive(true);
+        GameObject musicRoot = Root("Menu Music");
+        musicRoot.AddComponent<AudioSource>();
+        var music = musicRoot.AddComponent<MenuMusic>();
+        (music.MenuTracks, music.DrivingTracks, music.TrackEditorTracks) = (Tracks("Menu"), Tracks("Driving"), Tracks("Track Editor"));
+        (music.CutsceneNames, music.CutsceneTracks) = (new string[0], new AudioClip[0]);
+        musicRoot.SetActive(true);
+
         // The resource cache with the factory cars and paint jobs that the scene references.
         GameObject cacheRoot = Root("Cached Resources");
         var cache = cacheRoot.AddComponent<CachedResources>();
@@ -58,6 +68,8 @@ public static class BootScene
         go.SetActive(false);
         return go;
     }
+
+    static AudioClip[] Tracks(string name) => new[] { AudioClip.Create(name, 44100 * 180, 2, 44100, false) };
 
     static GameObject Node(string name, GameObject parent)
     {

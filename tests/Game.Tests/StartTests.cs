@@ -13,6 +13,16 @@ public class StartTests : GameTest
         Assert.Empty(CachedResources.CustomCars);
         Assert.NotNull(CachedResources.LoadTrackData("Demo", false));
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+
+        // A save of an older input version: the next start resets the input maps and the settings, shows it and saves
+        // the current version.
+        Progression.State.InputVersion = -1;
+        Progression.SaveState();
+        NewProcess();
+        Assert.Equal(0, Program.Main(new string[0]));
+        Assert.Contains("reset to defaults", DialogInput.Instance.HeaderText.text);
+        Progression.LoadState();
+        Assert.True(Progression.State.VerifyInputVersion());
     }
 
     [Fact]
