@@ -144,7 +144,7 @@ public class CampaignTests : GameTest
         Assert.Equal((2, 1, false), (c.CurrentWeek, c.CurrentStage, c.IsWeekFinished));
 
         // After the seventh week the season results let Ann, in the top 3, go on: season 2 starts with the dead gone,
-        // the stages and results cleared and the lineup to be filled again.
+        // the stages and results cleared and the lineup filled again, the new racers with the factory avatars.
         File.WriteAllText(Campaign.StageFile(stage, "track"), "");
         c.Racers[3].IsDead = true;
         (c.CurrentWeek, c.IsWeekFinished) = (7, true);
@@ -154,7 +154,8 @@ public class CampaignTests : GameTest
         s.SeasonFinished.ContinueCampaignButton.onClick.Invoke();
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Racer List Menu", 20));
         Assert.Equal((2, 1, 1, false, false), (c.CurrentSeason, c.CurrentWeek, c.CurrentStage, c.IsSeasonFinished, c.IsGameOver));
-        Assert.Equal((3, 0, false), (c.RacerCount, ann.PointsTotal, Campaign.StageExists(1, 1)));
+        Assert.Equal((10, 0, false), (c.RacerCount, ann.PointsTotal, Campaign.StageExists(1, 1)));
+        Assert.All(c.Racers.Skip(3), r => Assert.Contains(r.Avatar, CachedResources.AllAvatarNames));
         Assert.Equal(2, Campaign.AvailableSaves.Single().CurrentSeason);
     }
 
@@ -313,7 +314,9 @@ public class CampaignTests : GameTest
         GameObject canvas = Canvas("Campaign Main Menu", s.Root);
         Menu<CampaignMainMenu>("Campaign Main Menu", canvas);
         SwitchableMenu dashboard = Menu("Campaign Dashboard Menu", canvas);
-        Menu("Racer List Menu", canvas);
+        var lineup = Menu<RacerListMenu>("Racer List Menu", canvas);
+        var icon = (lineup.RacerListItemPrefab = Add<RacerListItem>("Racer Row", s.Prefabs)).PlayerIcon = Add<PlayerIcon>("Icon", lineup.RacerListItemPrefab);
+        (icon.Tooltip, icon.PlayerIcons) = (AddTo<WithTooltip>(icon), new Sprite[5]);
         Menu("Cutscene Menu", canvas);
 
         var row = Add<StageRewardItem>("Reward Row", s.Prefabs);

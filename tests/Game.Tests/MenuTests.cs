@@ -122,7 +122,7 @@ public class MenuTests : GameTest
         // A base car from the panel, then a name: a taken one is refused and asked again.
         Msg.Trigger("msg.on_ed_car_select_base_menu");
         Assert.Equal(4, panel.CarButtonContainer.childCount);
-        panel.CarButtonContainer.GetComponentsInChildren<CarSelectButton>().Single(b => b.name.EndsWith("_Hornet")).Btn.onClick.Invoke();
+        panel.CarButtonContainer.GetComponentsInChildren<CarSelectButton>().Single(b => b.name.EndsWith("_Mule")).Btn.onClick.Invoke();
         var dialog = DialogInput.Instance;
         Assert.True(dialog.IsVisible && dialog.InputField.text.Length > 0);
         dialog.InputField.text = "Viper";
@@ -145,7 +145,7 @@ public class MenuTests : GameTest
         Boot();
         CarSO found = Assert.Single(CachedResources.CustomCars);
         Assert.Equal(("Homebrew", car.CarId), (found.Model, found.GraphicsType));
-        Assert.Equal(CachedResources.GetCar("factory-hornet").MaxSpeedKMH, found.MaxSpeedKMH);
+        Assert.Equal(CachedResources.GetCar("factory-mule").MaxSpeedKMH, found.MaxSpeedKMH);
     }
 
     [Fact]
