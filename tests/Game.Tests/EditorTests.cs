@@ -135,7 +135,6 @@ public class EditorTests : GameTest
     /// The object's add tool, then a click and release on the ground at a world point.
     GameObject Place(string name, Vector2 at)
     {
-        ObjectPrefab(name, prefabs);
         Tool("add_objects", name);
         Point(at);
         Host.Frame();
@@ -149,16 +148,16 @@ public class EditorTests : GameTest
     {
         OpenEditor();
         Vector2 spot = track.pc.path.ControlPoint(1) + new Vector2(5, 5);
-        GameObject bale = Place("HayBale03", spot);
-        Assert.Equal(bale, Assert.Single(objects.Objects));
-        Near(spot, bale.transform.position);
-        Assert.True(bale.transform.IsChildOf(track.transform));
-        Assert.Equal("HayBale03", bale.GetComponent<EditableObject>().PrefabName);
+        GameObject tree = Place("Tree01", spot);
+        Assert.Equal(tree, Assert.Single(objects.Objects));
+        Near(spot, tree.transform.position);
+        Assert.True(tree.transform.IsChildOf(track.transform));
+        Assert.Equal("Tree01", tree.GetComponent<EditableObject>().PrefabName);
 
         Tool("edit_object", "DeleteObject");
-        Mouse(bale.transform, "OnMouseDown");
+        Mouse(tree.transform, "OnMouseDown");
         Assert.Empty(objects.Objects);
-        Assert.True(bale == null);
+        Assert.True(tree == null);
     }
 
     static void Keys(KeyCode key)
@@ -223,6 +222,9 @@ public class EditorTests : GameTest
         Vector2 spot = new Vector2(12, -6);
         Place("Tire01", spot);
         Draw(new Vector2(60, 30));
+        // The last road type and ground of their menus.
+        Tool("track", "SetTrackType");
+        Tool("ground_type", "SetGround");
         List<Vector2> points = track.pc.path.FullPoints;
         Tool("file", "FileSaveAction");
         Ok("Tire Town");
@@ -237,6 +239,7 @@ public class EditorTests : GameTest
         Assert.Equal(points, track.pc.path.FullPoints);
         Near(spot, Assert.Single(objects.Objects).transform.position);
         Assert.Equal("Tire01", objects.Objects[0].GetComponent<EditableObject>().PrefabName);
+        Assert.Equal(("Snow01", TrackData.Surface.Snow, "Tarmac01"), (track.Data.RoadSpriteName, track.Data.RoadSurface, track.Data.GroundSpriteName));
 
         // Renamed: saved under the new name, and the old one deleted.
         Tool("file", "FileSaveAction");

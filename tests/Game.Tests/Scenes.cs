@@ -184,12 +184,12 @@ public static class Scenes
 
     // ---- prefabs and scene objects ----
 
-    /// The car template: body, physics, health, checkpoints and input on the root; graphics with the shadow (cast from the
-    /// car's own sprite once the car is set up), sounds, wheels, lights, minimap tag, camera target, exhausts, weapon
-    /// mount, speech bubble and skid point below it.
+    /// The car template: body, physics, health, checkpoints, input and the mark of a hittable object on the root, and a
+    /// default car model; graphics with the shadow (cast from the car's own sprite once the car is set up), sounds, wheels
+    /// (the skid points), lights, minimap tag, camera target, exhausts, weapon mount and speech bubble below it.
     public static Car CarTemplate(Transform prefabs)
     {
-        var root = Obj("Car", prefabs, typeof(Rigidbody), typeof(CapsuleCollider), typeof(CarPhysics), typeof(CarHealth), typeof(Checkpoints), typeof(CarInput));
+        var root = Obj("Car", prefabs, typeof(Rigidbody), typeof(CapsuleCollider), typeof(CarPhysics), typeof(CarHealth), typeof(Checkpoints), typeof(CarInput), typeof(HittableObject));
         (root.tag, root.layer) = ("Car", LayerMask.NameToLayer("Car"));
         var physics = root.GetComponent<CarPhysics>();
         (physics.AccelerationCurve, physics.WindResistanceCurve) = (AnimationCurve.Linear(0f, 0f, 1f, 1f), Flat(1f));
@@ -200,7 +200,12 @@ public static class Scenes
         sounds.CrashSounds = sounds.BumpSounds = sounds.SkidSoundsTarmac = sounds.SkidSoundsDirt = sounds.SkidSoundsSnow = new AudioClip[1];
         var wheels = Add<CarWheels>("Wheels", root);
         Obj("Pebbles", wheels.TireDustPrefab, typeof(ParticleSystem));
-        CarWheel Wheel(string n) => Add<CarWheel>(n, wheels, typeof(BoxCollider));
+        CarWheel Wheel(string n)
+        {
+            var wheel = Add<CarWheel>(n, wheels, typeof(BoxCollider));
+            wheel.gameObject.layer = LayerMask.NameToLayer("CarSkidPoint");
+            return wheel;
+        }
         (wheels.WheelFL, wheels.WheelFR, wheels.WheelRL, wheels.WheelRR) = (Wheel("FL"), Wheel("FR"), Wheel("RL"), Wheel("RR"));
         Add<CarLights>("Lights", root);
         Obj("Minimap Tag", root, typeof(SpriteRenderer), typeof(CarMinimapTag));
@@ -210,7 +215,7 @@ public static class Scenes
         Set(car, "aiDistanceTargetingCurve", AnimationCurve.Linear(0f, 5f, 20f, 15f));
         // The engine's serializer gives the serialized Racer field a default racer.
         (car.Racer, car.Weapon, car.SpeechBubble) = (new Racer(), Add<CarWeapon>("Weapon", root), Add<CarSpeechBubble>("Speech Bubble", root));
-        Obj("SkidPoint", root, typeof(BoxCollider)).layer = LayerMask.NameToLayer("CarSkidPoint");
+        car.CarSO = Resources.Load<CarSO>("Cars/Hornet");
         return car;
     }
 
@@ -239,13 +244,14 @@ public static class Scenes
         var hud = Add<PlayerCanvasChunk>("Player HUD", parent);
         (hud.Drifto, hud.Pedo, hud.NitroBar, hud.RPMMeter) = (AddDriftometer(hud), Add<Pedometer>("Pedometer", hud), Add<NitroBar>("Nitro", hud), Add<RPMMeter>("RPM", hud));
         (hud.PlayerCarMarker, hud.MissionTracker, hud.MissionBriefing) = (Add<PlayerCarMarker>("Marker", hud), Add<MissionTracker>("Mission", hud), Add<MissionBriefingPanel>("Briefing", hud));
+        hud.MissionTracker.ProgressSlider = Add<FloatTogglerSlider>("Progress", hud.MissionTracker);
         (hud.HudMessage, hud.RedMessage, hud.WeaponBar) = (Add<HudMessage>("Message", hud), Add<RedMessage>("Red Message", hud), Add<WeaponBar>("Weapon", hud));
         (hud.ControllsContainerOdd, hud.ControllsContainerEven) = (Add<ControlsContainer>("Controls", hud, typeof(CanvasGroup)), Add<ControlsContainer>("Controls", hud, typeof(CanvasGroup)));
         return hud;
     }
 
-    /// The scene's resources: the game's (car and ghost templates, gearbox, engine sounds, track generation templates) and
-    /// the graphics' (paint jobs, the night mask); the audio and Steam objects, which keep themselves across scene loads,
+    /// The scene's resources: the game's (car and ghost templates, gearbox, engine sounds, track generation templates, an
+    /// object group) and the graphics' (paint jobs, the night mask, the target marker and compass); the audio and Steam objects, which keep themselves across scene loads,
     /// are roots of their own, awake before the scene.
     public static GameResources AddResources(GameObject scene, Transform prefabs)
     {
@@ -254,8 +260,12 @@ public static class Scenes
         Shadow((res.CarGhostPrefab = Add<CarGhost>("Ghost", prefabs)).Graphics = Add<CarGraphics>("Graphics", res.CarGhostPrefab));
         res.EngineSounds = new[] { "Inline4", "V8" }.Select(n => Add<RealisticEngineSound>(n, prefabs)).ToArray();
         res.TurboSounds = new[] { Add<TurboCharger>("Turbo", prefabs) };
+        GameObject group = ObjectPrefab("Group01", prefabs);
+        foreach (string name in new[] { "Tree01", "Bush01" }) Obj(name, group, typeof(BoxCollider), typeof(EditableObject));
+        res.ObjectGroupTemplates = new[] { AddTo<ObjectGroupTemplate>(group) };
         var graphics = Add<GraphicsResources>("Graphics Resources", scene);
         (graphics.PaintJobs, graphics.DayTimeMask) = (Resources.LoadAll<Sprite>("PaintJobs"), Add<SpriteRenderer>("Night", scene));
+        (graphics.TargetMarkerPrefab, graphics.TargetCompassPrefab) = (Add<TargetMarker>("Target Marker", prefabs), Add<TargetCompass>("Target Compass", prefabs));
         GameObject audio = Root("Audio Resources"), steam = Root("Steam");
         var sounds = AddTo<AudioResources>(audio);
         sounds.propsAudioSourcePrefab = sounds.pedAudioSourcePrefab = Add<PoolableAudioSource>("Sound", prefabs, typeof(AudioSource));
@@ -265,8 +275,9 @@ public static class Scenes
         return res;
     }
 
-    /// The objects that the track generator places, as the prefabs under Resources/Prefabs/Objects would give them.
-    static readonly string[] ObjectPrefabs = (
+    /// The objects that the track generator places and the editor offers, as the prefabs under Resources/Prefabs/Objects
+    /// would give them.
+    static readonly string[] ObjectPrefabs = ("HayBale03 Tire01 Tree01 " +
         "Wall01 Wall02 Wall03 Wall04 Wall05 Wall06 Wall07 Ramp01 Ramp02 Barrel PuddleOil01 PuddleOil02 PuddleOil03 PuddleIce01 " +
         "PuddleIce02 RainPuddle01 RainPuddle02 Building01 Building02 Building03 Building04 Building05 Building06 Building07 " +
         "Building08 Building09 Building10 Building11 CityBuilding01 CityBuilding02 CityBuilding03 CityBuilding04 Vault01 " +

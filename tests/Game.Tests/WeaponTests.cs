@@ -88,7 +88,7 @@ public class WeaponTests : GameTest
         Msg.Trigger("msg.on_race_start");
     }
 
-    static Collider SkidPoint(Car c) => c.transform.Find("SkidPoint").GetComponent<Collider>();
+    static Collider SkidPoint(Car c) => c.CarWheels.WheelFL.GetComponent<Collider>();
     static WeaponBullet[] Bullets => Object.FindObjectsOfType<WeaponBullet>(true);
 
     /// One shot of the car's gun, hitting the target.
