@@ -93,19 +93,47 @@ public class CampaignTests : GameTest
             Assert.Equal(data.Path.IsClosed ? laps : 1, stage.Laps);
         }
 
-        // The week's special stage is next: its card starts the campaign race with the fee taken and player 1 given
-        // the planned mission, shown in the cutscenes first.
-        c.CurrentStage = 5;
+        // The week's special stage is next (a race at the hardest difficulty, with cutscenes on): its card starts the
+        // campaign race with the fee taken and player 1 given the planned mission, shown in the cutscenes first.
+        (c.CurrentStage, c.DifficultyLevel, ConfigurationState.ShowCutscenes) = (5, 3, 1);
+        c.Plan.StageMissions[CampaignStage.StageIndex(1, 5)] = Mission.Type.MAKE_SURE_CAR_X_COMES_LAST;
         var card = Add<CampaignTrackCard>("Card", s.Root, typeof(ButtonWithSelectCallback));
         (card.CardTextPrefab, card.GeneratingIconRotator) = (Add<CardTextLine>("Line", s.Prefabs), Add<ConstantRotator>("Spinner", card));
         Host.Frame();
         CampaignStage special = c.GetStage(1, 5);
+        special.Mode = RaceMode.RaceModeType.Race;
         card.Load(special);
         int cash = c.Racers[0].UsableCash - special.CurrentFeeFor(c.Racers[0]);
         card.Btn.onClick.Invoke();
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Cutscene Menu", 10));
         Assert.Equal((special, true, cash), (CampaignStage.Current, GameRuntime.GetBool(Const.CareerRace), c.Racers[0].UsableCash));
         Assert.Equal(c.Plan.StageMissions[special.Index], c.Racers[0].Mission.MissionType);
+
+        // The cutscene starts over its music and is skipped; in the race the mission's briefing is confirmed, the
+        // Director joins armed, the mission's target is marked, and every car's finish raises the rewards flag.
+        Host.RunFrames(60);
+        s.Cutscene.SkipButton.onClick.Invoke();
+        // The AI's own missions need weapons that this race scene leaves out.
+        foreach (Racer r in c.Racers.Where(r => !r.IsHuman)) r.Mission = null;
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "QuickRace"));
+        Load("Race Scene", AddTrack, AddRaceObjects, Firearm);
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<MissionBriefingPanel>()?.ConfirmButton.interactable == true));
+        Object.FindObjectOfType<MissionBriefingPanel>().ConfirmButton.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => Car.CarsInGame.All(car => !car.CarPhysics.ControlsLocked)));
+        Car director = Assert.Single(Object.FindObjectsOfType<Car>(), car => car.IsPsycho);
+        Assert.True(director.Weapon.IsEquipped);
+        Assert.Single(Object.FindObjectsOfType<TargetMarker>());
+        for (int lap = 0; lap < special.Laps; lap++) Lap(Car.CarsInGame);
+        Assert.True(Host.RunUntil(() => GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished), 600));
+    }
+
+    /// The race scene's firearm (the Director's, and the gun of a mission against a car), as its resources hold it.
+    static void Firearm(GameObject scene, Transform prefabs)
+    {
+        var gun = Add<WeaponM2>("M2", prefabs);
+        gun.BulletPrefab = Add<WeaponBullet>("Bullet", prefabs, typeof(Rigidbody), typeof(BoxCollider));
+        gun.ShellPrefab = Add<Rigidbody>("Shell", prefabs, typeof(BoxCollider));
+        scene.GetComponentInChildren<GameResources>(true).FirearmPrefabs = new BaseWeapon[] { gun };
     }
 
     [Fact]
@@ -269,6 +297,7 @@ public class CampaignTests : GameTest
         public CampaignSeasonFinishedMenu SeasonFinished;
         public CarUpgradeMenu UpgradeMenu;
         public CarUpgradeButton Upgrade;
+        public CutsceneMenu Cutscene;
     }
 
     /// The main menu's new-campaign panel (name, random name, difficulty toggler whose HARD needs the given level),
@@ -317,7 +346,8 @@ public class CampaignTests : GameTest
         var lineup = Menu<RacerListMenu>("Racer List Menu", canvas);
         var icon = (lineup.RacerListItemPrefab = Add<RacerListItem>("Racer Row", s.Prefabs)).PlayerIcon = Add<PlayerIcon>("Icon", lineup.RacerListItemPrefab);
         (icon.Tooltip, icon.PlayerIcons) = (AddTo<WithTooltip>(icon), new Sprite[5]);
-        Menu("Cutscene Menu", canvas);
+        var cutscene = s.Cutscene = Menu<CutsceneMenu>("Cutscene Menu", canvas);
+        (cutscene.DialogBox = Add<DialogBox>("Dialog Box", cutscene)).ButtonPulsation = Add<PulsateScale>("Pulse", cutscene.DialogBox);
 
         var row = Add<StageRewardItem>("Reward Row", s.Prefabs);
         var entry = Add<StageRewardItemEntry>("Entry", row);

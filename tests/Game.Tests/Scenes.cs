@@ -260,7 +260,7 @@ public static class Scenes
         Shadow((res.CarGhostPrefab = Add<CarGhost>("Ghost", prefabs)).Graphics = Add<CarGraphics>("Graphics", res.CarGhostPrefab));
         res.EngineSounds = new[] { "Inline4", "V8" }.Select(n => Add<RealisticEngineSound>(n, prefabs)).ToArray();
         res.TurboSounds = new[] { Add<TurboCharger>("Turbo", prefabs) };
-        GameObject group = ObjectPrefab("Group01", prefabs);
+        GameObject group = ObjectPrefab("Group01");
         foreach (string name in new[] { "Tree01", "Bush01" }) Obj(name, group, typeof(BoxCollider), typeof(EditableObject));
         res.ObjectGroupTemplates = new[] { AddTo<ObjectGroupTemplate>(group) };
         var graphics = Add<GraphicsResources>("Graphics Resources", scene);
@@ -284,10 +284,13 @@ public static class Scenes
         "SolarPanels01 Silo01 Rock01 Rock02 Rock03 Rock04 RockDesert01 RockDesert02 Forest01 CityTreeSquare03 FlowerCircle " +
         "TrafficCone TireBlue TireRed Bush01 Bush02 Bush03 Bush04 Bush05 Bush06 CrowdCircle StreetLamp01").Split(' ');
 
-    /// A placeable object's prefab, as the game's Resources hold it.
-    public static GameObject ObjectPrefab(string name, Transform prefabs)
+    static Transform assets;
+
+    /// A placeable object's prefab, as the game's Resources hold it: an asset, kept across scene loads.
+    public static GameObject ObjectPrefab(string name)
     {
-        GameObject prefab = Obj(name, prefabs, typeof(BoxCollider), typeof(SphereCollider), typeof(EditableObject));
+        if (assets == null) Object.DontDestroyOnLoad((assets = Root("Resources").transform).gameObject);
+        GameObject prefab = Obj(name, assets, typeof(BoxCollider), typeof(SphereCollider), typeof(EditableObject));
         Host.AddPrefab("Prefabs/Objects/" + name, prefab);
         return prefab;
     }
@@ -310,7 +313,7 @@ public static class Scenes
         var gen = track.GetComponent<GenerateTrack>();
         (gen.roadCr, gen.pc, gen.objectEditor) = (road, track.pc, objects);
         Set(gen, "track", track);
-        foreach (string name in ObjectPrefabs) ObjectPrefab(name, prefabs);
+        foreach (string name in ObjectPrefabs) ObjectPrefab(name);
     }
 
     /// The race scene's own objects: cameras and HUD, the countdown, the tracker, results, pause, exit and restart, and the
