@@ -170,6 +170,9 @@ public class FileActionHandler : MonoBehaviour {
   string fileToOverwrite;
 
   void OnDoSave(string filename) {
+    if (string.IsNullOrEmpty(filename)) {
+      filename = "Untitled";
+    }
     if (filename.Contains(":")) {
       // Follow-up dialogs are delayed by 0.1 s so they open after the input dialog closes.
       Invoke(nameof(ShowIllegalCharacterWarning), 0.1f);

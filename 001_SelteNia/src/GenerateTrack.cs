@@ -870,12 +870,12 @@ public class GenerateTrack : MonoBehaviour {
 
         yield return this.roadCr.UpdateRoadAsync(this.gameObject);
 
+        IsGenerating = false;
+        GameRuntime.SetParam(Const.IsGeneratingRoadOnly, false);
         if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_track_generated");
             Msg.Trigger("msg.on_ed_save_state");
         }
-        IsGenerating = false;
-        GameRuntime.SetParam(Const.IsGeneratingRoadOnly, false);
     }
 
     #endregion Road path generation
@@ -951,12 +951,13 @@ public class GenerateTrack : MonoBehaviour {
         // same sequence it would have without the track seed.
         UnityEngine.Random.state = prevRnd;
 
+        GameRuntime.SetParam(Const.IsGenerating, false);
+
         if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_track_generated");
+            Msg.Trigger("msg.on_ed_save_state");
             LogGenStage("Editor after gen sync processing");
         }
-
-        GameRuntime.SetParam(Const.IsGenerating, false);
     }
 
     private IEnumerator DoGenerateObjects() {
@@ -1060,12 +1061,11 @@ public class GenerateTrack : MonoBehaviour {
         Msg.Trigger("msg.on_campaign_gen_detail", "Taking Drone Photos");
 
         IsGenerating = false;
+        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
 
         if (GameRuntime.GetBool(Const.GridEditorEnabled, false)) {
             Msg.Trigger("msg.on_ed_save_state");
         }
-
-        GameRuntime.SetParam(Const.IsGeneratingObjectsOnly, false);
     }
 
     private void LogGenStage(string msg) {

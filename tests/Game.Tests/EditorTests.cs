@@ -246,6 +246,12 @@ public class EditorTests : GameTest
         Assert.False(File.Exists(TrackFile("Tire Town")));
         Assert.True(File.Exists(TrackFile("Tire City")));
         Assert.Equal(new[] { "Tire City" }, CachedResources.CustomTrackNames);
+
+        // A track saved with no name is saved as "Untitled".
+        Tool("file", "FileSaveAction");
+        Ok("");
+        Assert.True(File.Exists(TrackFile("Untitled")));
+        Assert.Equal(new[] { "Tire City", "Untitled" }, CachedResources.CustomTrackNames.OrderBy(n => n));
     }
 
     [Fact]
@@ -258,6 +264,7 @@ public class EditorTests : GameTest
         Host.RunFrames(120);
         CurvePath path = track.pc.path;
         Assert.True(path.ControlPointCount > 3 && path.IsClosed && path.IsValid && objects.Objects.Count > 0);
+        (List<Vector2> points, int objects) generated = (path.FullPoints, objects.Objects.Count);
 
         // A point dragged across the loop makes the road cross itself: the validator shows it and marks the spots.
         Tool("track_path", "EditTrackPath");
@@ -269,6 +276,12 @@ public class EditorTests : GameTest
         Assert.Equal(1f, validator.GetComponent<CanvasGroup>().alpha);
         Assert.Contains("The road crosses itself", validator.ErrorsText.text);
         Assert.Equal(path.LastValidationErrorLocations.Count, track.GetComponentsInChildren<TrackValidationErrorMarker>().Length);
+
+        // Undo takes back the drag and leaves the generated track.
+        Keys(KeyCode.Z);
+        Host.RunFrames(90);
+        Assert.Equal(generated.points, track.pc.path.FullPoints);
+        Assert.Equal(generated.objects, objects.Objects.Count);
     }
 
     [Fact]
