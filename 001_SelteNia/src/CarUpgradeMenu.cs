@@ -116,7 +116,14 @@ public class CarUpgradeMenu : BaseMenu
             b.UpgradeImage.GetComponent<RectTransform> ().sizeDelta;
         CarUpgradeIcon.preserveAspect = true;
         CarUpgradeText.SetText (b.UpgradeLine);
-        OwnedCar car;
+        OwnedCar car = Racer.Selected.CurrentCar;
+        currentTuning = car.Tuning;
+        // The preview works on a clone so that hovering never changes the owned car's tuning.
+        upgradedTuning = currentTuning.Clone();
+        if (b.Level < 3)
+        {
+            upgradedTuning.ApplyUpgrade (b.NextUpgrade);
+        }
         // Level 3 means all three upgrades are owned. The price lookup in the next branch would
         // index past the upgrade list.
         if (b.Level > 2)
@@ -137,14 +144,6 @@ public class CarUpgradeMenu : BaseMenu
             int required = ProgressionLock.RequiredLevelFor(b.NextUpgrade);
             UpgradePriceText.SetText ("REQ LVL: {0}", required);
             BuyButton.LockButton();
-        }
-        car = Racer.Selected.CurrentCar;
-        currentTuning = car.Tuning;
-        // The preview works on a clone so that hovering never changes the owned car's tuning.
-        upgradedTuning = currentTuning.Clone();
-        if (b.Level < 3)
-        {
-            upgradedTuning.ApplyUpgrade (b.NextUpgrade);
         }
         CarStats.Load (car, currentTuning);
         CarPreviewImage.ExpectedPaintJob = car.PaintJob;

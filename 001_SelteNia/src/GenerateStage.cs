@@ -383,8 +383,9 @@ public class GenerateStage : MonoBehaviour
         // Regenerate the default track
         Track.Data.ClearAll();
         Track.Load(forceLoad: true);
-        // The track is built from the planned seed, which RandomizeStage then records in the stage.
-        Gen.TrackSeed = Campaign.Current.Plan.StageSeeds[stage.Index];
+        // The stage is new here, so this is its default seed. The planned seed is only set later,
+        // by RandomizeStage.
+        Gen.TrackSeed = stage.Seed;
         // The parameters are copied so that the width and length changes do not alter the shared
         // plan asset.
         Gen.Params = Instantiate(Campaign.Current.Plan.GenParamsFor(week, stageNum));

@@ -87,7 +87,7 @@ public class CampaignTests : GameTest
             var data = new TrackData();
             JsonUtility.FromJsonOverwrite(FileUtils.ReadTextZipped(Campaign.StageFile(stage, "track")), data);
             Assert.True(File.Exists(Campaign.StageFile(stage, "jpg")));
-            Assert.Equal((c.Plan.StageSeeds[stage.Index], c.Plan.StageSeeds[stage.Index], stage.TrackName), (seeds[n], stage.Seed, data.Title));
+            Assert.Equal((c.Plan.StageSeeds[stage.Index], stage.TrackName), (stage.Seed, data.Title));
             Assert.StartsWith(c.Plan.StageTemplates[stage.Index], data.TrackGenerationTemplate);
             int laps = Mathf.Max(1, Mathf.CeilToInt(c.Plan.StageLengthMeters[stage.Index] / (float)data.Path.LengthMeters));
             Assert.Equal(data.Path.IsClosed ? laps : 1, stage.Laps);
@@ -99,6 +99,20 @@ public class CampaignTests : GameTest
         var card = Add<CampaignTrackCard>("Card", s.Root, typeof(ButtonWithSelectCallback));
         (card.CardTextPrefab, card.GeneratingIconRotator) = (Add<CardTextLine>("Line", s.Prefabs), Add<ConstantRotator>("Spinner", card));
         Host.Frame();
+
+        // The card's Regenerate draws a new road for the stage, which still follows its plan.
+        CampaignStage first = c.GetStage(1, 1);
+        TrackData Saved(CampaignStage st) => JsonUtility.FromJson<TrackData>(FileUtils.ReadTextZipped(Campaign.StageFile(st, "track")));
+        List<Vector2> road = Saved(first).Path.FullPoints;
+        card.Load(first);
+        card.RegenerateButton.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => Campaign.StageExists(1, 1) && c.GetStage(1, 1) != first, 20000));
+        Host.RunFrames(10);
+        CampaignStage again = c.GetStage(1, 1);
+        Assert.NotEqual(road, Saved(again).Path.FullPoints);
+        Assert.StartsWith(c.Plan.StageTemplates[again.Index], Saved(again).TrackGenerationTemplate);
+        Assert.Equal(c.Plan.StageSeeds[again.Index], again.Seed);
+
         CampaignStage special = c.GetStage(1, 5);
         card.Load(special);
         int cash = c.Racers[0].UsableCash - special.CurrentFeeFor(c.Racers[0]);
@@ -218,8 +232,11 @@ public class CampaignTests : GameTest
 
         CarTuning tuning = ann.CurrentCar.Tuning;
         s.Upgrade.Load(tuning.Turbo, ann);
+        // The cursor is hidden, as after a race: the buy button is selected as the menu opens.
+        Cursor.visible = false;
         s.Upgrade.GetComponent<Button>().onClick.Invoke();
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Car Upgrade Menu", 10));
+        Assert.Equal(s.UpgradeMenu.BuyButton.gameObject, EventSystem.current.currentSelectedGameObject);
         int cash = ann.UsableCash - ProgressionLock.GetUpgradeCost(0, ann.CurrentCar.Car);
         s.UpgradeMenu.UpgradeButton.onClick.Invoke();
         Assert.Equal((1, cash, 1, true), (tuning.Turbo, ann.UsableCash, s.Upgrade.Level, ann.GetResult(1, 1).CarUpgradePerformed));
