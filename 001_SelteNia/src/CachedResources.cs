@@ -1026,8 +1026,7 @@ public class CachedResources : MonoBehaviour
     }
 
     /// <summary>
-    /// Custom PNGs are loaded by a coroutine that is started but not awaited. paintJobsLoaded can
-    /// therefore become true before those textures are added.
+    /// Custom PNGs are awaited too, so paintJobsLoaded is only set once their textures are added.
     /// </summary>
     private IEnumerator LoadPaintJob(string pj)
     {
@@ -1061,7 +1060,7 @@ public class CachedResources : MonoBehaviour
             var fname = $"{pj}.png";
             var url = Path.Combine(CustomPaintJobsDir, fname);
             if (File.Exists(url))
-                StartCoroutine(LoadPaintJobAsync(pj, url));
+                yield return LoadPaintJobAsync(pj, url);
             else
                 Debug.LogWarningFormat("Cannot load paint job texture: {0}: {1}", pj, url);
         }

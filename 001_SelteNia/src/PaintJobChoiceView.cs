@@ -57,12 +57,15 @@ public class PaintJobChoiceView : MonoBehaviour
     }
 
     /// <summary>
-    /// Rebuilds every button. Quick race uses the highest racer level, otherwise the selected
-    /// racer's level, never below 1.
+    /// Rebuilds every button once the cache has read the paint-job folder again. Quick race uses
+    /// the highest racer level, otherwise the selected racer's level, never below 1.
     /// </summary>
-    void Reload()
+    IEnumerator Reload(string selectedName)
     {
         reloadRequired = false;
+        CachedResources.ReloadCustomPaintJobs();
+        while (CachedResources.IsLoading)
+            yield return null;
         Cleanup();
         int numLevels = IsForQuickRace ? Progression.State.MaxRacerLevel : Racer.Selected.Level;
         numLevels = Mathf.Max(1, numLevels);
@@ -82,6 +85,7 @@ public class PaintJobChoiceView : MonoBehaviour
             // order. With numUnlocked 3, the first three non-custom entries are open.
             newButton.SetLocked((!isCustom) && !(unlockedIdx++ < numUnlocked));
         }
+        SetSelected(selectedName);
     }
 
     void Hide()
@@ -187,7 +191,7 @@ public class PaintJobChoiceView : MonoBehaviour
         // Rebuild only when flagged: on first show, after opening the folder or workshop, or after
         // losing focus.
         if (reloadRequired)
-            Reload();
+            StartCoroutine(Reload(selectedName));
         HideCanvas(LockCG);
         ShowCanvas(cg);
         SetSelected(selectedName);

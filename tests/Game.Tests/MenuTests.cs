@@ -109,6 +109,15 @@ public class MenuTests : GameTest
         Host.Frame();
         s.PaintJobs.NoPaintJobButton.onClick.Invoke();
         Assert.Null(Racer.Selected.QuickRaceCar.PaintJob.Texture[0]);
+
+        // A paint job put into the folder that the list opens is in the list the next time it shows.
+        s.PaintJobs.OpenFolderButton.onClick.Invoke();
+        File.WriteAllBytes(CachedResources.CustomPaintJobsDir + "Zigzag.png", new Texture2D(2, 2).EncodeToPNG());
+        s.Dashboard.PaintCarButton.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => s.PaintJobs.Container.Find("PaintJobPatternSelectButton_Zigzag") != null, 30));
+        Host.Frame();
+        Assert.Equal(4, s.PaintJobs.Container.childCount);
+        Assert.NotNull(s.PaintJobs.Container.Find("PaintJobPatternSelectButton_Zigzag").GetComponent<PaintJobPatternSelectButton>().PaintJobImage.sprite);
     }
 
     [Fact]
