@@ -105,7 +105,8 @@ public class RaceTracker : MonoBehaviour
         }
         UpdateRankings();
         CollectDriftometers();
-        CheckRaceEnd();
+        // Checked after this frame's finish handlers, so the results view has written every result.
+        Invoke(nameof(CheckRaceEnd), 0f);
     }
 
     void CheckRaceEnd()

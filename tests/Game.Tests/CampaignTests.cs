@@ -173,24 +173,35 @@ public class CampaignTests : GameTest
     }
 
     [Fact]
-    public void TheRaceStarterPicksTheCampaignRaceWhichRaisesTheRewardsFlagOnceEveryCarHasFinishedButNotWhenLeftEarlier()
+    public void TheRaceStarterPicksTheCampaignRaceWhichSettlesOnceEveryCarHasFinishedButNotWhenLeftEarlier()
     {
         StartCampaign();
-        GameObject race = Root("QuickRace");
-        Add<RaceTracker>("Race Tracker", race);
-        Add<RaceRankingsView>("Results", race);
-        race.SetActive(true);
-        // The race starter's choice, from the flag the stage card set (its launch needs the whole race scene).
+        CampaignState c = Campaign.Current;
+        Racer ann = c.Racers[0];
+        // The stage card's choice: a one-lap stage on the factory track, Ann's mission to finish in the bottom one.
+        CampaignStage stage = CampaignStage.Current = c.GetStage(1, 1);
+        FileUtils.WriteTextZipped(Campaign.StageFile(stage, "track"), JsonUtility.ToJson(CachedResources.LoadTrackData("Demo")));
+        stage.Laps = 1;
+        new Mission(Mission.Type.FINISH_XTH, ann).HitObjectTargetAmount = -1;
         GameRuntime.SetParam(Const.CareerRace, true);
-        var starter = race.AddComponent<RaceEnabler>();
-        starter.enabled = false;
-        typeof(RaceEnabler).GetMethod("PrepareMode", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(starter, null);
-        Assert.IsType<CampaignRace>(race.GetComponent<BaseRace>());
+        // The easiest difficulty, with a draw that brings no Director into the race.
+        c.DifficultyLevel = 0;
+        UnityEngine.Random.InitState(1);
+        SwitchScene("QuickRace");
+        // The race scene, with the HUD's mission progress bar.
+        Load("Race Scene", AddTrack, AddRaceObjects, (scene, p) => p.GetComponentInChildren<MissionTracker>(true).ProgressSlider = Add<FloatTogglerSlider>("Progress", p));
+        // The mission briefing is confirmed; then the countdown runs.
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<MissionBriefingPanel>()?.ConfirmButton.interactable == true));
+        Object.FindObjectOfType<MissionBriefingPanel>().ConfirmButton.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => Car.CarsInGame.All(car => !car.CarPhysics.ControlsLocked)));
+        Assert.IsType<CampaignRace>(Object.FindObjectOfType<BaseRace>());
 
         Msg.Trigger("msg.on_exit_campaign_race");
         Assert.False(GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished));
-        Msg.Trigger("msg.on_race_end_all_finish");
+        // Ann is the last car home: her place is written before the race is settled.
+        Lap(Car.CarsInGame.OrderBy(car => car.Racer == ann).ToList());
         Assert.True(GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished));
+        Assert.Equal((c.RacerCount, true), (ann.GetResult(stage).Position, ann.Mission.IsCompleted));
     }
 
     [Fact]
