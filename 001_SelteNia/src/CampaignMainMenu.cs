@@ -86,6 +86,7 @@
           }
           
           if (Campaign.Current.RacerCount == 0) {
+              Racer.Selected = null;
               SwitchToMenu("Add Racer Menu");
               
               if (!Progression.IsTutorialSeen(TutorialItemId.CAMPAIGN_RACER_SETUP)) {

@@ -10,6 +10,7 @@ public class RacerListMenu : BaseMenu {
 	public Button BeginSeasonButton;
 
 	protected override void OnSwitchedIn() {
+		Racer.Selected = null;
 		Refresh();
 	}
 

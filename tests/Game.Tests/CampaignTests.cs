@@ -11,6 +11,7 @@ public class CampaignTests : GameTest
     public void ANewCampaignIsSavedWithItsPlanListedLoadsBackEqualAndIsDeleted()
     {
         NewCampaignMenuPanel panel = NewCampaignPanel(1);
+        Racer.Selected = new Racer { Name = "Bob", IsHuman = true };
         // The toggler starts at NORMAL; one click makes it HARD.
         panel.DifficultyToggler.GetComponent<Button>().onClick.Invoke();
         panel.CampaignNameText.text = "Alpha";
@@ -25,6 +26,40 @@ public class CampaignTests : GameTest
         // The fifth day of each week is the boss stage, always with a mission.
         Assert.All(Enumerable.Range(1, 7), w => Assert.NotEqual(Mission.Type.NONE, c.Plan.StageMissions[CampaignStage.StageIndex(w, 5)]));
         Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "Campaign", 30));
+
+        // The Campaign scene asks for the first racer: a new one, whichever racer a quick race had selected before.
+        AddRacerMenu add = null;
+        Load("Campaign", (scene, p) =>
+        {
+            GameObject canvas = Canvas("Campaign Main Menu", scene);
+            Menu<CampaignMainMenu>("Campaign Main Menu", canvas);
+            add = Menu<AddRacerMenu>("Add Racer Menu", canvas);
+            add.UnselectedAvatar = Art("Unselected");
+            (add.RndNameButton, add.RndTeamButton) = (Add<RandomizeTextFieldButton>("Name", add, typeof(Button)), Add<RandomizeTextFieldButton>("Team", add, typeof(Button)));
+            (add.HumanTogglerButton, add.SkillSlider) = (Add<IntBoolTogglerButton>("Human", add, typeof(Button)), Add<FloatTogglerSlider>("Skill", add));
+            add.VoicePitchSlider = Add<VoicePitchSlider>("Voice", add);
+            Add<TextMeshProUGUI>("Label", add.RegisterButton);
+            var lineup = Menu<RacerListMenu>("Racer List Menu", canvas);
+            var row = lineup.RacerListItemPrefab = Add<RacerListItem>("Racer Row", p);
+            row.PlayerIcon = Add<PlayerIcon>("Player", row, typeof(WithTooltip));
+            (row.PlayerIcon.Tooltip, row.PlayerIcon.PlayerIcons, row.PlayerTooltip) = (row.PlayerIcon.GetComponent<WithTooltip>(), new Sprite[5], row.PlayerIcon.GetComponent<WithTooltip>());
+        });
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Add Racer Menu", 30));
+        Assert.Equal("REGISTER NEW RACER", add.MenuTitleText.text);
+        // With the lineup full, its Add Racer after an Edit of another racer asks for a new racer again.
+        for (int i = 0; i < Campaign.TargetRacerCount; i++)
+            c.AddRacer(new Racer { Name = "R" + i, IsHuman = i == 0, Avatar = "R" + i });
+        Msg.Trigger("msg.on_switch_menu", "Racer List Menu");
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Racer List Menu", 10));
+        Host.RunFrames(3);
+        Object.FindObjectsOfType<RacerListItem>().First(i => i.name == "RacerListItem_R3").EditBtn.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Add Racer Menu", 10));
+        Assert.Equal("EDIT RACER PROFILE", add.MenuTitleText.text);
+        Msg.Trigger("msg.on_menu_back");
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Racer List Menu", 10));
+        Msg.Trigger("msg.on_switch_menu", "Add Racer Menu");
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Add Racer Menu", 10));
+        Assert.Equal("REGISTER NEW RACER", add.MenuTitleText.text);
 
         CampaignState saved = Campaign.AvailableSaves.Single();
         Assert.NotSame(c, saved);
