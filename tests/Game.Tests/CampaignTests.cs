@@ -11,6 +11,7 @@ public class CampaignTests : GameTest
     public void ANewCampaignIsSavedWithItsPlanListedLoadsBackEqualAndIsDeleted()
     {
         NewCampaignMenuPanel panel = NewCampaignPanel(1);
+        Racer.Selected = new Racer { Name = "Bob", IsHuman = true };
         // The toggler starts at NORMAL; one click makes it HARD.
         panel.DifficultyToggler.GetComponent<Button>().onClick.Invoke();
         panel.CampaignNameText.text = "Alpha";
@@ -25,6 +26,40 @@ public class CampaignTests : GameTest
         // The fifth day of each week is the boss stage, always with a mission.
         Assert.All(Enumerable.Range(1, 7), w => Assert.NotEqual(Mission.Type.NONE, c.Plan.StageMissions[CampaignStage.StageIndex(w, 5)]));
         Assert.True(Host.RunUntil(() => SceneSwitch.CurrentScene == "Campaign", 30));
+
+        // The Campaign scene asks for the first racer: a new one, whichever racer a quick race had selected before.
+        AddRacerMenu add = null;
+        Load("Campaign", (scene, p) =>
+        {
+            GameObject canvas = Canvas("Campaign Main Menu", scene);
+            Menu<CampaignMainMenu>("Campaign Main Menu", canvas);
+            add = Menu<AddRacerMenu>("Add Racer Menu", canvas);
+            add.UnselectedAvatar = Art("Unselected");
+            (add.RndNameButton, add.RndTeamButton) = (Add<RandomizeTextFieldButton>("Name", add, typeof(Button)), Add<RandomizeTextFieldButton>("Team", add, typeof(Button)));
+            (add.HumanTogglerButton, add.SkillSlider) = (Add<IntBoolTogglerButton>("Human", add, typeof(Button)), Add<FloatTogglerSlider>("Skill", add));
+            add.VoicePitchSlider = Add<VoicePitchSlider>("Voice", add);
+            Add<TextMeshProUGUI>("Label", add.RegisterButton);
+            var lineup = Menu<RacerListMenu>("Racer List Menu", canvas);
+            var row = lineup.RacerListItemPrefab = Add<RacerListItem>("Racer Row", p);
+            row.PlayerIcon = Add<PlayerIcon>("Player", row, typeof(WithTooltip));
+            (row.PlayerIcon.Tooltip, row.PlayerIcon.PlayerIcons, row.PlayerTooltip) = (row.PlayerIcon.GetComponent<WithTooltip>(), new Sprite[5], row.PlayerIcon.GetComponent<WithTooltip>());
+        });
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Add Racer Menu", 30));
+        Assert.Equal("REGISTER NEW RACER", add.MenuTitleText.text);
+        // With the lineup full, its Add Racer after an Edit of another racer asks for a new racer again.
+        for (int i = 0; i < Campaign.TargetRacerCount; i++)
+            c.AddRacer(new Racer { Name = "R" + i, IsHuman = i == 0, Avatar = "R" + i });
+        Msg.Trigger("msg.on_switch_menu", "Racer List Menu");
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Racer List Menu", 10));
+        Host.RunFrames(3);
+        Object.FindObjectsOfType<RacerListItem>().First(i => i.name == "RacerListItem_R3").EditBtn.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Add Racer Menu", 10));
+        Assert.Equal("EDIT RACER PROFILE", add.MenuTitleText.text);
+        Msg.Trigger("msg.on_menu_back");
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Racer List Menu", 10));
+        Msg.Trigger("msg.on_switch_menu", "Add Racer Menu");
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Add Racer Menu", 10));
+        Assert.Equal("REGISTER NEW RACER", add.MenuTitleText.text);
 
         CampaignState saved = Campaign.AvailableSaves.Single();
         Assert.NotSame(c, saved);
@@ -87,7 +122,7 @@ public class CampaignTests : GameTest
             var data = new TrackData();
             JsonUtility.FromJsonOverwrite(FileUtils.ReadTextZipped(Campaign.StageFile(stage, "track")), data);
             Assert.True(File.Exists(Campaign.StageFile(stage, "jpg")));
-            Assert.Equal((c.Plan.StageSeeds[stage.Index], c.Plan.StageSeeds[stage.Index], stage.TrackName), (seeds[n], stage.Seed, data.Title));
+            Assert.Equal((c.Plan.StageSeeds[stage.Index], stage.TrackName), (stage.Seed, data.Title));
             Assert.StartsWith(c.Plan.StageTemplates[stage.Index], data.TrackGenerationTemplate);
             int laps = Mathf.Max(1, Mathf.CeilToInt(c.Plan.StageLengthMeters[stage.Index] / (float)data.Path.LengthMeters));
             Assert.Equal(data.Path.IsClosed ? laps : 1, stage.Laps);
@@ -100,6 +135,20 @@ public class CampaignTests : GameTest
         var card = Add<CampaignTrackCard>("Card", s.Root, typeof(ButtonWithSelectCallback));
         (card.CardTextPrefab, card.GeneratingIconRotator) = (Add<CardTextLine>("Line", s.Prefabs), Add<ConstantRotator>("Spinner", card));
         Host.Frame();
+
+        // The card's Regenerate draws a new road for the stage, which still follows its plan.
+        CampaignStage first = c.GetStage(1, 1);
+        TrackData Saved(CampaignStage st) => JsonUtility.FromJson<TrackData>(FileUtils.ReadTextZipped(Campaign.StageFile(st, "track")));
+        List<Vector2> road = Saved(first).Path.FullPoints;
+        card.Load(first);
+        card.RegenerateButton.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => Campaign.StageExists(1, 1) && c.GetStage(1, 1) != first, 20000));
+        Host.RunFrames(10);
+        CampaignStage again = c.GetStage(1, 1);
+        Assert.NotEqual(road, Saved(again).Path.FullPoints);
+        Assert.StartsWith(c.Plan.StageTemplates[again.Index], Saved(again).TrackGenerationTemplate);
+        Assert.Equal(c.Plan.StageSeeds[again.Index], again.Seed);
+
         CampaignStage special = c.GetStage(1, 5);
         special.Mode = RaceMode.RaceModeType.Race;
         card.Load(special);
@@ -188,24 +237,35 @@ public class CampaignTests : GameTest
     }
 
     [Fact]
-    public void TheRaceStarterPicksTheCampaignRaceWhichRaisesTheRewardsFlagOnceEveryCarHasFinishedButNotWhenLeftEarlier()
+    public void TheRaceStarterPicksTheCampaignRaceWhichSettlesOnceEveryCarHasFinishedButNotWhenLeftEarlier()
     {
         StartCampaign();
-        GameObject race = Root("QuickRace");
-        Add<RaceTracker>("Race Tracker", race);
-        Add<RaceRankingsView>("Results", race);
-        race.SetActive(true);
-        // The race starter's choice, from the flag the stage card set (its launch needs the whole race scene).
+        CampaignState c = Campaign.Current;
+        Racer ann = c.Racers[0];
+        // The stage card's choice: a one-lap stage on the factory track, Ann's mission to finish in the bottom one.
+        CampaignStage stage = CampaignStage.Current = c.GetStage(1, 1);
+        FileUtils.WriteTextZipped(Campaign.StageFile(stage, "track"), JsonUtility.ToJson(CachedResources.LoadTrackData("Demo")));
+        stage.Laps = 1;
+        new Mission(Mission.Type.FINISH_XTH, ann).HitObjectTargetAmount = -1;
         GameRuntime.SetParam(Const.CareerRace, true);
-        var starter = race.AddComponent<RaceEnabler>();
-        starter.enabled = false;
-        typeof(RaceEnabler).GetMethod("PrepareMode", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(starter, null);
-        Assert.IsType<CampaignRace>(race.GetComponent<BaseRace>());
+        // The easiest difficulty, with a draw that brings no Director into the race.
+        c.DifficultyLevel = 0;
+        UnityEngine.Random.InitState(1);
+        SwitchScene("QuickRace");
+        // The race scene, with the HUD's mission progress bar.
+        Load("Race Scene", AddTrack, AddRaceObjects, (scene, p) => p.GetComponentInChildren<MissionTracker>(true).ProgressSlider = Add<FloatTogglerSlider>("Progress", p));
+        // The mission briefing is confirmed; then the countdown runs.
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<MissionBriefingPanel>()?.ConfirmButton.interactable == true));
+        Object.FindObjectOfType<MissionBriefingPanel>().ConfirmButton.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => Car.CarsInGame.All(car => !car.CarPhysics.ControlsLocked)));
+        Assert.IsType<CampaignRace>(Object.FindObjectOfType<BaseRace>());
 
         Msg.Trigger("msg.on_exit_campaign_race");
         Assert.False(GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished));
-        Msg.Trigger("msg.on_race_end_all_finish");
+        // Ann is the last car home: her place is written before the race is settled.
+        Lap(Car.CarsInGame.OrderBy(car => car.Racer == ann).ToList());
         Assert.True(GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished));
+        Assert.Equal((c.RacerCount, true), (ann.GetResult(stage).Position, ann.Mission.IsCompleted));
     }
 
     [Fact]
@@ -247,8 +307,11 @@ public class CampaignTests : GameTest
 
         CarTuning tuning = ann.CurrentCar.Tuning;
         s.Upgrade.Load(tuning.Turbo, ann);
+        // The cursor is hidden, as after a race: the buy button is selected as the menu opens.
+        Cursor.visible = false;
         s.Upgrade.GetComponent<Button>().onClick.Invoke();
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Car Upgrade Menu", 10));
+        Assert.Equal(s.UpgradeMenu.BuyButton.gameObject, EventSystem.current.currentSelectedGameObject);
         int cash = ann.UsableCash - ProgressionLock.GetUpgradeCost(0, ann.CurrentCar.Car);
         s.UpgradeMenu.UpgradeButton.onClick.Invoke();
         Assert.Equal((1, cash, 1, true), (tuning.Turbo, ann.UsableCash, s.Upgrade.Level, ann.GetResult(1, 1).CarUpgradePerformed));
