@@ -165,6 +165,8 @@ public class CampaignTests : GameTest
         // The AI's own missions need weapons that this race scene leaves out.
         foreach (Racer r in c.Racers.Where(r => !r.IsHuman)) r.Mission = null;
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "QuickRace"));
+        // A draw that brings the Director in.
+        UnityEngine.Random.InitState(3);
         Load("Race Scene", AddTrack, AddRaceObjects, Firearm);
         Assert.True(Host.RunUntil(() => Object.FindObjectOfType<MissionBriefingPanel>()?.ConfirmButton.interactable == true));
         Object.FindObjectOfType<MissionBriefingPanel>().ConfirmButton.onClick.Invoke();
@@ -252,8 +254,7 @@ public class CampaignTests : GameTest
         c.DifficultyLevel = 0;
         UnityEngine.Random.InitState(1);
         SwitchScene("QuickRace");
-        // The race scene, with the HUD's mission progress bar.
-        Load("Race Scene", AddTrack, AddRaceObjects, (scene, p) => p.GetComponentInChildren<MissionTracker>(true).ProgressSlider = Add<FloatTogglerSlider>("Progress", p));
+        Load("Race Scene", AddTrack, AddRaceObjects);
         // The mission briefing is confirmed; then the countdown runs.
         Assert.True(Host.RunUntil(() => Object.FindObjectOfType<MissionBriefingPanel>()?.ConfirmButton.interactable == true));
         Object.FindObjectOfType<MissionBriefingPanel>().ConfirmButton.onClick.Invoke();
