@@ -109,6 +109,15 @@ public class MenuTests : GameTest
         Host.Frame();
         s.PaintJobs.NoPaintJobButton.onClick.Invoke();
         Assert.Null(Racer.Selected.QuickRaceCar.PaintJob.Texture[0]);
+
+        // A paint job put into the folder that the list opens is in the list the next time it shows.
+        s.PaintJobs.OpenFolderButton.onClick.Invoke();
+        File.WriteAllBytes(CachedResources.CustomPaintJobsDir + "Zigzag.png", new Texture2D(2, 2).EncodeToPNG());
+        s.Dashboard.PaintCarButton.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => s.PaintJobs.Container.Find("PaintJobPatternSelectButton_Zigzag") != null, 30));
+        Host.Frame();
+        Assert.Equal(4, s.PaintJobs.Container.childCount);
+        Assert.NotNull(s.PaintJobs.Container.Find("PaintJobPatternSelectButton_Zigzag").GetComponent<PaintJobPatternSelectButton>().PaintJobImage.sprite);
     }
 
     [Fact]
@@ -122,7 +131,7 @@ public class MenuTests : GameTest
         // A base car from the panel, then a name: a taken one is refused and asked again.
         Msg.Trigger("msg.on_ed_car_select_base_menu");
         Assert.Equal(4, panel.CarButtonContainer.childCount);
-        panel.CarButtonContainer.GetComponentsInChildren<CarSelectButton>().Single(b => b.name.EndsWith("_Hornet")).Btn.onClick.Invoke();
+        panel.CarButtonContainer.GetComponentsInChildren<CarSelectButton>().Single(b => b.name.EndsWith("_Mule")).Btn.onClick.Invoke();
         var dialog = DialogInput.Instance;
         Assert.True(dialog.IsVisible && dialog.InputField.text.Length > 0);
         dialog.InputField.text = "Viper";
@@ -145,7 +154,7 @@ public class MenuTests : GameTest
         Boot();
         CarSO found = Assert.Single(CachedResources.CustomCars);
         Assert.Equal(("Homebrew", car.CarId), (found.Model, found.GraphicsType));
-        Assert.Equal(CachedResources.GetCar("factory-hornet").MaxSpeedKMH, found.MaxSpeedKMH);
+        Assert.Equal(CachedResources.GetCar("factory-mule").MaxSpeedKMH, found.MaxSpeedKMH);
     }
 
     [Fact]
@@ -272,7 +281,7 @@ public class MenuTests : GameTest
             top.PlayerTexts = top.PlayerIcons.Select(p => (TMP_Text)p.AddComponent<TextMeshProUGUI>()).ToArray();
 
             var dash = s.Dashboard = Menu<QuickRaceDashboardMenu>("Quick Race Dashboard Menu", canvas);
-            (dash.TopBar, dash.CarStats, dash.CarUpgrades) = (top, Add<CarStatsContainer>("Stats", dash), Add<CarUpgradesContainer>("Upgrades", dash));
+            (dash.TopBar, dash.CarStats, dash.CarUpgrades) = (top, CarStats(dash), Add<CarUpgradesContainer>("Upgrades", dash));
             dash.CarStats.IsForQuickRace = true;
             dash.CarUpgrades.Buttons = Enumerable.Range(0, 5).Select(i => Add<CarUpgradeButton>("Upgrade", dash.CarUpgrades, typeof(Button))).ToArray();
             (dash.CarPreviewImage, dash.CarPaintMenu) = (Add<CarPreviewImage>("Preview", dash), Add<CarPaintMenu>("Paint", dash));

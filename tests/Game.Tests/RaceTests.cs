@@ -34,7 +34,9 @@ public class RaceTests : GameTest
 
         var order = Car.CarsInGame.OrderBy(c => c.IsAI).ToList();
         Lap(order);
+        // The race's laps, written under one name, reach the HUD and the checkpoints under others.
         Assert.All(order, c => Assert.Equal(2, c.Checkpoints.CurrentLap));
+        Assert.EndsWith(" / 2", Player.Driftometer.LapNumberText.text);
         Lap(order);
 
         Assert.Equal(new[] { "msg.on_race_start", "msg.on_race_end", "msg.on_race_end_all_finish" }, events);
@@ -179,7 +181,9 @@ public class RaceTests : GameTest
     [Fact]
     public void ACancelledCountdownNeverUnlocksTheControls()
     {
-        var timer = Add<RaceCountdownTimer>("Countdown", null);
+        GameObject scene = Root("Race");
+        var timer = Add<RaceCountdownTimer>("Countdown", scene);
+        scene.SetActive(true);
         int done = 0;
         timer.StartCountdown(3, () => done++);
         Host.RunFrames(60);
