@@ -288,6 +288,17 @@ public class EditorTests : GameTest
     }
 
     [Fact]
+    public void WithoutSteamTheNoticeShowsAtOnceAndAnUploadIsRefused()
+    {
+        Environment.SetEnvironmentVariable("STEAM_RUNNING", "0");
+        OpenEditor();
+        (NoSteamButton notice, GameObject steamless) = SteamTests.Notices();
+        Assert.Equal((1f, true), (notice.GetComponent<CanvasGroup>().alpha, steamless != null));
+        Tool("file", "FileUploadAction");
+        Assert.Equal("There is no connection to Steam. Cannot share the track!", DialogInput.Instance.HeaderText.text);
+    }
+
+    [Fact]
     public void TestDriveSwitchesFromEditingToDrivingAndBack()
     {
         OpenEditor();

@@ -35,6 +35,7 @@ public abstract class GameTest : IDisposable
         DataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+        Environment.SetEnvironmentVariable("STEAM_RUNNING", null);
         NewProcess();
         Application.logMessageReceived += OnLog;
     }

@@ -87,6 +87,16 @@ public class RaceTests : GameTest
         for (int i = 0; i < GameRuntime.GetInt(Const.NumberOfLaps); i++) Lap(Car.CarsInGame.ToList());
         Assert.True(allFinished);
         Assert.All(Car.CarsInGame, c => Assert.True(c.Checkpoints.IsFinished));
+
+        // The restart button reloads the scene, which generates a track with its objects again.
+        GameObject pause = Root("Pause Menu");
+        var restart = Add<RaceRestartButton>("Restart", pause, typeof(Button));
+        pause.SetActive(true);
+        Host.Frame();
+        Click(restart);
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<BaseRace>() == null));
+        Race();
+        Assert.True(Track.Current.Data.Path.NumSegments > 3 && Object.FindObjectsOfType<EditableObject>().Length > 0);
     }
 
     [Fact]

@@ -294,10 +294,10 @@ public static class Scenes
 
     static Transform assets;
 
-    /// A placeable object's prefab, as the game's Resources hold it: an asset, kept across scene loads.
+    /// A placeable object's prefab, as the game's Resources hold it.
     public static GameObject ObjectPrefab(string name)
     {
-        if (assets == null) Object.DontDestroyOnLoad((assets = Root("Resources").transform).gameObject);
+        if (assets == null) assets = Root("Resources").transform;
         GameObject prefab = Obj(name, assets, typeof(BoxCollider), typeof(SphereCollider), typeof(EditableObject));
         Host.AddPrefab("Prefabs/Objects/" + name, prefab);
         return prefab;

@@ -50,6 +50,13 @@ public class SteamTests : GameTest
         Assert.True(Host.RunUntil(() => SteamStat("STAT_NUM_PEOPLE_HIT") == 2, 900));
         Assert.Equal((250, 3), (SteamStat("STAT_CASH_EARNED"), SteamStat("STAT_LEVEL_REACHED")));
 
+        // Cash earned just before a race reaches the stat: the race scene's own Steam object leaves for the kept one.
+        Msg.Trigger("msg.on_increment_stat", "STAT_CASH_EARNED", 400);
+        Host.RunFrames(60);
+        SwitchScene("QuickRace");
+        new GameObject("Steam Stats").AddComponent<SteamStats>();
+        Assert.True(Host.RunUntil(() => SteamStat("STAT_CASH_EARNED") == 650, 900));
+
         // An achievement unlocks once.
         SteamStats.UnlockAchievement("ACH_COSMOS");
         SteamUserStats.GetAchievementAndUnlockTime("ACH_COSMOS", out bool achieved, out uint at);
@@ -189,7 +196,7 @@ public class SteamTests : GameTest
     }
 
     /// The no-Steam notice and an object that only shows without Steam, in a menu.
-    static (NoSteamButton, GameObject) Notices()
+    internal static (NoSteamButton, GameObject) Notices()
     {
         GameObject scene = Root("Menu Scene");
         var notice = Add<NoSteamButton>("No Steam", scene, typeof(CanvasGroup), typeof(Button));

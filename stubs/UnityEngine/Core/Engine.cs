@@ -117,6 +117,9 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object obj, float t) => destroyQueue.Add((obj, Time.time + t));
 
+        static bool DestroyDue(Component c) => destroyQueue.Any(d => d.time <= Time.time
+            && (d.obj == c || d.obj is GameObject g && c.transform.IsChildOf(g.transform)));
+
         internal static void DestroyNow(Object obj)
         {
             if (obj.destroyed) return;
@@ -178,7 +181,8 @@ namespace UnityEngine
         {
             Time.BeginFrame(dt);
             foreach (Action a in frameStartHooks.ToArray()) a();
-            foreach (Component c in ActiveBehaviours()) if (!c.started) { c.started = true; Call(c, "Start"); }
+            // A behaviour destroyed before its first frame (in its Awake, say) never starts, so it never updates either.
+            foreach (Component c in ActiveBehaviours()) if (!c.started && !DestroyDue(c)) { c.started = true; Call(c, "Start"); }
             fixedAccumulator += Time.deltaTime;
             int steps = 0;
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0 && steps < 10)

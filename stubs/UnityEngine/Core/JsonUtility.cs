@@ -30,7 +30,7 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return null;
             if (typeof(Object).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type))
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            object target = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Activator.CreateInstance(type, true);
+            object target = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : NewOf(type);
             using JsonDocument doc = Parse(json);
             return ReadInto(doc.RootElement, target);
         }

@@ -55,7 +55,12 @@ namespace UnityEngine
         internal static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         static readonly Dictionary<string, Object> prefabs = new Dictionary<string, Object>();
-        internal static void AddPrefab(string path, Object prefab) => prefabs[path.Replace('\\', '/')] = prefab;
+        // An asset outlives scene loads: the prefab's hierarchy is kept.
+        internal static void AddPrefab(string path, Object prefab)
+        {
+            prefabs[path.Replace('\\', '/')] = prefab;
+            if (prefab is GameObject go) go.transform.root.gameObject.keptOnLoad = true;
+        }
         internal static void ClearPrefabs() => prefabs.Clear();
 
         static IEnumerable<string> FilesFor(string path)
