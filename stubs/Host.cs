@@ -61,10 +61,12 @@ public static class Host
     public static void Trigger(Collider trigger, Collider other, string message = "OnTriggerEnter") =>
         trigger.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
 
-    /// Another player's score on a Steam leaderboard, as Steam's servers would hold it (lower is better on lap-time boards).
-    public static void AddLeaderboardScore(string leaderboard, string player, int score, bool lowerIsBetter = true) =>
+    /// Another player's score on a Steam leaderboard, as Steam's servers would hold it (lower is better on lap-time boards),
+    /// with the file that player attached to it (a ghost), if any.
+    public static void AddLeaderboardScore(string leaderboard, string player, int score, bool lowerIsBetter = true, byte[] attachedFile = null) =>
         Steamworks.SteamUserStats.AddOtherScore(leaderboard, lowerIsBetter ? Steamworks.ELeaderboardSortMethod.k_ELeaderboardSortMethodAscending
-            : Steamworks.ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, Steamworks.SteamFriends.OtherPlayer(player), score);
+            : Steamworks.ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, Steamworks.SteamFriends.OtherPlayer(player), score,
+            attachedFile == null ? Steamworks.UGCHandle_t.Invalid : Steamworks.SteamRemoteStorage.Share(player + ".ghost", attachedFile));
 
     /// A prefab that the game loads by its Resources path (prefabs are engine data): Resources.Load gives it. Keep it under
     /// an inactive root so that it stays out of the frame loop while its copies run.

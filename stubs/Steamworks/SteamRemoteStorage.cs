@@ -32,6 +32,13 @@ namespace Steamworks
             return SteamDispatch.Call(result);
         }
 
+        // A file that another user shared.
+        internal static UGCHandle_t Share(string name, byte[] data)
+        {
+            shared[++lastHandle] = (name, data);
+            return new UGCHandle_t(lastHandle);
+        }
+
         public static SteamAPICall_t UGCDownload(UGCHandle_t hContent, uint unPriority)
         {
             var result = new RemoteStorageDownloadUGCResult_t { m_eResult = EResult.k_EResultFileNotFound, m_hFile = hContent, m_pchFileName = "" };

@@ -203,12 +203,12 @@ namespace Steamworks
 
         // Another player's score on a board, as Steam's servers would hold it (for the host to set up); the board is
         // created when no one has asked for it yet.
-        internal static void AddOtherScore(string name, ELeaderboardSortMethod sort, CSteamID user, int score)
+        internal static void AddOtherScore(string name, ELeaderboardSortMethod sort, CSteamID user, int score, UGCHandle_t ugc)
         {
             Board board = boards.Find(b => b.name == name);
             if (board == null) boards.Add(board = new Board { name = name, sort = sort });
             board.entries.RemoveAll(e => e.m_steamIDUser == user);
-            board.entries.Add(new LeaderboardEntry_t { m_steamIDUser = user, m_nScore = score, m_hUGC = UGCHandle_t.Invalid });
+            board.entries.Add(new LeaderboardEntry_t { m_steamIDUser = user, m_nScore = score, m_hUGC = ugc });
             Rank(board);
         }
 

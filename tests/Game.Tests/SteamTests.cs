@@ -89,7 +89,10 @@ public class SteamTests : GameTest
         TrackData track = CachedResources.LoadTrackData("Area 51");
         CarSO car = CachedResources.GetFactoryOrWorkshopCarByModel("Hornet");
         string board = SteamLeaderboards.TrackLeaderboardName(track, car);
-        Host.AddLeaderboardScore(board, "Ann", 61000);
+        var ghost = new GhostData(track.Title, car.Id, "Ann") { Time = 61f };
+        ghost.Positions.AddRange(Enumerable.Range(0, 600).Select(i => new Vector2(i, 0)));
+        ghost.Rotations.AddRange(Enumerable.Repeat(Quaternion.identity, 600));
+        Host.AddLeaderboardScore(board, "Ann", 61000, attachedFile: JsonUtility.ToJson(ghost).Zip());
         Host.AddLeaderboardScore(board, "Bob", 65000);
 
         // The race results open the track's board.
@@ -116,6 +119,18 @@ public class SteamTests : GameTest
         toggle.GetComponent<Button>().onClick.Invoke();
         Assert.Equal(1, ConfigurationState.LeaderboardType);
         Assert.True(Host.RunUntil(() => Rows(menu.ContentMain).SequenceEqual(new[] { "2 Player 63.20s" }), 120));
+
+        // Back to all players: racing Ann's row is a time attack against her downloaded ghost, which drives her lap.
+        toggle.GetComponent<Button>().onClick.Invoke();
+        Assert.True(Host.RunUntil(() => Rows(menu.ContentMain).SequenceEqual(ranked), 120));
+        menu.ContentMain.GetComponentsInChildren<LeaderboardEntryItem>().First().Button.onClick.Invoke();
+        DialogInput.Instance.BtnOk.onClick.Invoke();
+        Race();
+        CarGhostRecorder recorder = Car.PlayerCars.Single().Checkpoints.Ghost;
+        Assert.True(Host.RunUntil(() => recorder.BestGhost?.GhostName == "Ann", 600));
+        Lap(Car.PlayerCars);
+        Host.RunFrames(30);
+        Assert.Contains((Vector2)recorder.CarGhost.transform.position, ghost.Positions);
     }
 
     [Fact]
