@@ -295,6 +295,10 @@ public static class Scenes
         (line.BoxCollider, line.FlagImage, line.PossibleSprites, road.StartPlacePrefab) = (line.GetComponent<BoxCollider>(), line.GetComponent<SpriteRenderer>(), new Sprite[1], line.gameObject);
         var checkpoint = road.CheckpointPrefab = Add<TrackCheckpoint>("Checkpoint", prefabs, typeof(CapsuleCollider));
         (checkpoint.Col, road.TrackColliderPiecePrefab) = (checkpoint.GetComponent<CapsuleCollider>(), Add<TrackColliderPiece>("Collider Piece", prefabs, typeof(BoxCollider)));
+        // The queries find the road by its pieces' tag and layer (trigger boxes), the checkpoints and the line by their layer and tag.
+        (road.TrackColliderPiecePrefab.tag, road.TrackColliderPiecePrefab.gameObject.layer) = ("Racetrack", LayerMask.NameToLayer("Track"));
+        (checkpoint.gameObject.layer, line.gameObject.layer, line.tag) = (LayerMask.NameToLayer("Checkpoint"), LayerMask.NameToLayer("Checkpoint"), "Finish");
+        road.TrackColliderPiecePrefab.GetComponent<BoxCollider>().isTrigger = true;
         (road.WeaponZonePrefab = Add<WeaponZone>("Weapon Zone", prefabs, typeof(SpriteRenderer), typeof(BoxCollider))).StateSprites = new Sprite[2];
         var gen = track.GetComponent<GenerateTrack>();
         (gen.roadCr, gen.pc, gen.objectEditor) = (road, track.pc, objects);

@@ -40,6 +40,7 @@ public class TrackTests : GameTest
         Assert.Same(track.Data.Path, track.pc.path);
         Assert.Equal((11, "Default"), (track.Data.Seed, track.Data.TrackGenerationTemplate));
         Assert.NotEmpty(objects.Objects);
+        AssertSceneryBesideTheRoad();
 
         Assert.Equal(first, Generate("Default", 11));
         Assert.NotEqual(first, Generate("Default", 12));
@@ -58,6 +59,19 @@ public class TrackTests : GameTest
         Assert.True(track.rc.StartPlace.GetComponent<StartFinish>().IsStartForOpenTrack);
         Assert.True(track.rc.FinishPlace.activeSelf);
         Assert.True(Vector2.Distance(track.rc.FinishPlace.transform.position, path[path.NumPoints - 1]) < 30f);
+        AssertSceneryBesideTheRoad();
+    }
+
+    /// No wall or building stands on the road; forests (and rocks off tarmac) stand beside it, off the road.
+    void AssertSceneryBesideTheRoad()
+    {
+        var placed = objects.Objects.Where(o => o != null).ToList();
+        var points = track.Data.Path.CalculateEvenlySpacedPoints(0.5f, 1f);
+        float OffRoad(GameObject o) => points.Min(q => Vector2.Distance(o.transform.position, q)) - track.rc.RoadWidth / 2f;
+        string[] blocks = { "Wall", "Building", "Vault", "Silo", "Solar" }, scenery = { "Forest01", "Rock" };
+        Assert.All(placed.Where(o => blocks.Any(o.name.Contains)), o => Assert.True(OffRoad(o) > 0f, o.name));
+        foreach (string s in track.Data.GroundSurface == TrackData.Surface.Tarmac ? scenery.Take(1) : scenery)
+            Assert.Contains(placed, o => o.name.StartsWith(s) && OffRoad(o) > 0f && OffRoad(o) < gen.Params.ForestMaxDistToTrack);
     }
 
     [Fact]

@@ -142,6 +142,7 @@ namespace UnityEngine
             if (c.enableCalled) { c.enableCalled = false; Call(c, "OnDisable"); }
             if (c.awoken && c is MonoBehaviour) Call(c, "OnDestroy");
             c.destroyed = true;
+            if (c is Collider collider) Physics.Changed(collider);
             foreach (Coroutine co in coroutines.ToArray()) if (co.owner == c) co.Stop();
             invokes.RemoveAll(i => i.target == c);
         }

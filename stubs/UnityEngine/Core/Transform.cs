@@ -14,6 +14,23 @@ namespace UnityEngine
         Vector3 localScl = Vector3.one;
 
         public bool hasChanged { get; set; } = true;
+        // Every change of a local pose or of a parent is counted; a transform keeps the count at its last one, so that
+        // what follows the world pose (a collider's bounds) knows when to work it out again. The physics queries' index
+        // notes the changed transforms once it is in use.
+        internal static int changes;
+        internal static HashSet<Transform> changed;
+        internal int changedAt;
+        void Changed()
+        {
+            hasChanged = true;
+            changedAt = ++changes;
+            changed?.Add(this);
+        }
+        internal bool ChangedAfter(int count)
+        {
+            for (Transform t = this; t != null; t = t.parentValue) if (t.changedAt > count) return true;
+            return false;
+        }
 
         internal void CopyFrom(Transform other)
         {
@@ -45,7 +62,7 @@ namespace UnityEngine
                 Vector3 ps = p != null ? p.lossyScale : Vector3.one;
                 localScl = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
             }
-            hasChanged = true;
+            Changed();
             bool nowActive = gameObject.activeInHierarchy;
             if (wasActive != nowActive) Engine.ActivationChanged(gameObject, nowActive);
         }
@@ -74,9 +91,9 @@ namespace UnityEngine
         }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentValue) if (t == p) return true; return false; }
 
-        public Vector3 localPosition { get => localPos; set { localPos = value; hasChanged = true; } }
-        public Quaternion localRotation { get => localRot; set { localRot = value; hasChanged = true; } }
-        public Vector3 localScale { get => localScl; set { localScl = value; hasChanged = true; } }
+        public Vector3 localPosition { get => localPos; set { localPos = value; Changed(); } }
+        public Quaternion localRotation { get => localRot; set { localRot = value; Changed(); } }
+        public Vector3 localScale { get => localScl; set { localScl = value; Changed(); } }
         public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
