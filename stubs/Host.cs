@@ -68,6 +68,9 @@ public static class Host
             : Steamworks.ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, Steamworks.SteamFriends.OtherPlayer(player), score,
             attachedFile == null ? Steamworks.UGCHandle_t.Invalid : Steamworks.SteamRemoteStorage.Share(player + ".ghost", attachedFile));
 
+    /// The screenshots that the game asked Steam to take since the reset (Steam's overlay would take them).
+    public static int SteamScreenshots => Steamworks.SteamScreenshots.triggered;
+
     /// A prefab that the game loads by its Resources path (prefabs are engine data): Resources.Load gives it. Keep it under
     /// an inactive root so that it stays out of the frame loop while its copies run.
     public static void AddPrefab(string resourcesPath, GameObject prefab) => Resources.AddPrefab(resourcesPath, prefab);

@@ -1,7 +1,7 @@
 // Stand-in for Steamworks.NET's SteamUser, SteamFriends, SteamUtils and SteamScreenshots (the Steam client is not
 // available here): one local user named by GAME_USER (else "Player") with no friends and a plain 32x32 avatar, and the
-// other players that the host names; server time is the clock's Unix time; the overlay counts as on, and screenshots
-// have no effect.
+// other players that the host names; server time is the clock's Unix time; the overlay counts as on, and a screenshot
+// asked for is only counted (the host reads the count).
 using System;
 using System.Collections.Generic;
 
@@ -90,6 +90,10 @@ namespace Steamworks
 
     public static class SteamScreenshots
     {
-        public static void TriggerScreenshot() { }
+        internal static int triggered;
+
+        static SteamScreenshots() { Host.OnReset += () => triggered = 0; }
+
+        public static void TriggerScreenshot() => triggered++;
     }
 }

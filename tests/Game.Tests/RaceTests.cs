@@ -189,6 +189,39 @@ public class RaceTests : GameTest
     }
 
     [Fact]
+    public void PhotoModeFreezesTimeFreesTheCameraTakesASteamScreenshotAndEscapeResumesTheRace()
+    {
+        StartQuickRace();
+        Object.FindObjectOfType<InRace>().SendMessage("OnApplicationFocus", false);
+        Host.RunFrames(10);
+        Click(Object.FindObjectOfType<PausePanel>().GetComponentInChildren<MenuButton>());
+        CameraFollow cam = CameraFollow.P1Camera;
+        (Vector3 at, float size) = (cam.transform.position, cam.Cam.orthographicSize);
+        Host.PressKey(KeyCode.D);
+        Host.PressKey(KeyCode.E);
+        Host.RunFrames(30);
+        Host.ReleaseKey(KeyCode.D);
+        Host.ReleaseKey(KeyCode.E);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(cam.enabled);
+        Assert.True(Vector3.Distance(at, cam.transform.position) > 1f && cam.Cam.orthographicSize < size);
+
+        foreach (KeyCode key in new[] { KeyCode.Return, KeyCode.Escape })
+        {
+            Host.PressKey(key);
+            Host.Frame();
+            Host.ReleaseKey(key);
+            Host.Frame();
+        }
+        Assert.Equal(1, Host.SteamScreenshots);
+        Assert.True(cam.enabled);
+        Assert.True(Host.RunUntil(() => Time.timeScale >= ConfigurationState.TimeScale, 600));
+        Host.PressKey(KeyCode.W);
+        Host.RunFrames(60);
+        Assert.True(Player.CarPhysics.SpeedKMH > 10f, "speed " + Player.CarPhysics.SpeedKMH);
+    }
+
+    [Fact]
     public void ACancelledCountdownNeverUnlocksTheControls()
     {
         GameObject scene = Root("Race");

@@ -328,19 +328,21 @@ public static class Scenes
         foreach (string name in ObjectPrefabs) ObjectPrefab(name);
     }
 
-    /// The race scene's own objects: cameras and HUD, the countdown, the tracker, results, pause, exit and restart, and the
-    /// race starter.
+    /// The race scene's own objects: cameras (with photo mode) and HUD, the countdown, the tracker, results, pause (with its
+    /// photo mode button), the input categories' handler, exit and restart, and the race starter.
     public static void AddRaceObjects(GameObject scene, Transform prefabs)
     {
         Obj("Main Canvas", scene, typeof(Canvas)).tag = "MainCanvas";
         var cams = Add<RaceCameras>("Race Cameras", scene);
         Rect[] one = { new Rect(0, 0, 1, 1) }, two = { new Rect(0, 0, 0.5f, 1), new Rect(0.5f, 0, 0.5f, 1) };
         (cams.CameraRects1, cams.CanvasRects1, cams.CameraRects2, cams.CanvasRects2) = (one, one, two, two);
-        (cams.PlayerCameraPrefab, cams.PlayerCanvasPrefab) = (Add<CameraFollow>("Player Camera", prefabs, typeof(Camera)), Hud(prefabs));
+        (cams.PlayerCameraPrefab, cams.PlayerCanvasPrefab) = (Add<CameraFollow>("Player Camera", prefabs, typeof(Camera), typeof(CameraPhotoMode)), Hud(prefabs));
         Add<RaceCountdownTimer>("Countdown", scene);
         Add<RaceTracker>("Race Tracker", scene);
         Add<RaceRankingsView>("Results", scene).ItemPrefab = Add<RaceFinishedItem>("Result Row", prefabs);
-        Obj("Pause Panel", scene, typeof(CanvasGroup), typeof(PausePanel));
+        GameObject pause = Obj("Pause Panel", scene, typeof(CanvasGroup), typeof(PausePanel));
+        Add<MenuButton>("Photo Mode", pause, typeof(Button)).TriggerMessage = "msg.on_camera_photo_mode";
+        Add<GameInput.RewiredInputHandler>("Input", scene);
         Obj("Exit", scene, typeof(Button), typeof(RaceExitButton));
         Obj("Restart", scene, typeof(Button), typeof(RaceRestartButton));
         Add<InRace>("In Race", scene);
