@@ -123,15 +123,8 @@ public class MenuTests : GameTest
     [Fact]
     public void ANewCustomCarIsNamedSavedInTheDataFolderAndFoundByTheCache()
     {
-        Boot();
-        SwitchScene("CarEditor");
-        BaseCarPanel panel = LoadCarEditorScene();
-        Host.RunFrames(20);
-
         // A base car from the panel, then a name: a taken one is refused and asked again.
-        Msg.Trigger("msg.on_ed_car_select_base_menu");
-        Assert.Equal(4, panel.CarButtonContainer.childCount);
-        panel.CarButtonContainer.GetComponentsInChildren<CarSelectButton>().Single(b => b.name.EndsWith("_Mule")).Btn.onClick.Invoke();
+        Assert.Equal(4, PickBaseCar().CarButtonContainer.childCount);
         var dialog = DialogInput.Instance;
         Assert.True(dialog.IsVisible && dialog.InputField.text.Length > 0);
         dialog.InputField.text = "Viper";
@@ -155,6 +148,31 @@ public class MenuTests : GameTest
         CarSO found = Assert.Single(CachedResources.CustomCars);
         Assert.Equal(("Homebrew", car.CarId), (found.Model, found.GraphicsType));
         Assert.Equal(CachedResources.GetCar("factory-mule").MaxSpeedKMH, found.MaxSpeedKMH);
+    }
+
+    [Fact]
+    public void TheTestDriveDrivesACopyOfTheEditedCarAndItsEndBringsTheCarAndTheGarageCameraBack()
+    {
+        PickBaseCar();
+        DialogInput.Instance.BtnOk.onClick.Invoke();
+        CarEditor editor = CarEditor.Instance;
+        Msg.Trigger("msg.on_ed_car_max_speed", 321f);
+        var toggle = Add<MenuButton>("Test Drive", editor, typeof(Button));
+        toggle.TriggerMessage = "msg.on_ed_car_test_drive_toggle";
+        Host.Frame();
+
+        Click(toggle);
+        Car drive = Car.CarsInGame.Single(c => c != editor.Car);
+        Assert.False(editor.Car.gameObject.activeSelf);
+        Assert.Equal(321f, drive.CarSO.MaxSpeedKMH);
+        Host.PressKey(KeyCode.W);
+        Host.RunFrames(120);
+        Assert.True(drive.transform.position.y > 1f);
+
+        Click(toggle);
+        Assert.True(editor.Car.gameObject.activeSelf && !drive.gameObject.activeSelf);
+        Assert.True(editor.CamGarage.enabled && !editor.CamFollow.enabled);
+        Assert.Equal(new Vector3(-10, -5, -10), editor.CamGarage.transform.position);
     }
 
     [Fact]
@@ -320,14 +338,16 @@ public class MenuTests : GameTest
         return s;
     }
 
-    /// The CarEditor scene: resources with the car template, the track the car stands on, the HUD, the cameras, the editor
-    /// and its base car panel.
+    /// The CarEditor scene: resources with the car template, the track the car stands on, the main canvas, the HUD, the input
+    /// handler, the cameras, the editor and its base car panel.
     static BaseCarPanel LoadCarEditorScene()
     {
         BaseCarPanel panel = null;
         Load("CarEditor", AddTrack, (scene, prefabs) =>
         {
-            Obj("Player HUD", scene, typeof(PlayerCanvasChunk));
+            Obj("Main Canvas", scene, typeof(Canvas)).tag = "MainCanvas";
+            Hud(scene);
+            Obj("Rewired Input", scene, typeof(GameInput.RewiredInputHandler));
             var track = scene.GetComponentInChildren<Track>(true);
             var editor = Add<CarEditor>("Car Editor", scene);
             (editor.track, editor.roadCr, editor.pathCr, editor.objectEditor) = (track, track.rc, track.pc, track.GetComponentInChildren<ObjectsEditor>(true));
@@ -336,6 +356,18 @@ public class MenuTests : GameTest
             panel = Add<BaseCarPanel>("Base Car Panel", scene);
             panel.CarSelectButtonPrefab = Add<CarSelectButton>("Car Button", prefabs);
         });
+        return panel;
+    }
+
+    /// The car editor after the start, its base car panel open and the Mule picked: the name dialog asks.
+    static BaseCarPanel PickBaseCar()
+    {
+        Boot();
+        SwitchScene("CarEditor");
+        BaseCarPanel panel = LoadCarEditorScene();
+        Host.RunFrames(20);
+        Msg.Trigger("msg.on_ed_car_select_base_menu");
+        panel.CarButtonContainer.GetComponentsInChildren<CarSelectButton>().Single(b => b.name.EndsWith("_Mule")).Btn.onClick.Invoke();
         return panel;
     }
 
