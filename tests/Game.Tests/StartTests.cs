@@ -101,6 +101,41 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void TheCreditsScrollBackToTheMainMenuAndExitAsksThenFlushesTheSteamStatsAndQuits()
+    {
+        Boot();
+        (CreditsMenu credits, ExitToDesktopButton exit) = (null, null);
+        Load("Main Menu", (scene, prefabs) =>
+        {
+            GameObject canvas = Canvas("Main Menu", scene);
+            Menu("Main Menu", canvas);
+            credits = Menu<CreditsMenu>("Credits Menu", canvas);
+            exit = Add<ExitToDesktopButton>("Exit", canvas, typeof(Button));
+        });
+        Assert.True(Host.RunUntil(() => SteamStats.Instance.IsStatsReceived, 600));
+
+        Msg.Trigger("msg.on_switch_menu", "Credits Menu");
+        Host.RunFrames(100, 0.25f);
+        Assert.Equal(0.9f, Get<ScrollRect>(credits, "scroll").verticalNormalizedPosition, 0.01f);
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current.MenuName == "Main Menu", 600, 0.25f));
+
+        bool quit = false;
+        Application.quitting += () => quit = true;
+        Click(exit);
+        Assert.Equal("Are you sure you want to exit to Desktop?", DialogInput.Instance.HeaderText.text);
+        DialogInput.Instance.BtnCancel.onClick.Invoke();
+        Host.RunFrames(100);
+        Assert.False(quit || DialogInput.Instance.IsVisible);
+
+        Msg.Trigger("msg.on_increment_stat", "STAT_NUM_PEOPLE_HIT");
+        Click(exit);
+        DialogInput.Instance.BtnOk.onClick.Invoke();
+        Steamworks.SteamUserStats.GetStat("STAT_NUM_PEOPLE_HIT", out int hits);
+        Assert.Equal(1, hits);
+        Assert.True(Host.RunUntil(() => quit, 200));
+    }
+
+    [Fact]
     public void TheVersionCheckWithoutANetworkEndsOnItsErrorPath()
     {
         Boot();

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Application (the Unity engine is not available here): the data folder comes from GAME_DATA_DIR.
+// Stand-in for UnityEngine.Application (the Unity engine is not available here): the data folder comes from GAME_DATA_DIR;
+// Quit raises quitting (the process goes on).
 using System;
 using System.IO;
 
@@ -31,7 +32,8 @@ namespace UnityEngine
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
-        public static void Quit() { }
-        internal static void Reset() { targetFrameRate = -1; }
+        public static event Action quitting;
+        public static void Quit() => quitting?.Invoke();
+        internal static void Reset() { targetFrameRate = -1; quitting = null; }
     }
 }
