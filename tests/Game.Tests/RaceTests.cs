@@ -2,14 +2,15 @@
 public class RaceTests : GameTest
 {
     static Racer NewRacer(string name, bool human, CarSO car) =>
-        new Racer { Name = name, IsHuman = human, AiSkill = 0.5f, QuickRaceCar = new OwnedCar(car) };
+        new Racer { Name = name, IsHuman = human, AiSkill = 0.5f, QuickRaceCar = car == null ? null : new OwnedCar(car) };
 
-    /// The setup menu's saved quick race (one human, or two, and two AI, two laps) is loaded and its race started.
-    static void StartQuickRace(RaceMode.RaceModeType mode = RaceMode.RaceModeType.Race, bool twoHumans = false)
+    /// The setup menu's saved quick race (one human, with a car or on foot, or two, and two AI, two laps) is loaded and its
+    /// race started.
+    static void StartQuickRace(RaceMode.RaceModeType mode = RaceMode.RaceModeType.Race, bool twoHumans = false, bool onFoot = false)
     {
         Boot();
         var cars = CachedResources.AllFactoryCars;
-        NewQuickRace(new[] { NewRacer("Ann", true, cars[0]), NewRacer("Bob", false, cars[1]), NewRacer("Cid", false, cars[2]), NewRacer("Dee", true, cars[0]) }
+        NewQuickRace(new[] { NewRacer("Ann", true, onFoot ? null : cars[0]), NewRacer("Bob", false, cars[1]), NewRacer("Cid", false, cars[2]), NewRacer("Dee", true, cars[0]) }
             .Take(twoHumans ? 4 : 3).ToArray());
         (ConfigurationState.NumberOfLaps, ConfigurationState.RaceModeType) = (2, mode);
         QuickRace.Save();
@@ -125,6 +126,57 @@ public class RaceTests : GameTest
         Host.RunFrames(60);
         Assert.All(cars, c => Assert.True(Vector2.Angle(heading[c.Racer.PlayerNumber - 1], c.transform.up) > 10f));
         // Every player's race actions are bound: no missing-bindings warning came up.
+        Assert.False(DialogInput.Instance.IsVisible);
+    }
+
+    [Fact]
+    public void AHumanWithoutACarWalksBesideTheRoadPhotographsCarsForCashSpeedsTimeUpAndIsRunOver()
+    {
+        StartQuickRace(onFoot: true);
+        var ped = Object.FindObjectOfType<Pedestrian>();
+        Assert.Equal(("Ann", 2), (ped.Racer.Name, Car.CarsInGame.Count));
+        // She stands beside the road: off its width, near its side.
+        Vector3 start = ped.transform.position;
+        CurvePath path = Track.Current.Data.Path;
+        Assert.InRange(path.CalculateEvenlySpacedPoints(1f, 1f).Min(p => Vector2.Distance(p, start)) / path.ExpectedWidth, 0.5f, 1.6f);
+        Host.PressKey(KeyCode.W);
+        Host.RunFrames(60);
+        Host.ReleaseKey(KeyCode.W);
+        Host.RunFrames(2);
+        Assert.True(Vector3.Distance(start, ped.transform.position) > 0.5f);
+
+        // She stops far from the track, where no car is within 20: the photo pays nothing.
+        ped.Rigidbody.velocity = Vector3.zero;
+        ped.transform.position = Track.Current.rc.TrackBounds.max + new Vector3(100f, 100f, 0f);
+        void Photo()
+        {
+            Host.PressKey(KeyCode.T);
+            Host.Frame();
+            Host.ReleaseKey(KeyCode.T);
+            // A photo takes a second.
+            Host.RunFrames(90);
+        }
+        Photo();
+        Assert.Equal((1, 0), (ped.PhotosTaken, ped.PhotosCashBonus));
+        // A car standing 5 away: 1000 / 5, at 0.9 for the second photo.
+        Car car = Car.CarsInGame[0];
+        car.CarPhysics.ControlsLocked = true;
+        car.CarPhysics.RB.velocity = Vector3.zero;
+        car.MoveTo(ped.transform.position + new Vector3(5f, 0f, 0f), Quaternion.identity);
+        // The physics steps take it there.
+        Host.RunFrames(3);
+        Photo();
+        Assert.Equal((2, 180), (ped.PhotosTaken, ped.PhotosCashBonus));
+
+        Host.PressKey(KeyCode.LeftShift);
+        Host.RunFrames(60);
+        Assert.True(Time.timeScale > 3f, "time scale " + Time.timeScale);
+        Host.ReleaseKey(KeyCode.LeftShift);
+        Assert.True(Host.RunUntil(() => Time.timeScale == 1f, 120));
+
+        Host.Collide(ped.gameObject, Body(car), new Vector3(0f, 15f, 0f));
+        Assert.True(ped.Racer.IsDead && !ped.Observer.isAlive);
+        // Every binding of the on-foot controls is there: no missing-bindings warning came up.
         Assert.False(DialogInput.Instance.IsVisible);
     }
 

@@ -216,6 +216,20 @@ public static class Scenes
         return car;
     }
 
+    /// The pedestrian template: body, observer (its sounds, speech bubble and shadow) and input on the root; the camera
+    /// target, name and minimap icons below it.
+    public static Pedestrian PedestrianTemplate(Transform prefabs)
+    {
+        var root = Obj("Pedestrian", prefabs, typeof(Rigidbody), typeof(SphereCollider));
+        var (body, observer, ped) = (root.GetComponent<Rigidbody>(), root.AddComponent<Observer>(), root.AddComponent<Pedestrian>());
+        (observer.rbAlive, observer.CameraSounds, observer.ScreamSounds) = (body, new AudioClip[1], new AudioClip[1]);
+        (observer.SpeechBubble, observer.ObserverShadow) = (Add<CarSpeechBubble>("Speech Bubble", root), Add<WithShadow>("Shadow", root, typeof(SpriteRenderer)));
+        (ped.Rigidbody, ped.Observer, ped.Input, ped.CameraTarget) = (body, observer, AddTo<PedestrianInput>(root), Add<CameraTarget>("Camera Target", root));
+        (ped.CameraTarget.IsForACar, ped.CameraTarget.VelocityDistanceCurves) = (false, new[] { Flat(0f), Flat(0f), Flat(0f) });
+        Fill(observer);
+        return (Pedestrian)Fill(ped);
+    }
+
     static void Shadow(CarGraphics graphics) =>
         (graphics.CarShadow = Add<WithShadow>("Shadow", graphics, typeof(SpriteRenderer))).ManualInitialization = true;
 
@@ -266,6 +280,7 @@ public static class Scenes
         var res = Add<GameResources>("Game Resources", scene);
         (res.CarTemplatePrefab, res.Gearbox, res.GenParams) = (CarTemplate(prefabs), Gearbox(), Resources.LoadAll<TrackGenerationParamsSO>("TrackGeneration"));
         Shadow((res.CarGhostPrefab = Add<CarGhost>("Ghost", prefabs)).Graphics = Add<CarGraphics>("Graphics", res.CarGhostPrefab));
+        res.PedestrianTemplatePrefab = PedestrianTemplate(prefabs);
         res.EngineSounds = new[] { "Inline4", "V8" }.Select(n => Add<RealisticEngineSound>(n, prefabs)).ToArray();
         res.TurboSounds = new[] { Add<TurboCharger>("Turbo", prefabs) };
         GameObject group = ObjectPrefab("Group01");
@@ -328,10 +343,11 @@ public static class Scenes
         foreach (string name in ObjectPrefabs) ObjectPrefab(name);
     }
 
-    /// The race scene's own objects: cameras and HUD, the countdown, the tracker, results, pause, exit and restart, and the
-    /// race starter.
+    /// The race scene's own objects: the input handler, cameras and HUD, the countdown, the tracker, results, pause, exit and
+    /// restart, and the race starter.
     public static void AddRaceObjects(GameObject scene, Transform prefabs)
     {
+        Add<GameInput.RewiredInputHandler>("Input", scene);
         Obj("Main Canvas", scene, typeof(Canvas)).tag = "MainCanvas";
         var cams = Add<RaceCameras>("Race Cameras", scene);
         Rect[] one = { new Rect(0, 0, 1, 1) }, two = { new Rect(0, 0, 0.5f, 1), new Rect(0.5f, 0, 0.5f, 1) };
