@@ -351,12 +351,85 @@ public class CampaignTests : GameTest
         Assert.True(Campaign.AvailableSaves.Single().IsGameOver);
     }
 
+    [Fact]
+    public void AStageWalkedOnFootCountsThePhotosInItsRewardsAndTheMedicsBringBackAPlayerRunOver()
+    {
+        CampaignScene s = StartCampaign();
+        CampaignState c = Campaign.Current;
+        // Bo plays too, as player 2; the first stage is a one-lap stage on the factory track, its entry fee from $500.
+        Racer ann = c.Racers[0], bo = c.Racers[1];
+        (bo.IsHuman, bo.PlayerNumber) = (true, 2);
+        CampaignStage stage = c.GetStage(1, 1);
+        FileUtils.WriteTextZipped(Campaign.StageFile(stage, "track"), JsonUtility.ToJson(CachedResources.LoadTrackData("Demo")));
+        (stage.Exists, stage.Laps, stage.EntryFee) = (true, 1, 500);
+        // The dashboard: the standings, the week's stage cards, the player's profile and car.
+        CampaignScene WithDashboard(CampaignScene scene)
+        {
+            var dash = AddTo<CampaignDashboardMenu>(scene.Dashboard);
+            var row = (dash.RacerList = Add<SeasonRacerList>("Standings", dash)).SeasonWeekRacerListItemPrefab = Add<SeasonWeekRacerListItem>("Row", scene.Prefabs);
+            row.Stages = Enumerable.Range(1, 5).Select(i => (TMP_Text)Add<TextMeshProUGUI>("Stage " + i, row)).ToArray();
+            var card = (dash.StageList = Add<SeasonWeekRaceList>("Stages", dash)).CampaignTrackCardPrefab = Add<CampaignTrackCard>("Card", scene.Prefabs, typeof(ButtonWithSelectCallback));
+            (card.CardTextPrefab, card.GeneratingIconRotator, card.PosSprites) = (Add<CardTextLine>("Line", scene.Prefabs), Add<ConstantRotator>("Spinner", card), new Sprite[4]);
+            card.Button = card.GetComponent<ButtonWithSelectCallback>();
+            var box = dash.RacerProfileBox = Add<RacerProfileBox>("Profile", dash);
+            (box.MedalCountText, box.ResultChart) = (new TMP_Text[] { Add<TextMeshProUGUI>("Gold", box), Add<TextMeshProUGUI>("Silver", box), Add<TextMeshProUGUI>("Bronze", box) }, Add<InteractiveChart.Chart>("Chart", box));
+            var icon = box.PlayerIcon = Add<PlayerIcon>("Icon", box);
+            (icon.Tooltip, icon.PlayerIcons) = (AddTo<WithTooltip>(icon), new Sprite[5]);
+            (dash.CarStats, dash.CarPreviewImage, dash.CarUpgrades) = (CarStats(dash), Add<CarPreviewImage>("Preview", dash), Add<CarUpgradesContainer>("Upgrades", dash));
+            dash.CarUpgrades.Buttons = Enumerable.Range(0, 5).Select(i => Add<CarUpgradeButton>("Upgrade", dash.CarUpgrades, typeof(Button))).ToArray();
+            (dash.AdvanceButtonTooltip, _, _) = (AddTo<WithTooltip>(dash.AdvanceButton), AddTo<WithTooltip>(dash.CampaignNameText), AddTo<CampaignGarageButton>(dash.GarageButton));
+            scene.Root.SetActive(true);
+            return scene;
+        }
+        WithDashboard(s);
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Dashboard Menu", 60));
+        // The week's five cards come in and start.
+        Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<CampaignTrackCard>().Length == 5, 60));
+        Host.Frame();
+        (int cash, int fee) = (ann.UsableCash, stage.CurrentFeeFor(ann));
+
+        // The walk-on-foot button on the back of the stage's card takes the fee and starts the race with the players on foot.
+        Object.FindObjectsOfType<CampaignTrackCard>().Single(card => card.Stage.StageNumber == 1).WalkOnFootButton.onClick.Invoke();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "QuickRace"));
+        Assert.Equal(cash - fee, ann.UsableCash);
+        Load("Race Scene", AddTrack, AddRaceObjects);
+        Assert.True(Host.RunUntil(() => Car.CarsInGame.Count > 0 && Car.CarsInGame.All(car => !car.CarPhysics.ControlsLocked)));
+        Pedestrian[] peds = Object.FindObjectsOfType<Pedestrian>().OrderBy(p => p.PlayerNumber).ToArray();
+        Assert.Equal(new[] { ann, bo }, peds.Select(p => p.Racer));
+
+        // Ann, beside a car, photographs it; the car runs Bo over. The race runs to its end.
+        Car car = Car.CarsInGame[0];
+        peds[0].transform.position = car.transform.position + new Vector3(5f, 0f, 0f);
+        Host.PressKey(KeyCode.T);
+        Host.Frame();
+        Host.ReleaseKey(KeyCode.T);
+        Host.Collide(peds[1].gameObject, Body(car), new Vector3(0f, 15f, 0f));
+        Assert.True(bo.IsDead);
+        Lap(Car.CarsInGame);
+        Assert.True(Host.RunUntil(() => GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished), 600));
+        Click(Object.FindObjectOfType<RaceExitButton>());
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Campaign"));
+        HideLoadingScreen();
+
+        // Back in the Campaign scene Ann's rewards count her photos; on the dashboard the medics bring Bo back for their fee.
+        s = WithDashboard(CampaignSceneObjects());
+        Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Race Finished Menu", 60));
+        var rewards = s.RaceFinished.Container.GetComponentsInChildren<StageRewardItem>(true).Single(r => Get<TMP_Text>(r, "RacerName").text == "Ann");
+        Assert.Contains("Quality Photos Taken", rewards.GetComponentsInChildren<StageRewardItemEntry>(true).Select(e => Get<TMP_Text>(e, "WhatText").text));
+        (cash, fee) = (bo.UsableCash, bo.ResurrectionCost);
+        Msg.Trigger("msg.on_switch_menu", "Campaign Dashboard Menu");
+        Assert.True(Host.RunUntil(() => DialogInput.Instance.IsVisible, 120));
+        Assert.StartsWith("Racer Bo was brought back to life by field medics", DialogInput.Instance.HeaderText.text);
+        Assert.Equal((false, cash - fee), (bo.IsDead, bo.UsableCash));
+    }
+
     // ---- scene assembly: objects and fields as a scene or prefab holds them ----
 
     sealed class CampaignScene
     {
         public GameObject Root;
         public Transform Prefabs;
+        public SwitchableMenu Dashboard;
         public CampaignRaceFinishedMenu RaceFinished;
         public CampaignSeasonFinishedMenu SeasonFinished;
         public CarUpgradeMenu UpgradeMenu;
@@ -381,8 +454,7 @@ public class CampaignTests : GameTest
     }
 
     /// A new campaign of Ann (a car and some cash) and three AI racers, lineup chosen, introductions made, its
-    /// first stage generated (booting first if needed); then the Campaign scene, built inactive: its menus under the
-    /// menu switch.
+    /// first stage generated (booting first if needed); then the Campaign scene.
     static CampaignScene StartCampaign()
     {
         if (LoadingScreen.Instance == null)
@@ -401,12 +473,17 @@ public class CampaignTests : GameTest
         c.IsRacersSelected = c.IsLoreIntroductionMade = c.IsSeasonIntroductionMade = true;
         c.AddStage(new CampaignStage { WeekNumber = 1, StageNumber = 1 });
         Campaign.SaveState();
+        return CampaignSceneObjects();
+    }
 
+    /// The Campaign scene, built inactive: its menus under the menu switch.
+    static CampaignScene CampaignSceneObjects()
+    {
         var s = new CampaignScene { Root = SceneRoot("Campaign") };
         AddResources(s.Root, s.Prefabs = Prefabs(s.Root));
         GameObject canvas = Canvas("Campaign Main Menu", s.Root);
         Menu<CampaignMainMenu>("Campaign Main Menu", canvas);
-        SwitchableMenu dashboard = Menu("Campaign Dashboard Menu", canvas);
+        SwitchableMenu dashboard = s.Dashboard = Menu("Campaign Dashboard Menu", canvas);
         var lineup = Menu<RacerListMenu>("Racer List Menu", canvas);
         var icon = (lineup.RacerListItemPrefab = Add<RacerListItem>("Racer Row", s.Prefabs)).PlayerIcon = Add<PlayerIcon>("Icon", lineup.RacerListItemPrefab);
         (icon.Tooltip, icon.PlayerIcons) = (AddTo<WithTooltip>(icon), new Sprite[5]);
