@@ -4,19 +4,21 @@ public class RaceTests : GameTest
     static Racer NewRacer(string name, bool human, CarSO car) =>
         new Racer { Name = name, IsHuman = human, AiSkill = 0.5f, QuickRaceCar = new OwnedCar(car) };
 
-    /// The setup menu's saved quick race (one human, or two, and two AI, two laps) is loaded and its race started.
-    static void StartQuickRace(RaceMode.RaceModeType mode = RaceMode.RaceModeType.Race, bool twoHumans = false)
+    /// The setup menu's saved quick race (one human, or two, and two AI, two laps, at the difficulty) is loaded and its race
+    /// started, in the race scene with any further parts.
+    static void StartQuickRace(RaceMode.RaceModeType mode = RaceMode.RaceModeType.Race, bool twoHumans = false, float difficulty = 0.5f,
+        params Action<GameObject, Transform>[] more)
     {
         Boot();
         var cars = CachedResources.AllFactoryCars;
         NewQuickRace(new[] { NewRacer("Ann", true, cars[0]), NewRacer("Bob", false, cars[1]), NewRacer("Cid", false, cars[2]), NewRacer("Dee", true, cars[0]) }
             .Take(twoHumans ? 4 : 3).ToArray());
-        (ConfigurationState.NumberOfLaps, ConfigurationState.RaceModeType) = (2, mode);
+        (ConfigurationState.NumberOfLaps, ConfigurationState.RaceModeType, ConfigurationState.Difficulty) = (2, mode, difficulty);
         QuickRace.Save();
         QuickRace.Current = null;
         QuickRace.Load();
         SwitchScene("QuickRace");
-        Race();
+        Race(more);
     }
 
     static Car Player => Car.PlayerCars.Single();
@@ -150,6 +152,25 @@ public class RaceTests : GameTest
         Assert.True(Host.RunUntil(() => !health.Totalled, 600));
         Assert.Equal(Player.CarSO.MaxHealth, health.Health);
         Assert.True(Player.IsEngineRunning);
+    }
+
+    [Fact]
+    public void AtDifficultyOneTheNewsHelicopterComesArmedAndFliesToTheLeaderAtZeroItStaysAway()
+    {
+        // A draw that spawns the helicopter far from the leader.
+        UnityEngine.Random.InitState(1);
+        StartQuickRace(difficulty: 1f, more: AddHelicopter);
+        var heli = Object.FindObjectsOfType<Helicopter>(true).Single();
+        Assert.NotNull(heli.GetComponentInChildren<WeaponNailgun>());
+        float Distance() => Vector2.Distance(heli.transform.position, RaceTracker.Instance.WinnerCheckpoints.transform.position);
+        float start = Distance();
+        Host.RunFrames(180);
+        Assert.True(start > 50f && Distance() < start / 4, start + " " + Distance());
+
+        NewProcess();
+        StartQuickRace(difficulty: 0f, more: AddHelicopter);
+        heli = Object.FindObjectsOfType<Helicopter>(true).Single();
+        Assert.False(heli.gameObject.activeSelf);
     }
 
     [Fact]

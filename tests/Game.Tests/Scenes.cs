@@ -144,11 +144,12 @@ public static class Scenes
         return scene;
     }
 
-    /// The race scene once the QuickRace scene has loaded, until every car stands on the grid with its controls free.
-    public static void Race()
+    /// The race scene (with any further parts) once the QuickRace scene has loaded, until every car stands on the grid with
+    /// its controls free.
+    public static void Race(params Action<GameObject, Transform>[] more)
     {
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "QuickRace"));
-        Load("Race Scene", AddTrack, AddRaceObjects);
+        Load("Race Scene", more.Prepend(AddRaceObjects).Prepend(AddTrack).ToArray());
         Assert.True(Host.RunUntil(() => Car.CarsInGame.Count > 0 && Car.CarsInGame.All(c => !c.CarPhysics.ControlsLocked)));
     }
 
@@ -191,7 +192,8 @@ public static class Scenes
         var physics = root.GetComponent<CarPhysics>();
         (physics.AccelerationCurve, physics.WindResistanceCurve) = (AnimationCurve.Linear(0f, 0f, 1f, 1f), Flat(1f));
         Set(physics, "offRoadDragCurve", Flat(0f));
-        root.GetComponent<CarHealth>().OilSpillPrefabs = new[] { Add<Puddle>("Oil", prefabs, typeof(BoxCollider), typeof(ParticleSystem)) };
+        var oil = Add<Puddle>("Oil", prefabs, typeof(BoxCollider), typeof(ParticleSystem));
+        (oil.IsOil, oil.SlipperyFactor, oil.SlipperyDuration, root.GetComponent<CarHealth>().OilSpillPrefabs) = (true, 0.6f, 4f, new[] { oil });
         Shadow(Add<CarGraphics>("Graphics", root));
         var sounds = Add<CarSounds>("Sounds", root);
         sounds.CrashSounds = sounds.BumpSounds = sounds.SkidSoundsTarmac = sounds.SkidSoundsDirt = sounds.SkidSoundsSnow = new AudioClip[1];
@@ -345,5 +347,19 @@ public static class Scenes
         Obj("Restart", scene, typeof(Button), typeof(RaceRestartButton));
         Add<InRace>("In Race", scene);
         Add<RaceEnabler>("Race", scene);
+    }
+
+    /// The race scene's news helicopter (its body with drag, its sound, speech bubble, camera target and two shadows) and the
+    /// gun it may carry.
+    public static void AddHelicopter(GameObject scene, Transform prefabs)
+    {
+        var heli = Add<Helicopter>("Helicopter", scene, typeof(Rigidbody), typeof(AudioSource));
+        // It has no target of its own: it picks one in the race.
+        (heli.Target, heli.GetComponent<Rigidbody>().mass, heli.GetComponent<Rigidbody>().drag, heli.ShadowHeightCurve) = (null, 5f, 2f, Flat(1f));
+        (heli.SpeechBubble, heli.CameraTarget) = (Add<CarSpeechBubble>("Speech Bubble", heli), Add<CameraTarget>("Camera Target", heli));
+        heli.Shadows = new[] { Add<WithShadow>("Body", heli, typeof(SpriteRenderer)), Add<WithShadow>("Rotor", heli, typeof(SpriteRenderer)) };
+        var gun = Add<WeaponNailgun>("Nailgun", prefabs);
+        gun.BulletPrefab = Add<WeaponBullet>("Nail", prefabs, typeof(Rigidbody), typeof(BoxCollider));
+        scene.GetComponentInChildren<GameResources>(true).HelicopterWeaponEasyPrefabs = new BaseWeapon[] { gun };
     }
 }

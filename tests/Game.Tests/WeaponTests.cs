@@ -23,6 +23,26 @@ public class WeaponTests : GameTest
             case WeaponSaw saw:
                 saw.SawDisc = Add<WeaponSawDisc>("Disc", saw);
                 break;
+            case WeaponRailgun railgun:
+                railgun.BulletPrefab = Add<WeaponRailgunBullet>("Bolt", prefabs, typeof(ParticleSystem), typeof(SpriteRenderer), typeof(Rigidbody), typeof(CapsuleCollider));
+                railgun.BulletPrefab.Damage = 35f;
+                break;
+            case WeaponNailgun nailgun:
+                nailgun.BulletPrefab = Add<WeaponBullet>("Nail", prefabs, typeof(Rigidbody), typeof(BoxCollider));
+                (nailgun.BulletPrefab.tag, nailgun.BulletPrefab.HandleCollision, nailgun.BulletPrefab.Damage) = ("Bullet", true, 8f);
+                break;
+            case WeaponPedCannon cannon:
+                var ped = Add<Observer>("Pedestrian", prefabs, typeof(Rigidbody), typeof(SphereCollider));
+                (ped.tag, ped.rbAlive, cannon.PedestrianPrefab) = ("Observer", ped.GetComponent<Rigidbody>(), ped.gameObject);
+                break;
+            case WeaponSpikes hedge:
+                hedge.gameObject.AddComponent<Rigidbody>();
+                hedge.gameObject.AddComponent<SphereCollider>();
+                break;
+            case WeaponWreckingBall ball:
+                ball.WreckingBall = Add<WreckingBall>("Ball", ball, typeof(Rigidbody), typeof(SphereCollider));
+                Obj("Trail", ball.WreckingBall, typeof(TrailRenderer));
+                break;
         }
         return (T)Fill(w);
     }
@@ -247,6 +267,82 @@ public class WeaponTests : GameTest
         Assert.False(Object.FindObjectOfType<BattleTracker>().enabled);
         Assert.Null(Object.FindObjectOfType<BattleFinishedPanel>());
         Assert.Empty(Object.FindObjectsOfType<BattleWall>());
+    }
+
+    [Fact]
+    public void ACarHitBelowAQuarterOfItsHealthSpillsOilThatMakesAnotherCarsWheelSlip()
+    {
+        LoadScene(RaceMode.RaceModeType.Race);
+        var ann = SpawnCar("Ann", new Vector2(0, 0), 0, 1);
+        var bob = SpawnCar("Bob", new Vector2(10, 0), 0, 2);
+        StartRace();
+        var wall = Add<BoxCollider>("Wall", null);
+        wall.tag = "Wall";
+        // Hits of 10 pass half of the health at 50 without crossing it, and a quarter from 30 to 20; a draw that spills.
+        UnityEngine.Random.InitState(1);
+        for (int i = 0; i < 8; i++)
+        {
+            Host.RunFrames(5);
+            Host.Collide(ann.gameObject, wall, new Vector3(0f, 10f, 0f));
+        }
+        Assert.Equal(20f, ann.CarHealth.Health);
+        Host.RunFrames(150);
+        var oil = Assert.Single(Object.FindObjectsOfType<Puddle>());
+        Host.Trigger(oil.GetComponent<Collider>(), SkidPoint(bob));
+        Assert.True(bob.CarWheels.WheelFL.ForceFactor < 1f);
+    }
+
+    [Fact]
+    public void NailsRailgunPedestrianCannonWreckingBallWrenchAndHomingHedgeHitKnockHealAndHome()
+    {
+        LoadScene(RaceMode.RaceModeType.Race);
+        // Bob is parked right in front of Ann, Cid right behind her; Dee is far off to the right.
+        var ann = SpawnCar("Ann", new Vector2(0, 0), 0, 1);
+        var bob = SpawnCar("Bob", new Vector2(0, 1.5f), 0, 2);
+        var cid = SpawnCar("Cid", new Vector2(0, -2.3f), 0, 3);
+        var dee = SpawnCar("Dee", new Vector2(25, 0), 0, 4);
+        StartRace();
+        Host.Frame();
+
+        // Cid touching Ann's wrecking ball slowly stays put; hitting it fast knocks him away.
+        var ball = Object.Instantiate(Weapon<WeaponWreckingBall>());
+        ball.PickUp(ann);
+        Host.Frame();
+        Host.Collide(ball.WreckingBall.gameObject, Body(cid), new Vector3(0f, 0.5f, 0f));
+        Host.RunFrames(2);
+        Assert.Equal(Vector3.zero, cid.CarPhysics.RB.velocity);
+        Host.Collide(ball.WreckingBall.gameObject, Body(cid), new Vector3(0f, 8f, 0f));
+        Host.RunFrames(2);
+        Assert.True(cid.CarPhysics.RB.velocity.y < -1f);
+
+        // A nail takes 8, the railgun's bolt 35 and pushes the car on.
+        Object.Instantiate(Weapon<WeaponNailgun>()).PickUp(ann);
+        ShootAt(ann, bob);
+        Assert.Equal(92f, bob.CarHealth.Health);
+        Object.Instantiate(Weapon<WeaponRailgun>()).PickUp(ann);
+        ShootAt(ann, bob);
+        Assert.Equal(57f, bob.CarHealth.Health);
+        Assert.True(bob.transform.position.y > 2f);
+
+        // The pedestrian fired from the cannon hurts the car it hits and explodes: the blast reaches Ann too.
+        var cannon = Object.Instantiate(Weapon<WeaponPedCannon>());
+        cannon.PickUp(ann);
+        var ped = cannon.SuckedInPedestrian;
+        ann.Weapon.FirePressed();
+        Host.Collide(ped, Body(bob));
+        Assert.True(bob.CarHealth.Health < 57f && ann.CarHealth.Health < 100f);
+
+        // The wrench heals about 25 over 5 s and drops itself.
+        float hurt = bob.CarHealth.Health;
+        Object.Instantiate(Weapon<WeaponWrench>()).PickUp(bob);
+        Assert.True(Host.RunUntil(() => !bob.Weapon.IsEquipped, 400));
+        Assert.InRange(bob.CarHealth.Health - hurt, 24f, 26f);
+
+        // The homing hedge Dee drops closes in on the nearest other car.
+        Object.Instantiate(Weapon<WeaponSpikes>()).PickUp(dee);
+        dee.Weapon.FirePressed();
+        var hedge = Object.FindObjectOfType<WeaponSpikes>().transform;
+        Assert.True(Host.RunUntil(() => Vector2.Distance(hedge.position, ann.transform.position) < 5f, 300));
     }
 
     [Fact]

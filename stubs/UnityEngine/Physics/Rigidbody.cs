@@ -83,19 +83,19 @@ namespace UnityEngine
             AddTorque(Vector3.Cross(position - transform.TransformPoint(centerOfMass), force), mode);
         }
 
-        // Pushes away from the explosion (moved down by upwardsModifier along Y), fading to nothing at the radius.
+        // Pushes away from the explosion, fading to nothing at the radius; upwardsModifier moves the explosion down along Y for
+        // the direction only (its centre and radius of effect stay).
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) =>
             AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0f, ForceMode.Force);
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier) =>
             AddExplosionForce(explosionForce, explosionPosition, explosionRadius, upwardsModifier, ForceMode.Force);
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
         {
-            Vector3 from = explosionPosition - new Vector3(0f, upwardsModifier, 0f);
-            Vector3 d = transform.TransformPoint(centerOfMass) - from;
-            float dist = d.magnitude;
+            Vector3 at = transform.TransformPoint(centerOfMass), d = at - (explosionPosition - new Vector3(0f, upwardsModifier, 0f));
+            float dist = (at - explosionPosition).magnitude;
             if (explosionRadius > 0f && dist > explosionRadius) return;
             float falloff = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
-            AddForce((dist > 0f ? d / dist : Vector3.up) * (explosionForce * falloff), mode);
+            AddForce((d.magnitude > 0f ? d.normalized : Vector3.up) * (explosionForce * falloff), mode);
         }
 
         public void Sleep()
