@@ -101,6 +101,8 @@ public class CampaignTests : GameTest
     [Fact]
     public void AStageIsGeneratedFromThePlanIntoItsFilesAndItsRaceGetsThePlannedMission()
     {
+        // A plan whose stages generate in seconds (some plans take minutes).
+        UnityEngine.Random.InitState(2);
         CampaignScene s = StartCampaign();
         CampaignState c = Campaign.Current;
         AddTrack(s.Root, s.Prefabs);
