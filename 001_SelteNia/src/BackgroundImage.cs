@@ -16,12 +16,12 @@ public class BackgroundImage : MonoBehaviour
 
         if (currentRatio + 0.1f > aspectR)
         {
-            GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height * currentRatio);
+            GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.width / aspectR);
         }
         else
         {
             screenH = Screen.height;
-            GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width * aspectR, screenH);
+            GetComponent<RectTransform>().sizeDelta = new Vector2(screenH * aspectR, screenH);
         }
     }
 
