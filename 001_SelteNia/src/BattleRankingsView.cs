@@ -129,7 +129,8 @@ public class BattleRankingsView : MonoBehaviour
                 res.CarDamageTaken = car.DamageTaken;
                 res.CarDamageGiven = car.DamageGiven;
                 res.CarId = car.CarSO.Id;
-                racer.SetResult(res);
+                if (racer != null)
+                    racer.SetResult(res);
 
                 item.SetData(racer, res);
             }
