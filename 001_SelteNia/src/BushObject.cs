@@ -16,6 +16,7 @@ public class BushObject : MonoBehaviour, ITrackObject
     private WithShadow ws;
     private float originalCircleRadius = -1.0f;
     private Vector2 originalBoxSize = Vector2.zero;
+    private float originalBoxDepth;
     private bool isSubscribed;
 
     void Awake()
@@ -41,10 +42,12 @@ public class BushObject : MonoBehaviour, ITrackObject
         }
         if (originalBoxSize == Vector2.zero)
         {
-            originalBoxSize = GetComponent<BoxCollider>().size;
+            var boxSize = GetComponent<BoxCollider>().size;
+            originalBoxSize = boxSize;
+            originalBoxDepth = boxSize.z;
         }
         col.radius = originalCircleRadius * scale;
-        GetComponent<BoxCollider>().size = originalBoxSize * scale;
+        GetComponent<BoxCollider>().size = new Vector3(originalBoxSize.x, originalBoxSize.y, originalBoxDepth) * scale;
     }
 
     // Play mode only
