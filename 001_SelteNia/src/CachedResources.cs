@@ -289,6 +289,7 @@ public class CachedResources : MonoBehaviour
             Instance.customCars[so.Id] = so;
         else
             Instance.customCars.Add(so.Id, so);
+        Instance.allCarsById[so.Id] = so;
         Instance.StartCoroutine(Instance.LoadCarTextures(so, true));
     }
 
@@ -463,7 +464,7 @@ public class CachedResources : MonoBehaviour
 
     /// <summary>
     /// Custom names come first, so a custom paint job that shares a name with a factory one is
-    /// loaded first. The later Add of the same key then throws inside LoadPaintJob.
+    /// loaded first. The later load of the same key then replaces it inside LoadPaintJob.
     /// </summary>
     public static List<string> AllPaintJobNames
     {
@@ -659,8 +660,8 @@ public class CachedResources : MonoBehaviour
     }
 
     /// <summary>
-    /// Custom JPGs load first, then factory sprites. A factory name equal to a custom one makes the
-    /// later Add throw, because only the custom loader renames duplicates.
+    /// Custom JPGs load first, then factory sprites. A factory name equal to a custom one replaces
+    /// the custom entry, because only the custom loader renames duplicates.
     /// </summary>
     private IEnumerator LoadAvatars()
     {
@@ -683,8 +684,8 @@ public class CachedResources : MonoBehaviour
         Msg.Trigger("msg.on_loading_detail", "Loading factory avatars");
         foreach (var spr in Resources.LoadAll<Sprite>("Avatars"))
         {
-            avatars.Add(spr.name, spr);
-            avatarsMipMapped.Add(spr.name, ResourceUtils.CopySpriteMipMapped(spr));
+            avatars[spr.name] = spr;
+            avatarsMipMapped[spr.name] = ResourceUtils.CopySpriteMipMapped(spr);
             factoryAvatarNames.Add(spr.name);
         }
         yield return null;
@@ -742,8 +743,8 @@ public class CachedResources : MonoBehaviour
     }
 
     /// <summary>
-    /// customCars and allCarsById are rebuilt here, but Workshop cars are added elsewhere. A reload
-    /// therefore drops them from allCarsById until they are loaded again.
+    /// customCars and allCarsById are rebuilt here, but Workshop cars are added elsewhere. Already
+    /// loaded Workshop cars are put back into allCarsById on a reload.
     /// </summary>
     private IEnumerator LoadCars()
     {
@@ -810,6 +811,9 @@ public class CachedResources : MonoBehaviour
             yield return null;
         }
 
+        foreach (var car in workshopCars.Values)
+            allCarsById[car.Id] = car;
+
         // Textures load only after every car is registered, because LoadCarTextures iterates
         // AllCars.
         yield return LoadCarTextures();
@@ -836,16 +840,16 @@ public class CachedResources : MonoBehaviour
     }
 
     /// <summary>
-    /// Replacing the dictionaries drops every texture, including the Workshop cars' ones. Those are
-    /// not reloaded by this pass.
+    /// The dictionaries are kept across reloads, so the Workshop cars' textures survive. Other
+    /// textures are overwritten by this pass.
     /// </summary>
     private IEnumerator LoadCarTextures()
     {
         carTexturesLoaded = false;
-        carTextures = new Dictionary<string, Texture>();
-        carSprites = new Dictionary<string, Sprite>();
+        carTextures = carTextures ?? new Dictionary<string, Texture>();
+        carSprites = carSprites ?? new Dictionary<string, Sprite>();
         foreach (var car in AllCars)
-            yield return LoadCarTextures(car, false);
+            yield return LoadCarTextures(car, true);
         carTexturesLoaded = true;
     }
 
@@ -1052,8 +1056,8 @@ public class CachedResources : MonoBehaviour
 
             var spr = (Sprite)sprReq.asset;
 
-            paintJobTextures.Add(pj, tex);
-            paintJobSprites.Add(pj, spr);
+            paintJobTextures[pj] = tex;
+            paintJobSprites[pj] = spr;
         }
         else
         {
