@@ -280,7 +280,10 @@ public sealed class CameraPhotoMode : MonoBehaviour
         float newValue = axis * deltaTime * ZoomSpeed * motionSpeedAdjustment * cam.orthographicSize;
         cam.orthographicSize = Mathf.Clamp(cam.orthographicSize - newValue, 1f, 500f);
         //AudioListener only needed here because many effects spam close to the listener which is super annoying, but only visually
-        AudioListener.position = new Vector3(transform.position.x, transform.position.y, -cam.orthographicSize / 8f);
+        if (AudioListener != null)
+        {
+            AudioListener.position = new Vector3(transform.position.x, transform.position.y, -cam.orthographicSize / 8f);
+        }
     }
 
     private void OnRotate(InputActionEventData data)
