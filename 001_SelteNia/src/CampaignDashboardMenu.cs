@@ -465,7 +465,7 @@ public class CampaignDashboardMenu : BaseMenu
     bool CheckPlayerIsAliveAlone()
     {
         var count = Campaign.Current.AliveRacers.Count;
-        if (count > 1)
+        if (count != 1)
         {
             return false;
         }
