@@ -90,9 +90,10 @@
               }
           }
               
-          // Assumes the container holds at least one card; with no cards this throws.
+          // Selects the first card when none is selected; with no cards nothing is selected.
           if (CampaignCarCard.Selected == null) {
-              Container.GetComponentInChildren<CampaignCarCard>().ForceSelect();
+              var firstCard = Container.GetComponentInChildren<CampaignCarCard>();
+              if (firstCard != null) firstCard.ForceSelect();
           }
       }
   
@@ -105,9 +106,9 @@
               return;
           }
           
-          // When this returns early, cardsBeingLoaded stays true and later entries log a warning
-          // and stop.
+          // When this returns early, cardsBeingLoaded is cleared so a later entry can try again.
           if (!IsForQuickRace && Campaign.Current?.IsRacersSelected != true) {
+              cardsBeingLoaded = false;
               return;
           }
   
