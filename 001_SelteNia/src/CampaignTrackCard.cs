@@ -447,8 +447,9 @@ public class CampaignTrackCard : ZoomableCard {
             var isFront = FrontSide.gameObject.activeSelf;
             FrontSide.SetActive(!isFront);
             BackSide.SetActive(isFront);
-            // The race button works only on the front face.
-            this.Btn.interactable = FrontSide.gameObject.activeSelf;
+            // The race button works only on the front face, and only when the stage may be started.
+            this.Btn.interactable = FrontSide.gameObject.activeSelf && !Racer.Player.IsDead
+                && (Campaign.Current.IsNext(stage) || CanRetry) && !GameRuntime.GetBool(Const.GEN_TRACK, false);
 
             LeanTween.scaleX(this.gameObject, origScale, FlipSpeed).setEaseInOutCubic().setOnComplete(() => {
                 this.isFlipping = false;
