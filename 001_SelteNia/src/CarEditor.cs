@@ -154,7 +154,13 @@ public class CarEditor : MonoBehaviour
 
         // Saves without its own loading screen because one is already showing. Validation can
         // still refuse the save and show a dialog.
+        var savesBefore = SaveCount;
         OnSaveCarWithLoadingScreen(false);
+        if (SaveCount == savesBefore)
+        {
+            LoadingScreen.Instance.FadeOut();
+            yield break;
+        }
         OnDoCloseCar();
         CachedResources.ReloadCars();
 
@@ -249,7 +255,7 @@ public class CarEditor : MonoBehaviour
             Msg.Trigger("msg.on_switch_menu", "Edit Car Menu");
             TestDriveCar.gameObject.SetActive(false);
 
-            Destroy(TestDriveCar, 1f);
+            Destroy(TestDriveCar.gameObject, 1f);
             // Cleared so the next toggle builds a fresh test car.
             TestDriveCar = null;
 
