@@ -201,8 +201,8 @@ public class CarInput : MonoBehaviour
 
   public bool GetHandbrake()
   {
-    // Returns false for all cars without a human player, so AI handbrake is never queried.
-    if (!this.SideEffectAllows || this.ForceFullThrottle || this.isJumping || !this.hasPlayer)
+    // Returns false for cars with neither AI nor a human player.
+    if (!this.SideEffectAllows || this.ForceFullThrottle || this.isJumping || !this.ai && !this.hasPlayer)
       return false;
     return this.ai ? this.carAi.GetHandbrake() : this.Player.GetButton(5);
   }
