@@ -55,7 +55,7 @@ public class ControlsContainer : MonoBehaviour
 
         // If the last active controller is unchanged or null, the first joystick is preferred,
         // then the keyboard.
-        if (controller != lastController) {
+        if (controller != null && controller != lastController) {
             lastController = controller;
         } else if (player.controllers.joystickCount > 0) {
             lastController = player.controllers.Joysticks[0];
@@ -159,6 +159,10 @@ public class ControlsContainer : MonoBehaviour
     }
 
     void ForceReload() {
+        if (forceHide || player == null) {
+            return;
+        }
+
         fitFrames = 1;
         fitter.enabled = true;
         layout.enabled = true;
