@@ -441,13 +441,12 @@ public class DefaultTrackPathProvider : TrackPathProvider
 		res.Add(points[0]);
 		for (int i = 1; i < points.Count-2; i++)
 		{
+			res.Add(points[i]);
 			if(wasInter)
 			{
 				res.Add(nextPt);
 				wasInter = false;
 			}
-
-			res.Add(points[i]);
 			float angle = Vectors.AnglesBetween(points[i], points[i+1], points[i+2]);
 			angles.Add(angle);
 			if(angle < 90)
@@ -478,6 +477,8 @@ public class DefaultTrackPathProvider : TrackPathProvider
 		}
 
 		res.Add(points[points.Count-2]);
+		if(wasInter)
+			res.Add(nextPt);
 		res.Add(points[points.Count-1]);
 		return res;
 	}
