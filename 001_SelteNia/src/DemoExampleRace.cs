@@ -24,7 +24,6 @@ public class DemoExampleRace : BaseRace
             var p2Order = (playerOrder + 1) % carCount;
 
             var racers = new System.Collections.Generic.List<Racer>();
-            var p = 1;
             for (var i = 0; i < carCount; i++)
             {
                 var racer = Racer.RandomOpponent;
@@ -32,9 +31,9 @@ public class DemoExampleRace : BaseRace
                 if (i == playerOrder || (isP2 && i == p2Order))
                 {
                     racer.IsHuman = true;
-                    // Player numbers follow slot order, so whichever human comes first gets number
-                    // 1, which may be player 2's slot.
-                    racer.PlayerNumber = p++;
+                    // Player 1's slot always gets number 1 and player 2's slot gets number 2,
+                    // whatever the slot order.
+                    racer.PlayerNumber = i == playerOrder ? 1 : 2;
 
                     if (i == playerOrder)
                     {
