@@ -162,7 +162,7 @@ public class DemoLogic : MonoBehaviour
 			var lastIndex = AllTrackPoints.Length - 1;
 
 			var index1 = lastIndex - (currentCarIndex / 2);
-			var index2 = lastIndex - ((currentCarIndex - 2) / 2);
+			var index2 = (index1 + 1) % AllTrackPoints.Length;
 
 			result[0] = AllTrackPoints[index1];
 			result[1] = AllTrackPoints[index2];
