@@ -230,6 +230,9 @@ public class DialogBox : MonoBehaviour
     internal void ClearPendingDialogs()
     {
         Lines.Clear();
+        StopAllCoroutines();
+        this.isTyping = false;
+        CanvasGroup.alpha = 0;
         MessageText.SetText("");
         currentLine = null;
     }
