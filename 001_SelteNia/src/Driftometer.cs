@@ -528,6 +528,10 @@ public class Driftometer : MonoBehaviour
 
     void CarJumped(GameObject go, int distance)
     {
+        if (!hasTarget)
+        {
+            return;
+        }
         if (go == Target.gameObject)
         {
             jumpCount += 1;
