@@ -109,6 +109,7 @@ public class EditorColliderSwitch : MonoBehaviour {
       if(player != null) {
         player.RemoveInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, 42);
         player.RemoveInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, 43);
+        player = null;
       }
     }
   }
