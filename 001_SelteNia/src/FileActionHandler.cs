@@ -291,6 +291,14 @@ public class FileActionHandler : MonoBehaviour {
   }
 
   void OnDoUpload(string filename) {
+    if (filename.Contains(":")) {
+      Invoke(nameof(ShowIllegalCharacterWarning), 0.1f);
+      return;
+    }
+    if (FactoryTracks.Names.Contains(filename)) {
+      Invoke(nameof(ShowCannotOverwriteFile), 0.1f);
+      return;
+    }
     OnDoSaveAndUpload(filename);
   }
 
