@@ -27,7 +27,7 @@ public class FloatTogglerSlider : MonoBehaviour
     {
         TitleText.SetText(SettingTitle);
         if (!string.IsNullOrEmpty(SettingName))
-            Slider.value = ConfigurationState.GetFloatValueByName(SettingName);
+            Slider.value = ConfigurationState.GetFloatValueByName(SettingName) / ValueMultiplier;
     }
 
     private void OnSetValue(float val)
