@@ -43,7 +43,7 @@ public class Flowers : MonoBehaviour, ITrackObject {
     private Sprite GetFlowerSprite(float noise) {
         // Noise in -1..1 is mapped to 0..1 and then to an index, e.g. 0 gives the middle sprite.
         noise = Mathf.InverseLerp(-1, 1, noise);
-        int i = Mathf.FloorToInt(Mathf.Lerp(0, FlowerSprites.Length, noise));
+        int i = Mathf.Min(Mathf.FloorToInt(Mathf.Lerp(0, FlowerSprites.Length, noise)), FlowerSprites.Length - 1);
         return FlowerSprites[i];
     }
 
