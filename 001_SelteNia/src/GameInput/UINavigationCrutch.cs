@@ -447,7 +447,8 @@ namespace GameInput
 				if (SwitchableMenu.Current.FirstToSelect)
 				{
 					if (SwitchableMenu.Current.FirstToSelect.Interactable
-					    && SwitchableMenu.Current.gameObject.activeInHierarchy)
+					    && SwitchableMenu.Current.gameObject.activeInHierarchy
+					    && SwitchableMenu.Current.FirstToSelect.gameObject.activeInHierarchy)
 					{
 						EventSystem.current.SetSelectedGameObject(SwitchableMenu.Current.FirstToSelect.gameObject);
 					}
