@@ -468,6 +468,7 @@ public class GenerateStage : MonoBehaviour
     private void OnDisable() {
         CancelInvoke();
         StopAllCoroutines();
+        isGeneratingNow = false;
         
         GameRuntime.SetParam(Const.MENU_SCREENSHOT, false);
         GameRuntime.SetParam(Const.PAUSE, false);
