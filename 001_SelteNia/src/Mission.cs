@@ -1092,7 +1092,7 @@ public class Mission
 	
 	public void TrackStat(HitStat stat, bool inDrift)
 	{
-		if (HitObjectTargetAmount == 0) return;
+		if (HitObjectTargetAmount == 0 && !IsNegative) return;
 		if (car == null) return;
 		if (IsCompleted) return;
 		// A drift-only mission ignores hits made outside a drift. Non-drift missions count both
@@ -1117,10 +1117,10 @@ public class Mission
 			return;
 		}
 				
-		// The equality test fires only once, on the exact step that reaches the target. Further
-		// hits go past it without triggering again. A negative mission with target 0 never fails
-		// here, because the early return above exits first.
-		if (hitObjectAmount == HitObjectTargetAmount)
+		// The equality test fires only once, on the exact step that reaches the target, or for a
+		// negative mission the step that first exceeds it. Further hits go past it without
+		// triggering again.
+		if (hitObjectAmount == (IsNegative ? HitObjectTargetAmount + 1 : HitObjectTargetAmount))
 		{
 			if (IsNegative)
 			{
