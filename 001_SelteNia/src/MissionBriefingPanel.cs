@@ -70,6 +70,16 @@ public class MissionBriefingPanel : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        // Releases this panel's count when it is destroyed without being confirmed.
+        if (mission != null && !isClosing)
+        {
+            isClosing = true;
+            visiblePanels--;
+        }
+    }
+
     void SetTexts()
     {
         ChallengeDescription.SetText(mission.Description);
