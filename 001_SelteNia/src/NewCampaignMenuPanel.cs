@@ -18,9 +18,9 @@ public class NewCampaignMenuPanel : MonoBehaviour
             return;
         }
 
-        // The name is trimmed for this check only; CreateNew gets the raw text, so the stored name
+        // Names are trimmed for this check only; CreateNew gets the raw text, so the stored name
         // may still carry spaces.
-        if (Campaign.AvailableSaves.Select(s => s.Name).Contains(CampaignNameText.text.Trim()))
+        if (Campaign.AvailableSaves.Select(s => s.Name.Trim()).Contains(CampaignNameText.text.Trim()))
         {
             DialogInput.Instance.ShowInformationDialog("There is already a campaign with this name!", null);
             DialogInput.Instance.Shake();
