@@ -596,9 +596,23 @@ public class ObjectsEditor : MonoBehaviour
 
 			somethingWasPlaced = true;
 			// The pending object is already in the scene and parented, so placing it only means
-			// adding it to Objects. A fresh pending object is then created below to follow the
+			// adding it to Objects and the grid. A fresh pending object is then created below to follow the
 			// mouse.
 			Objects.Add(pendingAddition);
+			if (pendingAddition.TryGetComponent<ObjectGroupTemplate>(out var template))
+			{
+				foreach (EditableObject editable in template.GetComponentsInChildren<EditableObject>())
+				{
+					if (editable.gameObject != pendingAddition)
+					{
+						objectGrid.Add(editable.gameObject);
+					}
+				}
+			}
+			else
+			{
+				objectGrid.Add(pendingAddition);
+			}
 			everPlacedObject = true;
 		}
 		else
