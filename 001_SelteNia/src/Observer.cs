@@ -960,6 +960,9 @@ public class Observer : MonoBehaviour
         if (bloodLevel == 0 && !isAlive)
         {
             isAlive = true;
+            disableAnimatorAfter = -1f;
+            AliveAnimator.enabled = true;
+            enabled = true;
 
             AliveAnimator.SetBool("Alive", true);
 
