@@ -329,8 +329,8 @@ public class OpenTrackPathProvider : TrackPathProvider {
             for (int j = i + 1; j < points.Count; j++) {
                 if (Vector2.Distance(points[i], points[j]) < minDist) {
                     var c = (points[i] + points[j] + (Vector2)bounds.center) / 3.0f;
-                    var ni = Random.Range(1.5f, 2.5f) * points[i] - c;
-                    var nj = Random.Range(1.5f, 2.5f) * points[j] - c;
+                    var ni = c + Random.Range(1.5f, 2.5f) * (points[i] - c);
+                    var nj = c + Random.Range(1.5f, 2.5f) * (points[j] - c);
 
                     points[i] = ni;
                     points[j] = nj;
