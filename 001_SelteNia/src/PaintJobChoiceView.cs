@@ -283,6 +283,7 @@ public class PaintJobChoiceView : MonoBehaviour
         Msg.Unsubscribe("msg.on_menu_back", OnBack);
         // Cleared directly, since the stopped coroutines cannot set it later.
         isShowing = false;
+        isHidingSoon = false;
         CancelInvoke();
         StopAllCoroutines();
     }
