@@ -183,11 +183,19 @@ public class PathCreator : MonoBehaviour
         // Expired first so the bounds are taken from the current curve rather than from cached
         // samples.
         path.ExpireEvenlySpacedPointsCache();
-        // A default Bounds starts at the origin, so the origin is always part of the encapsulated
-        // box.
+        // The box starts at the first sampled point, so only track points are encapsulated.
         Bounds bounds = new Bounds();
+        bool first = true;
         foreach (Vector2 p in path.CalculateEvenlySpacedPoints(10f, 1))
-            bounds.Encapsulate(p);
+        {
+            if (first)
+            {
+                bounds = new Bounds(p, Vector3.zero);
+                first = false;
+            }
+            else
+                bounds.Encapsulate(p);
+        }
 
         Vector2 center = bounds.center;
 
