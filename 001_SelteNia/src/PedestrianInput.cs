@@ -92,7 +92,7 @@ public class PedestrianInput : MonoBehaviour
 
 	void Update()
 	{
-		if (IsLocked)
+		if (IsLocked || Time.timeScale < 0.01f)
 			return;
 
 		// The last active controller is checked every 30 frames, not every frame.
@@ -178,9 +178,13 @@ public class PedestrianInput : MonoBehaviour
 
 	void OnDestroy()
 	{
-		// Resets the shared counter, since a player destroyed while holding would otherwise leave
-		// it stuck above zero.
-		playersUsingFastForward = 0;
+		// Removes this player's count from the shared counter, since a player destroyed while
+		// holding would otherwise leave it stuck above zero.
+		if (wasUsingFastForward)
+		{
+			wasUsingFastForward = false;
+			playersUsingFastForward--;
+		}
 
 		if (Player != null)
 		{
