@@ -188,7 +188,7 @@ public class Progression : MonoBehaviour
         }
         yield return new WaitForSecondsRealtime(1f);
 
-        State.SetCurrentInputVersion();
+        State.SetCurrentConfigVersion();
         SaveState();
         
         DialogInput.Instance.ShowInformationDialog("Game configuration structure was changed by developer, your settings were reset to defaults. Sorry for the inconvenience!");
