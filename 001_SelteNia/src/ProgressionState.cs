@@ -36,7 +36,7 @@ public class ProgressionState
 
 	public bool VerifyConfigVersion()
 	{
-		return InputVersion == CurrentInputVersion;
+		return ConfigVersion == CurrentConfigVersion;
 	}
 	
 	public void SetCurrentInputVersion()
@@ -46,6 +46,6 @@ public class ProgressionState
 
 	public void SetCurrentConfigVersion()
 	{
-		InputVersion = CurrentInputVersion;
+		ConfigVersion = CurrentConfigVersion;
 	}
 }

@@ -14,8 +14,8 @@ public class StartTests : GameTest
         Assert.NotNull(CachedResources.LoadTrackData("Demo", false));
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
 
-        // A save of an older input version: the next start resets the input maps and the settings, shows it and saves
-        // the current version.
+        // A save of an older input version: the next start resets the input maps, shows it and saves the current
+        // version.
         Progression.State.InputVersion = -1;
         Progression.SaveState();
         NewProcess();
