@@ -7,7 +7,7 @@ using UnityEngine.UI;
 public class RaceExitButton : MonoBehaviour {
     public bool IsConfirmable;
     /// <summary>
-    /// -1 marks that no lock has started; DisableButton only then starts the 30 s countdown.
+    /// -1 marks that no lock is running; DisableButton only then starts the 30 s countdown.
     /// </summary>
     private float remainingLockTime = -1;
 
@@ -46,7 +46,10 @@ public class RaceExitButton : MonoBehaviour {
         // Counts down with scaled time, so a time scale of 0 stops the countdown.
         if (!btn.interactable && remainingLockTime > 0) {
             remainingLockTime -= Time.deltaTime;
-            if (remainingLockTime <= 0) EnableButton();
+            if (remainingLockTime <= 0) {
+                remainingLockTime = -1;
+                EnableButton();
+            }
             else text.SetText("WAITING ({0}s)", remainingLockTime);
         }
     }
