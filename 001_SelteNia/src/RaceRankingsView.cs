@@ -19,6 +19,9 @@ public class RaceRankingsView : MonoBehaviour
 
     bool isLoaded;
 
+    Racer bestHumanRacer;
+    StageResult bestHumanResult;
+
     /// <summary>
     /// Rebuilds the row pool. Car rows come first, at indices 0 to cars-1, and pedestrian rows
     /// follow them; UpdateRankings relies on this order. The pool is sized now, so a racer added
@@ -27,6 +30,8 @@ public class RaceRankingsView : MonoBehaviour
     void LoadItems()
     {
         isLoaded = true;
+        bestHumanRacer = null;
+        bestHumanResult = null;
         Cleanup();
 
         // For example, 6 cars and 2 pedestrians give 8 rows.
@@ -216,9 +221,9 @@ public class RaceRankingsView : MonoBehaviour
                 }
             }
 
-            // Rankings are in position order, so the first unfinished car ends the pass and the
-            // rows below it stay hidden.
-            if (!ranking.IsFinished)
+            // Rankings are in position order, so outside a forced close the first unfinished car
+            // ends the pass and the rows below it stay hidden.
+            if (!ranking.IsFinished && !forceUpdate)
                 break;
 
             Driftometer drifto = FindDrifometerFor(driftos, ranking);
@@ -256,7 +261,7 @@ public class RaceRankingsView : MonoBehaviour
             }
 
             float time = ranking.TotalRaceTime + ranking.simulatedExtraRaceTime;
-            float fastestLapTime = drifto.BestLapTime;
+            float fastestLapTime = drifto != null ? drifto.BestLapTime : 0f;
 
             // Awarded only on a normal finish by a player, once the saved lap total is 100 or
             // more.
@@ -265,8 +270,6 @@ public class RaceRankingsView : MonoBehaviour
                 SteamStats.UnlockAchievement("ACH_FINISH_100_LAPS");
             }
 
-            Racer bestHumanRacer = null;
-            StageResult bestHumanResult = null;
             if (result != null)
             {
                 // A DNF shows as position 0.
@@ -278,23 +281,23 @@ public class RaceRankingsView : MonoBehaviour
                 result.IsFinished = true;
                 result.FastestLapTime = fastestLapTime;
                 result.TotalTime = time;
-                result.Kills = drifto.Kills;
-                result.Jumps = drifto.JumpCount;
-                result.LongestJump = drifto.JumpMaxDistance;
-                result.Drifts = drifto.DriftCount;
+                result.Kills = drifto != null ? drifto.Kills : 0;
+                result.Jumps = drifto != null ? drifto.JumpCount : 0;
+                result.LongestJump = drifto != null ? drifto.JumpMaxDistance : 0;
+                result.Drifts = drifto != null ? drifto.DriftCount : 0;
                 result.UnusedNitro = ranking.Car.CarPhysics.NitroValue;
                 result.CornersCut = ranking.NumCutCorners;
-                result.LongestDriftTime = drifto.LongestDrift;
+                result.LongestDriftTime = drifto != null ? drifto.LongestDrift : 0;
                 result.CarDamageTaken = ranking.Car.DamageTaken;
                 result.CarDamageGiven = ranking.Car.DamageGiven;
                 result.CarId = ranking.Car.CarSO.Id;
                 result.DNF = playerDNF;
 
-                if (racer.IsAI && bestHumanRacer != null)
+                if (racer.IsAI && bestHumanRacer != null && GameRuntime.GetBool(Const.IsCouchRace))
                 {
                     BoostAiResult(racer, result, bestHumanRacer, bestHumanResult);
                 }
-                else if (bestHumanRacer == null)
+                else if (!racer.IsAI && bestHumanRacer == null)
                 {
                     bestHumanRacer = racer;
                     bestHumanResult = result;
@@ -308,7 +311,7 @@ public class RaceRankingsView : MonoBehaviour
             item.gameObject.SetActive(true);
 
             // Hides any active row whose position jumps more than one past the previous row;
-            // positions 1, 2, 4 hide the row at 4. A row at position 0 resets the run.
+            // positions 1, 2, 4 hide the row at 4. A row at position 0 takes the next place in the run.
             var lastPosition = 0;
             for (var y=0; y < this.Items.Length; y++)
             {
@@ -322,7 +325,7 @@ public class RaceRankingsView : MonoBehaviour
                     item2.gameObject.SetActive(false);
                     continue;
                 }
-                lastPosition = curPos;
+                lastPosition = curPos > 0 ? curPos : lastPosition + 1;
             }
         }
     }
