@@ -106,6 +106,7 @@ public class RacingPath : MonoBehaviour
         // An open road stops two nodes early because its last two nodes are copied directly below.
         int last = road.CurvePath.IsClosed ? Nodes.Count : (Nodes.Count - 2);
         OptimalPath = new Vector2[Nodes.Count];
+        OptimalPath[0] = Nodes[0].BestPoint;
         SuboptimalPath = new Vector2[Nodes.Count];
         MiddleOfTheRoad = new Vector2[Nodes.Count];
         for (int i = 1; i < last; i++)
