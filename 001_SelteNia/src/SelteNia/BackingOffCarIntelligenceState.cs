@@ -40,8 +40,8 @@ namespace SelteNia
         {
             // Targets are derived from the facing direction at entry and never updated, so they
             // stay fixed in world space for the whole state.
-            target = (Vector2)(car.transform.up - new Vector3(0, 10, 0));
-            lookAheadTarget = (Vector2)(car.transform.up - new Vector3(0, 15, 0));
+            target = (Vector2)(car.transform.position - car.transform.up * 10);
+            lookAheadTarget = (Vector2)(car.transform.position - car.transform.up * 15);
             // The returned value becomes the state timeout, so the car backs off for 3 to 10
             // seconds.
             return Random.Range(3f, 10f);
