@@ -83,8 +83,8 @@ namespace SelteNia
         return;
       }
 
-      // Later laps use the racer name, not the platform name.
-      CurrentGhost = new GhostData(CurrentGhost.TrackName, CurrentGhost.CarId, car.Racer.Name);
+      // Later laps keep the name of the first lap.
+      CurrentGhost = new GhostData(CurrentGhost.TrackName, CurrentGhost.CarId, CurrentGhost.GhostName);
     }
 
     public void EndRecording()
