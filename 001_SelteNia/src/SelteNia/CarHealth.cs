@@ -66,7 +66,7 @@ namespace SelteNia
 		public void Heal(float amount)
 		{
 			this.Health = Mathf.Min(this.Health + amount, this.MaxHealth);
-			if (Car.IsPlayer && this.Health > 0.999f && wasDamaged90pct)
+			if (Car.IsPlayer && this.Health / this.MaxHealth > 0.999f && wasDamaged90pct)
 			{
 				SteamStats.UnlockAchievement("ACH_REPAIR_90_CAR");
 			}
