@@ -530,12 +530,12 @@ namespace SelteNia
                 canUseNitro = false;
                 // Starting the timer only when it is not running keeps the handbrake pulse from
                 // being retriggered every tick.
-                if (physics.SpeedKMH > 150 && direction.y < 15 && (direction.y - futureDirection.y) < 10 && startHandbrakeOverrideIn <= 0)
+                if (physics.SpeedKMH > 150 && direction.y < 15 && (direction.y - futureDirection.y) < 10 && startHandbrakeOverrideIn <= 0 && handbrakeOverrideDuration <= 0)
                 {
                     startHandbrakeOverrideIn = 0.2f;
                     handbrakeOverrideDuration = 0.3f;
                 }
-                else if (physics.SpeedKMH > 100 && direction.y < 5 && futureDirection.y < 0 && startHandbrakeOverrideIn <= 0)
+                else if (physics.SpeedKMH > 100 && direction.y < 5 && futureDirection.y < 0 && startHandbrakeOverrideIn <= 0 && handbrakeOverrideDuration <= 0)
                 {
                     startHandbrakeOverrideIn = 0.4f;
                     handbrakeOverrideDuration = 0.3f;
