@@ -381,9 +381,9 @@ namespace SelteNia
                 adjustedBaseSteeringDistanceMultiplier = baseSteeringDistanceMultiplier +
                                                          Random.Range(-baseSteeringDistanceMultiplier,
                                                              baseSteeringDistanceMultiplier) * 0.2f;
-                // This adds to the previous value instead of starting from the base, so sharpness
-                // takes a random walk across adjustments.
-                adjustedBaseSteeringSharpness += Random.Range(-baseSteeringSharpness, baseSteeringSharpness) * 0.2f;
+                // This starts from the base each time, so sharpness stays within 20% of it.
+                adjustedBaseSteeringSharpness = baseSteeringSharpness +
+                                                Random.Range(-baseSteeringSharpness, baseSteeringSharpness) * 0.2f;
                 adjVelocityDistanceCheckMultiplier = velocityDistanceCheckMultiplier *
                                                      Random.Range(0.9f, velocityDistanceCheckMultiplier) /
                                                      widthAdjustment;
@@ -729,7 +729,7 @@ namespace SelteNia
             // This unwraps the target index past the array end so that the index difference and
             // the along-track distance stay positive. Every array access below takes it modulo the
             // count again.
-            if (curPoint < targetPoint) targetPoint += pointsCnt;
+            if (targetPoint < curPoint) targetPoint += pointsCnt;
 
             r1 = points[carPoint];
             r2 = points[targetPoint % pointsCnt];
