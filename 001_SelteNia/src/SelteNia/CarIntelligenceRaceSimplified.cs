@@ -358,7 +358,7 @@ namespace SelteNia
                 timeToNewBaseAdjustment = UnityEngine.Random.Range(3f, 15f);
 
                 adjustedBaseSteeringDistanceMultiplier = baseSteeringDistanceMultiplier + UnityEngine.Random.Range(-baseSteeringDistanceMultiplier, baseSteeringDistanceMultiplier) * 0.2f;
-                adjustedBaseSteeringSharpness += UnityEngine.Random.Range(-baseSteeringSharpness, baseSteeringSharpness) * 0.2f;
+                adjustedBaseSteeringSharpness = baseSteeringSharpness + UnityEngine.Random.Range(-baseSteeringSharpness, baseSteeringSharpness) * 0.2f;
                 adjVelocityDistanceCheckMultiplier = (velocityDistanceCheckMultiplier * UnityEngine.Random.Range(0.9f, velocityDistanceCheckMultiplier)) / widthAdjustment;
                 adjVelocityDistanceCheckMultiplierForward = (0.5f * UnityEngine.Random.Range(0.9f, velocityDistanceCheckMultiplier)) / widthAdjustment;
                 maxAcceleration = Mathf.Clamp01(Mathf.Lerp(0.8f, velocityDistanceCheckMultiplier, skillRandomized));
