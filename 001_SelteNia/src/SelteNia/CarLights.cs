@@ -126,6 +126,8 @@ namespace SelteNia
 			// Once forced on, day-time changes are ignored for this car.
 			this.isForcedOn = true;
 			this.LightFRSprite.enabled = this.LightFLSprite.enabled = true;
+			this.LightFRSprite.gameObject.SetActive(true);
+			this.LightFLSprite.gameObject.SetActive(true);
 			this.rearIntensity = InitialRearIntensity;
 			this.rearIntensityPressed = rearIntensity + 1f;
 			if (isBrakeLightsEnabled)
