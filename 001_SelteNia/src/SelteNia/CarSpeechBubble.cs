@@ -39,6 +39,7 @@ namespace SelteNia {
         private float canShowAt;
         private float lastShownAt;
         private bool disabled;
+        private bool isCounted;
 
         private bool canShow {
             get {
@@ -192,7 +193,10 @@ namespace SelteNia {
             if (CurrentlyShowingBubbles >= MaxConcurrentBubbles) {
                 return;
             }
-            CurrentlyShowingBubbles++;
+            if (!isCounted) {
+                CurrentlyShowingBubbles++;
+                isCounted = true;
+            }
             // The cooldown only applies when RandomTimeoutMin is positive; lastShownAt is also
             // only updated here, so the chance ramp only changes when a cooldown is set.
             if (RandomTimeoutMin > 0) {
@@ -216,9 +220,12 @@ namespace SelteNia {
         private void Update() {
             showDuration -= Time.deltaTime;
             if (showDuration < 0) {
-                // This runs on the same frame the bubble is hidden, so each expiry lowers the
-                // count once.
-                CurrentlyShowingBubbles--;
+                // This runs on the same frame the bubble is hidden, so each counted bubble lowers
+                // the count once.
+                if (isCounted) {
+                    CurrentlyShowingBubbles--;
+                    isCounted = false;
+                }
                 gameObject.SetActive(false);
             }
             if (targetCamera != null) {
