@@ -51,9 +51,10 @@ namespace SelteNia {
             if (!(obj is CarTuning)) {
                 return false;
             }
-            // Equality is decided by the hash alone, so tunings with colliding hashes count as
-            // equal.
-            return obj.GetHashCode() == GetHashCode();
+            // Equality compares every part level, so tunings with colliding hashes stay distinct.
+            CarTuning other = (CarTuning)obj;
+            return other.Engine == Engine && other.Turbo == Turbo && other.Aero == Aero
+                && other.Grip == Grip && other.Transmission == Transmission;
         }
 
         public static CarTuning Random => new CarTuning {
