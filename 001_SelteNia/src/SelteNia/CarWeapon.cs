@@ -56,7 +56,9 @@ namespace SelteNia {
             if (Car.CarPhysics.ControlsLocked) {
                 return;
             }
-            weapon.FirePressed();
+            if (hasWeapon) {
+                weapon.FirePressed();
+            }
         }
 
         public void FireReleased() {
