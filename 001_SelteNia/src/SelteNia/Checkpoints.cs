@@ -587,10 +587,10 @@ namespace SelteNia
                 this.lastCheckpoint = 0;
             }
 
-            // The modulo uses numCheckpoints - 1, so resetting at the second-to-last point faces
-            // toward point 0 rather than the last point. The facing angle comes from Atan2(x, y),
+            // The modulo uses numCheckpoints, so resetting at the last point faces toward point 0.
+            // The facing angle comes from Atan2(x, y),
             // so 0 degrees points along +Y and rotation is about Vector3.back.
-            var nextCp = (Vector2)(TrackCheckpoint.Points[(this.lastCheckpoint + 1) % (numCheckpoints - 1)].transform.position - cp.transform.position);
+            var nextCp = (Vector2)(TrackCheckpoint.Points[(this.lastCheckpoint + 1) % numCheckpoints].transform.position - cp.transform.position);
 
             var cpAngle = Mathf.Atan2(nextCp.x, nextCp.y) * Mathf.Rad2Deg;
             this.Car.MoveTo(cp.transform.position, Quaternion.AngleAxis(cpAngle, Vector3.back));
