@@ -48,7 +48,7 @@ public struct StageReward {
 		get { return xp; }
 		set {
 			// Modify the amount of XP for difficulty and XP multiplier
-			xp = Mathf.RoundToInt(value * 0.5f + Campaign.Current.Difficulty * 0.5f);
+			xp = Mathf.RoundToInt(value * (0.5f + Campaign.Current.Difficulty * 0.5f));
 			xp = Mathf.RoundToInt(xp * Campaign.XPModifier);
 		}
 	}
@@ -256,7 +256,7 @@ public struct StageReward {
 		reward.AmountValue = Mathf.Abs(res.CarDamageTaken);
 
 		// Requires a top-three finish with damage over 90% of the current car's max health.
-		if (res.Position < 4 && racer.IsHuman && racer.CurrentCar != null && res.CarDamageTaken > racer.CurrentCar.Car.MaxHealth * 0.9f) {
+		if (res.Position > 0 && res.Position < 4 && racer.IsHuman && racer.CurrentCar != null && res.CarDamageTaken > racer.CurrentCar.Car.MaxHealth * 0.9f) {
 			SteamStats.UnlockAchievement("ACH_WIN_DAMAGED_CAR");
 		}
 		return reward;
@@ -329,7 +329,7 @@ public struct StageReward {
 	private static StageReward ForPosition(StageResult res, Racer racer) {
 		var type = Type.POSITION;
 
-		if (!res.DNF) {
+		if (!res.DNF && res.Position != 0) {
 			if (res.Position < 4) {
 				type = Type.POSITION_TOP3;
 				if (racer.IsHuman) {
