@@ -33,7 +33,7 @@ public class StageRewardItem : MonoBehaviour
   public int Position;
 
   /// <summary>
-  /// Clears entries from any previous racer, but the totals are not reset here.
+  /// Clears entries and totals from any previous racer.
   /// </summary>
   public void SetRacer(Racer racer, bool showTotalPts)
   {
@@ -41,6 +41,9 @@ public class StageRewardItem : MonoBehaviour
     this.RacerName.SetText(racer.Name);
     this.showTotalPoints = showTotalPts;
     this.racer = racer;
+    this.TotalXP = 0;
+    this.TotalCash = 0;
+    this.TotalPoints = 0;
     // Destroy is deferred to end of frame, so old entries remain children until then.
     this.Cleanup();
   }
