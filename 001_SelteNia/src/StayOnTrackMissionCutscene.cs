@@ -127,6 +127,7 @@ public class StayOnTrackMissionCutscene : MissionCutscene
 
     private string DirectorofBRAsks(DialogBox dialog)
     {
+        Mission.ResponsibleAgent = DirectorOfBR;
         Characters.CurrentSpeaker = DirectorOfBR;
         dialog.Enqueue(DirectorOfBR, MakeSentence(Lines_CallsToAttention, DirectorOfBR, Player));
 
