@@ -309,10 +309,18 @@ public static class SteamMods
 			}
 		});
 
-        // Waits for the details query; on failure SubscribedItems stays empty and the lookups
-        // below throw for any item that needs them.
+        // Waits for the details query; on failure SubscribedItems stays empty and items without
+        // details are shown by id.
         while (getDetailsAPICallResult.IsActive())
             yield return new WaitForSeconds(0.05f);
+
+		var failedDownloads = new HashSet<PublishedFileId_t>();
+		var downloadResultCallback = Callback<DownloadItemResult_t>.Create(delegate(DownloadItemResult_t dlRes) {
+			if (dlRes.m_eResult != EResult.k_EResultOK)
+			{
+				failedDownloads.Add(dlRes.m_nPublishedFileId);
+			}
+		});
 		
 
 		while (DownloadQueue.Count > 0) {
@@ -320,24 +328,27 @@ public static class SteamMods
             var itemState = (EItemState) SteamUGC.GetItemState(item);
 			// Legacy items are not loaded; they are unsubscribed and skipped.
 			if ((itemState & EItemState.k_EItemStateLegacyItem) != 0) {
-				Msg.Trigger("msg.on_steam_custom_msg", String.Format("Unsubscribing legacy workshop item: {0}", SubscribedItems[item].m_pchFileName));
+				Msg.Trigger("msg.on_steam_custom_msg", String.Format("Unsubscribing legacy workshop item: {0}", SubscribedItems.ContainsKey(item) ? SubscribedItems[item].m_pchFileName : item.m_PublishedFileId.ToString()));
 				UnsubscribeSilent(item);
 				continue;
 			}
 			if ((itemState & EItemState.k_EItemStateNeedsUpdate) != 0 || (itemState & EItemState.k_EItemStateInstalled) == 0)
 			{
 				// false means no high-priority download.
-				SteamUGC.DownloadItem(item, false);
+				if (!SteamUGC.DownloadItem(item, false))
+				{
+					failedDownloads.Add(item);
+				}
 			}
 
-			// Polls every 0.1 s until installed and up to date; there is no timeout, so a stalled
-			// download blocks every later item.
-			while ((itemState & EItemState.k_EItemStateNeedsUpdate) != 0 || (itemState & EItemState.k_EItemStateInstalled) == 0)
+			// Polls every 0.1 s until installed and up to date, or until Steam reports the download
+			// failed; there is no timeout, so a stalled download blocks every later item.
+			while (!failedDownloads.Contains(item) && ((itemState & EItemState.k_EItemStateNeedsUpdate) != 0 || (itemState & EItemState.k_EItemStateInstalled) == 0))
 			{
 				UInt64 bytesDl, bytesTotal;
 				if (SteamUGC.GetItemDownloadInfo(item, out bytesDl, out bytesTotal))
 				{
-					Msg.Trigger("msg.on_loading_detail", String.Format("Downloading mod: {0} ({1}/{2} bytes)", SubscribedItems[item].m_rgchTitle, bytesDl, bytesTotal));
+					Msg.Trigger("msg.on_loading_detail", String.Format("Downloading mod: {0} ({1}/{2} bytes)", SubscribedItems.ContainsKey(item) ? SubscribedItems[item].m_rgchTitle : item.m_PublishedFileId.ToString(), bytesDl, bytesTotal));
 				}
 				else
 				{
@@ -346,6 +357,12 @@ public static class SteamMods
 
 				itemState = (EItemState)SteamUGC.GetItemState(item);
 				yield return new WaitForSeconds(0.1f);
+			}
+
+			if (failedDownloads.Contains(item))
+			{
+				Debug.LogErrorFormat("Failed downloading mod: {0}", item.m_PublishedFileId);
+				continue;
 			}
 
 			// One broken mod is logged and skipped so the remaining queue still loads.
@@ -360,6 +377,7 @@ public static class SteamMods
 			}
 			yield return new WaitForSeconds(0.01f);
 		}
+		downloadResultCallback.Unregister();
 		IsDownloading = false;
 	}
 

@@ -8,11 +8,15 @@ namespace Steamworks
 {
     public sealed class Callback<T>
     {
+        Action<T> func;
+
         public static Callback<T> Create(Action<T> func)
         {
             SteamDispatch.Listen(typeof(T), func, data => func((T)data));
-            return new Callback<T>();
+            return new Callback<T> { func = func };
         }
+
+        public void Unregister() => SteamDispatch.StopListening(typeof(T), func);
     }
 
     public sealed class CallResult<T>
@@ -104,6 +108,9 @@ namespace Steamworks
             listeners.RemoveAll(l => l.type == type && l.key.Equals(key));
             listeners.Add(new Listener { type = type, key = key, invoke = invoke });
         }
+
+        internal static void StopListening(Type type, Delegate key) =>
+            listeners.RemoveAll(l => l.type == type && l.key.Equals(key));
 
         internal static void Await(object owner, ulong call, Action<object, bool> dispatch) =>
             waiters.Add(new Waiter { owner = owner, call = call, dispatch = dispatch });

@@ -17,6 +17,12 @@ namespace Steamworks
         public EResult m_eResult;
     }
 
+    public struct DownloadItemResult_t
+    {
+        public PublishedFileId_t m_nPublishedFileId;
+        public EResult m_eResult;
+    }
+
     public struct GameOverlayActivated_t
     {
         public byte m_bActive;

@@ -181,6 +181,7 @@ namespace Steamworks
             Item item = Find(nPublishedFileID);
             if (item == null) return false;
             Directory.CreateDirectory(item.Folder);
+            SteamDispatch.Post(new DownloadItemResult_t { m_nPublishedFileId = nPublishedFileID, m_eResult = EResult.k_EResultOK });
             return true;
         }
 
