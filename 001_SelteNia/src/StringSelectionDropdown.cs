@@ -26,25 +26,20 @@ public class StringSelectionDropdown : MonoBehaviour
         // If there is no options message, populate from static list.
         if (string.IsNullOrWhiteSpace(OptionsInitMessage))
         {
-            // Without an options message, the options set up in the Inspector are copied, with
-            // "None" first when enabled.
+            // Without an options message, the options set up in the Inspector are copied, and
+            // "None" is put first in the dropdown when enabled.
             var optionsLength = Dropdown.options.Count;
-            if (IsFirstOptionNull)
-            {
-                ++optionsLength;
-            }
             Options = new string[optionsLength];
 
-            int offset = 0;
-            if (IsFirstOptionNull)
+            for (int i = 0; i < optionsLength; i++)
             {
-                ++offset;
-                Options[0] = "None";
+                Options[i] = Dropdown.options[i].text;
             }
 
-            for (int i = 0; i < Dropdown.options.Count; i++)
+            if (IsFirstOptionNull)
             {
-                Options[i + offset] = Dropdown.options[i].text;
+                Dropdown.options.Insert(0, new TMP_Dropdown.OptionData("None"));
+                Dropdown.RefreshShownValue();
             }
         }
     }

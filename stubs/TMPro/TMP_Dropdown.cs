@@ -41,6 +41,9 @@ namespace TMPro
             foreach (string s in optionList) options.Add(new OptionData(s));
         }
 
+        // The caption is not drawn here, so there is nothing to refresh.
+        public void RefreshShownValue() { }
+
         public void ClearOptions()
         {
             options.Clear();
