@@ -31,6 +31,7 @@ public class TrackEditor : MonoBehaviour {
 	public bool UseRandomCar;
 
 	private Car car;
+	private Coroutine testDriveRoutine;
     
 	void Awake() {
 		Instance = this;
@@ -98,8 +99,9 @@ public class TrackEditor : MonoBehaviour {
 	private void OnTestDrive(bool driveEnabled, bool isAi)
 	{
 		// Any running drive sequence is stopped first, so quick toggles never overlap.
-		StopCoroutine("DoTestDrive");
-		StartCoroutine(DoTestDrive(driveEnabled, isAi));
+		if (testDriveRoutine != null)
+			StopCoroutine(testDriveRoutine);
+		testDriveRoutine = StartCoroutine(DoTestDrive(driveEnabled, isAi));
 	}
 
 	private void OnBackButton()
