@@ -33,7 +33,7 @@ public class TrackEditorGrid : MonoBehaviour {
 		if (!enabled)
 			return;
 		float alpha = alphaByOrthoCurve.Evaluate(cam.orthographicSize);
-		// The color is only rewritten when the zoom-based alpha changes.
+		// The color is only rewritten when the zoom-based alpha or the grey level changes.
 		if (Mathf.Approximately(alpha, lastAlpha))
 			return;
 		sr.color = new Color(color, color, color, alpha);
@@ -62,8 +62,10 @@ public class TrackEditorGrid : MonoBehaviour {
 
 		if (a == "GridSetLightAction") {
 			color = 1f;
+			lastAlpha = -1f;
 		} else if (a == "GridSetDarkAction") {
 			color = 0f;
+			lastAlpha = -1f;
 		}
 	}
 
