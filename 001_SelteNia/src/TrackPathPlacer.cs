@@ -43,6 +43,7 @@ public class TrackPathPlacer : MonoBehaviour
 	/// </summary>
 	void OnPlaceObject(Rewired.InputActionEventData data)
 	{
+		if(EventSystem.current.IsPointerOverGameObject()) return;
 		DoPlacePath();
 	}
 
@@ -67,7 +68,7 @@ public class TrackPathPlacer : MonoBehaviour
 		// is added.
 		if(CheckIfItWasAnAttemptToMakeAClosedLoop(placementPosition))
 		{
-			isPlacementEnabled = false;
+			DisablePlacing();
 			return;
 		}
 
