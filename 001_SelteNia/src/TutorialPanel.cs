@@ -281,6 +281,7 @@ public class TutorialPanel : MonoBehaviour
 			currentPage = 0;
 
 			GotItButton.gameObject.SetActive(true);
+			SkipTutorialsButton.gameObject.SetActive(true);
 			ShowTutorialItem();
 
 			Progression.MarkTutorialAsSeen(itemId);
