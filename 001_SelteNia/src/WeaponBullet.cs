@@ -31,6 +31,8 @@ public class WeaponBullet : MonoBehaviour
     {
         // The countdown restarts each time a pooled bullet is enabled.
         lifetime = Lifetime;
+        if (HitSystem != null && HitSystem.transform.parent != transform)
+            HitSystem.transform.SetParent(transform);
         if (HasTrailSprite)
             Trail.enabled = true;
         if (HasTrailRenderer)
@@ -75,6 +77,7 @@ public class WeaponBullet : MonoBehaviour
         {
           // The hit effect is unparented so it keeps playing after the bullet is despawned.
           HitSystem.transform.SetParent(null);
+          HitSystem.transform.position = transform.position;
           HitSystem.Play();
         }
         if(Trail != null)
