@@ -99,7 +99,7 @@ public class WeaponShieldForceField : MonoBehaviour
                 // costs one second.
                 shield.ReduceTime(0.025f * damage);
                 // Keeps the bullet's speed but turns it to point outward from the car.
-                otherRB.AddForce(direction.normalized * otherRB.velocity.magnitude, ForceMode.VelocityChange);
+                otherRB.velocity = direction.normalized * otherRB.velocity.magnitude;
                 return;
             }
             otherRB.AddForce(direction * ForceMassMultiplier * otherRB.mass, ForceMode.Force);
