@@ -60,7 +60,7 @@ public class DragRigidbody2D : MonoBehaviour {
         joint.connectedBody = rb;
             
         // joints are based on local points, not world space points
-        joint.connectedAnchor = attachmentPosition - rb.position + rb.centerOfMass;
+        joint.connectedAnchor = rb.transform.InverseTransformPoint(attachmentPosition);
 
         joint.autoConfigureDistance = false;
         joint.dampingRatio = 20f;
