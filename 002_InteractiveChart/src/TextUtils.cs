@@ -104,7 +104,7 @@ public static class TextUtils {
             return "";
         }
 
-        var words = longName.Split(' ');
+        var words = longName.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 1) { 
             return longName; 
         }
