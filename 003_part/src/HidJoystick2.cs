@@ -140,16 +140,19 @@ internal class HidJoystick2 : HidDeviceBase, System.IDisposable, IInputDeviceInf
             }
 
             if (HidNativeMethods.GetPreparsedData(Device.Handle, ref preparsedData)) {
-                report = reportBuffer;
-                // The first byte of a report is its report ID. An empty report is treated as
-                // report ID 0.
-                reportId = reportLength > 0 ? Marshal.ReadByte(report, 0) : (byte)0;
-                // ReadData must run before UpdateValues, which looks up single-count values in the
-                // dataList it fills. A failed read leaves the list empty, so those values are
-                // simply not updated.
-                ReadData(report, reportLength, preparsedData, dataList, dataBuffer);
-                UpdateButtons(report, reportLength, preparsedData, reportId, timestamp);
-                UpdateValues(dataList, report, reportLength, preparsedData, reportId, timestamp);
+                int batchCount = reportCount > 0 ? reportCount : 1;
+                for (int batchIndex = 0; batchIndex < batchCount; batchIndex++) {
+                    report = reportBuffer + batchIndex * reportLength;
+                    // The first byte of a report is its report ID. An empty report is treated as
+                    // report ID 0.
+                    reportId = reportLength > 0 ? Marshal.ReadByte(report, 0) : (byte)0;
+                    // ReadData must run before UpdateValues, which looks up single-count values in the
+                    // dataList it fills. A failed read leaves the list empty, so those values are
+                    // simply not updated.
+                    ReadData(report, reportLength, preparsedData, dataList, dataBuffer);
+                    UpdateButtons(report, reportLength, preparsedData, reportId, timestamp);
+                    UpdateValues(dataList, report, reportLength, preparsedData, reportId, timestamp);
+                }
             }
         }
         catch { }
@@ -500,18 +503,16 @@ internal class HidJoystick2 : HidDeviceBase, System.IDisposable, IInputDeviceInf
                 int bitInByte = bitOffset - byteOffset * 8;
                 int bitsLeft = bitSize;
                 for (int index = 0; index < byteCount; index++) {
-                    byte sourceByte = source[byteOffset + index];
                     int bitCount = System.Math.Min(8, bitsLeft);
                     int endBit = bitInByte + bitCount;
                     int targetBit = 0;
                     for (int bit = bitInByte; bit < endBit; bit++) {
-                        if ((sourceByte & (1 << bit)) != 0) value[index] |= (byte)(1 << targetBit);
+                        if ((source[byteOffset + index + (bit >> 3)] & (1 << (bit & 7))) != 0) value[index] |= (byte)(1 << targetBit);
                         targetBit++;
                         bitsLeft--;
                     }
-                    // Only the first byte starts at a bit offset. Every later byte is read from
-                    // bit 0.
-                    bitInByte = 0;
+                    // Every value byte starts at the same bit offset, so its bits may span two
+                    // source bytes.
                 }
 
                 uint rawValue = 0;
