@@ -57,8 +57,8 @@ internal class HidLongItemElement : HidElement2 {
                 int vrange = 1 << bitSize;
                 if (this.IsSigned) {
                     NeutralRaw = 0;
-                    this.LogicalMin = vrange * -1;
-                    this.LogicalMax = vrange - 1;
+                    this.LogicalMin = -(vrange >> 1);
+                    this.LogicalMax = (vrange >> 1) - 1;
                 } else {
                     this.NeutralRaw = vrange >> 1;
                     this.LogicalMin = 0;
@@ -83,8 +83,8 @@ internal class HidLongItemElement : HidElement2 {
         this.OutputMax = 65535;
         if (this.IsSigned) {
             CalculateRange();
-            // Uses the constructor arguments, not the adjusted fields. For -128..127 this gives 0.
-            NeutralRaw = logicalMax + 1 + logicalMin;
+            // Signed fields rest at raw 0.
+            NeutralRaw = 0;
         }
         // An axis used as a button maps 0..LogicalMax onto 0..65535, so rest reads 0.
         if (isAxisButton) {
