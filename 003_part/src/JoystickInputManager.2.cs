@@ -153,7 +153,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
     private bool ContainsRewiredId(List<BridgedJoystick> deviceListToSearch, int rewiredId) {
         if(deviceListToSearch == null) return false;
         for(int i = 0; i < deviceListToSearch.Count; i++) {
-            if(deviceListToSearch[i].rewiredId == rewiredId) return true;
+            if(deviceListToSearch[i] != null && deviceListToSearch[i].rewiredId == rewiredId) return true;
         }
         return false;
     }
@@ -173,6 +173,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 if(ContainsRewiredId(deviceList, cached.rewiredId) || device.GetMatchLevel(cached) < minScore) continue;
                 device.CopyFrom(cached);
                 controllerRegistry.AddOrUpdate(device);
+                break;
             }
         }
     }
