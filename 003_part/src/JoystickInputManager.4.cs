@@ -197,9 +197,9 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                             if ( !TryGetCustomAxisValue( customCalculationSourceData[ i ], out float axisValue ) ) {
                                 continue;
                             }
-                            // Axis inputs are reduced to 1 or 0 here: any nonzero value after
-                            // range clipping, calibration and dead zone counts as 1.
-                            calc.AddData( axisValue != 0f ? 1f : 0f );
+                            // Axis inputs are passed on as their value after range clipping,
+                            // calibration and dead zone.
+                            calc.AddData( axisValue );
                             break;
                         }
                     }
