@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using Rewired;
 using Rewired.Config;
 using Rewired.Interfaces;
@@ -112,7 +113,9 @@ internal class MouseInputSource : IDisposable, IUnifiedMouseSource {
     public Vector2 MousePosition { get { return ThreadSafeUnityInput.mouse.mousePosition; } }
 
     public void UpdateInputData(ControllerDataUpdater dataUpdater) {
-        currentState.WriteToUpdater(dataUpdater);
+        lock(lockObject) {
+            currentState.WriteToUpdater(dataUpdater);
+        }
     }
 
     private HardwareControllerMap_Game CreateControllerMap() {
@@ -324,7 +327,9 @@ internal class MouseInputSource : IDisposable, IUnifiedMouseSource {
         private static bool IsCursorOverNonClientArea(IntPtr win) {
             // If the input desktop cannot be opened, for example on a locked or secure desktop,
             // the press is not filtered.
-            if(NativeWindowMethods.OpenInputDesktop(0, false, 0) == IntPtr.Zero) { return false; }
+            IntPtr inputDesktop = NativeWindowMethods.OpenInputDesktop(0, false, 0);
+            if(inputDesktop == IntPtr.Zero) { return false; }
+            CloseDesktop(inputDesktop);
             ClientPoint clientOrigin;
             if(!NativeWindowMethods.ClientToScreen(win, out clientOrigin)) return false;
             ClientPoint cursor;
@@ -341,6 +346,9 @@ internal class MouseInputSource : IDisposable, IUnifiedMouseSource {
             if(cursor.Y < windowRect.SecondValue) { return false; }
             return cursor.Y <= windowRect.FourthValue;
         }
+
+        [DllImport("user32.dll")]
+        private static extern bool CloseDesktop(IntPtr hDesktop);
         
     }
     
