@@ -19,15 +19,15 @@ public class BattleFinishedItem : MonoBehaviour
     public void SetData(Racer r, StageResult sr)
     {
         Racer = r;
-        var spr = r.IsHuman ? PlayerBG : NPCBG;
+        var spr = r != null && r.IsHuman ? PlayerBG : NPCBG;
         // Human players and NPCs get different row backgrounds.
         for(int i=0;i<BGImages.Length;i++) 
             BGImages[i].sprite = spr;
         POSText.SetText(TextUtils.Position(sr.Position));
         // The kills column shows frags, not the driftometer kill count.
         KillsText.SetText(sr.Frags.ToString());
-        NameText.SetText(r.Name);
-        RacerAvatarImage.sprite = CachedResources.LoadAvatar(r.Avatar, true);
+        NameText.SetText(r != null ? r.Name : string.Empty);
+        RacerAvatarImage.sprite = CachedResources.LoadAvatar(r?.Avatar, true);
         DamageText.SetText("{0:2}", sr.CarDamageGiven);
     }
 }
