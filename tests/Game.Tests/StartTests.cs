@@ -45,6 +45,18 @@ public class StartTests : GameTest
         Assert.Contains(Log, l => l.StartsWith("Warning: Skipping custom car, JSON file is blank"));
     }
 
+    [Fact]
+    public void ACustomPaintJobNamedLikeAFactoryOneStillLetsTheCacheFinishLoading()
+    {
+        Directory.CreateDirectory(Path.Combine(DataDir, "Data/PaintJobs"));
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources/PaintJobs/Flames.png"), Path.Combine(DataDir, "Data/PaintJobs/Flames.png"));
+
+        Boot();
+
+        Assert.Equal(new[] { "Flames" }, CachedResources.CustomPaintJobs);
+        Assert.NotNull(CachedResources.GetPaintJobTexture("Flames"));
+    }
+
     static void WriteCar(string path, string id, string model, int version)
     {
         var car = ScriptableObject.CreateInstance<CarSO>();
