@@ -28,6 +28,7 @@ public class TreeObject : MonoBehaviour, ITrackObject
 	private float originalCircleRadius = -1f;
 
 	private Vector2 originalBoxSize = Vector2.zero;
+	private float originalBoxDepth;
 
 	public bool IsWithLeaves = true;
 
@@ -80,10 +81,12 @@ public class TreeObject : MonoBehaviour, ITrackObject
 		}
 		if (originalBoxSize == Vector2.zero)
 		{
-			originalBoxSize = GetComponent<BoxCollider>().size;
+			var boxSize = GetComponent<BoxCollider>().size;
+			originalBoxSize = boxSize;
+			originalBoxDepth = boxSize.z;
 		}
 		GetComponent<SphereCollider>().radius = originalCircleRadius * num;
-		GetComponent<BoxCollider>().size = originalBoxSize * num;
+		GetComponent<BoxCollider>().size = new Vector3(originalBoxSize.x, originalBoxSize.y, originalBoxDepth) * num;
 	}
 
 	private void OnCollisionEnter(Collision other)
