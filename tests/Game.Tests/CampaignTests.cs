@@ -272,6 +272,37 @@ public class CampaignTests : GameTest
     }
 
     [Fact]
+    public void AnAvoidMissionFailsOnTheFirstHitPastItsAllowanceAndNotBefore()
+    {
+        StartCampaign();
+        Racer ann = Campaign.Current.Racers[0];
+        CampaignStage stage = CampaignStage.Current = Campaign.Current.GetStage(1, 1);
+        FileUtils.WriteTextZipped(Campaign.StageFile(stage, "track"), JsonUtility.ToJson(CachedResources.LoadTrackData("Demo")));
+        GameRuntime.SetParam(Const.CareerRace, true);
+        // The easiest difficulty, with a draw that brings no Director into the race.
+        Campaign.Current.DifficultyLevel = 0;
+        UnityEngine.Random.InitState(1);
+        SwitchScene("QuickRace");
+        Load("Race Scene", AddTrack, AddRaceObjects);
+        Assert.True(Host.RunUntil(() => Car.PlayerCars.Any()));
+        Car car = Car.PlayerCars.Single();
+        // "Do not hit a single cone", then "do not hit more than 2 cones".
+        foreach (int allowance in new[] { 0, 2 })
+        {
+            var m = new Mission(Mission.Type.HIT_OBJ, ann) { IsNegative = true, HitObjectType = "Traffic Cone", HitObjectTargetAmount = allowance };
+            m.InitializeFor(car);
+            var failed = new List<string>();
+            UnityEngine.Events.UnityAction<string> onFailed = failed.Add;
+            Msg.Subscribe("msg.on_mission_failed", onFailed);
+            for (int i = 0; i < allowance; i++) m.TrackStat(new HitStat("Traffic Cone", 1, car, null), false);
+            Assert.Empty(failed);
+            m.TrackStat(new HitStat("Traffic Cone", 1, car, null), false);
+            Msg.Unsubscribe("msg.on_mission_failed", onFailed);
+            Assert.Equal(new[] { m.Id }, failed);
+        }
+    }
+
+    [Fact]
     public void ASeasonOutOfTheTopThreeEndsInFailureAndBoughtFreedomEndsInSuccess()
     {
         foreach (bool rich in new[] { false, true })
