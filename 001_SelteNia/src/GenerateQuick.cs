@@ -174,9 +174,12 @@ public class GenerateQuick : MonoBehaviour
 
     void OnDisable()
     {
-        // Pending demo restarts and generation are dropped when disabled; the flags are not reset.
+        // Pending demo restarts are dropped when disabled; a generation cut short is asked for
+        // again, so it runs once the component is enabled.
         CancelInvoke();
         StopAllCoroutines();
+        doGenerateOne |= isGeneratingNow;
+        isGeneratingNow = false;
 
         Msg.Unsubscribe("msg.on_generate_quick", OnGenerateOne);
     }
