@@ -429,9 +429,8 @@ namespace SelteNia
             {
                 timeToNewBaseAdjustment = UnityEngine.Random.Range(3f, 15f);
                 adjustedBaseSteeringDistanceMultiplier = baseSteeringDistanceMultiplier + UnityEngine.Random.Range(-baseSteeringDistanceMultiplier, baseSteeringDistanceMultiplier) * 0.2f;
-                // This accumulates rather than resetting to the base, so sharpness drifts over
-                // time.
-                adjustedBaseSteeringSharpness += UnityEngine.Random.Range(-baseSteeringSharpness, baseSteeringSharpness) * 0.2f;
+                // This starts from the base each time, so sharpness stays within 20% of it.
+                adjustedBaseSteeringSharpness = baseSteeringSharpness + UnityEngine.Random.Range(-baseSteeringSharpness, baseSteeringSharpness) * 0.2f;
                 maxAcceleration = Mathf.Lerp(0.8f, 1f, skillRandomized);
             }
             timeToNewBaseAdjustment -= Time.deltaTime;
