@@ -629,7 +629,7 @@ namespace SelteNia
         {
             // Unwraps a target that lies past the end of the path so the difference counts points
             // ahead. A target one point ahead is always seekable.
-            if (curPoint < targetPoint)
+            if (targetPoint < curPoint)
                 targetPoint += points.Length;
 
             if (targetPoint - curPoint < 2)
