@@ -152,6 +152,8 @@ public class WeaponTests : GameTest
             Host.RunFrames(6);
         }
         Assert.False(ann.Weapon.IsEquipped);
+        // Pulling the trigger with no weapon left does nothing.
+        ann.Weapon.FirePressed();
         Assert.Equal(0f, gun.ShotsLeft);
         Assert.Null(gun.transform.parent);
         Assert.InRange(Bullets.Length, 1, 149);
