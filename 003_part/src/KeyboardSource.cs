@@ -176,7 +176,9 @@ internal class KeyboardSource : System.IDisposable, Rewired.Interfaces.IUnifiedK
     }
 
     public void UpdateInputData(Rewired.ControllerDataUpdater dataUpdater) {
-        currentBuffer.WriteButtonValues(dataUpdater);
+        lock(lockObject) {
+            currentBuffer.WriteButtonValues(dataUpdater);
+        }
     }
 
     private static Rewired.HardwareControllerMap_Game CreateControllerMap() {
