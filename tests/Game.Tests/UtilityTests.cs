@@ -85,6 +85,7 @@ public class UtilityTests : GameTest
         Assert.Empty(TextUtils.SplitIntoLines("  "));
         Assert.Equal("Hello world, again.Yes.", TextUtils.CleanupSentences("hello  world , again.yes"));
         Assert.Equal("Wow!", TextUtils.CleanupSentences("wow!", false));
+        Assert.Equal("B. B. Bob", TextUtils.ShortName("Billy  Bob  Bob"));
     }
 
     [Fact]
