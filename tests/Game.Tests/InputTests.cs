@@ -208,6 +208,9 @@ public class InputSourceTests : GameTest
         var signed = new HidAxisElement(0, 1, 0x31, 0, 8, -128, 127, -128, 127, 0, 0, 0, false);
         signed.RawValue = 0x80;
         Assert.Equal(-65535, signed.Value);
+        var signedPad = new HidAxisElement(0, 1, 0x30, 0, 2, -1, 1, -1, 1, 0, 0, 0, false);
+        signedPad.RawValue = 1;
+        Assert.Equal(65535, signedPad.Value);
         var analogButton = new HidAxisElement(0, 9, 1, 0, 8, 0, 255, 0, 255, 0, 0, 0, true);
         Assert.Equal(0, analogButton.Value);
         analogButton.RawValue = 255;
