@@ -206,10 +206,12 @@ public class CampaignTests : GameTest
         Assert.True(Host.RunUntil(() => SwitchableMenu.Current?.MenuName == "Campaign Race Finished Menu", 60));
         Host.Frame();
 
-        // 1st place: its prize and 15 XP, which reach level 4 (now the progression's best) and its 400 level-up cash.
+        // 1st place: its prize and 22 XP (its 29, scaled by the normal difficulty), which reach level 4 (now the
+        // progression's best) and its 400 level-up cash.
         Assert.Equal((4, 0, 25, 1, 4), (ann.Level, ann.XP, ann.PointsTotal, ann.GetResult(stage).Attempts, Progression.State.MaxRacerLevel));
         Assert.Equal(cash + ann.GetResult(stage).PrizeCash + 400, ann.UsableCash);
         var rows = s.RaceFinished.Container.GetComponentsInChildren<StageRewardItem>(true);
+        Assert.Equal("22 XP", Get<TMP_Text>(rows.Single(r => Get<TMP_Text>(r, "RacerName").text == "Ann"), "TotalXPText").text);
         Assert.Equal(new[] { 1, 2, 3, 4 }, rows.OrderBy(r => r.transform.GetSiblingIndex()).Select(r => r.Position));
         Assert.Equal(1, rows.Count(r => r.gameObject.activeSelf));
         Assert.False(GameRuntime.GetBool(Const.RuntimeCampaignRaceFinished));
