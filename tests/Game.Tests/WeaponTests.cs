@@ -181,6 +181,12 @@ public class WeaponTests : GameTest
         Assert.Equal(WeaponPosition.FRONT_TOP, saw.Position);
         Assert.Same(bob.CarPhysics.RB, saw.SawDisc.Attachment.connectedBody);
 
+        // A bullet flying at Ann is turned back by the force field at its own speed.
+        var shot = Obj("Shot", null, typeof(Rigidbody), typeof(SphereCollider)).GetComponent<Rigidbody>();
+        (shot.tag, shot.gameObject.layer, shot.position, shot.velocity) = ("Bullet", LayerMask.NameToLayer("Objects"), ann.CarPhysics.RB.position - new Vector3(1f, 0f, 0f), new Vector3(20f, 0f, 0f));
+        Host.Frame();
+        Assert.Equal(-20f, shot.velocity.x, 1);
+
         // The saw grinds every car it touches, but not through the force field.
         Host.Collide(saw.SawDisc.gameObject, Body(cid), default, "OnCollisionStay");
         Assert.Equal(cid.CarSO.MaxHealth - 5f, cid.CarHealth.Health);
