@@ -51,8 +51,8 @@ public class ShieldCutscene : MissionCutscene
     };
 
     /// <summary>
-    /// Only this branch sets Mission.ResponsibleAgent; the closing lines each play with a chance of
-    /// about one half, and the backdrop is Office or Limo.
+    /// The closing lines each play with a chance of about one half, and the backdrop is Office or
+    /// Limo.
     /// </summary>
     private string VPOfDiversityAsks(DialogBox dialog)
     {
@@ -92,11 +92,11 @@ public class ShieldCutscene : MissionCutscene
     }
 
     /// <summary>
-    /// Leaves Mission.ResponsibleAgent as it was; always plays both closing lines and always uses
-    /// the Backyard backdrop.
+    /// Always plays both closing lines and always uses the Backyard backdrop.
     /// </summary>
     private string DirectorofBRAsks(DialogBox dialog)
     {
+        Mission.ResponsibleAgent = DirectorOfBR;
         Characters.CurrentSpeaker = DirectorOfBR;
         dialog.Enqueue(DirectorOfBR, MakeSentence(Lines_CallsToAttention, DirectorOfBR, Player));
 
