@@ -79,11 +79,9 @@ public class WeaponizeMissionCutscene : MissionCutscene
         }
     }
 
-    /// <summary>
-    /// Unlike the executive branch, this one leaves Mission.ResponsibleAgent untouched.
-    /// </summary>
     private string DirectorofBRAsks(DialogBox dialog)
     {
+        Mission.ResponsibleAgent = DirectorOfBR;
         Characters.CurrentSpeaker = DirectorOfBR;
         dialog.Enqueue(DirectorOfBR, MakeSentence(Lines_CallsToAttention, DirectorOfBR, Player));
 
