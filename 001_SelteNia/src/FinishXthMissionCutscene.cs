@@ -151,6 +151,7 @@ public class FinishXthMissionCutscene : MissionCutscene
     /// </summary>
     private string DirectorofBRAsks(DialogBox dialog)
     {
+        this.Mission.ResponsibleAgent = DirectorOfBR;
         Characters.CurrentSpeaker = DirectorOfBR;
         dialog.Enqueue(DirectorOfBR, this.MakeSentence(this.Lines_CallsToAttention, DirectorOfBR, Player));
         Characters.CurrentSpeaker = Player;
