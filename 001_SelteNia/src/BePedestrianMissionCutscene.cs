@@ -83,7 +83,7 @@ public class BePedestrianMissionCutscene : MissionCutscene
 
     private string VPOfDiversityAsks(DialogBox dialog)
     {
-        // Records who gave the mission. Only this variant sets ResponsibleAgent.
+        // Records who gave the mission.
         Mission.ResponsibleAgent = Characters.VPofDiversity;
 
         Characters.CurrentSpeaker = Characters.VPofDiversity;
@@ -162,6 +162,7 @@ public class BePedestrianMissionCutscene : MissionCutscene
 
     private string DirectorAsks(DialogBox dialog)
     {
+        Mission.ResponsibleAgent = Characters.DirectorOfBR;
         Characters.CurrentSpeaker = Characters.DirectorOfBR;
         dialog.Enqueue(
             Characters.DirectorOfBR,
