@@ -125,10 +125,6 @@ public class TakeDamageMissionCutscene : MissionCutscene
         return "Garage";
     }
 
-    /// <summary>
-    /// Unlike the director in the shield and weapon briefings, this one also records itself as
-    /// Mission.ResponsibleAgent.
-    /// </summary>
     private string DirectorAsks(DialogBox dialog)
     {
         Mission.ResponsibleAgent = DirectorOfBR;
