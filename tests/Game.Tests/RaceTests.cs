@@ -174,6 +174,14 @@ public class RaceTests : GameTest
         Assert.True(Time.timeScale > 3f, "time scale " + Time.timeScale);
         Host.ReleaseKey(KeyCode.LeftShift);
         Assert.True(Host.RunUntil(() => Time.timeScale == 1f, 120));
+        // Held while the pause panel shows, fast forward leaves time stopped.
+        Msg.Trigger("msg.on_show_pause_panel", "Ann");
+        Host.PressKey(KeyCode.LeftShift);
+        Host.RunFrames(30);
+        Assert.Equal(0f, Time.timeScale);
+        Host.ReleaseKey(KeyCode.LeftShift);
+        Msg.Trigger("msg.on_hide_pause_panel");
+        Assert.True(Host.RunUntil(() => Time.timeScale >= ConfigurationState.TimeScale, 600));
 
         Host.Collide(ped.gameObject, Body(car), new Vector3(0f, 15f, 0f));
         Assert.True(ped.Racer.IsDead && !ped.Observer.isAlive);
