@@ -519,9 +519,8 @@ public class DefaultTrackPathProvider : TrackPathProvider
 	}
 
 	/// <summary>
-	/// Points closer than PushApartMinDist are scaled by 1.5-2.5 and offset by a local center. This
-	/// moves them apart but also away from the origin. The method recurses once per iteration, so
-	/// the recursion depth equals iterations.
+	/// Points closer than PushApartMinDist are pushed out from a local center by a factor of 1.5-2.5.
+	/// The method recurses once per iteration, so the recursion depth equals iterations.
 	/// </summary>
 	private void PushApartSync(List<Vector2> points, int iterations = 1)
 	{
@@ -542,8 +541,8 @@ public class DefaultTrackPathProvider : TrackPathProvider
 				if (Vector2.Distance(p1, p2) < minDist)
 				{
 					var center = (p1 + p2 + (Vector2)b.center) / 3;
-					var p1Push = Random.Range(1.5f, 2.5f) * p1 - center;
-					var p2Push = Random.Range(1.5f, 2.5f) * p2 - center;
+					var p1Push = center + Random.Range(1.5f, 2.5f) * (p1 - center);
+					var p2Push = center + Random.Range(1.5f, 2.5f) * (p2 - center);
 					p1 = p1Push;
 					p2 = p2Push;
 					points[i] = p1;
