@@ -387,6 +387,29 @@ public class CampaignTests : GameTest
     }
 
     [Fact]
+    public void LeavingACampaignRaceBeforeTheFinishWritesTheDnfAndFinishesEveryCarBehind()
+    {
+        CampaignScene s = StartCampaign();
+        CampaignState c = Campaign.Current;
+        CampaignStage stage = c.GetStage(1, 1);
+        FileUtils.WriteTextZipped(Campaign.StageFile(stage, "track"), JsonUtility.ToJson(CachedResources.LoadTrackData("Demo")));
+        (stage.Exists, stage.Laps) = (true, 1);
+        GameRuntime.SetParam(Const.SELECTED_TRACK, true);
+        CampaignStage.Current = stage;
+        Msg.Trigger("msg.on_switch_scene", "QuickRace");
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "QuickRace"));
+        Load("Race Scene", AddTrack, AddRaceObjects);
+        Assert.True(Host.RunUntil(() => Car.CarsInGame.Count == 4 && Car.CarsInGame.All(car => !car.CarPhysics.ControlsLocked)));
+
+        // One AI finishes; Ann leaves before her finish.
+        Lap(new[] { Car.CarsInGame.First(car => car.IsAI) });
+        Click(Object.FindObjectOfType<RaceExitButton>());
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Campaign"));
+        Assert.True(c.Racers[0].GetResult(stage).DNF);
+        Assert.All(c.Racers.Skip(1), r => Assert.True(r.GetResult(stage).IsFinished && r.GetResult(stage).Position > 0));
+    }
+
+    [Fact]
     public void AStageWalkedOnFootCountsThePhotosInItsRewardsAndTheMedicsBringBackAPlayerRunOver()
     {
         CampaignScene s = StartCampaign();
