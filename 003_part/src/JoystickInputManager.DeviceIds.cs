@@ -46,7 +46,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                     if(d == null || !d.TryActivate()) {
                         continue;
                     }
-                    if(updatesEnabled && d.isVirtual) {
+                    if(useXInput && d.isVirtual) {
                         continue;
                     }
                     d.Update();

@@ -12,7 +12,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
   private int deviceSlotCount;
   private DeviceRegistry controllerRegistry;
   private bool deviceChangePending;
-  private bool updatesEnabled;
+  private bool useXInput;
   private Rewired.Config.UpdateLoopSetting updateLoopSetting;
   private Action<int, ControllerDataUpdater> updateDelegate;
   private PlatformInputManager selfManager;
@@ -32,7 +32,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
     // null checks allow a partly built object.
     try {
       this.updateLoopSetting = updateLoopSetting;
-      updatesEnabled = useXInput;
+      this.useXInput = useXInput;
       WindowHandle = windowHandle;
       joystickMapFactory = getHardwareJoystickMap_InputManager;
       newJoystickIdProvider = getNewJoystickId;
@@ -118,7 +118,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
   public override void SetUnityJoystickId(int joystickId, int unityJoystickId) { }
   public override IUnifiedMouseSource GetUnifiedMouseSource() { return null; }
   public override IUnifiedKeyboardSource GetUnifiedKeyboardSource() { return null; }
-  public bool UseXInput { set { this.updatesEnabled = value; } }
+  public bool UseXInput { set { this.useXInput = value; } }
   /// <summary>
   /// Polling cycle. When idle, start the timer, and once it elapses start pollGate. While pollGate
   /// runs, wait for it to complete, for the timer to stop and for deviceBuffer to go idle. Then
@@ -158,11 +158,11 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
     		Guid identifier = info.InstanceGuid;
     		var device = new ControllerInputSource(directInput, identifier);
     		var deviceInfo = device.Info;
-    		bool fromPartialMap = false;
+    		bool isXInputDevice = false;
     		// With XInput enabled, devices recognised as XInput devices are skipped entirely.
-    		if(updatesEnabled) {
-    			fromPartialMap = DeviceNameMatcher.IsXInputDevice(deviceInfo.InterfacePath, StringTools.SanitizeDeviceString(info.ProductName), string.Empty, info.ProductGuid);
-    			if(fromPartialMap) continue;
+    		if(useXInput) {
+    			isXInputDevice = DeviceNameMatcher.IsXInputDevice(deviceInfo.InterfacePath, StringTools.SanitizeDeviceString(info.ProductName), string.Empty, info.ProductGuid);
+    			if(isXInputDevice) continue;
     		}
     		// The identity comes from a SHA-256 hash of the interface path, so the same physical
     		// port gives the same guid on every scan. The instance guid is used only when there is
@@ -192,7 +192,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
     		hwInfo.joystickHandle = (DeviceKind)info.Type;
     		var descriptor = device.Capabilities;
     		hwInfo.slotIndex = deviceInfo.ProductId;
-    		hwInfo.isVirtual = fromPartialMap;
+    		hwInfo.isVirtual = isXInputDevice;
     		// Reading extended flags can throw for some devices; 0 is stored instead.
     		try { hwInfo.extraFlags = deviceInfo.ExtendedFlags; } catch(Exception) { hwInfo.extraFlags = 0; }
     		hwInfo.vendorId = descriptor.AxisCount;
