@@ -12,30 +12,30 @@ using Rewired.Data.Mapping;
 			public string mapControllerName;
 			public readonly JoystickButtonState owner;
 			public DeviceInfo2 joystickInfo;
-			public DeviceKind joystickHandle;
-			public string alternateName;
+			public DeviceKind deviceKind;
+			public string instanceName;
 			public string defaultName;
-			public int slotIndex;
+			public int productId;
 			public System.Guid instanceGuidValue;
-			public System.Guid identityGuid;
+			public System.Guid productGuid;
 			public System.Guid signatureGuid;
 			public int extraFlags;
 			public bool useAlternateName;
 			public string productName;
 			public string devicePath;
 			public int axisCount;
-			public int buttonCount2;
-			public int vendorId;
+			public int totalButtonCount;
+			public int hardwareAxisCount;
 			public int buttonCount;
 			public int hatCount;
-			public bool isVirtual;
+			public bool isXInputDevice;
 			private float[] axisValues;
 			private bool[] buttonValues;
 			private HardwareJoystickMap_InputManager hardwareMap;
 			private Func<BridgedControllerHWInfo, HardwareJoystickMap_InputManager> hardwareMapFactory;
 			private bool hasEmptyGuid;
-			private bool hasMismatch;
-			private bool isDirty;
+			private bool hasReceivedInput;
+			private bool disposed;
 			public string name { 
 				get { 
 					if(mapControllerName != "Unknown Controller") {
@@ -65,22 +65,22 @@ using Rewired.Data.Mapping;
 				this.rewiredIdValue = -1;
 			}
 
-			public void Initialize2() {
-				// The signature hashes the default name with the identity guid, so two joysticks
-				// with the same name and identity share it; GetMatchLevel uses it as a weaker
+			public void Initialize() {
+				// The signature hashes the default name with the product guid, so two joysticks
+				// with the same name and product share it; GetMatchLevel uses it as a weaker
 				// match.
-				this.signatureGuid = Rewired.Utils.MiscTools.CreateGuidHashSHA1(this.defaultName + this.identityGuid);
-				this.axisCount = this.vendorId;
+				this.signatureGuid = Rewired.Utils.MiscTools.CreateGuidHashSHA1(this.defaultName + this.productGuid);
+				this.axisCount = this.hardwareAxisCount;
 				// Each hat contributes eight extra button slots, so 12 buttons and 2 hats give 28
 				// entries in buttonValues.
-				this.buttonCount2 = this.buttonCount + this.hatCount * 8;
+				this.totalButtonCount = this.buttonCount + this.hatCount * 8;
 				LoadDefaultHardwareMap();
 				// The hardware map must be loaded before this line, because its identifier guid
 				// and controller name are read from it here.
 				this.hasEmptyGuid = (this.hardwareGuid = this.hardwareMap.hardwareMapIdentifier.guid) == System.Guid.Empty;
 				this.mapControllerName = this.hardwareMap.controllerName;
 				this.axisValues = new float[axisCount];
-				this.buttonValues = new bool[this.buttonCount2];
+				this.buttonValues = new bool[this.totalButtonCount];
 				// Updates are enabled before the first Update call so that the initial poll fills
 				// axisValues and buttonValues.
 				this.owner.EnableUpdates();
@@ -97,7 +97,7 @@ using Rewired.Data.Mapping;
 				// out of bounds; extra entries keep their old values.
 				var j = 0;while(j < Rewired.Utils.MathTools.Min(this.axisValues.Length, f.axisValues.Length)) {this.axisValues[j] = f.axisValues[j];j = j + 1;}
 				var k = 0;while(k < Rewired.Utils.MathTools.Min(this.buttonValues.Length, f.buttonValues.Length)) {this.buttonValues[k] = f.buttonValues[k];k = k + 1;}
-				this.hasMismatch = f.hasMismatch;
+				this.hasReceivedInput = f.hasReceivedInput;
 				// The owner's state is copied too, so pressed and held button data stays
 				// consistent with the copied values.
 				this.owner.CopyStateFrom(f.owner);
@@ -117,14 +117,14 @@ using Rewired.Data.Mapping;
 			public void FillData(Rewired.ControllerDataUpdater dataUpdater) {
 				// The data object must have exactly the same axis and button counts, including the
 				// hat slots, or the copy loops below would write out of range.
-				if(this.axisCount != dataUpdater.axisCount || this.buttonCount2 != dataUpdater.buttonCount) {
+				if(this.axisCount != dataUpdater.axisCount || this.totalButtonCount != dataUpdater.buttonCount) {
 					throw new Exception("This controller signature does not match the data object!");
 				}
 				var j = 0;while(j < this.axisCount) {dataUpdater.axisValues[j] = this.axisValues[j];j = j + 1;}
-				var k = 0;while(k < this.buttonCount2) {dataUpdater.buttonValues[k] = this.buttonValues[k];k = k + 1;}
+				var k = 0;while(k < this.totalButtonCount) {dataUpdater.buttonValues[k] = this.buttonValues[k];k = k + 1;}
 				// hasReceivedInput is only ever raised here, never cleared, so a true value set
 				// elsewhere is preserved.
-				if(this.hasMismatch && !dataUpdater.hasReceivedInput) {
+				if(this.hasReceivedInput && !dataUpdater.hasReceivedInput) {
 					dataUpdater.hasReceivedInput = true;
 				}
 			}
@@ -134,9 +134,9 @@ using Rewired.Data.Mapping;
 				if (f.rewiredIdValue == this.rewiredIdValue) {
 					return 2;
 				} else {
-					// Differing vendor id, button count or hat count rules out any match before
+					// Differing axis count, button count or hat count rules out any match before
 					// the guids are compared.
-					if (f.vendorId != this.vendorId || f.buttonCount != this.buttonCount || f.hatCount != this.hatCount) {
+					if (f.hardwareAxisCount != this.hardwareAxisCount || f.buttonCount != this.buttonCount || f.hatCount != this.hatCount) {
 						return 0;
 					}
 					if (f.instanceGuid == this.instanceGuid) {
@@ -213,7 +213,7 @@ using Rewired.Data.Mapping;
 			}
 
 			private void ReadButtons(bool[] buttonStates, int[] hatValues) {
-				if(this.buttonCount2 <= 0) { 
+				if(this.totalButtonCount <= 0) { 
 					return;
 				}
 				var platform = hardwareMap.map.platform;
@@ -243,20 +243,20 @@ using Rewired.Data.Mapping;
 					throw new Exception("Number of axes in hardware map does not match number of axes found in controller!");
 				}
 				axisValues[index] = EvaluateAxis(source, buttonData, hatData);
-				// hasMismatch latches to true on the first non-zero axis and is never reset here;
-				// FillData turns it into hasReceivedInput.
-				if(!hasMismatch && this.axisValues[index] != 0f) {
-					this.hasMismatch = true;
+				// hasReceivedInput latches to true on the first non-zero axis and is never reset here;
+				// FillData passes it on to the data object.
+				if(!hasReceivedInput && this.axisValues[index] != 0f) {
+					this.hasReceivedInput = true;
 				}
 			}
 
 			private void ReadButton(HardwareJoystickMap.Platform_RawOrDirectInput.Button_Base source, int index, bool[] buttonData, int[] hatData) {
-				if(index >= this.buttonCount2) {
+				if(index >= this.totalButtonCount) {
 					throw new Exception("Number of buttons in hardware map does not match number of buttons found in controller!");
 				}
 				buttonValues[index] = IsButtonSourcePressed(source, buttonData, hatData);
-				if(!hasMismatch && buttonValues[index]) {
-					this.hasMismatch = true;
+				if(!hasReceivedInput && buttonValues[index]) {
+					this.hasReceivedInput = true;
 				}
 			}
 

@@ -17,7 +17,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
         private void LoadDefaultHardwareMap()
         {
             // The factory may return null. In that case the error is logged and axisCount and
-            // buttonCount2 keep their previous values.
+            // totalButtonCount keep their previous values.
             hardwareMap = hardwareMapFactory.Invoke(CreateHardwareInfo());
             if (hardwareMap == null)
             {
@@ -25,33 +25,33 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 return;
             }
             axisCount = hardwareMap.axisCount;
-            buttonCount2 = hardwareMap.buttonCount;
+            totalButtonCount = hardwareMap.buttonCount;
         }
 
         private string BuildHardwareIdentifier()
         {
-            // The identifier is built by joining platform, source, name, slot index and identity
+            // The identifier is built by joining platform, source, name, product id and product
             // guid with no separators. The product name replaces defaultName only when
             // useAlternateName is set and productName is non-empty.
-            return InputTools.FormatHardwareIdentifierString(string.Format("{0}{1}{2}{3}{4}", ReInput.currentPlatform.ToString(), InputSource.RawInput, (useAlternateName && !string.IsNullOrEmpty(productName)) ? productName : defaultName, slotIndex, identityGuid));
+            return InputTools.FormatHardwareIdentifierString(string.Format("{0}{1}{2}{3}{4}", ReInput.currentPlatform.ToString(), InputSource.RawInput, (useAlternateName && !string.IsNullOrEmpty(productName)) ? productName : defaultName, productId, productGuid));
         }
 
         private void FillBridgedInfo(BridgedControllerHWInfo info)
         {
             info.inputManagerSource = InputSource.RawInput;
             info.inputSource = info.inputManagerSource;
-            info.deviceType = ToControlDeviceType(joystickHandle);
+            info.deviceType = ToControlDeviceType(deviceKind);
             info.hw_productName = defaultName;
             info.hw_deviceGuid = instanceGuid;
-            info.hw_productId = slotIndex;
-            info.hw_pidVid = new PidVid(identityGuid);
+            info.hw_productId = productId;
+            info.hw_pidVid = new PidVid(productGuid);
             info.hw_isBluetoothDevice = useAlternateName;
             // An empty string is stored instead of null, so consumers can use the name without a
             // null check.
             info.hw_bluetoothDeviceName = (!string.IsNullOrEmpty(productName)) ? productName : string.Empty;
             info.hardwareIdentifier = BuildHardwareIdentifier();
             info.hardwareHatCount = hatCount;
-            info.hardwareAxisCount = vendorId;
+            info.hardwareAxisCount = hardwareAxisCount;
             info.hardwareButtonCount = buttonCount;
             info.definitionMatchTag = devicePath;
         }
@@ -63,11 +63,11 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
             FillBridgedInfo((BridgedControllerHWInfo)controller);
             controller.sourceJoystick = this;
             controller.gameHardwareMap = hardwareMap.ToGameHardwareControllerMap();
-            controller.instanceName = alternateName;
+            controller.instanceName = instanceName;
             controller.productName = defaultName;
-            controller.isXInputDevice = isVirtual;
+            controller.isXInputDevice = isXInputDevice;
             controller.axisCount = axisCount;
-            controller.buttonCount = buttonCount2;
+            controller.buttonCount = totalButtonCount;
             controller.unknownControllerHats = BuildUnknownHats();
             controller.controllerTypeGuid = hardwareGuid;
             controller.controllerExtension = extension;
@@ -121,13 +121,13 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
         }
 
         /// <summary>
-        /// isDirty guards against running twice, whether from the explicit call or the finalizer.
+        /// disposed guards against running twice, whether from the explicit call or the finalizer.
         /// owner is disposed only on the explicit path, because from the finalizer it may already
         /// have been finalized.
         /// </summary>
         protected virtual void ReleaseResources(bool disposing)
         {
-            if (isDirty)
+            if (disposed)
             {
                 return;
             }
@@ -135,7 +135,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
             {
                 owner.Dispose();
             }
-            isDirty = true;
+            disposed = true;
         }
 
         /// <summary>

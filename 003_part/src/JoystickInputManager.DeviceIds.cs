@@ -30,7 +30,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
 
             // The product name must be set on the device before this call, because it is passed in
             // here.
-            xinputJSON = DeviceLoader.GetJsonIfXInputDeviceWithoutEnumeration(extData, device.identityGuid, device.defaultName, device.productName);
+            xinputJSON = DeviceLoader.GetJsonIfXInputDeviceWithoutEnumeration(extData, device.productGuid, device.defaultName, device.productName);
 
             extData.Dispose();
         } catch(Exception) { }
@@ -46,7 +46,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                     if(d == null || !d.TryActivate()) {
                         continue;
                     }
-                    if(useXInput && d.isVirtual) {
+                    if(useXInput && d.isXInputDevice) {
                         continue;
                     }
                     d.Update();

@@ -50,7 +50,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
             /// </summary>
             public bool Matches(BridgedJoystick joystick, ChangeKind kind) {
                 if (joystick.rewiredId == RewiredId) return true;
-                if (HardwareAxisCount != joystick.vendorId) return false;
+                if (HardwareAxisCount != joystick.hardwareAxisCount) return false;
                 if (HardwareButtonCount != joystick.buttonCount) return false;
                 if (HardwareHatCount != joystick.hatCount) return false;
                 if (kind == ChangeKind.ByInstanceGuid) return InstanceGuid == joystick.instanceGuid;

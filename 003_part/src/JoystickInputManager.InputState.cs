@@ -209,7 +209,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
 						records[i].InstanceGuid = joystick.instanceGuid;
 						records[i].TypeIdentifierGuid = joystick.signatureGuid;
 						records[i].LastInputManagerId = joystick.inputManagerId;
-						records[i].HardwareAxisCount = joystick.vendorId;
+						records[i].HardwareAxisCount = joystick.hardwareAxisCount;
 						records[i].HardwareButtonCount = joystick.buttonCount;
 						records[i].HardwareHatCount = joystick.hatCount;
 						// Passes the index of the record just updated so that it can be told apart
@@ -226,7 +226,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
 				record.InstanceGuid = joystick.instanceGuid;
 				record.TypeIdentifierGuid = joystick.signatureGuid;
 				record.LastInputManagerId = joystick.inputManagerId;
-				record.HardwareAxisCount = joystick.vendorId;
+				record.HardwareAxisCount = joystick.hardwareAxisCount;
 				record.HardwareButtonCount = joystick.buttonCount;
 				record.HardwareHatCount = joystick.hatCount;
 				list.Add(record);

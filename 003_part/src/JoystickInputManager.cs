@@ -185,17 +185,17 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
     		}
     		var hwInfo = new BridgedJoystick(new JoystickButtonState(device, this.updateLoopSetting), this.joystickMapFactory);
     		hwInfo.joystickInfo = info;
-    		hwInfo.alternateName = info.InstanceName;
+    		hwInfo.instanceName = info.InstanceName;
     		hwInfo.instanceGuidValue = guid;
     		hwInfo.defaultName = StringTools.SanitizeDeviceString(info.ProductName);
-    		hwInfo.identityGuid = info.ProductGuid;
-    		hwInfo.joystickHandle = (DeviceKind)info.Type;
+    		hwInfo.productGuid = info.ProductGuid;
+    		hwInfo.deviceKind = (DeviceKind)info.Type;
     		var descriptor = device.Capabilities;
-    		hwInfo.slotIndex = deviceInfo.ProductId;
-    		hwInfo.isVirtual = isXInputDevice;
+    		hwInfo.productId = deviceInfo.ProductId;
+    		hwInfo.isXInputDevice = isXInputDevice;
     		// Reading extended flags can throw for some devices; 0 is stored instead.
     		try { hwInfo.extraFlags = deviceInfo.ExtendedFlags; } catch(Exception) { hwInfo.extraFlags = 0; }
-    		hwInfo.vendorId = descriptor.AxisCount;
+    		hwInfo.hardwareAxisCount = descriptor.AxisCount;
     		hwInfo.buttonCount = descriptor.ButtonCount;
     		hwInfo.hatCount = descriptor.PovCount;
     		LoadDeviceInfo(hwInfo, deviceInfo, out hwInfo.devicePath);
@@ -252,7 +252,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
     	if(!devices[i].IsValid) continue;
     	try {
     		var hwInfo = devices[i].Joystick;
-    		hwInfo.Initialize2();
+    		hwInfo.Initialize();
     		if(hwInfo.useAlternateName) this.connectedCount++;
     		newJoysticks.Add(hwInfo);
     	} catch(Exception) {}
