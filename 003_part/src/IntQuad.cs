@@ -6,11 +6,11 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
 internal struct IntQuad
 {
-    public int FirstValue;
+    public int Left;
 
-    public int SecondValue;
+    public int Top;
 
-    public int ThirdValue;
+    public int Right;
 
-    public int FourthValue;
+    public int Bottom;
 }

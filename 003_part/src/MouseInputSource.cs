@@ -339,12 +339,12 @@ internal class MouseInputSource : IDisposable, IUnifiedMouseSource {
             int posDx = cursor.X - clientOrigin.X, posDy = cursor.Y - clientOrigin.Y;
             // Positions are relative to the client origin and are compared inclusively against the
             // client width and height. A cursor inside the client area is not over the frame.
-            if(posDx >= 0 && posDy >= 0 && posDx <= clientRect.ThirdValue && posDy <= clientRect.FourthValue) { return false; }
+            if(posDx >= 0 && posDy >= 0 && posDx <= clientRect.Right && posDy <= clientRect.Bottom) { return false; }
             WindowRect windowRect;
             if(!NativeWindowMethods.GetWindowRect(win, out windowRect)) return false;
-            if(cursor.X < windowRect.FirstValue || cursor.X > windowRect.ThirdValue) { return false; }
-            if(cursor.Y < windowRect.SecondValue) { return false; }
-            return cursor.Y <= windowRect.FourthValue;
+            if(cursor.X < windowRect.Left || cursor.X > windowRect.Right) { return false; }
+            if(cursor.Y < windowRect.Top) { return false; }
+            return cursor.Y <= windowRect.Bottom;
         }
 
         [DllImport("user32.dll")]
