@@ -325,7 +325,7 @@ internal class KeyboardSource : System.IDisposable, Rewired.Interfaces.IUnifiedK
         }
         // Asks the active layout which character the virtual key produces. This lets punctuation
         // follow the user's layout rather than fixed key positions.
-        uint character = NativeWindowMethods.MapVirtualKeyW((uint)f.Key, NativeConstants.Value84);
+        uint character = NativeWindowMethods.MapVirtualKeyW((uint)f.Key, NativeConstants.MAPVK_VK_TO_CHAR);
         if(keyCodesByCharacter.ContainsKey(character)) {
             g[i++] = keyCodesByCharacter[character];
             // A layout match returns one code right away and skips the fixed switch.

@@ -92,13 +92,12 @@ internal class NativeConstants {
     public static int Value76 = 8192;
     public static int Value77 = 73;
     public static int Value78 = 88;
-    public static int Value79 = 23;
-    public static int SM_SWAPBUTTON = Value79;
+    public static int SM_SWAPBUTTON = 23;
     public static int Value80 = 8196;
     public static int Value81 = 86;
     public static int Value82 = 76;
     public static int Value83 = 77;
-    public static uint Value84 = 2u;
+    public static uint MAPVK_VK_TO_CHAR = 2u;
     public static uint Value85 = 0u;
     public static uint Value86 = 1u;
     public static uint Value87 = 3u;
