@@ -225,7 +225,7 @@ internal class MouseInputSource : IDisposable, IUnifiedMouseSource {
                 // buttons, so the left-button flag pair (1, 2) feeds button 1 and the right pair
                 // (4, 8) feeds button 0. Buttons 0 and 1 then follow the logical buttons rather
                 // than the physical ones.
-                if(refreshThrottle.Enabled && refreshThrottle.HasInput) {
+                if(refreshThrottle.Enabled && refreshThrottle.ButtonsSwapped) {
                     UpdateButton(1, buttonFlags, 1, 2);
                     UpdateButton(0, buttonFlags, 4, 8);
                 } else {
@@ -355,13 +355,13 @@ internal class MouseInputSource : IDisposable, IUnifiedMouseSource {
     private class RefreshThrottle {
         
         private bool enabled;
-        private bool hasInput;
+        private bool buttonsSwapped;
         private readonly float refreshInterval;
         private float nextRefreshTime;
 
         public bool Enabled { get { return enabled; } }
 
-        public bool HasInput { get { return hasInput; } }
+        public bool ButtonsSwapped { get { return buttonsSwapped; } }
         
         public RefreshThrottle(bool enabled, float refreshInterval) {
             this.enabled = enabled;
@@ -379,7 +379,7 @@ internal class MouseInputSource : IDisposable, IUnifiedMouseSource {
         }
         
         private void Refresh(bool probeForNewInfo) {
-            hasInput = NativeWindowMethods.GetSystemMetrics(NativeConstants.SM_SWAPBUTTON) > 0;
+            buttonsSwapped = NativeWindowMethods.GetSystemMetrics(NativeConstants.SM_SWAPBUTTON) > 0;
             if(probeForNewInfo) { nextRefreshTime = ReInput.realTime + refreshInterval; }
         }
         
