@@ -45,12 +45,12 @@ internal class HidJoystick : HidDeviceBase, IDisposable, IInputDeviceInfo, IHidD
     /// <summary>
     /// The source type.
     /// </summary>
-    public JoystickSourceType DeviceHandle { get { return _joystickSourceType; } }
+    public JoystickSourceType SourceType { get { return _joystickSourceType; } }
 
     /// <summary>
     /// The OS HANDLE or pointer for the device.
     /// </summary>
-    public IntPtr WindowHandle { get { return _joystickSourceHandle; } }
+    public IntPtr SourceHandle { get { return _joystickSourceHandle; } }
 
     /// <summary>
     /// The current button values.
@@ -60,7 +60,7 @@ internal class HidJoystick : HidDeviceBase, IDisposable, IInputDeviceInfo, IHidD
     /// <summary>
     /// The current hat button values.
     /// </summary>
-    public int[] AxisValues { get { return _hatButtonValues; } }
+    public int[] HatValues { get { return _hatButtonValues; } }
 
     /// <summary>
     /// The number of buttons on the device.
@@ -85,7 +85,7 @@ internal class HidJoystick : HidDeviceBase, IDisposable, IInputDeviceInfo, IHidD
     /// <summary>
     /// True if the device has a supported vibration mechanism.
     /// </summary>
-    public bool IsPolled {
+    public bool SupportsVibration {
         // A device without a driver reports no vibration support instead of throwing.
         get {
             if (_driver == null) return false;
@@ -96,9 +96,8 @@ internal class HidJoystick : HidDeviceBase, IDisposable, IInputDeviceInfo, IHidD
     /// <summary>
     /// The number of vibration motors available.
     /// </summary>
-    public int JoystickId {
-        // Returns the vibration motor count, zero without a driver, even though the name suggests
-        // an id.
+    public int VibrationMotorCount {
+        // Returns the vibration motor count, zero without a driver.
         get {
             if (_driver == null) return 0;
             return _driver.VibrationMotorCount;

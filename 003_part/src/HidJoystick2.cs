@@ -73,10 +73,10 @@ internal class HidJoystick2 : HidDeviceBase, System.IDisposable, IInputDeviceInf
     private NativeBuffer dataBuffer;
     private bool disposed;
     public int DeviceIndex { get { return deviceIndex; } }
-    public JoystickSourceType DeviceHandle { get { return sourceType; } }
-    public nint WindowHandle { get { return sourceHandle; } }
+    public JoystickSourceType SourceType { get { return sourceType; } }
+    public nint SourceHandle { get { return sourceHandle; } }
     public bool[] ButtonStates { get { return buttonValues.Current.effectiveValue; } }
-    public int[] AxisValues { get { return hatValues; } }
+    public int[] HatValues { get { return hatValues; } }
     public int ButtonCount { get { return buttonCount; } }
     public int AxisCount { get { return axisCount; } }
     public int PovCount { get { return hatCount; } }
@@ -84,8 +84,8 @@ internal class HidJoystick2 : HidDeviceBase, System.IDisposable, IInputDeviceInf
     /// Acquired means at least one button, axis or hat was found at construction.
     /// </summary>
     public bool IsAcquired { get { return buttonCount > 0 || axisCount > 0 || hatCount > 0; } }
-    public bool IsPolled { get { return false; } }
-    public int JoystickId { get { return 0; } }
+    public bool SupportsVibration { get { return false; } }
+    public int VibrationMotorCount { get { return 0; } }
     public InputSource Source { get { return (InputSource)5; } }
     public AxisCollector ElementIdentifier { get { return axisMapper; } }
     public HidJoystick2(int joystickId, JoystickSourceType joystickSourceType, nint joystickSourceHandle, HidDevice hidDevice) : base(hidDevice) {

@@ -11,12 +11,12 @@ internal interface IHidDeviceSource : IDisposable, IInputDeviceInfo
         get;
     }
 
-    JoystickSourceType DeviceHandle
+    JoystickSourceType SourceType
     {
         get;
     }
 
-    IntPtr WindowHandle
+    IntPtr SourceHandle
     {
         get;
     }
@@ -30,7 +30,7 @@ internal interface IHidDeviceSource : IDisposable, IInputDeviceInfo
         get;
     }
 
-    int[] AxisValues
+    int[] HatValues
     {
         get;
     }
@@ -55,12 +55,12 @@ internal interface IHidDeviceSource : IDisposable, IInputDeviceInfo
         get;
     }
 
-    bool IsPolled
+    bool SupportsVibration
     {
         get;
     }
 
-    int JoystickId
+    int VibrationMotorCount
     {
         get;
     }
@@ -82,7 +82,7 @@ internal interface IHidDeviceSource : IDisposable, IInputDeviceInfo
     void UpdateValue(IntPtr p0, int p1, int p2, int p3, float p4);
 
     /// <summary>
-    /// The id can be changed after construction, so JoystickId is not fixed for the object's
+    /// The id can be changed after construction, so DeviceIndex is not fixed for the object's
     /// lifetime.
     /// </summary>
     void SetJoystickId(int p0);

@@ -188,21 +188,21 @@ public class InputSourceTests : GameTest
         var joystick = new HidJoystick(0, JoystickSourceType.RawInput, IntPtr.Zero, Device(), new ReportDriver(), null);
         var axes = (CachedAxisSource)joystick.ElementIdentifier;
         Assert.Equal((2, 1, 1), (joystick.ButtonCount, joystick.AxisCount, joystick.PovCount));
-        Assert.Equal(-1, joystick.AxisValues[0]);
+        Assert.Equal(-1, joystick.HatValues[0]);
 
         Send(joystick, 0b01, 255, 2);
         Assert.Equal(new[] { true, false }, joystick.ButtonStates);
         Assert.Equal(1f, axes.GetAxisValue(0));
-        Assert.Equal(9000, joystick.AxisValues[0]);
+        Assert.Equal(9000, joystick.HatValues[0]);
 
         joystick.UpdateFinished();
         Send(joystick, 0b10, 127, 8);
         Assert.Equal(new[] { false, true }, joystick.ButtonStates);
         Assert.Equal(0f, axes.GetAxisValue(0));
-        Assert.Equal(-1, joystick.AxisValues[0]);
+        Assert.Equal(-1, joystick.HatValues[0]);
         Send(joystick, 0, 0, 7);
         Assert.Equal(-1f, axes.GetAxisValue(0));
-        Assert.Equal(31500, joystick.AxisValues[0]);
+        Assert.Equal(31500, joystick.HatValues[0]);
 
         // Signed axes are sign-extended; analog buttons read from zero.
         var signed = new HidAxisElement(0, 1, 0x31, 0, 8, -128, 127, -128, 127, 0, 0, 0, false);
