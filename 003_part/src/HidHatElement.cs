@@ -15,12 +15,12 @@ internal class HidHatElement : HidElement2 {
 
     public int Value {
         get {
-            if ((long)RawValue < LogicalMin || (long)RawValue > LogicalMax) {
+            if (RawValue < LogicalMin || RawValue > LogicalMax) {
                 return -1;
             }
             // Each step of vresolution raw units adds 4500. For logical 0..7, raw 2 gives 9000
             // (90°).
-            var value = (int)((((long)RawValue - LogicalMin) / vresolution) * 4500L);
+            var value = (int)(((RawValue - LogicalMin) / vresolution) * 4500L);
             // A result of 36000 or more wraps to 0.
             return (value < 36000) ? value : 0;
         }

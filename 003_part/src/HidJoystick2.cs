@@ -460,7 +460,7 @@ internal class HidJoystick2 : HidDeviceBase, System.IDisposable, IInputDeviceInf
         // dataLength now holds the number of entries GetData actually wrote, and only those
         // entries are copied.
         if (status == HidpStatusSuccess && dataLength > 0) {
-            HidNativeMethods.HidUsageEntry* entries = (HidNativeMethods.HidUsageEntry*)(System.IntPtr)pointer;
+            HidNativeMethods.HidUsageEntry* entries = (HidNativeMethods.HidUsageEntry*)pointer;
             for (int index = 0; index < dataLength; index++) {
                 data.Add(entries[index]);
             }
@@ -490,7 +490,7 @@ internal class HidJoystick2 : HidDeviceBase, System.IDisposable, IInputDeviceInf
             // are dropped.
             int copyCount = System.Math.Min(4, byteCount);
 
-            byte* source = (byte*)(System.IntPtr)buffer;
+            byte* source = (byte*)buffer;
             byte* value = stackalloc byte[byteCount];
 
             for (ushort reportIndex = 0; reportIndex < reportCount; reportIndex++) {
