@@ -205,8 +205,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                     }
                 }
                 // Only a successful Process with a nonzero float result counts as pressed.
-                var resultIsTrue = calc.Process();
-                if ( !resultIsTrue ) return false;
+                if ( !calc.Process() ) return false;
                 if ( calc.Result.type == TypeWrapper.DataType.Float ) {
                     return (float)calc.Result != 0.0f;
                 }
