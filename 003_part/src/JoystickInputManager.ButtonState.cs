@@ -80,25 +80,23 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
         /// </summary>
         private UnknownControllerHat[] BuildUnknownHats()
         {
-            UnknownControllerHat[] array = null;
             if (hasEmptyGuid)
             {
-                array = new UnknownControllerHat[2];
-                int num = 128;
+                UnknownControllerHat[] array = new UnknownControllerHat[2];
                 for (int i = 0; i < 2; i++)
                 {
                     // Each hat occupies 8 consecutive indices starting 8 apart: i = 1 gives 136.
-                    int num2 = num + i * 8;
+                    int firstIndex = 128 + i * 8;
                     int[] indices = new int[8]
                     {
-                    num2,
-                    num2 + 1,
-                    num2 + 2,
-                    num2 + 3,
-                    num2 + 4,
-                    num2 + 5,
-                    num2 + 6,
-                    num2 + 7
+                    firstIndex,
+                    firstIndex + 1,
+                    firstIndex + 2,
+                    firstIndex + 3,
+                    firstIndex + 4,
+                    firstIndex + 5,
+                    firstIndex + 6,
+                    firstIndex + 7
                     };
                     UnknownControllerHat.HatButtons hatButtons = new UnknownControllerHat.HatButtons(indices);
                     array[i] = new UnknownControllerHat(hatButtons);
@@ -390,11 +388,6 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
             fixed (byte* bufferPtr = &buffer[0])
             {
                 int* ptr = (int*)bufferPtr;
-                int[] block2 = data.povs;
-                int[] block0 = data.sliders;
-                int[] block1 = data.velocitySliders;
-                int[] block3 = data.accelerationSliders;
-                int[] block4 = data.forceSliders;
                 fixed (bool* ptr2 = &data.buttons[0])
                 {
                     Marshal.Copy(buffer, 0, (IntPtr)ptr2, 128);
@@ -402,7 +395,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr = (int*)((byte*)ptr + 128);
                 for (int i = 0; i < 2; i++)
                 {
-                    block0[i] = *ptr;
+                    data.sliders[i] = *ptr;
                     ptr++;
                 }
                 data.axisX = *ptr;
@@ -425,7 +418,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr++;
                 for (int i = 0; i < 2; i++)
                 {
-                    block1[i] = *ptr;
+                    data.velocitySliders[i] = *ptr;
                     ptr++;
                 }
                 data.angularVelocityX = *ptr;
@@ -436,7 +429,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr++;
                 for (int i = 0; i < 2; i++)
                 {
-                    block2[i] = *ptr;
+                    data.povs[i] = *ptr;
                     ptr++;
                 }
                 data.accelerationX = *ptr;
@@ -447,7 +440,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr++;
                 for (int i = 0; i < 2; i++)
                 {
-                    block3[i] = *ptr;
+                    data.accelerationSliders[i] = *ptr;
                     ptr++;
                 }
                 data.angularAccelerationX = *ptr;
@@ -458,7 +451,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr++;
                 for (int i = 0; i < 2; i++)
                 {
-                    block4[i] = *ptr;
+                    data.forceSliders[i] = *ptr;
                     ptr++;
                 }
                 data.forceX = *ptr;
@@ -486,11 +479,6 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
             fixed (byte* ptr = &buffer[0])
             {
                 int* ptr2 = (int*)ptr;
-                int[] block2 = data.povs;
-                int[] block0 = data.sliders;
-                int[] block1 = data.velocitySliders;
-                int[] block3 = data.accelerationSliders;
-                int[] block4 = data.forceSliders;
                 fixed (bool* ptr3 = &data.buttons[0])
                 {
                     // Copies exactly 128 bytes, so data.buttons must hold at least 128 entries,
@@ -500,7 +488,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr2 = (int*)((byte*)ptr2 + 128);
                 for (int i = 0; i < 2; i++)
                 {
-                    *ptr2 = block0[i];
+                    *ptr2 = data.sliders[i];
                     ptr2++;
                 }
                 *ptr2 = data.axisX;
@@ -523,7 +511,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr2++;
                 for (int i = 0; i < 2; i++)
                 {
-                    *ptr2 = block1[i];
+                    *ptr2 = data.velocitySliders[i];
                     ptr2++;
                 }
                 *ptr2 = data.angularVelocityX;
@@ -534,7 +522,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr2++;
                 for (int i = 0; i < 2; i++)
                 {
-                    *ptr2 = block2[i];
+                    *ptr2 = data.povs[i];
                     ptr2++;
                 }
                 *ptr2 = data.accelerationX;
@@ -545,7 +533,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr2++;
                 for (int i = 0; i < 2; i++)
                 {
-                    *ptr2 = block3[i];
+                    *ptr2 = data.accelerationSliders[i];
                     ptr2++;
                 }
                 *ptr2 = data.angularAccelerationX;
@@ -556,7 +544,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 ptr2++;
                 for (int i = 0; i < 2; i++)
                 {
-                    *ptr2 = block4[i];
+                    *ptr2 = data.forceSliders[i];
                     ptr2++;
                 }
                 *ptr2 = data.forceX;
