@@ -69,7 +69,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
 		/// <summary>
 		/// Copies ElapsedTime, Previous and Delta only; the other state is left as it was.
 		/// </summary>
-		public void CopyFrom(JoystickInputManager.InputState other) {
+		public void CopyFrom(InputState other) {
 			ElapsedTime = other.ElapsedTime;
 			Previous.CopyFrom(other.Previous);
 			Delta.CopyFrom(other.Delta);
@@ -185,26 +185,22 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
 
 	private partial class DeviceRegistry {
 
-		private System.Collections.Generic.List<JoystickInputManager.DeviceRegistry.DeviceIdState> records;
+		private List<DeviceIdState> records;
 
 		public DeviceRegistry() {
-			records = new
-                System.Collections.Generic.List<
-                    JoystickInputManager.DeviceRegistry.DeviceIdState>();
+			records = new List<DeviceIdState>();
 		}
 
 		/// <summary>
 		/// A null joystick is ignored. Only the first record matching by instance GUID is updated;
 		/// otherwise a new record is appended.
 		/// </summary>
-		public void AddOrUpdate(JoystickInputManager.BridgedJoystick joystick) {
+		public void AddOrUpdate(BridgedJoystick joystick) {
 			if (joystick != null) {
 				int count = records.Count;
 				int i = 0;
 				while (i < count) {
-					if (records[i].Matches
-                        (joystick,
-                            JoystickInputManager.DeviceRegistry.ChangeKind.ByInstanceGuid)) {
+					if (records[i].Matches(joystick, ChangeKind.ByInstanceGuid)) {
 						records[i].RewiredId = joystick.rewiredId;
 						records[i].InstanceGuid = joystick.instanceGuid;
 						records[i].TypeIdentifierGuid = joystick.signatureGuid;
@@ -220,8 +216,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
 						i++;
 					}
 				}
-				System.Collections.Generic.List<JoystickInputManager.DeviceRegistry.DeviceIdState> list = this.records;
-				JoystickInputManager.DeviceRegistry.DeviceIdState record = new JoystickInputManager.DeviceRegistry.DeviceIdState();
+				DeviceIdState record = new DeviceIdState();
 				record.RewiredId = joystick.rewiredId;
 				record.InstanceGuid = joystick.instanceGuid;
 				record.TypeIdentifierGuid = joystick.signatureGuid;
@@ -229,7 +224,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
 				record.HardwareAxisCount = joystick.hardwareAxisCount;
 				record.HardwareButtonCount = joystick.buttonCount;
 				record.HardwareHatCount = joystick.hatCount;
-				list.Add(record);
+				records.Add(record);
 				// The new record is the last entry, so its index is Count minus one.
 				RemoveRecords(joystick.rewiredId, joystick.instanceGuid, records.Count - 1);
 			}
