@@ -78,9 +78,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
         }
 
         public override string ToString() {
-            string str = "";
-            // Plain assignment, so the header replaces the empty initial string.
-            str = "Joystick records: " + records.Count + "\n";
+            string str = "Joystick records: " + records.Count + "\n";
             for (int i = 0; i < records.Count; i++) {
                 str += "Record " + i + ":\n" + records[i].ToString() + "\n\n";
             }
