@@ -140,7 +140,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
         /// Orders by inputManagerIdValue, ascending. Equal values compare as 0, so the relative
         /// order of ties depends on the sort being used.
         /// </summary>
-        public static int CompareByPrimaryIndex(JoystickInputManager.BridgedJoystick left, JoystickInputManager.BridgedJoystick right)
+        public static int CompareByPrimaryIndex(BridgedJoystick left, BridgedJoystick right)
         {
             if (left.inputManagerIdValue < right.inputManagerIdValue)
             {
@@ -156,7 +156,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
         /// <summary>
         /// Same ordering rule, applied to extraFlags.
         /// </summary>
-        public static int CompareBySecondaryIndex(JoystickInputManager.BridgedJoystick left, JoystickInputManager.BridgedJoystick right)
+        public static int CompareBySecondaryIndex(BridgedJoystick left, BridgedJoystick right)
         {
             if (left.extraFlags < right.extraFlags)
             {

@@ -66,7 +66,7 @@ disposed=true;
 class ButtonReportFrame
 {
 ButtonReportData state;
-JoystickInputManager.InputState snapshotBuffer;
+InputState snapshotBuffer;
 int rangeMin;
 int rangeMax;
 int zeroPoint;
@@ -75,20 +75,20 @@ public ButtonReportData State
 {
 get{return state;}
 }
-public static JoystickInputManager.ButtonReportFrame
-Create(JoystickInputManager.ButtonReportFrame source,ButtonReportData state)
+public static ButtonReportFrame
+Create(ButtonReportFrame source,ButtonReportData state)
 {
 if(source==null||state==null)
 return null;
-return new JoystickInputManager.ButtonReportFrame(source,state);
+return new ButtonReportFrame(source,state);
 }
 public ButtonReportFrame(ButtonReportData state,int axisMin,int axisMax,int axisZero,float eventTimeout)
 :this(axisMin,axisMax,axisZero,eventTimeout)
 {
-snapshotBuffer=new JoystickInputManager.InputState(state);
+snapshotBuffer=new InputState(state);
 this.state=new ButtonReportData();
 }
-ButtonReportFrame(JoystickInputManager.ButtonReportFrame source,ButtonReportData state)
+ButtonReportFrame(ButtonReportFrame source,ButtonReportData state)
 :this(state,source.rangeMin,source.rangeMax,source.zeroPoint,
 source.timeout)
 {
@@ -149,7 +149,7 @@ state.torqueX=RemapAxis(output.torqueX);
 state.torqueY=RemapAxis(output.torqueY);
 state.torqueZ=RemapAxis(output.torqueZ);
 }
-public void CopyFrom(JoystickInputManager.ButtonReportFrame other)
+public void CopyFrom(ButtonReportFrame other)
 {
 state.CopyFrom(other.state);
 snapshotBuffer.CopyFrom(other.snapshotBuffer);
