@@ -340,8 +340,8 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
             // StartRead reports a byte count; dividing by the fixed 268-byte record size gives the
             // number of queued reports. For example, 804 bytes means 3 reports, applied oldest
             // first.
-            int num = reportBuffer.StartRead() / 268;
-            if (num == 0)
+            int reportCount = reportBuffer.StartRead() / 268;
+            if (reportCount == 0)
             {
                 return;
             }
@@ -350,9 +350,9 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
             {
                 int i;
                 // While more than one report is queued, only the button bytes are copied. The full
-                // unpack runs only for the last report (num == 1), so the non-button fields end up
+                // unpack runs only for the last report (reportCount == 1), so the non-button fields end up
                 // matching the newest sample.
-                if (num > 1)
+                if (reportCount > 1)
                 {
                     for (i = 0; i < buttonCount; i++)
                     {
@@ -375,7 +375,7 @@ internal partial class JoystickInputManager : PlatformInputManager, IInputDevice
                 {
                     buttonLoopSet.SetValue(i, buttons[i], realtimeSinceStartup);
                 }
-                num--;
+                reportCount--;
             }
         }
 
