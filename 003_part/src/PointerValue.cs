@@ -8,11 +8,11 @@ using System;
 internal struct PointerValue {
 
     [System.Runtime.InteropServices.FieldOffset(0)]
-    private int _num1;
+    private int _int32Value;
     [System.Runtime.InteropServices.FieldOffset(0)]
-    private long _num2;
+    private long _int64Value;
     [System.Runtime.InteropServices.FieldOffset(0)]
-    private IntPtr _num3;
+    private IntPtr _pointer;
 
     public static readonly int PointerSize;
     private static readonly bool is64;
@@ -29,36 +29,36 @@ internal struct PointerValue {
     public static PointerValue FromBytes(byte[] bytes, int startIndex) {
         PointerValue result = new PointerValue();
         if(is64) {
-            result._num2 = BitConverter.ToInt64(bytes, startIndex);
-            result._num3 = new IntPtr(result._num2);
+            result._int64Value = BitConverter.ToInt64(bytes, startIndex);
+            result._pointer = new IntPtr(result._int64Value);
         } else {
-            // On 32 bit only the low 4 bytes of the overlay are written, so ToString reads _num1
-            // rather than _num2.
-            result._num1 = BitConverter.ToInt32(bytes, startIndex);
-            result._num3 = new IntPtr(result._num1);
+            // On 32 bit only the low 4 bytes of the overlay are written, so ToString reads _int32Value
+            // rather than _int64Value.
+            result._int32Value = BitConverter.ToInt32(bytes, startIndex);
+            result._pointer = new IntPtr(result._int32Value);
         }
         return result;
     }
 
     public static implicit operator PointerValue(IntPtr obj) {
         PointerValue result = new PointerValue();
-        result._num3 = obj;
+        result._pointer = obj;
         if(is64) {
-            result._num2 = obj.ToInt64();
+            result._int64Value = obj.ToInt64();
         } else {
             // ToInt32 throws on an out-of-range value, which is only possible when is64 is false.
-            result._num1 = obj.ToInt32();
+            result._int32Value = obj.ToInt32();
         }
         return result;
     }
 
     public static implicit operator IntPtr(PointerValue obj) {
-        return obj._num3;
+        return obj._pointer;
     }
 
     public override string ToString() {
         // Matches the width used when writing: for example 0x10 prints as 16 whichever field holds
         // it.
-        return is64 ? _num2.ToString() : _num1.ToString();
+        return is64 ? _int64Value.ToString() : _int32Value.ToString();
     }
 }
