@@ -85,5 +85,5 @@ internal interface IHidDeviceSource : IDisposable, IInputDeviceInfo
     /// The id can be changed after construction, so DeviceIndex is not fixed for the object's
     /// lifetime.
     /// </summary>
-    void SetJoystickId(int p0);
+    void SetJoystickId(int joystickId);
 }

@@ -81,7 +81,7 @@ internal interface IInputDeviceInfo : IDisposable
     /// UpdateFinished is a separate call from Update, so per-update work can be split across the
     /// two calls.
     /// </summary>
-    void Update(UpdateLoopType p0);
+    void Update(UpdateLoopType updateLoop);
 
     void UpdateFinished();
 
