@@ -84,7 +84,7 @@ public class CarInput : MonoBehaviour
     this.canUseNitro = RaceMode.CanUseNitro;
     this.car = this.GetComponent<SelteNia.Car>();
     // Demo mode or that runtime flag turn human cars into AI-driven ones.
-    this.ai = this.car.IsAI || ConfigurationState.DemoMode == 1 || GameRuntime.GetBool((Const) 13, false);
+    this.ai = this.car.IsAI || ConfigurationState.DemoMode == 1 || GameRuntime.GetBool(Const.R_DEBUG_FAST_AI_RACE, false);
     if (this.ai)
       this.carAi = this.GetComponent<ICarIntelligence>();
     // PlayerNumber 0 or less means no human input; Rewired players are numbered from 0, so 1 maps
@@ -121,7 +121,7 @@ public class CarInput : MonoBehaviour
     // Waits until loading, dialogs, tutorial and that runtime flag are clear so the warning is
     // seen.
     yield return new WaitForSeconds(1f);
-    while (LoadingScreen.Instance.IsVisible || DialogInput.Instance.IsVisible || TutorialPanel.IsVisible || GameRuntime.GetBool((Const) 50))
+    while (LoadingScreen.Instance.IsVisible || DialogInput.Instance.IsVisible || TutorialPanel.IsVisible || GameRuntime.GetBool(Const.R_PHOTO_MODE))
       yield return new WaitForSeconds(0.1f);
     Msg.Trigger("msg.on_show_pause_panel", "Incomplete Bindings");
     // Realtime wait, since the pause panel can stop scaled time.
@@ -147,7 +147,7 @@ public class CarInput : MonoBehaviour
 
   public void Vibrate(float amount, float duration = 0.2f)
   {
-    if (!this.hasPlayer || !this.isControllerInUse || ConfigurationState.Vibration != 1)
+    if (!this.hasPlayer || !this.isControllerInUse || ConfigurationState.Vibration != const_int.VIBRATION_ENABLE)
       return;
     // Motors 0 and 1 get the same strength.
     this.Player.SetVibration(0, amount, duration);
@@ -163,7 +163,7 @@ public class CarInput : MonoBehaviour
 
   private void OnChangeCamera()
   {
-    if (GameRuntime.GetBool((Const) 5))
+    if (GameRuntime.GetBool(Const.R_IS_IN_TRACK_EDITOR))
       return;
     Msg.Trigger("msg.on_switch_camera", this.gameObject);
   }
@@ -180,7 +180,7 @@ public class CarInput : MonoBehaviour
     if (this.ai)
       this.lastAccel = this.carAi.GetAcceleration();
     else if (this.hasPlayer)
-      this.lastAccel = !GameRuntime.GetBool((Const) 50) ? this.Player.GetAxis(1) : this.pauseAcceleration;
+      this.lastAccel = !GameRuntime.GetBool(Const.R_PHOTO_MODE) ? this.Player.GetAxis(1) : this.pauseAcceleration;
     // Throttle loses up to half, faster for AI: 10 effects cut it 5% for humans, 12.5% for AI.
     if (this.sideEffects > 0)
       this.lastAccel = Mathf.Lerp(this.lastAccel, this.lastAccel * 0.5f, (float) this.sideEffects * (!this.ai ? 0.01f : 0.025f));
@@ -215,7 +215,7 @@ public class CarInput : MonoBehaviour
       return this.carAi.GetNitro();
     if (!this.hasPlayer)
       return false;
-    return !GameRuntime.GetBool((Const) 50) ? this.Player.GetButton(18) : this.pauseNitroPressed;
+    return !GameRuntime.GetBool(Const.R_PHOTO_MODE) ? this.Player.GetButton(18) : this.pauseNitroPressed;
   }
 
   public float GetSteeringAxis()
@@ -229,7 +229,7 @@ public class CarInput : MonoBehaviour
     }
     if (!this.hasPlayer)
       return 0.0f;
-    if (GameRuntime.GetBool((Const) 50))
+    if (GameRuntime.GetBool(Const.R_PHOTO_MODE))
     {
       this.prevSteering = this.pauseSteering;
     }

@@ -5,7 +5,7 @@ public static class const_bool
 {
 	/// <summary>
 	/// Time is stopped for photo mode. PedestrianInput waits on it exactly where CarInput waits on
-	/// <c>(Const)50</c>, which is <see cref="Const.R_PHOTO_MODE"/>.
+	/// <see cref="Const.R_PHOTO_MODE"/>.
 	/// </summary>
 	public const Const ON_PAUSE = Const.R_PHOTO_MODE;
 }

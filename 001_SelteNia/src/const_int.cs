@@ -23,8 +23,8 @@ public static class const_int
 	public const int ACTION_PEDESTRIAN_CAMERA_ZOOM = 23;
 
 	/// <summary>
-	/// Value of ConfigurationState.Vibration when vibration is on (CarInput tests
-	/// <c>Vibration != 1</c>).
+	/// Value of ConfigurationState.Vibration when vibration is on (CarInput and PedestrianInput
+	/// test against it).
 	/// </summary>
 	public const int VIBRATION_ENABLE = 1;
 }
