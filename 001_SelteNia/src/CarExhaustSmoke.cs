@@ -15,9 +15,9 @@ public class CarExhaustSmoke : MonoBehaviour
 
   public void Initialize(bool isPlayer)
   {
-    // Off for all cars when smoke effects are disabled, and for non-player cars when that runtime
-    // value is 50 or more.
-    if (!isPlayer && GameRuntime.GetInt((Const) 24) >= 50 || ConfigurationState.ShowCarSmokeEffects != 1)
+    // Off for all cars when smoke effects are disabled, and for non-player cars when the race has
+    // 50 cars or more.
+    if (!isPlayer && GameRuntime.GetInt(Const.R_NUM_CARS_IN_RACE) >= 50 || ConfigurationState.ShowCarSmokeEffects != 1)
       this.gameObject.SetActive(false);
   }
 
