@@ -10,6 +10,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 using SelteNia;
+using LeaderboardType = ConfigurationData.Config.LeaderboardType;
 
 /// <summary>
 /// Steam leaderboard for one track and car pair, with a global or friends list and the list around
@@ -275,7 +276,7 @@ public class TrackLeaderboardMenu : BaseMenu
     {
         get
         {
-            if (ConfigurationState.LeaderboardType == 0)
+            if (ConfigurationState.LeaderboardType == LeaderboardType.Global)
                 return ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal;
             else
                 return ELeaderboardDataRequest.k_ELeaderboardDataRequestFriends;
