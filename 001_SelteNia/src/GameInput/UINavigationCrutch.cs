@@ -137,11 +137,11 @@ namespace GameInput
 					if (p.isPlaying)
 					{
 						p.AddInputEventDelegate(OnInputUpdate, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed,
-							13);
+							(int) Actions.UIUp);
 						p.AddInputEventDelegate(OnInputUpdate, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed,
-							14);
+							(int) Actions.UILeft);
 						p.AddInputEventDelegate(OnInputUpdate, UpdateLoopType.Update, InputActionEventType.ButtonDown,
-							15);
+							(int) Actions.UIRight);
 						p.AddInputEventDelegate(OnInputUpdate, UpdateLoopType.Update, InputActionEventType.ButtonDown,
 							16);
 						p.AddInputEventDelegate(OnRacePausePressed, UpdateLoopType.Update, InputActionEventType.ButtonDown,
@@ -594,11 +594,11 @@ namespace GameInput
 						if (p.isPlaying)
 						{
 							p.RemoveInputEventDelegate(OnInputUpdate, UpdateLoopType.Update,
-								InputActionEventType.ButtonJustPressed, 13);
+								InputActionEventType.ButtonJustPressed, (int) Actions.UIUp);
 							p.RemoveInputEventDelegate(OnInputUpdate, UpdateLoopType.Update,
-								InputActionEventType.ButtonJustPressed, 14);
+								InputActionEventType.ButtonJustPressed, (int) Actions.UILeft);
 							p.RemoveInputEventDelegate(OnInputUpdate, UpdateLoopType.Update,
-								InputActionEventType.ButtonDown, 15);
+								InputActionEventType.ButtonDown, (int) Actions.UIRight);
 							p.RemoveInputEventDelegate(OnInputUpdate, UpdateLoopType.Update,
 								InputActionEventType.ButtonDown, 16);
 							p.RemoveInputEventDelegate(OnRacePausePressed, UpdateLoopType.Update,
