@@ -254,9 +254,9 @@ public class TrackPathPlacer : MonoBehaviour
 			// Get the Rewired Player object for this player.
 			player = ReInput.players.GetPlayer(0);
 		}
-		// Action id 11 is also the place, split and virtual click button, so one press reaches
-		// every listener that is enabled.
-		player.AddInputEventDelegate(OnPlaceObject, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 11);
+		// PlaceObject is also the split and virtual click button, so one press reaches every
+		// listener that is enabled.
+		player.AddInputEventDelegate(OnPlaceObject, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredConsts.Action.PlaceObject);
 
 		Msg.Subscribe("msg.on_ed_action", new UnityAction<MsgObject>(OnAddPath));
 		Msg.Subscribe("msg.on_ed_no_action", new UnityAction(DisablePlacing));
@@ -268,7 +268,7 @@ public class TrackPathPlacer : MonoBehaviour
 	{
 		if (player != null)
 		{
-			player.RemoveInputEventDelegate(OnPlaceObject, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 11);
+			player.RemoveInputEventDelegate(OnPlaceObject, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredConsts.Action.PlaceObject);
 		}
 
 		// Unsubscribe is given new delegate instances, so it depends on Msg matching delegates by

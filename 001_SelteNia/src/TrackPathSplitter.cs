@@ -78,7 +78,7 @@ public class TrackPathSplitter : MonoBehaviour
 			player = ReInput.players.GetPlayer(0);
 
 		}
-		player.AddInputEventDelegate(OnInsertWithController, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 11);
+		player.AddInputEventDelegate(OnInsertWithController, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredConsts.Action.PlaceObject);
 		Msg.Subscribe("msg.on_ed_action", new UnityAction<MsgObject>(OnSplitPath));
 		Msg.Subscribe("msg.on_ed_no_action", new UnityAction(DisablePlacing));
 	}
@@ -88,7 +88,7 @@ public class TrackPathSplitter : MonoBehaviour
 	{
 		if (player != null)
 		{
-			player.RemoveInputEventDelegate(OnInsertWithController, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 11);
+			player.RemoveInputEventDelegate(OnInsertWithController, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredConsts.Action.PlaceObject);
 		}
 		
 		Msg.Unsubscribe("msg.on_ed_action", new UnityAction<MsgObject>(OnSplitPath));

@@ -135,8 +135,8 @@ public class VirtualCursor : MonoBehaviour
 
         player = ReInput.players.GetPlayer( 0 );
         // Both press and release are sent to one handler, which tells them apart by eventType.
-        player.AddInputEventDelegate( OnVirtualClick, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 11 );
-        player.AddInputEventDelegate( OnVirtualClick, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, 11 );
+        player.AddInputEventDelegate( OnVirtualClick, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredConsts.Action.PlaceObject );
+        player.AddInputEventDelegate( OnVirtualClick, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, RewiredConsts.Action.PlaceObject );
         SetVisible( false );
     }
 
@@ -251,8 +251,8 @@ public class VirtualCursor : MonoBehaviour
     
     private void OnDestroy()
     {
-        player?.RemoveInputEventDelegate( OnVirtualClick, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 11 );
-        player?.RemoveInputEventDelegate( OnVirtualClick, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, 11 );
+        player?.RemoveInputEventDelegate( OnVirtualClick, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredConsts.Action.PlaceObject );
+        player?.RemoveInputEventDelegate( OnVirtualClick, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, RewiredConsts.Action.PlaceObject );
         
         instance = null;
     }
