@@ -90,8 +90,8 @@ public class EditorColliderSwitch : MonoBehaviour {
       // same arguments.
       if(player == null) {
         player = ReInput.players.GetPlayer(0);
-        player.AddInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, 42);
-        player.AddInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, 43);
+        player.AddInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, RewiredConsts.Action.CopyObjectModifier);
+        player.AddInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, RewiredConsts.Action.DeleteObjectModifier);
       }
 
     } else {
@@ -107,8 +107,8 @@ public class EditorColliderSwitch : MonoBehaviour {
       Msg.Unsubscribe("msg.on_ed_collider_switch", OnSwitchCollider);
       Msg.UnsubscribeBool("msg.on_play_mode", OnPlayMode);
       if(player != null) {
-        player.RemoveInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, 42);
-        player.RemoveInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, 43);
+        player.RemoveInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, RewiredConsts.Action.CopyObjectModifier);
+        player.RemoveInputEventDelegate(DisableCollider, UpdateLoopType.Update, InputActionEventType.ButtonPressed, RewiredConsts.Action.DeleteObjectModifier);
         player = null;
       }
     }
