@@ -94,7 +94,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new Vector3IntEvent() as Vector3IntEvent;
+            t = new Vector3IntEvent();
             eventDictVector3Int.Add(ev, t);
             t.AddListener (listener);
         }
@@ -107,7 +107,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new GOIntEvent() as GOIntEvent;
+            t = new GOIntEvent();
             eventDictGOInt.Add(ev, t);
             t.AddListener (listener);
         }
@@ -121,7 +121,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new GOEvent() as GOEvent;
+            t = new GOEvent();
             eventDictGO.Add(ev, t);
             t.AddListener (listener);
         }
@@ -134,7 +134,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new GOPairEvent() as GOPairEvent;
+            t = new GOPairEvent();
             eventDictGOPair.Add(ev, t);
             t.AddListener (listener);
         }
@@ -147,7 +147,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new GOStringEvent() as GOStringEvent;
+            t = new GOStringEvent();
             eventDictGOString.Add(ev, t);
             t.AddListener (listener);
         }
@@ -160,7 +160,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new GOString2Event() as GOString2Event;
+            t = new GOString2Event();
             eventDictGOString2.Add(ev, t);
             t.AddListener (listener);
         }
@@ -173,7 +173,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new StringPairEvent() as StringPairEvent;
+            t = new StringPairEvent();
             eventDictStringPair.Add(ev, t);
             t.AddListener (listener);
         }
@@ -186,7 +186,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new StringIntEvent() as StringIntEvent;
+            t = new StringIntEvent();
             eventDictStringInt.Add(ev, t);
             t.AddListener (listener);
         }
@@ -199,7 +199,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new IntEvent() as IntEvent;
+            t = new IntEvent();
             eventDictInt.Add(ev, t);
             t.AddListener (listener);
         }
@@ -212,7 +212,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new Int2Event() as Int2Event;
+            t = new Int2Event();
             eventDictInt2.Add(ev, t);
             t.AddListener (listener);
         }
@@ -230,7 +230,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new FloatEvent() as FloatEvent;
+            t = new FloatEvent();
             eventDictFloat.Add(ev, t);
             t.AddListener (listener);
         }
@@ -244,7 +244,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new StringEvent() as StringEvent;
+            t = new StringEvent();
             eventDictString.Add(ev, t);
             t.AddListener (listener);
         }
@@ -274,7 +274,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new BoolEvent() as BoolEvent;
+            t = new BoolEvent();
             eventDictBool.Add(ev, t);
             t.AddListener (listener);
         }
@@ -291,7 +291,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new BoolPairEvent() as BoolPairEvent;
+            t = new BoolPairEvent();
             eventDictBoolPair.Add(ev, t);
             t.AddListener (listener);
         }
@@ -305,7 +305,7 @@ public static class Msg {
             t.AddListener (listener);
         } else {
             // Doesn't exist: add to the dictionary, and add listener to the new event.
-            t = new MsgObjectEvent() as MsgObjectEvent;
+            t = new MsgObjectEvent();
             eventDisctMsgObject.Add(ev, t);
             t.AddListener (listener);
         }
