@@ -46,7 +46,7 @@ public static class MiscUtils {
         {
             field.SetValue(dst, field.GetValue(original));
         }
-        return dst as T;
+        return dst;
     }
 
 
