@@ -78,15 +78,15 @@ public class StageRewardItem : MonoBehaviour
     this.Position = num;
     if (r.AddsPoints)
       this.TotalPoints += Mathf.RoundToInt(r.AmountValue);
-    this.TotalXPText.SetText(string.Format("{0} XP", (object) TextUtils.XP(this.TotalXP)));
+    this.TotalXPText.SetText(string.Format("{0} XP", TextUtils.XP(this.TotalXP)));
     if (this.TotalCash >= 0)
-      this.TotalCashText.SetText("${0}", (float) this.TotalCash);
+      this.TotalCashText.SetText("${0}", this.TotalCash);
     else
-      this.TotalCashText.SetText("-${0}", (float) -this.TotalCash);
+      this.TotalCashText.SetText("-${0}", -this.TotalCash);
     // With showTotalPoints the racer's campaign total replaces the summed points on each call.
     if (this.showTotalPoints)
       this.TotalPoints = this.racer.PointsTotal;
-    this.TotalPointsText.SetText("{0} pts", (float) this.TotalPoints);
+    this.TotalPointsText.SetText("{0} pts", this.TotalPoints);
     StageRewardItemEntry rewardItemEntry = UnityEngine.Object.Instantiate<StageRewardItemEntry>(this.ItemEntryPrefab, this.Container);
     // Reset scale in case the container's layout scaled the new instance.
     rewardItemEntry.transform.localScale = Vector3.one;
