@@ -52,7 +52,7 @@ public class StageRewardItemEntry : MonoBehaviour
         this.RewardTypeIcon.sprite = this.RewardIcons[index];
     }
     if (r.XP > 0)
-      this.XPText.SetText(string.Format("{0} XP", (object) TextUtils.XP(r.XP)));
+      this.XPText.SetText(string.Format("{0} XP", TextUtils.XP(r.XP)));
     else
       this.XPText.SetText("");
     switch (r.Cash)
@@ -62,7 +62,7 @@ public class StageRewardItemEntry : MonoBehaviour
         break;
       case int cash:
         // Cash is shown unsigned after a prefix: -300 prints "-$300".
-        this.CashText.SetText(cash >= 0 ? "${0}" : "-${0}", r.Cash >= 0 ? (float) r.Cash : (float) Mathf.Abs(r.Cash));
+        this.CashText.SetText(cash >= 0 ? "${0}" : "-${0}", r.Cash >= 0 ? r.Cash : Mathf.Abs(r.Cash));
         break;
     }
     // AmountFormat is a TMP format string filled with AmountValue, e.g. "{0} pts".
