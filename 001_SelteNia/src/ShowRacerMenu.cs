@@ -112,7 +112,7 @@ public class ShowRacerMenu : BaseMenu
     if (!Racer.Selected.IsDead)
       return;
     // The label is set only for dead racers, since the button is hidden otherwise.
-    this.ResurrectButton.GetComponentInChildren<TMP_Text>().SetText(string.Format("RESURRECT <size=50%>(${0})</size>", (object) Racer.Selected.ResurrectionCost));
+    this.ResurrectButton.GetComponentInChildren<TMP_Text>().SetText(string.Format("RESURRECT <size=50%>(${0})</size>", Racer.Selected.ResurrectionCost));
   }
 
   protected override void OnSwitchedIn()
