@@ -18,7 +18,7 @@ public class TrackLengthView : MonoBehaviour
 	{
 		if (length < 1000)
 		{
-			this.text.SetText("{0}m", (float)length);
+			this.text.SetText("{0}m", length);
 		}
 		else
 		{
