@@ -277,7 +277,7 @@ public class Driftometer : MonoBehaviour
             {
                 // Above a minute, the time is split into minutes and seconds; for example, 75 s
                 // shows as 1m and 15s.
-                RaceTimeText.SetText("{0}m {1}s", (float)Mathf.FloorToInt(time / 60.0f), time % 60.0f);
+                RaceTimeText.SetText("{0}m {1}s", Mathf.FloorToInt(time / 60.0f), time % 60.0f);
             }
             else
             {
