@@ -59,7 +59,7 @@ public class Forest : MonoBehaviour, ITrackObject
         UnityEngine.Random.State preState = UnityEngine.Random.state;
         // Seeding from position gives the same layout on every play. For example, position (3, 2)
         // gives 3 + 34 + 6 = 43.
-        UnityEngine.Random.InitState((int)Mathf.RoundToInt(pos.x + pos.y * 17f + pos.x * pos.y));
+        UnityEngine.Random.InitState(Mathf.RoundToInt(pos.x + pos.y * 17f + pos.x * pos.y));
         float treeRad = UnityEngine.Random.Range(1.9f, 2.3f);
         float treeChance = 0.8f;
         if (Track.Current.Data.GroundSurface == TrackData.Surface.Dirt)
