@@ -41,7 +41,7 @@ public class RaceRankingsView : MonoBehaviour
 
         for (var i=0; i<this.positionsCount; i++)
         {
-            var item = (RaceFinishedItem) Instantiate(this.ItemPrefab, this.itemContainer);
+            var item = Instantiate(this.ItemPrefab, this.itemContainer);
             item.transform.localScale = Vector3.one;
             // Rows stay hidden until a result is written into them.
             item.gameObject.SetActive(false);
