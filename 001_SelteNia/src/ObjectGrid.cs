@@ -43,7 +43,7 @@ public class ObjectGrid : MonoBehaviour
                 Gizmos.color = Color.red;
             }
             // Cells are drawn at their center; 45 leaves a gap between neighbouring 50-unit cells.
-            Gizmos.DrawWireCube(new Vector2((float)(keyValuePair.Key.x * SectionSize), (float)(keyValuePair.Key.y * SectionSize)), new Vector3(45f, 45f, 1f));
+            Gizmos.DrawWireCube(new Vector2(keyValuePair.Key.x * SectionSize, keyValuePair.Key.y * SectionSize), new Vector3(45f, 45f, 1f));
         }
 
         if (camCount == 1)
