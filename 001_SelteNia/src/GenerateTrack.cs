@@ -794,7 +794,7 @@ public class GenerateTrack : MonoBehaviour {
         this.track.Data.RoadWidth = this.roadCr.RoadWidth;
 
         // Setting current generation template to be used for bribes.
-        this.track.Data.TrackGenerationTemplate = ((ScriptableObject)this.Params).name;
+        this.track.Data.TrackGenerationTemplate = this.Params.name;
 
         var provider = this.Params.PathProvider;
         provider.Initialize(this.Params, this.roadCr, this.pc);
@@ -919,7 +919,7 @@ public class GenerateTrack : MonoBehaviour {
         }
 
         // Setting current generation template to be used for bribes.
-        this.track.Data.TrackGenerationTemplate = ((ScriptableObject)this.Params).name;
+        this.track.Data.TrackGenerationTemplate = this.Params.name;
 
         this.genTime = Time.realtimeSinceStartup;
 
