@@ -59,7 +59,7 @@ public class CarInput : MonoBehaviour
     --this.sideEffects;
     if (this.sideEffects >= 0)
       return;
-    Debug.LogError((object) "Car physics Sideeffects is negative!", (UnityEngine.Object) this.gameObject);
+    Debug.LogError("Car physics Sideeffects is negative!", this.gameObject);
   }
 
   internal void IsJumpingFor(float duration) => this.StartCoroutine(this.JumpFor(duration));
@@ -126,7 +126,7 @@ public class CarInput : MonoBehaviour
     Msg.Trigger("msg.on_show_pause_panel", "Incomplete Bindings");
     // Realtime wait, since the pause panel can stop scaled time.
     yield return new WaitForSecondsRealtime(0.2f);
-    DialogInput.Instance.ShowInformationDialog(string.Format("Hey, looks like Player {0} ({1}) is missing some controller bindings! Go to Settings > Input and review Race controls to fix this!", (object) this.car.Racer.PlayerNumber, (object) this.car.Racer.Name), null);
+    DialogInput.Instance.ShowInformationDialog(string.Format("Hey, looks like Player {0} ({1}) is missing some controller bindings! Go to Settings > Input and review Race controls to fix this!", this.car.Racer.PlayerNumber, this.car.Racer.Name), null);
     DialogInput.Instance.Shake();
   }
 
