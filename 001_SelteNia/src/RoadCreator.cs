@@ -913,7 +913,7 @@ public class RoadCreator : MonoBehaviour
             float currentRoadWidth = this.RoadWidth;
             // WidthCurve is sampled over i/numPoints, so on an open path it never quite reaches 1
             // at the last point.
-            currentRoadWidth *= this.WidthCurve.Evaluate((float)i / (float)numPoints);
+            currentRoadWidth *= this.WidthCurve.Evaluate((float)i / numPoints);
 
             verts[vertIndex] = points[i] + left * currentRoadWidth * .5f;
             verts[vertIndex + 1] = points[i] - left * currentRoadWidth * .5f;
