@@ -681,7 +681,7 @@ namespace SelteNia
             // lastCheckpoint and DistanceCovered are updated only when no cheat is detected, so
             // after a cut the car's progress stays at the last valid checkpoint.
             this.lastCheckpoint = pointNum;
-            this.DistanceCovered = (float)(this.lastCheckpoint) / (float)this.numCheckpoints;
+            this.DistanceCovered = (float)(this.lastCheckpoint) / this.numCheckpoints;
 
             this.CheckIfReachedMiddle();
         }
