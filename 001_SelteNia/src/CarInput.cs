@@ -107,11 +107,11 @@ public class CarInput : MonoBehaviour
     List<ActionElementMap> actionElementMapList = new List<ActionElementMap>();
     // Actions 0 to 3 are steering, throttle, brake and one more; all must be bound or a warning is
     // shown.
-    bool flag1 = this.Player.controllers.maps.GetElementMapsWithAction(1, true, actionElementMapList) > 0;
-    bool flag2 = this.Player.controllers.maps.GetElementMapsWithAction(2, true, actionElementMapList) > 0;
-    bool flag3 = this.Player.controllers.maps.GetElementMapsWithAction(0, true, actionElementMapList) > 0;
-    bool flag4 = this.Player.controllers.maps.GetElementMapsWithAction(3, true, actionElementMapList) > 0;
-    if (flag1 && flag2 && flag3 && flag4)
+    bool throttleBound = this.Player.controllers.maps.GetElementMapsWithAction(1, true, actionElementMapList) > 0;
+    bool brakeBound = this.Player.controllers.maps.GetElementMapsWithAction(2, true, actionElementMapList) > 0;
+    bool steerBound = this.Player.controllers.maps.GetElementMapsWithAction(0, true, actionElementMapList) > 0;
+    bool pauseBound = this.Player.controllers.maps.GetElementMapsWithAction(3, true, actionElementMapList) > 0;
+    if (throttleBound && brakeBound && steerBound && pauseBound)
       return;
     this.StartCoroutine(this.ShowMissingInputDialog());
   }
