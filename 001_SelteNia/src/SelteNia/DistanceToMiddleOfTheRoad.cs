@@ -60,69 +60,69 @@ namespace SelteNia
 		{
 			Vector2 carPos = transform.position;
 			int nodesCount = racingPath.NodesArray.Length;
-			int num = (pointIndex > -1) ? pointIndex : 0;
-			RacingPath.Node node = racingPath.NodesArray[num];
+			int startIndex = (pointIndex > -1) ? pointIndex : 0;
+			RacingPath.Node closestNode = racingPath.NodesArray[startIndex];
 			// Within one unit of the current node, the search is skipped.
-			float num2 = Vectors.QuickSqrMagnitude(node.MidPoint, carPos);
-			if (num2 < 1f)
+			float closestSqrDistance = Vectors.QuickSqrMagnitude(closestNode.MidPoint, carPos);
+			if (closestSqrDistance < 1f)
 			{
 				return;
 			}
-			bool flag = false;
-			int num3 = 0;
+			bool foundCloser = false;
+			int missesAfterCloser = 0;
 			// Scans circularly from the last index and stops once the distance has failed to
 			// improve five times after a better node was found. The first pass (index -1) accepts
 			// every node, so on that pass the last node scanned wins.
 			for (int i = 0; i < nodesCount; i++)
 			{
-				int num4 = (i + num) % nodesCount;
-				RacingPath.Node node2 = racingPath.NodesArray[num4];
-				float num5 = Vectors.QuickSqrMagnitude(node2.MidPoint, carPos);
-				if (num5 < num2 || pointIndex == -1)
+				int nodeIndex = (i + startIndex) % nodesCount;
+				RacingPath.Node candidate = racingPath.NodesArray[nodeIndex];
+				float sqrDistance = Vectors.QuickSqrMagnitude(candidate.MidPoint, carPos);
+				if (sqrDistance < closestSqrDistance || pointIndex == -1)
 				{
-					flag = true;
-					num2 = num5;
-					pointIndex = num4;
-					node = node2;
-					num3 = 0;
+					foundCloser = true;
+					closestSqrDistance = sqrDistance;
+					pointIndex = nodeIndex;
+					closestNode = candidate;
+					missesAfterCloser = 0;
 				}
 				else
 				{
-					if (!flag)
+					if (!foundCloser)
 					{
 						continue;
 					}
-					if (num3++ > 3)
+					if (missesAfterCloser++ > 3)
 					{
 						break;
 					}
 				}
 			}
-			RacingPath.Node node3 = racingPath.NodesArray[(pointIndex + 1) % nodesCount];
-			lastPoint = FindMidpoint(carPos, node.MidPoint, node3.MidPoint);
+			RacingPath.Node nextNode = racingPath.NodesArray[(pointIndex + 1) % nodesCount];
+			lastPoint = FindMidpoint(carPos, closestNode.MidPoint, nextNode.MidPoint);
 		}
 
 		internal float GetDistance()
 		{
-			Vector3 vector = transform.InverseTransformPoint(lastPoint);
-			float num = vector.x;
+			Vector3 localPoint = transform.InverseTransformPoint(lastPoint);
+			float lateralOffset = localPoint.x;
 			// A point almost straight ahead or behind, with lateral ratio under 0.1, counts as
 			// centred.
-			if (Mathf.Abs(num / vector.magnitude) < 0.1f)
+			if (Mathf.Abs(lateralOffset / localPoint.magnitude) < 0.1f)
 			{
 				lastDistance = 0f;
 				return lastDistance;
 			}
-			float num2 = Mathf.Sign(num) * Vector2.Distance(lastPoint, transform.position);
-			if (Mathf.Sign(num) > 0f)
+			float signedDistance = Mathf.Sign(lateralOffset) * Vector2.Distance(lastPoint, transform.position);
+			if (Mathf.Sign(lateralOffset) > 0f)
 			{
 				// Takes whichever of the lateral offset and the signed straight-line distance has
 				// the smaller magnitude.
-				lastDistance = Mathf.Min(num, num2);
+				lastDistance = Mathf.Min(lateralOffset, signedDistance);
 			}
 			else
 			{
-				lastDistance = Mathf.Max(num, num2);
+				lastDistance = Mathf.Max(lateralOffset, signedDistance);
 			}
 			return lastDistance;
 		}
@@ -136,19 +136,19 @@ namespace SelteNia
 
 		private Vector2 FindMidpoint(Vector2 carPos, Vector2 p1, Vector2 p2)
 		{
-			float num = Vector2.Distance(carPos, p1);
-			float num2 = Vector2.Distance(carPos, p2);
-			Vector2 vector = (p1 + p2) / 2f;
-			float num3 = Vector2.Distance(carPos, vector);
-			if (num < num2 && num < num3)
+			float distToP1 = Vector2.Distance(carPos, p1);
+			float distToP2 = Vector2.Distance(carPos, p2);
+			Vector2 midpoint = (p1 + p2) / 2f;
+			float distToMidpoint = Vector2.Distance(carPos, midpoint);
+			if (distToP1 < distToP2 && distToP1 < distToMidpoint)
 			{
 				return p1;
 			}
-			if (num2 < num && num2 < num3)
+			if (distToP2 < distToP1 && distToP2 < distToMidpoint)
 			{
 				return p2;
 			}
-			return vector;
+			return midpoint;
 		}
 	}
 }
