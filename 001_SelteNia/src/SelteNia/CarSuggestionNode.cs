@@ -102,16 +102,16 @@ namespace SelteNia
 			angleBetweenCarAndTrack = Quaternions.SignedAngle(rotation, CurrentTrackPiece.Rotation, Vector3.up);
 			// Maps the heading difference from -90..90 degrees to -1..1; angles beyond that clamp
 			// to -1 or 1.
-			float num = (Mathf.InverseLerp(-90f, 90f, angleBetweenCarAndTrack) - 0.5f) * 2f;
+			float headingSteering = (Mathf.InverseLerp(-90f, 90f, angleBetweenCarAndTrack) - 0.5f) * 2f;
 			// Uses the steering from the previous call, so CalculateBrake sees the steering before
 			// this update.
 			velocitySteeringAmount = Mathf.Abs(suggestedSteering) * velocityMag;
-			float b = num;
+			float aimSteering = headingSteering;
 			// Within one unit the lateral direction to the point is unstable, so the heading term
 			// is used instead.
 			if (relativePointAfterRotation.sqrMagnitude > 1f)
 			{
-				b = relativePointAfterRotation.x / relativePointAfterRotation.magnitude;
+				aimSteering = relativePointAfterRotation.x / relativePointAfterRotation.magnitude;
 			}
 			if (isOnTrack)
 			{
@@ -119,69 +119,69 @@ namespace SelteNia
 				{
 					// With a large heading error on track, the aim-point term and the heading term
 					// are averaged.
-					suggestedSteering = (b + num) / 2f;
+					suggestedSteering = (aimSteering + headingSteering) / 2f;
 				}
-				else suggestedSteering = b;
+				else suggestedSteering = aimSteering;
 			}
-			else suggestedSteering = b;
+			else suggestedSteering = aimSteering;
 		}
 
 		internal void CalculateAcceleration(float currentAcceleration)
 		{
-			float num = currentAcceleration;
+			float acceleration = currentAcceleration;
 			if (!isOnTrack)
 			{
-				num *= 0.5f;
+				acceleration *= 0.5f;
 			}
 			if (predictedRemainingGrip < 0.1f)
 			{
-				num *= 0.5f;
+				acceleration *= 0.5f;
 			}
 			else if (predictedRemainingGrip > 0.3f && isOnTrack)
 			{
-				num *= 1.5f;
+				acceleration *= 1.5f;
 			}
 			if (isOnTrack)
 			{
-				suggestedAcceleration = Mathf.Clamp(num, 0.25f, 1f);
+				suggestedAcceleration = Mathf.Clamp(acceleration, 0.25f, 1f);
 			}
 			else
 			{
-				suggestedAcceleration = num;
+				suggestedAcceleration = acceleration;
 			}
 			// Between 70 and 135 degrees of heading error, throttle is cut linearly by up to 1.
 			suggestedAcceleration -= Mathf.InverseLerp(70f, 135f, Mathf.Abs(angleBetweenCarAndTrack));
 			suggestedAcceleration = Mathf.Clamp01(suggestedAcceleration);
-			float b = Mathf.InverseLerp(15f, 3f, velocityMag) * 0.75f;
+			float lowSpeedBoost = Mathf.InverseLerp(15f, 3f, velocityMag) * 0.75f;
 			// Below a speed of 15, throttle is raised by up to 0.75 at speed 3 or less, so the
 			// result can exceed 1.
-			suggestedAcceleration += b;
+			suggestedAcceleration += lowSpeedBoost;
 		}
 
 
 		internal void CalculateBrake(float currentBrake)
 		{
-			float num = 0f;
-			float num2 = 15f;
-			float num3 = 25f;
+			float targetBrake = 0f;
+			float steeringBrakeStart = 15f;
+			float steeringBrakeFull = 25f;
 			if (!isOnTrack)
 			{
-				num2 *= 0.5f;
-				num3 *= 0.5f;
+				steeringBrakeStart *= 0.5f;
+				steeringBrakeFull *= 0.5f;
 			}
 			if (predictedRemainingGrip < -0.5f)
 			{
 				// Very negative predicted grip adds brake. Example: -2 gives 0.2.
-				float b = predictedRemainingGrip * -0.1f;
-				num = b;
+				float gripBrake = predictedRemainingGrip * -0.1f;
+				targetBrake = gripBrake;
 			}
-			num += Mathf.InverseLerp(num2, num3, velocitySteeringAmount);
-			num += Mathf.InverseLerp(45f, 100f, Mathf.Abs(angleBetweenCarAndTrack));
+			targetBrake += Mathf.InverseLerp(steeringBrakeStart, steeringBrakeFull, velocitySteeringAmount);
+			targetBrake += Mathf.InverseLerp(45f, 100f, Mathf.Abs(angleBetweenCarAndTrack));
 			// Each call the brake moves toward its target by at least 0.1, or by half the current
 			// brake if that is larger.
-			suggestedBrake = Mathf.MoveTowards(currentBrake, Mathf.Clamp01(num), Mathf.Max(0.1f, currentBrake * 0.5f));
-			float b2 = Mathf.InverseLerp(15f, 3f, velocityMag) * 0.75f;
-			suggestedBrake -= b2;
+			suggestedBrake = Mathf.MoveTowards(currentBrake, Mathf.Clamp01(targetBrake), Mathf.Max(0.1f, currentBrake * 0.5f));
+			float lowSpeedRelief = Mathf.InverseLerp(15f, 3f, velocityMag) * 0.75f;
+			suggestedBrake -= lowSpeedRelief;
 			suggestedBrake = Mathf.Clamp01(suggestedBrake);
 		}
 
