@@ -55,27 +55,27 @@ public class SnowMan : MonoBehaviour, ITrackObject
 		{
 			if (upright)
 			{
-				Rigidbody component = BrokenColliders[i].gameObject.GetComponent<Rigidbody>();
-				if (component != null)
+				Rigidbody pieceRigidbody = BrokenColliders[i].gameObject.GetComponent<Rigidbody>();
+				if (pieceRigidbody != null)
 				{
 					// Pieces carry a Rigidbody only while broken, so resetting removes it instead
 					// of leaving loose bodies parented under the snowman.
-					UnityEngine.Object.Destroy(component);
+					UnityEngine.Object.Destroy(pieceRigidbody);
 				}
 				BrokenColliders[i].transform.localPosition = InitialPiecePositions[i];
 				BrokenColliders[i].transform.localRotation = InitialPieceRotations[i];
 			}
 			else
 			{
-				Rigidbody rigidbody = BrokenColliders[i].gameObject.AddComponent<Rigidbody>();
-				rigidbody.constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
-				rigidbody.interpolation = RigidbodyInterpolation.Interpolate;
-				rigidbody.mass = 0.1f;
-				rigidbody.drag = 1f;
-				rigidbody.angularDrag = 3f;
+				Rigidbody pieceRigidbody = BrokenColliders[i].gameObject.AddComponent<Rigidbody>();
+				pieceRigidbody.constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
+				pieceRigidbody.interpolation = RigidbodyInterpolation.Interpolate;
+				pieceRigidbody.mass = 0.1f;
+				pieceRigidbody.drag = 1f;
+				pieceRigidbody.angularDrag = 3f;
 				// Example: a 40 km/h hit gives 40 * 0.1 * 0.1 = 0.4 impulse per piece, applied
 				// from the snowman's centre.
-				rigidbody.AddExplosionForce(speedKMH * 0.1f * rigidbody.mass, base.transform.position, 2f, 1f, ForceMode.Impulse);
+				pieceRigidbody.AddExplosionForce(speedKMH * 0.1f * pieceRigidbody.mass, base.transform.position, 2f, 1f, ForceMode.Impulse);
 				HitParticleSystem.Play();
 			}
 			BrokenColliders[i].enabled = !upright;
@@ -90,17 +90,17 @@ public class SnowMan : MonoBehaviour, ITrackObject
 			Invoke("Consume", 0.1f);
 			return;
 		}
-		Rigidbody rigidbody2 = base.gameObject.AddComponent<Rigidbody>();
+		Rigidbody bodyRigidbody = base.gameObject.AddComponent<Rigidbody>();
 		// Re-reading the component covers the case where AddComponent returned null because a
 		// Rigidbody already existed.
-		rigidbody2 = base.gameObject.GetComponent<Rigidbody>();
-		if (rigidbody2 != null)
+		bodyRigidbody = base.gameObject.GetComponent<Rigidbody>();
+		if (bodyRigidbody != null)
 		{
-			rigidbody2.constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
-			rigidbody2.interpolation = RigidbodyInterpolation.Interpolate;
-			rigidbody2.mass = 1f;
-			rigidbody2.drag = 1f;
-			rigidbody2.angularDrag = 3f;
+			bodyRigidbody.constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
+			bodyRigidbody.interpolation = RigidbodyInterpolation.Interpolate;
+			bodyRigidbody.mass = 1f;
+			bodyRigidbody.drag = 1f;
+			bodyRigidbody.angularDrag = 3f;
 		}
 		else
 		{
