@@ -243,14 +243,14 @@ public class CarInput : MonoBehaviour
   private float GetSteeringAfterSideEffects(float steering)
   {
     // Clamp again after the pull: 0.9 plus a 0.25 AI pull gives 1, not 1.15.
-    float num = Mathf.Clamp(steering, -1f, 1f);
+    float clampedSteering = Mathf.Clamp(steering, -1f, 1f);
     if (this.sideEffects > 0)
     {
       // Pull grows 0.02 per effect for humans, 0.09 for AI, capped at MaxSteeringSideEffect.
       this.steeringSideEffect = Mathf.Clamp(this.sideEffectDirection * (float) this.sideEffects * (!this.ai ? 0.02f : 0.09f), -this.MaxSteeringSideEffect, this.MaxSteeringSideEffect);
-      return Mathf.Clamp(num + this.steeringSideEffect, -1f, 1f);
+      return Mathf.Clamp(clampedSteering + this.steeringSideEffect, -1f, 1f);
     }
-    return num;
+    return clampedSteering;
   }
 
   private void OnPause(string who)
