@@ -75,29 +75,29 @@ public class Forest : MonoBehaviour, ITrackObject
         List<Vector2> points = PoissonDiscSampling.GeneratePoints(treeRad, new Vector2(8f, 8f), 5);
         for (int i = 0; i < points.Count; i++)
         {
-            Vector2 vector = points[i] - new Vector2(4f, 4f);
-            bool flag = true;
+            Vector2 treePoint = points[i] - new Vector2(4f, 4f);
+            bool hasRoom = true;
             Vector2 origin = pos;
             for (int j = 0; j < TreeObject.AllTreeObjects.Count; j++)
             {
                 Vector3 position = TreeObject.AllTreeObjects[j].transform.position;
                 if (position.x - origin.x < 10f || position.y - origin.y < 10f)
                 {
-                    float num = Vector2.Distance(TreeObject.AllTreeObjects[j].transform.position, vector + origin);
+                    float distance = Vector2.Distance(TreeObject.AllTreeObjects[j].transform.position, treePoint + origin);
                     // A point closer than 2 units to any registered tree gets no tree.
-                    if (num < 2f)
+                    if (distance < 2f)
                     {
-                        flag = false;
+                        hasRoom = false;
                         break;
                     }
                 }
             }
-            if (flag && UnityEngine.Random.value < treeChance)
+            if (hasRoom && UnityEngine.Random.value < treeChance)
             {
                 GameObject gameObject = UnityEngine.Object.Instantiate(TreePrefabs[UnityEngine.Random.Range(0, TreePrefabs.Length)]);
                 TreeObject component = gameObject.GetComponent<TreeObject>();
                 gameObject.transform.SetParent(TreeContainer, false);
-                gameObject.transform.localPosition = vector;
+                gameObject.transform.localPosition = treePoint;
                 component.MakePartOfForest(false);
                 component.Register();
             }
