@@ -131,17 +131,17 @@ public class SnowMan : MonoBehaviour, ITrackObject
 			return;
 		}
 		// Converts relative speed in m/s to an approximate km/h figure: 5 m/s gives about 54.
-		float num = other.relativeVelocity.magnitude * 10.799999f;
+		float impactSpeedKMH = other.relativeVelocity.magnitude * 10.799999f;
 		// Light or static colliders count for a fifth, so a 54 km/h contact with a body under mass
 		// 3 scores about 10.8 and does not topple it.
 		if (other.rigidbody == null || other.rigidbody.mass < 3f)
 		{
-			num *= 0.2f;
+			impactSpeedKMH *= 0.2f;
 		}
 		// The ColdWeapon tag breaks the snowman at any speed.
-		if (num > TipOverSpeedKMH || other.gameObject.CompareTag("ColdWeapon"))
+		if (impactSpeedKMH > TipOverSpeedKMH || other.gameObject.CompareTag("ColdWeapon"))
 		{
-			SetUpright(upright: false, num);
+			SetUpright(upright: false, impactSpeedKMH);
 			if (other.gameObject.CompareTag("Car"))
 			{
 				Msg.Trigger("msg.on_car_speed_boost", other.gameObject, 10);
