@@ -135,11 +135,11 @@ public class ShowRacerMenu : BaseMenu
       this.Upgrades.Load(currentCar.Tuning, Racer.Selected);
       // Garage and upgrade edits are allowed only on your own living racer; a dead player gets a
       // read-only view.
-      bool flag = Racer.Selected?.Id == Racer.Player?.Id;
+      bool canEdit = Racer.Selected?.Id == Racer.Player?.Id;
       if (Racer.Player.IsDead)
-        flag = false;
-      this.GarageButton.SetActive(flag);
-      this.Upgrades.Interactable(flag);
+        canEdit = false;
+      this.GarageButton.SetActive(canEdit);
+      this.Upgrades.Interactable(canEdit);
     }
     else
     {
