@@ -39,14 +39,14 @@ public class WeaponPedCannon : BaseWeapon
 			{
 				return true;
 			}
-			bool flag = SuckedInPedestrian != null;
+			bool loaded = SuckedInPedestrian != null;
 			// The getter also posts the HUD reload hint, so every read of CanFire or Hint may send
 			// it again.
-			if (!flag && Car.IsPlayer)
+			if (!loaded && Car.IsPlayer)
 			{
 				Msg.Trigger("msg.on_hud_message", Car.gameObject, "Drive over a pedestrian to reload the cannon!");
 			}
-			return flag;
+			return loaded;
 		}
 	}
 
