@@ -84,13 +84,13 @@ public class WeaponM2 : BaseWeapon
 		shotTimeoutLeft = 0.1f;
 		// Parity is read before the decrement, so an even count fires the left barrel and the next
 		// shot the right.
-		bool flag = shotsLeft % 2 == 0;
+		bool leftBarrel = shotsLeft % 2 == 0;
 		if (!InfiniteBullets)
 		{
 			shotsLeft--;
 		}
 		Transform shellPoint;
-		if (flag)
+		if (leftBarrel)
 		{
 			FlashSpriteL.enabled = true;
 			// The flash plays its frames from the last index down to 0, one frame every 0.02 s.
