@@ -91,18 +91,18 @@ public class TreeObject : MonoBehaviour, ITrackObject
 
 	private void OnCollisionEnter(Collision other)
 	{
-		Vector2 vector = other.relativeVelocity;
+		Vector2 hitVelocity = other.relativeVelocity;
 		// Contacts under 1 m/s do no damage.
-		if (!(vector.sqrMagnitude < 1f))
+		if (!(hitVelocity.sqrMagnitude < 1f))
 		{
-			health -= vector.sqrMagnitude;
+			health -= hitVelocity.sqrMagnitude;
 			if (IsWithLeaves)
 			{
 				GraphicsResources.TreeHitEffectAt(base.transform.position);
 			}
 			if (!DestoryIfDamagedTooMuch())
 			{
-				LeanTween.moveLocal(SpriteRenderer.gameObject, vector.normalized * 0.5f, 0.5f).setEase(LeanTweenType.easeShake);
+				LeanTween.moveLocal(SpriteRenderer.gameObject, hitVelocity.normalized * 0.5f, 0.5f).setEase(LeanTweenType.easeShake);
 			}
 			else
 			{
