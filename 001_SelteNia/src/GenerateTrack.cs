@@ -1393,13 +1393,13 @@ public class GenerateTrack : MonoBehaviour {
 
     private IEnumerator GenerateHouses() {
         // Int Range excludes MaxHouses, so the count is MinHouses to MaxHouses - 1.
-        int num = UnityEngine.Random.Range(this.Params.MinHouses, this.Params.MaxHouses);
+        int houseCount = UnityEngine.Random.Range(this.Params.MinHouses, this.Params.MaxHouses);
         bool isTarmac = this.track.Data.GroundSurface == TrackData.Surface.Tarmac;
         string[] prefabs;
         if (isTarmac) {
             prefabs = new[] { "CityBuilding01", "CityBuilding02", "CityBuilding03", "CityBuilding04", "Vault01", "SolarPanels01" };
             // Tarmac multiplies the count by 5 to 9. Seven houses become 35 to 63 city buildings.
-            num *= UnityEngine.Random.Range(5, 10);
+            houseCount *= UnityEngine.Random.Range(5, 10);
         } else {
             if (this.track.Data.GroundSurface == TrackData.Surface.Snow) {
                 prefabs = new[] { "Building01", "Building02", "Building03", "Building04" };
@@ -1413,7 +1413,7 @@ public class GenerateTrack : MonoBehaviour {
         // Houses use the path itself, not the road curve, spaced 10 apart.
         yield return this.pc.path.CalculateEvenlySpacedPointsAsync(10f, points);
 
-        for (int i = 0; i < num; i++) {
+        for (int i = 0; i < houseCount; i++) {
             int index = UnityEngine.Random.Range(0, points.Count);
             Quaternion rot = Quaternion.identity;
             Vector2 point = points[index];

@@ -129,18 +129,18 @@ public class ObjectGrid : MonoBehaviour
         {
             // Setup camera references
             CameraFollow[] cams = raceCameras.Cameras;
-            int num = cams.Length;
-            if (num == 0)
+            int cameraCount = cams.Length;
+            if (cameraCount == 0)
                 return;
 
-            cameras = new Camera[num];
-            cameraPositions = new Vector3[num];
-            cameraSizes = new float[num];
+            cameras = new Camera[cameraCount];
+            cameraPositions = new Vector3[cameraCount];
+            cameraSizes = new float[cameraCount];
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < cameraCount; i++)
                 cameras[i] = cams[i].Cam;
 
-            camCount = num;
+            camCount = cameraCount;
             if (camCount == 1)
                 p1cam = cameras[0];
 

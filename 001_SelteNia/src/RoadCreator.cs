@@ -89,25 +89,25 @@ public class RoadCreator : MonoBehaviour
         var intersections = this.curvePath.GetIntersectionPoints;
         // One candidate slot every fifth point; with 10 or fewer slots (about 50 points or fewer)
         // the track gets no weapon zones.
-        int num = points.Length / 5;
-        if (num <= 10) return;
+        int zoneSpacing = points.Length / 5;
+        if (zoneSpacing <= 10) return;
 
         // Zones are placed at 1/5, 2/5 and 3/5 of the track, using fewer of them on shorter
-        // tracks. Example: 600 points give num=120, so zones go at 120, 240 and 360.
-        if (num > 100)
+        // tracks. Example: 600 points give zoneSpacing=120, so zones go at 120, 240 and 360.
+        if (zoneSpacing > 100)
         {
-            this.CreateWeaponZone(points, num, intersections);
-            this.CreateWeaponZone(points, num * 2, intersections);
-            this.CreateWeaponZone(points, num * 3, intersections);
+            this.CreateWeaponZone(points, zoneSpacing, intersections);
+            this.CreateWeaponZone(points, zoneSpacing * 2, intersections);
+            this.CreateWeaponZone(points, zoneSpacing * 3, intersections);
         }
-        else if (num > 50)
+        else if (zoneSpacing > 50)
         {
-            this.CreateWeaponZone(points, num, intersections);
-            this.CreateWeaponZone(points, num * 3, intersections);
+            this.CreateWeaponZone(points, zoneSpacing, intersections);
+            this.CreateWeaponZone(points, zoneSpacing * 3, intersections);
         }
         else
         {
-            this.CreateWeaponZone(points, num * 2, intersections);
+            this.CreateWeaponZone(points, zoneSpacing * 2, intersections);
         }
     }
 
@@ -204,10 +204,10 @@ public class RoadCreator : MonoBehaviour
             Vector2 point = checkPointPoints[i];
             Vector2 nextPoint = checkPointPoints[(i + 1) % cpLen];
 
-            int num = i - 1;
-            if (num < 0) num = cpLen - 1;
+            int previousIndex = i - 1;
+            if (previousIndex < 0) previousIndex = cpLen - 1;
 
-            Vector2 previousPoint = checkPointPoints[num];
+            Vector2 previousPoint = checkPointPoints[previousIndex];
 
             // An open track has no wrap-around neighbour, so a mirrored phantom point is made on
             // the far side of each end. Example: point (10,0) with next (12,0) gives previous
@@ -263,10 +263,10 @@ public class RoadCreator : MonoBehaviour
             Vector2 point = checkPointPoints[i];
             Vector2 nextPoint = checkPointPoints[(i + 1) % cpLen];
 
-            int num = i - 1;
-            if (num < 0) num = cpLen - 1;
+            int previousIndex = i - 1;
+            if (previousIndex < 0) previousIndex = cpLen - 1;
 
-            Vector2 previousPoint = checkPointPoints[num];
+            Vector2 previousPoint = checkPointPoints[previousIndex];
 
             // if the track is not closed (loop), the first and last point will be off. let's fix them
             if (!this.curvePath.IsClosed && i == 0)

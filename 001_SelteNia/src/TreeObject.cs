@@ -66,11 +66,11 @@ public class TreeObject : MonoBehaviour, ITrackObject
 			Debug.Log("Sprite renderer null on tree: " + base.name);
 		}
 		// Scale makes the sprite's diagonal match a random size between MinSize and MaxSize.
-		float num = UnityEngine.Random.Range(MinSize, MaxSize) / SpriteRenderer.sprite.bounds.size.magnitude;
-		SpriteRenderer.transform.localScale = Vector3.one * num;
+		float scale = UnityEngine.Random.Range(MinSize, MaxSize) / SpriteRenderer.sprite.bounds.size.magnitude;
+		SpriteRenderer.transform.localScale = Vector3.one * scale;
 		if ((bool)ShadowRenderer)
 		{
-			ShadowRenderer.transform.localScale = Vector3.one * num;
+			ShadowRenderer.transform.localScale = Vector3.one * scale;
 		}
 		SpriteRenderer.color = Color.Lerp(TintFrom, TintTo, UnityEngine.Random.value);
 		// Collider sizes are cached once so repeated redraws scale from the prefab size rather
@@ -85,8 +85,8 @@ public class TreeObject : MonoBehaviour, ITrackObject
 			originalBoxSize = boxSize;
 			originalBoxDepth = boxSize.z;
 		}
-		GetComponent<SphereCollider>().radius = originalCircleRadius * num;
-		GetComponent<BoxCollider>().size = new Vector3(originalBoxSize.x, originalBoxSize.y, originalBoxDepth) * num;
+		GetComponent<SphereCollider>().radius = originalCircleRadius * scale;
+		GetComponent<BoxCollider>().size = new Vector3(originalBoxSize.x, originalBoxSize.y, originalBoxDepth) * scale;
 	}
 
 	private void OnCollisionEnter(Collision other)

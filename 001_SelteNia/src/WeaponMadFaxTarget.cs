@@ -48,8 +48,8 @@ public class WeaponMadFaxTarget : MonoBehaviour
 			return;
 		}
 		// One paper sheet per particle collision event this frame.
-		int num = other.GetComponent<ParticleSystem>().GetCollisionEvents(base.gameObject, colEvents);
-		for (int i = 0; i < num; i++)
+		int eventCount = other.GetComponent<ParticleSystem>().GetCollisionEvents(base.gameObject, colEvents);
+		for (int i = 0; i < eventCount; i++)
 		{
 			WeaponMadFaxPaper weaponMadFaxPaper = Object.Instantiate(PaperPrefab, base.transform, false);
 			weaponMadFaxPaper.transform.localPosition = BoxCol.center + (Vector3)(Random.insideUnitCircle * BoxCol.size.x * 0.5f);

@@ -126,25 +126,25 @@ public class QuadTree<T> where T : IQuadable {
     // array based query to prevent GC
     public int QueryNonAlloc(Bounds range, T[] results, int foundAlready = 0) {
         var queryInnards = AABB.FromBounds(range);
-        var num = foundAlready;
+        var found = foundAlready;
         var numResults = results.Length;
 
         // A full array stops the search before any bounds test.
-        if (num >= numResults) {
+        if (found >= numResults) {
             return numResults;
         }
 
         // if outside its bounds, quickly return
         if (!queryInnards.Intersects(this.bounds)) {
-            return num;
+            return found;
         }
 
         // recurse the objects and add to query list if contained
         for (int i = 0; i < objects.Count; i++) {
             if (queryInnards.Contains(objects[i].GetPosition())) {
-                results[num++] = objects[i];
+                results[found++] = objects[i];
 
-                if (num == numResults) {
+                if (found == numResults) {
                     return numResults;
                 }
             }
@@ -152,19 +152,19 @@ public class QuadTree<T> where T : IQuadable {
 
         // no subnodes, early return before we recurse
         if (this.nw == null) {
-            return num;
+            return found;
         }
 
         // recurse children
-        num = this.nw.QueryNonAlloc(range, results, num);
-        if (num >= numResults) { return numResults; }
-        num = this.ne.QueryNonAlloc(range, results, num);
-        if (num >= numResults) { return numResults; }
-        num = this.sw.QueryNonAlloc(range, results, num);
-        if (num >= numResults) { return numResults; }
-        num = this.se.QueryNonAlloc(range, results, num);
+        found = this.nw.QueryNonAlloc(range, results, found);
+        if (found >= numResults) { return numResults; }
+        found = this.ne.QueryNonAlloc(range, results, found);
+        if (found >= numResults) { return numResults; }
+        found = this.sw.QueryNonAlloc(range, results, found);
+        if (found >= numResults) { return numResults; }
+        found = this.se.QueryNonAlloc(range, results, found);
 
-        return num;
+        return found;
     }
     
     /// <summary>

@@ -119,11 +119,11 @@ namespace SelteNia
         private AudioClip NextCrashSound()
         {
             int index = UnityRandom.Range(0, CrashSounds.Length);
-            int num = 0;
+            int tries = 0;
             while (index == LastCrashSound)
             {
                 index = UnityRandom.Range(0, CrashSounds.Length);
-                if (num++ > 10)
+                if (tries++ > 10)
                 {
                     index = 0;
                     break;
@@ -136,11 +136,11 @@ namespace SelteNia
         private AudioClip NextBumpSound()
         {
             int index = UnityRandom.Range(0, BumpSounds.Length);
-            int num = 0;
+            int tries = 0;
             while (index == LastBumpSound)
             {
                 index = UnityRandom.Range(0, BumpSounds.Length);
-                if (num++ > 10)
+                if (tries++ > 10)
                 {
                     index = 0;
                     break;
@@ -153,11 +153,11 @@ namespace SelteNia
         private AudioClip NextSkidSound()
         {
             int index = UnityRandom.Range(0, SkidSounds.Length);
-            int num = 0;
+            int tries = 0;
             while (index == LastSkidSound)
             {
                 index = UnityRandom.Range(0, SkidSounds.Length);
-                if (num++ > 10)
+                if (tries++ > 10)
                 {
                     index = 0;
                     break;
