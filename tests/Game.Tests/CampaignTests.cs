@@ -396,6 +396,9 @@ public class CampaignTests : GameTest
         (stage.Exists, stage.Laps) = (true, 1);
         GameRuntime.SetParam(Const.SELECTED_TRACK, true);
         CampaignStage.Current = stage;
+        // The easiest difficulty, with a draw that brings no Director into the race.
+        c.DifficultyLevel = 0;
+        UnityEngine.Random.InitState(1);
         Msg.Trigger("msg.on_switch_scene", "QuickRace");
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "QuickRace"));
         Load("Race Scene", AddTrack, AddRaceObjects);
