@@ -57,6 +57,7 @@ public class TrackCheckpoint : MonoBehaviour
             for (i = point1, end = Count - 1; i < end; i++) {
                 dist += DistanceBetweenDirect(i, i + 1);
             }
+            dist += DistanceBetweenDirect(Count - 1, 0);
 
             for (i = 0, end = point2; i < end; i++) {
                 dist += DistanceBetweenDirect(i, i + 1);

@@ -54,6 +54,10 @@ public class RaceTests : GameTest
         StartQuickRace();
         var messages = new List<string>();
         Msg.Subscribe<GameObject, string>("msg.on_hud_message", (go, m) => messages.Add(m));
+        // Round the track past its end: the way from the last checkpoint back to the first counts.
+        int last = TrackCheckpoint.Count - 1;
+        Assert.Equal(TrackCheckpoint.DistanceBetweenDirect(last, 0) + TrackCheckpoint.DistanceBetweenDirect(0, 1),
+            TrackCheckpoint.DistanceBetweenOnTrack(last, 1), 3);
 
         // From the second checkpoint straight to the last one: the way round the track is cut short.
         Lap(new[] { Player }, new[] { 0, 1, TrackCheckpoint.Count - 1 });
