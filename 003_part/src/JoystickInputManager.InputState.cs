@@ -80,6 +80,9 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager, IInp
 		/// change. The scan stops at the first one found.
 		/// </summary>
 		private bool HasAnyChange() {
+			if (Delta.axisX != 0) {
+				return true;
+			}
 			if (Delta.axisY != 0) {
 				return true;
 			}

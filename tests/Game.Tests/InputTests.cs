@@ -298,6 +298,20 @@ public class InputSourceTests : GameTest
         Assert.Equal(2, Id(c));
     }
 
+    [Fact]
+    public void ARelativeAxisThatMovesAlongXAloneReachesTheJoysticksState()
+    {
+        const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        Type state = typeof(JoystickInputManager).GetNestedType("JoystickButtonState", any);
+        object joystick = Activator.CreateInstance(state, new ControllerInputSource(new DirectInput(), Guid.NewGuid()), UpdateLoopSetting.Update);
+        var read = (ButtonReportData)state.GetProperty("CurrentData").GetValue(joystick);
+        // A device whose axes report movement, as the manager sets one up: range -100..100.
+        state.GetMethod("BeginFrame").Invoke(joystick, new object[] { -100, 100, 0, 1f });
+        read.axisX = 50;
+        state.GetMethod("PollButtons").Invoke(joystick, null);
+        Assert.True(((ButtonReportData)state.GetProperty("CurrentData").GetValue(joystick)).axisX > 0);
+    }
+
     static HardwareJoystickMap_InputManager UnknownMap(BridgedControllerHWInfo info) =>
         new HardwareJoystickMap_InputManager { isUnknownController = true, map = new HardwareJoystickMap.Platform_DirectInput_Base() };
 
