@@ -337,13 +337,13 @@ public class SteamStats : MonoBehaviour
         // avoid resets for users that already played
         SteamUserStats.GetStat("STAT_NUM_PEOPLE_HIT", out int numhit);
         // A zero hit count is taken to mean the account has no old progress. Only the version stat
-        // is written, so the reset does not run again on the next launch, and stats are requested
+        // is set and stored, so the reset does not run again on the next launch, and stats are requested
         // again so that they load with the new version.
         if (numhit == 0)
         {
             Debug.LogWarning("Hit 0 people, meaning no old stats, not resetting, saving version");
             // still save the new version
-            finished = SteamUserStats.SetStat("STAT_VERSION", VERSION);
+            finished = SteamUserStats.SetStat("STAT_VERSION", VERSION) && SteamUserStats.StoreStats();
             if (finished == false)
              {
                  Debug.LogErrorFormat("Player has 0 people hit, but failed setting stats version to {0}", VERSION);
